@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ShadersHolder : MonoBehaviour {
+
+    public Shader[] shaders;
+}
