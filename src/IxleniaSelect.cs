@@ -98,6 +98,7 @@ public partial class IxleniaSelect : MonoBehaviour
   };
   public enum KE_GAMES
   {
+    NULL = 0,
     SINGLE_STORY = 1,
     ARCADE,
     VS,

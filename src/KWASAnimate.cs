@@ -33,7 +33,7 @@ public partial class KWASAnimate : MonoBehaviour
     Mesh theMesh;
 
     KWASEngine kw;
-    KWASSound ksnd;
+    SOLTANIASound ksnd;
     IxleniaSelect ks;
     IxleniaAttack ka;    
 

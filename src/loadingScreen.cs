@@ -279,7 +279,7 @@ public class loadingScreen:MonoBehaviour
                 playerSelectCam.camera.Render();
                 if (ks)
                 {
-                    ks.drawGui();
+                    ks.drawGUI();
                 }
             }
         }//  Enabled

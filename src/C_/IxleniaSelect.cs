@@ -310,7 +310,7 @@ public partial class IxleniaSelect : MonoBehaviour
     {
         if (deleteQuitAsked)
         {
-            mo.drawWindowEX(0, ref deleteQuitAsked, new Rect((Screen.width * 0.5f) - 160.0f, (Screen.height * 0.5f) - 64.0f, 320.0f, 128.0f), IxleniaQuitWindow, null, true, true);
+            mo.drawWindowEX(0, out deleteQuitAsked, new Rect((Screen.width * 0.5f) - 160.0f, (Screen.height * 0.5f) - 64.0f, 320.0f, 128.0f), IxleniaQuitWindow, null, true, true);
         }
 
         if (httpM) httpM.drawGroupHud();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
-using GameSpy;
+using static GameSpy;
 using System.Text; // StringBuilder needs this
 
 public partial class IxleniaSelect : MonoBehaviour {

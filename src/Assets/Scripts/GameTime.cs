@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using ColourEngine;
+using static ColourEngine;
 
 public partial class GameTime : MonoBehaviour
 {	//THIS SCRIPT GUIDES A LIGHT THAT WILL CYCLE AROUND THE TIME OF DAY SITUATION

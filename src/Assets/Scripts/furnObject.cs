@@ -3,8 +3,8 @@ using UnityEngine;
 public class furnObject : MonoBehaviour
 {
 	public Vector3 standUpDir = Vector3.forward;
-	public SOLTANIAEngine.KE_ANIMATIONINDEX furnAnim = SOLTANIAEngine.KE_ANIMATIONINDEX.KE_NONE;
-	public SOLTANIAEngine.KE_ANIMATIONINDEX furnAnim2 = SOLTANIAEngine.KE_ANIMATIONINDEX.KE_NONE;
+	public KWASEngine.KE_ANIMATIONINDEX furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
+	public KWASEngine.KE_ANIMATIONINDEX furnAnim2 = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
 	
 	public Vector3 posOffset  = Vector3.zero;
 	public Vector3 posOffset2 = Vector3.zero;
@@ -32,7 +32,7 @@ public class furnObject : MonoBehaviour
 	{
 		if(ixlenia) {
 			// adjust the ixlenias height
-			SOLTANIAAnimate bod = (SOLTANIAAnimate)ixlenia.gameObject.GetComponent(typeof(SOLTANIAAnimate));
+			KWASAnimate bod = (KWASAnimate)ixlenia.gameObject.GetComponent(typeof(KWASAnimate));
 			int pelvisIdx = bod.getNodeIdx ("pelvis");
 			if (pelvisIdx > -1) {
 				Quaternion[] out_r = new Quaternion[1];
@@ -94,12 +94,12 @@ public class furnObject : MonoBehaviour
 	{
 		// start to play sitting animation
 		if(kc != null) {
-			if(furnAnim != SOLTANIAEngine.KE_ANIMATIONINDEX.KE_NONE || furnAnim2 != SOLTANIAEngine.KE_ANIMATIONINDEX.KE_NONE) {
+			if(furnAnim != KWASEngine.KE_ANIMATIONINDEX.KE_NONE || furnAnim2 != KWASEngine.KE_ANIMATIONINDEX.KE_NONE) {
 				kc.clearOverRideAni ();
 				bool adjust = false;
 				// play default seating animation
-				if(kc.hasAnimation (SOLTANIAEngine.KE_ANIMATIONINDEX.KE_sitroot)) {
-					kc.overRideAni = SOLTANIAEngine.KE_ANIMATIONINDEX.KE_sitroot;
+				if(kc.hasAnimation (KWASEngine.KE_ANIMATIONINDEX.KE_sitroot)) {
+					kc.overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_sitroot;
 					adjust = true;
 				// play old seating animation
 				} else if(kc.hasAnimation (furnAnim)) { 
@@ -122,7 +122,7 @@ public class furnObject : MonoBehaviour
 					Vector3 pos = gameObject.transform.position;
 					pos = ixlenia.transform.TransformPoint(posOffset);
 					ixlenia.transform.position = pos;
-				} else if(furnAnim2 != SOLTANIAEngine.KE_ANIMATIONINDEX.KE_NONE && !kc.hasAnimation (furnAnim) && kc.hasAnimation (furnAnim2) && posOffset2 != Vector3.zero) {
+				} else if(furnAnim2 != KWASEngine.KE_ANIMATIONINDEX.KE_NONE && !kc.hasAnimation (furnAnim) && kc.hasAnimation (furnAnim2) && posOffset2 != Vector3.zero) {
 					Vector3 pos = gameObject.transform.position;
 					pos = gameObject.transform.TransformPoint(posOffset2);
 					ixlenia.transform.position = pos;

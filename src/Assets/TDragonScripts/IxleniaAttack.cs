@@ -82,7 +82,7 @@ public class IxleniaAttack : MonoBehaviour {
 	private bool						playerFireButton;
 	private IxleniaControls				kc;
 	private MouseOver3D					mo;
-	private KWASSound					ksnd;
+	private SOLTANIASound					ksnd;
 	private KWASAnimate					kwas;
 	private IxleniaSelect				ks;
 	private AIIxleniaShade				AIs;
@@ -201,7 +201,7 @@ public class IxleniaAttack : MonoBehaviour {
 			XPValue = (int)(fullHealthPoints * XPValuePercent);
 		}
 		
-		ksnd = (KWASSound)GetComponent(typeof(KWASSound));
+		ksnd = (SOLTANIASound)GetComponent(typeof(SOLTANIASound));
 		kwas = (KWASAnimate)GetComponent(typeof(KWASAnimate));
 		string _name = "_KWAS_GameObj";
 		System.Object[] list = GameObject.FindObjectsOfType( typeof(GameObject) );

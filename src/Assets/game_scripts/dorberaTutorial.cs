@@ -688,11 +688,11 @@ public partial class dorberaTutorial : MonoBehaviour {
 				if(castTimer > 0 && castTimer < Time.time) { 
 					
 					Vector3 foeStart = teellaActor.transform.position + (teellaActor.transform.up*1.6f);
-					Vector3 foeEnd = ivy.transform.position+ivy.transform.up;
+					Vector3 foeAim = ivy.transform.position+ivy.transform.up;
 					
 					foeSpell.transform.position = foeStart;
 					foeSpell.SetActiveRecursively(true);
-					foeSpell.transform.LookAt(foeEnd);
+					foeSpell.transform.LookAt(foeAim);
 		
 					castTimer = 0;
 				}

@@ -1,9 +1,5 @@
-using Uniject;
 using System;
 using UnityEngine;
-using Entity.Behavior;
-using CodeStage.AntiCheat.ObscuredTypes;
-using CodeStage.AntiCheat.ObscuredTypes.Extensions;
 using static UnityEngine.GUI;
 using static UnityEngine.GUILayout;
 

@@ -60,32 +60,9 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	public void setLanguageID(int id){
 		setDBLangID(id);
 	}
-	public enum KE_GAMES{//just a place holder for now
-		NULL=0,
-		SINGLE_SANDBOX=1,
-		SINGLE_STORY=2,
-		SINGLE_COMBAT_GYM=3,
-		HTTP_SANDBOX=4,
-		HTTP_PVP=5,
-		HTTP_DUNGEON_CRAWL=6
-	};
 	public KE_GAMES gametype = KE_GAMES.NULL;
 	//
 	//------------ battlezone
-	public struct battlezone_s{
-		public int battleCount;
-		public int currentFight;
-		public int maxFights;
-		public float nextRoundTimer;
-		public int currentRound;
-		public bool incBattleCount;
-		public int maxRounds;
-		public float maxTimer;
-		public float timer;
-		public bool[] winRound;
-		public string[] timeLeft;
-		public GameObject battleZoneSpawner;
-	}
 	public battlezone_s bz;
 	//
 	public void initBattleZoneStruct(){
@@ -177,17 +154,6 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 		}
 	}
 	
-	struct player_s{//this is used for when a player opens up the chat box and has a history of left clicks
-		public bool isHere;
-		public int idx;
-		public bool hasChat;
-		public bool hasMove;
-		public GameObject ixlenia;
-		public string ixleniaName;
-		public int driverID;
-		//byte is the major color to consider ie. purple chara, skin, tail
-		public short flags;
-	};
 	player_s[] mainPlayer = new player_s[4];
 	Camera kaRaCam;
 	GameObject KaRaClone;
@@ -544,14 +510,6 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	public Texture2D safeExitTex;
 	bool keyRequestSent = false;
 	//HENCHMAN
-	public struct groupStat_s{
-		public int str;
-		public int both;
-		public int dex;
-		public int wis;
-		public int con;
-		public int luck;
-	};
 	groupStat_s groupStats;
 	public GameObject henchMan;
 	IxleniaAttack henchmanKA;
@@ -594,15 +552,6 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	//PaperDoll
 	skin_clr_s [] clrGroup;
 	skin_clr_s [] skinClrs;
-	struct skin_clr_s{
-		public string paperdoll_tex;
-		public string clr_btn_context_img;
-		public int clr_idx;
-	};
-	struct spellforge_s{
-		public string spell;
-		public int quant;
-	};
 	spellforge_s[] spellForge;
 	//
 	int lastDrawPaperDollFrame=0;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using KWASEngine;
+using static KWASEngine;
 
 public class SpawnerAnimation : MonoBehaviour {
     public bool spawnHere = false;

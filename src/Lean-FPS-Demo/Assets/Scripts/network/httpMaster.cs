@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Runtime.InteropServices; 
-using GameSpy;
+using static GameSpy;
 
 public partial class httpMaster : MonoBehaviour
 {
@@ -1242,8 +1242,8 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 		
 		// move forward while the net animation is walking!
 		// does the net player care which way he's facing?
-		Vector3 dist = og_pos - netPlayer.state[i].pos;
-		float inDistSqr = dist.sqrMagnitude;
+		Vector3 stateDist = og_pos - netPlayer.state[i].pos;
+		float inDistSqr = stateDist.sqrMagnitude;
 		if (inDistSqr > 0.5f)
 		{
 			if ((netPlayer.state[i].vertKey == 0) &&

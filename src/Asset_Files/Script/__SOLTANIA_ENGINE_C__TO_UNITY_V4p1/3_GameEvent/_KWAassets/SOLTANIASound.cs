@@ -18,10 +18,10 @@ public class SOLTANIASound : MonoBehaviour
 	float damageTimer;
 	float hungerTimer;
 	float splashTimer;
-	SOLTANIAAnimate soltania;
+	KWASAnimate soltania;
 	
 	void Start() {
-		soltania = gameObject.GetComponent(typeof(SOLTANIAAnimate)) as SOLTANIAAnimate;  //connect the SOLTANIAAnimate script to this script.
+		soltania = gameObject.GetComponent(typeof(KWASAnimate)) as KWASAnimate;  //connect the KWASAnimate script to this script.
 	}
 	
 	public void playDamage(){
@@ -85,12 +85,12 @@ public class SOLTANIASound : MonoBehaviour
 		}
 	}
 	
-	public IEnumerator aniSnd(SOLTANIAEngine.KE_ANIMATIONINDEX aniIndex) {
+	public IEnumerator aniSnd(KWASEngine.KE_ANIMATIONINDEX aniIndex) {
 		if(audio){
 			audio.Stop();
 			audio.loop = false;
 			switch(aniIndex){
-			case SOLTANIAEngine.KE_ANIMATIONINDEX.KE_jumproot:
+			case KWASEngine.KE_ANIMATIONINDEX.KE_jumproot:
 				if(jumpSoundRoot && ! soltania.IsUnderWater()){
 					audio.clip = jumpSoundRoot;
 					audio.loop = true;

@@ -1,0 +1,74 @@
+// Unity engine stand-in: Time, Application, Screen and Debug.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float fixedDeltaTime { get { return EngineHost.FixedStep; } set { EngineHost.FixedStep = value; } }
+		public static int frameCount { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static float timeScale = 1f;
+
+		internal static void Advance(float step)
+		{
+			frameCount++;
+			deltaTime = step * timeScale;
+			time += deltaTime;
+			realtimeSinceStartup += step;
+		}
+		internal static void Reset() { time = 0; deltaTime = 0; frameCount = 0; realtimeSinceStartup = 0; timeScale = 1f; }
+	}
+
+	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor, LinuxPlayer }
+
+	public static class Application
+	{
+		public static string loadedLevelName { get; internal set; } = "";
+		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		/// <summary>The game's data folder: the working folder.</summary>
+		public static string dataPath { get { return Directory.GetCurrentDirectory(); } }
+
+		public static void LoadLevel(string name) { EngineHost.RequestLoad(name, false); }
+		public static void LoadLevelAdditive(string name) { EngineHost.RequestLoad(name, true); }
+		/// <summary>Recorded, not performed.</summary>
+		public static void OpenURL(string url) { EngineHost.OpenedURLs.Add(url); Debug.Log("OpenURL " + url); }
+		/// <summary>Recorded: the host ends the run.</summary>
+		public static void Quit() { EngineHost.QuitRequested = true; }
+		/// <summary>Nothing is rendered: the screenshot is a blank 1x1 PNG placeholder.</summary>
+		public static void CaptureScreenshot(string filename)
+		{
+			File.WriteAllBytes(filename, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+		}
+	}
+
+	public static class Screen
+	{
+		public static int width = 1024;
+		public static int height = 768;
+		public static bool fullScreen;
+		public static bool lockCursor;
+		public static bool showCursor = true;
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message) { EngineHost.WriteLog(message == null ? "Null" : message.ToString()); }
+		public static void LogWarning(object message) { EngineHost.WriteLog("Warning: " + message); }
+		public static void LogError(object message) { EngineHost.WriteLog("Error: " + message); }
+		public static void LogException(Exception e) { EngineHost.WriteLog("Exception: " + e.GetType().Name + ": " + e.Message + " " + FirstFrame(e)); }
+		static string FirstFrame(Exception e)
+		{
+			string st = e.StackTrace ?? "";
+			int nl = st.IndexOf('\n');
+			return (nl < 0 ? st : st.Substring(0, nl)).Trim();
+		}
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+	}
+}

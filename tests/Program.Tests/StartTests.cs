@@ -1,0 +1,27 @@
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class StartTests : GameTest
+	{
+		[Fact]
+		public void PatcherFindsNoPatchAndPlayLeadsThroughInitToTheLogo()
+		{
+			Do("wait 6");
+			Assert.True(Drawn("play"));
+			Do("click play", "frames 1");
+			Assert.Equal("_aInit", Application.loadedLevelName);
+			Do("wait 1.2");
+			Assert.Equal("_logo", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void PatcherQuitEndsTheGame()
+		{
+			Do("wait 6", "click quit");
+			Assert.True(Game.Ended);
+			Assert.Contains("The game quit.", Output.ToString());
+		}
+	}
+}
