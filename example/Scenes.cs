@@ -28,6 +28,9 @@ namespace Example
 		{
 			switch (level)
 			{
+				case "patcher":
+					Patcher();
+					break;
 				case "_aInit":
 					new GameObject("_aInit").AddComponent(typeof(_aInit));
 					break;

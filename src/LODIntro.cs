@@ -14,6 +14,11 @@ public class LODIntro : MonoBehaviour
   IxleniaSelect ks;
   public GUITexture[] storyText;
   public GUITexture[] gradientFill;
+  void Start()
+  {
+    ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+    StartCoroutine(playIntro());
+  }
   IEnumerator playIntro()
   {
     fs.enabled = false;

@@ -65,6 +65,23 @@ public class loadingScreen:MonoBehaviour
     // DLL Import functions for Network Cache Feature.
     [System.Runtime.InteropServices.DllImport("UnityKWAS")]
     static extern void deleteNetworkCache();
+    void Start()
+    {
+        mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+        if (MultiPlayObj)
+        {
+            cms = (ConnectMasterServer)MultiPlayObj.GetComponent(typeof(ConnectMasterServer));
+        }
+        if (HTTPPlayObj)
+        {
+            httpM = (httpMaster)HTTPPlayObj.GetComponent(typeof(httpMaster));
+        }
+        sWindowRect = new Rect(Screen.width * 0.5f - 128, Screen.height * 0.5f - 176, 256, 352);
+        tWindowRect = new Rect(Screen.width * 0.5f - 128, Screen.height * 0.5f - 96, 256, 192);
+        Init();
+        logoRect = new Rect(Screen.width * 0.5f - logoTex.width * 0.5f, Screen.height * 0.5f - logoTex.height * 0.5f, logoTex.width, logoTex.height);
+        logoRect_s = new Rect(Screen.width * 0.5f - logoTex_s.width * 0.5f, Screen.height * 0.5f - logoTex_s.height * 0.5f, logoTex_s.width, logoTex_s.height);
+    }
     private void Init()
     {
 
@@ -1399,6 +1416,20 @@ public class loadingScreen:MonoBehaviour
         }
     }
 
+    // receiver of networkView.RPC("LoadLevel", ...) in LoadTheLevel: Unity's network level loading; the loader lives on
+    // through the load to end its loading screen in OnNetworkLoadedLevel
+    System.Collections.IEnumerator LoadLevel(string level, int levelPrefix)
+    {
+        lastLevelPrefix = levelPrefix;
+        DontDestroyOnLoad(this);
+        Application.LoadLevel(level);
+        yield return null;
+        yield return null;
+        foreach (GameObject go in FindObjectsOfType(typeof(GameObject)))
+        {
+            go.SendMessage("OnNetworkLoadedLevel", SendMessageOptions.DontRequireReceiver);
+        }
+    }
 
     public void OnNetworkLoadedLevel()
     {

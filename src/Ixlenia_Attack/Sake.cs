@@ -159,6 +159,19 @@ public class Sake : MonoBehaviour {
 		}
 	}
 	
+	void Start () {
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		isSaveDBOpen = IsSaveDBOpen();
+		openDB();
+		getAccount();
+		closeDB();
+		if ( allDone == false ){
+			SAKE_Init();
+			inited = true;
+			sakeInitThink = true;
+		}
+	}
+	
 	
 	void OnDisable()
 	{

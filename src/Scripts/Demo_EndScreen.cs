@@ -21,6 +21,18 @@ public class Demo_EndScreen : MonoBehaviour
 	
 	private GUIStyle gs;
 	
+	void Start()
+	{
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		gs = new GUIStyle();
+		bgRect = new Rect(Screen.width*0.5f-backGround.width*0.5f, Screen.height*0.5f-backGround.height*0.5f, backGround.width, backGround.height);
+		ixleniaRect = new Rect(0, 0, ixlenias[0].width, ixlenias[0].height);
+		textRect = new Rect(0, 0, textImg[0].width, textImg[0].height);
+		buyNowRec = new Rect(Screen.width*0.5f-buyNow.width*0.5f, bgRect.y+bgRect.height-buyNow.height, buyNow.width, buyNow.height);
+		footStepRect = new Rect(bgRect.x+bgRect.width-footSteps.width, bgRect.y+bgRect.height-footSteps.height, footSteps.width, footSteps.height);
+		quitRect = new Rect(bgRect.x+bgRect.width-mo.close.width-2, bgRect.y+3, mo.close.width, mo.close.height);
+	}
+	
 	void OnApplicationQuit()
 	{
 		if(!buyNowClicked)

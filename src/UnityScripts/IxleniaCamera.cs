@@ -96,6 +96,7 @@ public class IxleniaCamera : MonoBehaviour {
 		}
 		mouseTiltAxis = baseTilt;
 		
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 		target = ks.getCurrentIxlenia(0).transform;
 		
 		mo = (MouseOver3D)GetComponent(typeof(MouseOver3D));

@@ -118,6 +118,33 @@ public class mobs :MonoBehaviour {
 		
 	}
 	
+	/// <summary>
+	/// reply to httpM.getMobs when another client controls the mobs: "getMob|", then one line per spawner type as the master
+	/// stored it, mobIdx|spawnerName|x|y|z|typeIdx|spawnerType|qty; those spawners wake up as net spawners
+	/// </summary>
+	public void getMobsData(string[] inStr) {
+		ArrayList got = new ArrayList();
+		for (int i=1; i<inStr.Length; i++) {
+			string[] a = inStr[i].Split('|');
+			if (a.Length < 8) continue;
+			Vector3 pos = new Vector3(float.Parse(a[2]), float.Parse(a[3]), float.Parse(a[4]));
+			for (int k=0; k<tmpList.Count; k++) {
+				AISpawner myAIS = (AISpawner)tmpList[k];
+				if (myAIS == null || !myAIS.gameObject.name.Equals(a[1]) || (myAIS.gameObject.transform.position - pos).magnitude > 1) continue;
+				myAIS.setMobIDX(int.Parse(a[0]));
+				myAIS.spawnerQty[int.Parse(a[5])] = int.Parse(a[7]);
+				if (!got.Contains(myAIS)) got.Add(myAIS);
+				break;
+			}
+		}
+		choosen = new AISpawner[got.Count];
+		for (int i=0; i<choosen.Length; i++) {
+			choosen[i] = (AISpawner)got[i];
+			choosen[i].gameObject.SetActiveRecursively(true);
+			choosen[i].setupQty();
+		}
+	}
+	
 	IEnumerator requestControl() {
 		if (httpM == null)
 			httpM = (httpMaster)GameObject.Find("_httpObject").GetComponent(typeof(httpMaster));

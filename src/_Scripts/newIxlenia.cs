@@ -42,6 +42,25 @@ public class newIxlenia : MonoBehaviour {
 	public Texture2D[] ixleniaNameImages;
 	private int figgypudding;
 	
+	void Start() {
+		GameObject go = GameObject.Find("_PlayerSelect");
+		ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
+		tt = (TextureTracker)go.GetComponent(typeof(TextureTracker));
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		go = GameObject.Find("ColorIxleniaCamera");
+		clrCam = go.camera;
+		ceGUI = (ColourEngineGUI)go.GetComponent(typeof(ColourEngineGUI));
+		
+		bgRect = new Rect(Screen.width * 0.5f - kw_map_bg.width * 0.5f, 0, kw_map_bg.width, kw_map_bg.height);
+		selectRect = new Rect(Screen.width * 0.5f - toons_select.width * 0.5f, Screen.height - toons_select.height, toons_select.width, toons_select.height);
+		buttonRect = new Rect(0, selectRect.y, ixleniaImages[0].width, ixleniaImages[0].height);
+		bookRect = new Rect(Screen.width * 0.5f - ixleniaBooks[0].width * 0.5f, selectRect.y - ixleniaBooks[0].height, ixleniaBooks[0].width, ixleniaBooks[0].height);
+		startRect = new Rect(bookRect.x + bookRect.width - ks.start.width, bookRect.y + bookRect.height - ks.start.height, ks.start.width, ks.start.height);
+		backRect = new Rect(0, Screen.height - ks.back.height, ks.back.width, ks.back.height);
+		lrect = new Rect(Screen.width * 0.5f - ks.lrot.width * 2, Screen.height * 0.5f, ks.lrot.width, ks.lrot.height);
+		rrect = new Rect(Screen.width * 0.5f + ks.rrot.width, Screen.height * 0.5f, ks.rrot.width, ks.rrot.height);
+	}
+	
 	void Update() {
 		
 		if (Input.GetKeyUp(KeyCode.Home)) {

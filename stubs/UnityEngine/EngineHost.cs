@@ -167,9 +167,27 @@ namespace UnityEngine
 				if (rc.type != null && go.GetComponent(rc.type) == null) go.AddComponent(rc.type);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = go;
+			SerializedDefaults(c);
 			go.components.Add(c);
 			if (layoutDepth == 0 && go.activeInHierarchy) Activate(go);
 			return c;
+		}
+
+		// As when a script is deserialized: an unset public string is "", an unset array or list is empty, and an unset
+		// GUIStyle or serializable class of the game is a new one; unset object references stay null.
+		static void SerializedDefaults(Component c)
+		{
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null) || f.GetValue(c) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(c, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+					else if (ft == typeof(GUIStyle) || (ft.IsClass && ft.IsSerializable && ft.Assembly == t.Assembly && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null))
+						f.SetValue(c, Activator.CreateInstance(ft));
+				}
 		}
 
 		static void Activate(GameObject go)

@@ -19,7 +19,7 @@ namespace Program.Tests
 		[Fact]
 		public void PatcherQuitEndsTheGame()
 		{
-			Do("wait 6", "click quit");
+			Do("wait 6", "click 960 540");
 			Assert.True(Game.Ended);
 			Assert.Contains("The game quit.", Output.ToString());
 		}

@@ -580,6 +580,23 @@ public partial class GameTime : MonoBehaviour
 	}
 	
 	
+	//light map "lm"+name of this level: from the texture cache, else through the colour queue (OnResponse), one at a time
+	void loadLightMap(string name) {
+		if(originalLightMap == null) return;
+		currentLightMapName = name;
+		if(aSoft.tex != null || checkTextureCache(Application.loadedLevelName + "_lm" + name, name)) return;
+		aSoft.mtype = Application.loadedLevelName;
+		aSoft.clrCnt = 0;
+		aSoft.mask = new Texture2D[0];
+		aSoft.clr = new Color[0];
+		aSoft.mixIt = new int[0];
+		aSoft.origTex = originalLightMap;
+		aSoft.tex = tt.newTexture2D(gameObject, originalLightMap.width, originalLightMap.height, false);
+		aSoft.tex.name = "lm" + name + "_RemoveMe";
+		aSoft.On_Response = OnResponse;
+		tt.loadThreadedTexture(ref aSoft, "lm" + name);
+	}
+	
 	void OnResponse(int textureID) {
 		if(currentLightMap!=null) tt.removeTexture2D(currentLightMap);
 		currentLightMap=null;		

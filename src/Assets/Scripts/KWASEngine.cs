@@ -154,7 +154,14 @@ public class KWASEngine : MonoBehaviour
 		KE_swimunderwaterback, KE_swimunderwaterup, KE_swimunderwaterleft,
 		KE_swimunderwaterright, KE_swimforward, KE_sitroot, KE_eat,
     KE_grab, KE_grabtrans, KE_grabbed, KE_grabbreak, KE_grabroll,
-    KE_MAXANIMATIONS
+    KE_MAXANIMATIONS,
+		// names other versions of this table used, for the animations above
+		KE_NUM_ANIMATIONS = KE_MAXANIMATIONS, KE_ANI_IDLE_LOOP = KE_root, KE_wait_b = KE_root,
+		KE_HIT_dead = KE_death1, KE_WAIT_lose = KE_death1, KE_COM_b = KE_magiccast,
+		KE_attack01 = KE_magiccast, KE_attack_upChargeLoop = KE_magiccastroot, KE_ItemPickUp = KE_root,
+		KE_wattack1b_r = KE_wattack1a_l, KE_wattack4d_l2 = KE_wattack4a_r,
+		ATTACK1 = KE_wattack1a_r, ATTACK2 = KE_wattack2a_r, ATTACK3 = KE_wattack3a_r, ATTACK4 = KE_wattack4a_r,
+		MOUNTWEAPON = KE_wsheth_r, UNSHEATHEWEAPON = KE_wsheth_l
 	};
 
 	string[] AniNames = {"root.kaf", "root2.kaf", "root3.kaf", "root4.kaf", "root5.kaf","walk.kaf","stride.kaf","jog.kaf","run.kaf","jumproot.kaf",

@@ -782,7 +782,7 @@ public partial class MouseOver3D : MonoBehaviour {
             }
             else if (obj.tag.ToLower().Equals("pickable"))
             {
-                obj.SendMessage("doPick", SendMessageOptions.DontRequireReceiver);
+                obj.SendMessage("doPickup", SendMessageOptions.DontRequireReceiver);
             }
             else if (obj.tag.ToLower().Equals("offeringbowl"))
             {
@@ -1237,7 +1237,7 @@ public partial class MouseOver3D : MonoBehaviour {
                     }
                     else if (mouseOverObj.gameObject.tag.ToLower().Equals("pickable"))
                     {
-                        mouseOverObj.gameObject.SendMessage("doPick");
+                        mouseOverObj.gameObject.SendMessage("doPickup");
                     }
                     else if (mouseOverObj.gameObject.tag.ToLower().Equals("offeringbowl"))
                     {

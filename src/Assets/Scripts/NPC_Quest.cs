@@ -41,6 +41,7 @@ public class NPC_Quest : MonoBehaviour {
     
     void Start () {
     
+    	ks = (IxleniaSelect ) GameObject.Find ("_PlayerSelect").GetComponent (typeof(IxleniaSelect));
     	if (acts != null && acts.Length > 0 ) {
     		StartCoroutine (watchIt());
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class flap : MonoBehaviour
 {
-	Vector3 rot;
+	Vector3 rot = Vector3.forward;
 	public float speed = 0;
 	public float minAngle = 0;
 	public float maxAngle = 0;

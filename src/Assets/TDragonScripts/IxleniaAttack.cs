@@ -45,7 +45,7 @@ public class IxleniaAttack : MonoBehaviour {
 	private float	currMana, currStam;
 	public int		Level;
 	private int		XPValue;
-	private float	XPValuePercent;
+	private float	XPValuePercent = 0.1f;
 	private float	healthPercent;
 	private float	manaPercent;
 	private float	stamPercent;
@@ -94,7 +94,7 @@ public class IxleniaAttack : MonoBehaviour {
 	
 	private PlayerTracker				pt;
 	private BreakableTracker			bt;
-	private float[]						hitTimer;
+	private float[]						hitTimer = new float[IxleniaSelect.MAXIXLENIAS];
 	private float						startUpDamageTimer;
 	
 	private bool						teamIDIsSet;

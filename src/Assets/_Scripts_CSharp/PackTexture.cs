@@ -272,4 +272,78 @@ public class PackTexture : MonoBehaviour
 		mr.material = newMats[0];
 		mr.materials = newMats;
 	}
+
+	// one material (and submesh) a shader: their textures packed in one of texSize (NONE: 1024 or 512), the uvs moved into it; popTex[i]: remove material i's texture
+	public void optimizeTex(ColourEngine.TEXSIZE texSize, bool []popTex)
+	{
+		TextureTracker tt = (TextureTracker)(GameObject.Find("_PlayerSelect").GetComponent(typeof(TextureTracker)));
+		MeshRenderer mr = (MeshRenderer)GetComponent(typeof(MeshRenderer));
+		Mesh mesh = ((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
+		Material []mat = mr.materials;
+		Vector2 []uvs = mesh.uv;
+		bool []moved = new bool[uvs.Length];
+		int maxSize = texSize != ColourEngine.TEXSIZE.NONE ? (int)texSize : (use1024Texture ? 1024 : 512);
+		System.Collections.ArrayList matList = new System.Collections.ArrayList();
+		for(int i=0; i<mat.Length; i++)
+		{
+			if(matList.IndexOf(mat[i].shader.name) < 0)
+				matList.Add(mat[i].shader.name);
+		}
+
+		Material []newMats = new Material[matList.Count];
+		int [][]tris = new int[matList.Count][];
+		for(int g=0; g<matList.Count; g++)
+		{
+			System.Collections.ArrayList members = new System.Collections.ArrayList();
+			for(int i=0; i<mat.Length; i++)
+			{
+				if(mat[i].shader.name.Equals(matList[g]))
+					members.Add(i);
+			}
+			newMats[g] = new Material(mat[(int)members[0]]);
+			foreach(string prop in new string[] {"_MainTex", "_BumpMap", "_Detail"})
+			{
+				if(!newMats[g].HasProperty(prop))
+					continue;
+				Texture2D []textures = new Texture2D[members.Count];
+				for(int j=0; j<members.Count; j++)
+					textures[j] = (Texture2D)mat[(int)members[j]].GetTexture(prop);
+				Texture2D tex = tt.newTexture2D(gameObject, maxSize, maxSize, true);
+				Rect []texs = tex.PackTextures(textures, 0, maxSize);
+				tex.Apply();
+				tex.Compress(true);
+				newMats[g].SetTexture(prop, tex);
+				if(prop != "_MainTex")
+					continue;
+				System.Collections.ArrayList groupTris = new System.Collections.ArrayList();
+				for(int j=0; j<members.Count && (int)members[j] < mesh.subMeshCount; j++)
+				{
+					int []t = mesh.GetTriangles((int)members[j]);
+					foreach(int v in t)
+					{
+						if(!moved[v])
+							uvs[v] = new Vector2(texs[j].x + uvs[v].x*texs[j].width, texs[j].y + uvs[v].y*texs[j].height);
+						moved[v] = true;
+					}
+					groupTris.AddRange(t);
+				}
+				tris[g] = (int[])groupTris.ToArray(typeof(int));
+			}
+		}
+
+		mesh.uv = uvs;
+		mesh.subMeshCount = tris.Length;
+		for(int g=0; g<tris.Length; g++)
+			mesh.SetTriangles(tris[g], g);
+		for(int i=0; i<mat.Length; i++)
+		{
+			if(popTex[i])
+				tt.removeTexture2D((Texture2D)mat[i].mainTexture);
+		}
+
+		checkPrefs(ref newMats);
+
+		mr.material = newMats[0];
+		mr.materials = newMats;
+	}
 }

@@ -15,7 +15,7 @@ public partial class ogreTutorial : MonoBehaviour
 	private float BPicsSize;
 	private float BPicsWSize;
 	private float lastBPicsTime;
-	private bool isLoading;
+	private bool isLoading = true;
 	private bool mainScreenInited;
 	public GameObject levelMusic;
 	public Texture2D[] tutorialPics;
@@ -347,7 +347,7 @@ public partial class ogreTutorial : MonoBehaviour
 		{
 			return;
 		}
-		if (!rezInProgress && ka.IsDead())
+		if (!rezInProgress && ka && ka.IsDead())
 		{
 			StartCoroutine(rez());
 		}

@@ -24,7 +24,7 @@ public partial class dorberaTutorial : MonoBehaviour {
 	private float lastBPicsTime;
 	
 	// Loading screen
-	private bool isLoading;
+	private bool isLoading = true;
 	private bool mainScreenInited;
 	public GameObject levelMusic;
 
@@ -35,7 +35,7 @@ public partial class dorberaTutorial : MonoBehaviour {
 	private int tutorialPicsPos;
 	private bool showTutorialPic;
 	public Texture2D smilie;
-	private bool[] smilieComplete;
+	private bool[] smilieComplete = new bool[2];
 
 	// Hints
 	public Texture2D[] fullScreenTutorialPics;

@@ -726,7 +726,7 @@ public class KWASAni : MonoBehaviour {
 	
 	public void forceAni() {
 		if(kw == null) {
-			Start();
+			StartCoroutine(Start());
 		}
 		initVerts();
 

@@ -22,6 +22,14 @@ public class demoMainMenu : MonoBehaviour {
     private float urlTimer;
 	private float lastTwinkleTime;
 
+    void Start()
+    {
+        mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+        ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+        bgRect = new Rect(0.0f, 0.0f, Screen.width, Screen.height);
+        blkRect = bgRect;
+    }
+
     void OnGUI()
     {
         Vector3 mousePos = Input.mousePosition;

@@ -38,6 +38,12 @@ public class battleZoneMusic : MonoBehaviour {
 	float battleComplete;
 	bool doComplete;
 
+	void Start() {
+		AS = (AudioSource)GetComponent(typeof(AudioSource));
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		StartCoroutine(monitorMusic());
+	}
+
 	void randomMusic() {
 		if (musicPicked == false) {
 			AS.Stop();

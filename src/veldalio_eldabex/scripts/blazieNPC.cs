@@ -12,6 +12,11 @@ public class blazieNPC : MonoBehaviour
 	private Rect tWindowRect;
 	private Rect blazieRect;
 
+	private void Start() {
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+	}
+
 	private void doNPC() {
 		Transform talkGO = 	gameObject.transform.Find("talk");
 		if(talkGO) {

@@ -75,6 +75,13 @@ public class bookGUI : MonoBehaviour
 	}	
 	
 	private IEnumerator Start() {
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		BookGS = new GUIStyle();
+		BookGS.wordWrap = true;
+		page = (Texture2D) ks.LoadResource("bookGui","page",typeof(Texture2D));
+		close = mo.close;
+		bookGUIrect = new Rect(Screen.width*0.5f-page.width*0.5f, Screen.height*0.5f-page.height*0.5f, page.width, page.height);
 		yield return 0;
 	}
 	

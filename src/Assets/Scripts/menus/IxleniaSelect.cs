@@ -214,7 +214,7 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	int newIxleniaMenuCurrentID = -1;
 	int XP_PER_LEVEL = 3;
 	//Private
-	string[] realmNames;
+	string[] realmNames = {"beastrealm", "contrivance", "darkness", "dreams", "light", "solar", "ixleniaworld", "landofdead"};
 	bool realmsInited = false;		
 	bool Inited = false;
 	Color alight = new Color(1.0f,1.0f,1.0f,1.0f);

@@ -35,6 +35,13 @@ public class forest_Intro : MonoBehaviour
 	private float stopStartTimed=0.0f;
 	private bool drawBurdenText=false;
 	
+	void Start()
+	{
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		StartCoroutine(playIntro());
+	}
+	
 	IEnumerator playIntro()
 	{
 		float endFrame = 1.0f;

@@ -98,6 +98,10 @@ public class GameBoard : MonoBehaviour {
 	private static extern void GL_getGameInfo(int gameID, System.IntPtr roomType, System.Text.StringBuilder mapName, System.IntPtr mapType, System.IntPtr numIxlenias, System.IntPtr modeType, System.Text.StringBuilder lastCol);
 	[DllImport ("UnityKWAS")]
 	private static extern void GL_setGameInfo(int gameID, int roomType, string mapName, int mapType, int numIxlenias, int modeType, string lastCol);
+	void Start(){
+		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+	}
 	void doGameBoard(){
 		
 		if(ks){

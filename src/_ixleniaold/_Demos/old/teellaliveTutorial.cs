@@ -33,7 +33,7 @@ public partial class teellaliveTutorial : MonoBehaviour {
 	private int 			tutorialPicsPos = 0;
 	private bool			showTutorialPic = true;
 	public Texture2D		smilie;
-	private bool[]			smilieComplete;
+	private bool[]			smilieComplete = new bool[2];
 	public Texture2D[]		fullScreenTutorialPics;
 	private int				fullScrStart = 0;
 	private bool			showFullScreenTut = false;
@@ -107,7 +107,7 @@ public partial class teellaliveTutorial : MonoBehaviour {
 	private bool			lightningDone = false;
 	private bool			hitByStart = false;
 	private Color			aclr;
-	private Color[]			dclr;
+	private Color[]			dclr = new Color[2];
 	public Light[]			dlite;
 	private bool			fadeStarted = false;
 
@@ -317,16 +317,16 @@ public partial class teellaliveTutorial : MonoBehaviour {
 		ks.noShowAIGui = false;
 		
 		kani = (KWASAni)dorbera.GetComponent( typeof(KWASAni) );	
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
 		
 		tani = (KWASAni)teella.GetComponent( typeof(KWASAni) );	
-		tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
+		tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
 		
 		ttani = (KWASAni)teellaTrans.GetComponent( typeof(KWASAni) );	
-		ttani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
+		ttani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
 		
 		tdani = (KWASAni)teellaDead.GetComponent( typeof(KWASAni) );	
-		tdani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
+		tdani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
 
 		StartCoroutine(copyTextures());
 		StartCoroutine(playScene());
@@ -492,11 +492,11 @@ public partial class teellaliveTutorial : MonoBehaviour {
 		yield return new WaitForSeconds(0.1f);
 		while (isLoading) yield return new WaitForSeconds(0.01f);
 		teella.SetActiveRecursively(true);
-		tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
+		tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
 		tani.playAnimationForward(false);	
 		tani.setFrame(0);
 		dorbera.SetActiveRecursively(true);
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_WAIT_lose, false);	
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_WAIT_lose, false);	
 		kani.playAnimationForward(false);	
 		kani.setFrame(0);
 		
@@ -550,11 +550,11 @@ public partial class teellaliveTutorial : MonoBehaviour {
 		FollowSpline fs = (FollowSpline)obj.GetComponent( typeof(FollowSpline) );
 		fs.enabled = true;			
 		teella.SetActiveRecursively(true);
-		tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
+		tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
 		tani.playAnimationForward(false);	
 		tani.setFrame(0);
 		dorbera.SetActiveRecursively(true);
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_HIT_dead, false);	
 		kani.playAnimationForward(false);	
 		kani.setFrame(0);	
 		teella.transform.position = teellaDests[0].transform.position;
@@ -589,10 +589,10 @@ public partial class teellaliveTutorial : MonoBehaviour {
 			dorbera.transform.position = Vector3.Lerp(dorberaDests[1].transform.position, dorberaDests[2].transform.position, s);
 		}
 		yield return new WaitForSeconds(t - Time.time);
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
 		kani.setFrame(0);
 		kani.playAnimationForward(true);
-		tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
+		tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);	
 		tani.setFrame(0);
 		tani.playAnimationForward(true);
 		
@@ -717,7 +717,7 @@ public partial class teellaliveTutorial : MonoBehaviour {
 		
 		while (kani.getCurrentFrame() > 10) yield return new WaitForSeconds(0.01f);
 		
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_COM_b, true);
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_COM_b, true);
 		
 		kani.setAnimationSpeed(kani.getAnimationSpeed()*0.5f);
 		
@@ -733,7 +733,7 @@ public partial class teellaliveTutorial : MonoBehaviour {
 			yield return new WaitForSeconds(0.01f);
 			if (kani.getCurrentFrame() > 40 && tani.getAniIdx() == (int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b)
 			{
-				tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_COM_b, true);
+				tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_COM_b, true);
 				tani.setFrame(0);
 				tani.setAnimationSpeed(tani.getAnimationSpeed()*0.5f);
 			}
@@ -749,8 +749,8 @@ public partial class teellaliveTutorial : MonoBehaviour {
 		switchCamera();
 		obj = (GameObject)GameObject.Find(cameraName);
 		fs = (FollowSpline)obj.GetComponent( typeof(FollowSpline) );
-		kani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
-		tani.setAnimation(KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
+		kani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
+		tani.setAnimation((int)KWASEngine.KE_ANIMATIONINDEX.KE_wait_b, true);
 		
 		float s = 0.0f;
 		

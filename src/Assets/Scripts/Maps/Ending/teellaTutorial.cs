@@ -27,7 +27,7 @@ public partial class teellaTutorial : MonoBehaviour {
 	private float BPicsSize;
 	private float BPicsWSize;
 	private float lastBPicsTime;
-	private bool isLoading;
+	private bool isLoading = true;
 	private bool noShowButton;
 	bool mainScreenInited = false;
 	public GameObject levelMusic;

@@ -1184,6 +1184,7 @@ public class AISpawner : MonoBehaviour
 		return null;
 	}
 	
+	public static class DESTROY_STATE { public const int DONE = 3; }	// getDestroyState() of a destroyed spawner
 	public int getDestroyState()
 	{
 		return currentDestroyState;

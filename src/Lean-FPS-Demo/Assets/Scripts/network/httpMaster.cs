@@ -66,7 +66,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 	private bool firstTime = false;
 	
 	// game server vars
-	private GameBoard.GAMETYPES myGameType = GameBoard.GAMETYPES.OPENWORLD;
+	private GameBoard.GAMETYPES myGameType = GameBoard.GAMETYPES.STORY;
 	private GameBoard.MAPTYPES myMapType = GameBoard.MAPTYPES.OPENWORLD;
 	private GameBoard.MODETYPES myModeType = GameBoard.MODETYPES.FRIENDLY;
 	private string myRoomPass = null;

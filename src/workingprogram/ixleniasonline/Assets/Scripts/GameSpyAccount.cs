@@ -49,6 +49,12 @@ public class GameSpyAccount : MonoBehaviour
     private bool drawWin = false;
     private int currentFrameCount = 0;
 
+    void Awake()
+    {
+        ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+        mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+        ls = (loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen));
+    }
     void getAccount()
     {
         StringBuilder email = new StringBuilder(1024);

@@ -22,7 +22,7 @@ public partial class kreiTutorial : MonoBehaviour {
 		private float BPicsWSize;
 		private float lastBPicsTime;
 	
-		private bool isLoading;
+		private bool isLoading = true;
 		private bool mainScreenInited;
 		public GameObject levelMusic;
 	
@@ -33,7 +33,7 @@ public partial class kreiTutorial : MonoBehaviour {
 		private bool showTutorialPic;
 	
 		public Texture2D smilie;
-		private bool[] smilieComplete;
+		private bool[] smilieComplete = new bool[2];
 	
 		public Texture2D[] fullScreenTutorialPics;
 		private int fullScrStart;

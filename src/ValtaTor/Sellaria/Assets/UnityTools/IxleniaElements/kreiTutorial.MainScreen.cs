@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public partial class kreiTutorial : MonoBehaviour {
+		// the full-screen page (title, loading screen, tutorial pictures) and its button, laid out once
+		void initMainScreen() {
+			if(mainScreenInited) {
+				return;
+			}
+			mainScreenInited = true;
+			bgRect = new Rect(0f, 0f, Screen.width, Screen.height);
+			buttonDim = new Vector2(buttons.width, buttons.height);
+			buttonPos = new Vector2(Screen.width * 0.5f - buttonDim.x * 0.5f, Screen.height - buttonDim.y - 32f);
+			fullScrButtonPos = new Vector2(Screen.width - buttonDim.x - 32f, Screen.height - buttonDim.y - 32f);
+			BPicsSize = 1.0f;
+			BPicsWSize = 1.0f;
+		}
+}

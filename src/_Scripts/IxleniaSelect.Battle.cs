@@ -1,0 +1,82 @@
+using UnityEngine;
+using System.Collections;
+
+
+public partial class IxleniaSelect : MonoBehaviour {
+
+
+    public void battleChoose()
+    {
+        if( inBattleZone )
+        {
+            bz.currentFight++;
+            bz.currentRound = 0;
+            bz.nextRoundTimer = 0.0f;
+            bz.incBattleCount = false;
+            inBattleZone = false;
+        }
+        
+        Application.LoadLevel("battleChoose");
+    }
+    
+    public void nextBattleRound()
+    {
+        bz.nextRoundTimer = 0.0f;
+        if( bz.incBattleCount )
+        {
+            bz.battleCount++;
+            bz.incBattleCount = false;
+        }
+        bz.timer = Time.time + bz.maxTimer + 5.0f;
+        
+        LoadLevel(Application.loadedLevelName, null);
+    }
+    
+    public bool isBoss(string name)
+    {
+        if( name.IndexOf("Boss") > -1 )
+            return true;
+        return false;
+    }
+    
+    IEnumerator BattleTheatreTransitionScreen(GameObject mobSpawner)
+    {
+        while( ne.grainIntensityMax < 1.0f )
+        {
+            ne.grainIntensityMin += .05f;
+            ne.grainIntensityMax += .05f;
+            yield return new WaitForSeconds(0.001f);
+        }
+        
+        yield return new WaitForSeconds(0.1f);
+        setBattleTheatre(mobSpawner);
+        
+        while( ne.grainIntensityMin > 0.1f )
+        {
+            ne.grainIntensityMin -= .05f;
+            ne.grainIntensityMax -= .05f;
+            yield return new WaitForSeconds(0.001f);
+        }
+    }
+    
+    IEnumerator adobeKaRaInit()
+    {
+        yield return new WaitForSeconds(0.5f);
+        
+        GameObject aBook = GameObject.Find("KaRa");
+        if( aBook )
+        {
+            kaRaRealmGrp kRRG;
+            
+            kRRG = (kaRaRealmGrp)aBook.GetComponent(typeof(kaRaRealmGrp));
+            if( kRRG.realmObjs != null )
+            {
+                for( int i = 0; i < kRRG.realmObjs.Length; i++ )
+                {
+                    kRRG.realmObjs[i].SetActiveRecursively(
+                                        ss_hasRealm(kRRG.realmObjs[i].name) );
+                }
+            }
+        }
+    }
+}
