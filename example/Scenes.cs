@@ -1,10 +1,11 @@
 // The scenes of the start flow, laid out as the game's scene files would: the fewest objects and inspector values
 // that the code reads. Art that the scenes would hold is a blank, named placeholder.
+using System.Reflection;
 using UnityEngine;
 
 namespace Example
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		/// <summary>The first scene: the patcher, with GameSpy beside it.</summary>
 		public static void Patcher()
@@ -23,7 +24,8 @@ namespace Example
 			p.quit_over = Tex("quit_over", 128, 128);
 		}
 
-		/// <summary>Lays out the scene that Application.LoadLevel asked for.</summary>
+		/// <summary>Lays out the scene that Application.LoadLevel asked for; any other level gets the standard objects
+		/// that every level's code finds by name.</summary>
 		public static void Load(string level)
 		{
 			switch (level)
@@ -35,9 +37,91 @@ namespace Example
 					new GameObject("_aInit").AddComponent(typeof(_aInit));
 					break;
 				case "_logo":
-					new GameObject("Main Camera").AddComponent(typeof(Camera));
+					PlayerSelect().isIntro = true;
+					PlayerCamera(false);
+					break;
+				case "StartScreen":
+					StartScreen();
+					break;
+				default:
+					if (!Menus(level)) Level(level);
 					break;
 			}
+		}
+
+		/// <summary>The start screen: the title screen (loadingScreen on "_stuff") and the character select ("_PlayerSelect").</summary>
+		public static void StartScreen()
+		{
+			IxleniaSelect ks = PlayerSelect();
+			ks.isInSelectMode = true;
+			ks.subMenuNewIxlenia = false;
+			new GameObject("_PlayerSelectSpawner");
+			GameObject http = Obj("_httpObject", typeof(httpMaster));
+			http.SetActive(false);
+			GameObject account = Obj("_AccountRegister", typeof(Sake), typeof(GameSpyAccount));
+			((Behaviour)account.GetComponent(typeof(GameSpyAccount))).enabled = false;
+			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(NetworkView)).GetComponent(typeof(loadingScreen));
+			ls.Enabled = true;
+			ls.playerSelectCam = ks.gameObject;
+			ls.HTTPPlayObj = http;
+			PlayerCamera(true);
+		}
+
+		/// <summary>"_PlayerSelect": the game's manager, with the components the code finds beside it.</summary>
+		static IxleniaSelect PlayerSelect()
+		{
+			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(IxleniaSelect));
+			return (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
+		}
+
+		/// <summary>The player's camera with the HUD (and the action bar), and the inventory cameras.</summary>
+		static GameObject PlayerCamera(bool actionBar)
+		{
+			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput), typeof(MouseOver3D), typeof(worldMapGUI));
+			if (actionBar) Art(cam.AddComponent(typeof(slots)));
+			cam.tag = "MainCamera";
+			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(Inventory));
+			inv.camera.orthographic = true;
+			inv.camera.orthographicSize = 0.875f;
+			GameObject drag = Obj("InventoryDragCam", typeof(Camera), typeof(invDragNdrop));
+			drag.camera.orthographic = true;
+			drag.transform.position = new Vector3(0, -2000, 0);
+			return cam;
+		}
+
+		/// <summary>An object with its components, their art filled in with blank placeholders.</summary>
+		public static GameObject Obj(string name, params System.Type[] components)
+		{
+			var go = new GameObject(name);
+			foreach (System.Type t in components) Art(go.AddComponent(t));
+			return go;
+		}
+
+		/// <summary>The art a scene would give a component: every unset public texture, font, skin, sound, material or text
+		/// becomes a blank placeholder named after its field; an empty array of them gets one per language.</summary>
+		public static void Art(Component c)
+		{
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (f.Name == "LoadingScreenImage") continue;	// IxleniaSelect's: set by LoadLevel, not by the scene
+				System.Type t = f.FieldType, e = t.IsArray ? t.GetElementType() : t;
+				if (!IsArt(e)) continue;
+				if (!t.IsArray) { if ((Object)f.GetValue(c) == null) f.SetValue(c, Placeholder(e, f.Name)); continue; }
+				var a = (System.Array)f.GetValue(c);
+				if (a != null && a.Length > 0) continue;
+				a = System.Array.CreateInstance(e, Languages);
+				for (int i = 0; i < a.Length; i++) a.SetValue(Placeholder(e, f.Name + i), i);
+				f.SetValue(c, a);
+			}
+		}
+
+		static readonly int Languages = System.Enum.GetValues(typeof(MouseOver3D.KE_LANG)).Length;
+		static bool IsArt(System.Type t) { return t == typeof(Texture2D) || t == typeof(Texture) || t == typeof(Font) || t == typeof(GUISkin) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(TextAsset); }
+		static Object Placeholder(System.Type t, string name)
+		{
+			Object o = t == typeof(Texture2D) || t == typeof(Texture) ? Tex(name, 128, 128) : t == typeof(Material) ? new Material(Shader.Find("Diffuse")) : t == typeof(TextAsset) ? new TextAsset(name) : (Object)System.Activator.CreateInstance(t);
+			o.name = name;
+			return o;
 		}
 
 		public static Texture2D Tex(string name, int width, int height)

@@ -94,15 +94,16 @@ namespace UnityEngine
 			return o;
 		}
 
+		internal static void Clear() { lock (loaded) loaded.Clear(); }
+
 		internal static Object Placeholder(string path, Type type)
 		{
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			Object o;
 			if (type == typeof(GameObject))
 			{
-				var prefab = new GameObject(name);
-				EngineHost.objects.Remove(prefab);
-				return prefab;
+				GameObject prefab = EngineHost.PrefabLoader == null ? null : EngineHost.PrefabLoader(path);
+				return prefab ?? EngineHost.Prefab(name, null);
 			}
 			if (type == typeof(Texture) || type == typeof(Texture2D)) o = new Texture2D(8, 8);
 			else if (type == typeof(Material)) o = new Material(Shader.Find("Diffuse"));

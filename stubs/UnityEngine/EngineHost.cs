@@ -32,7 +32,8 @@ namespace UnityEngine
 			foreach (GameObject g in objects.ToArray()) if (g.transform.parent == null) DestroyNow(g);
 			objects.Clear(); coroutines.Clear(); destroyQueue.Clear(); assets.Clear();
 			lock (log) log.Clear();
-			pendingLevel = null; layoutDepth = 0; QuitRequested = false; OpenedURLs.Clear(); SceneLoader = null;
+			pendingLevel = null; layoutDepth = 0; QuitRequested = false; OpenedURLs.Clear(); SceneLoader = null; PrefabLoader = null;
+			Resources.Clear();
 			Time.Reset(); Application.loadedLevelName = ""; ResetInput();
 		}
 
@@ -44,6 +45,23 @@ namespace UnityEngine
 			finally { layoutDepth--; }
 			if (layoutDepth == 0) foreach (GameObject g in objects.ToArray()) if (g.activeInHierarchy) Activate(g);
 		}
+
+		/// <summary>Builds the prefab that Resources.Load(path, typeof(GameObject)) asks for, as the project's assets would
+		/// hold it (the host sets it); null, or no loader, gives a blank placeholder.</summary>
+		public static Func<string, GameObject> PrefabLoader;
+
+		/// <summary>Makes a prefab: an object tree outside the scene (Find and the frame loop don't see it) that
+		/// Instantiate copies into the scene.</summary>
+		public static GameObject Prefab(string name, Action<GameObject> build)
+		{
+			GameObject go;
+			layoutDepth++;
+			try { go = new GameObject(name); if (build != null) build(go); }
+			finally { layoutDepth--; }
+			RemoveTree(go.transform);
+			return go;
+		}
+		static void RemoveTree(Transform t) { objects.Remove(t.gameObject); foreach (Transform c in t.children) RemoveTree(c); }
 
 		public static IEnumerable<GameObject> AllObjects { get { return objects.ToArray(); } }
 

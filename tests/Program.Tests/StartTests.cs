@@ -23,5 +23,18 @@ namespace Program.Tests
 			Assert.True(Game.Ended);
 			Assert.Contains("The game quit.", Output.ToString());
 		}
+	
+		[Fact]
+		public void TheIntroGoesToTheStartScreenOnAnyKey()
+		{
+			Do("wait 6", "click play", "wait 2");
+			Assert.Equal("_logo", Application.loadedLevelName);
+			Do("press Space", "frames 1");
+			Assert.Equal("StartScreen", Application.loadedLevelName);
+			Assert.True(Drawn("English"));
+			Do("click English", "wait 0.5");
+			Assert.True(Drawn("newIxlenia"));
+			Assert.True(Drawn("title"));
+		}
 	}
 }
