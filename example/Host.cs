@@ -30,6 +30,7 @@ namespace Example
 		{
 			EngineHost.Reset();
 			EngineHost.SceneLoader = Scenes.Load;
+			EngineHost.PrefabLoader = Scenes.Prefab;
 			Application.LoadLevel("patcher");
 			EngineHost.Frame();
 		}

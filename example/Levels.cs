@@ -9,5 +9,11 @@ namespace Example
 		static void Level(string level)
 		{
 		}
+
+		/// <summary>The prefab that Resources.Load asks for, as the project's assets would hold it; null for a blank placeholder.</summary>
+		public static GameObject Prefab(string path)
+		{
+			return null;
+		}
 	}
 }
