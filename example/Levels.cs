@@ -5,15 +5,128 @@ namespace Example
 {
 	public static partial class Scenes
 	{
-		/// <summary>A level: the standard objects, the player's camera and the spawn point.</summary>
+		/// <summary>The battle zones that battleChoose sends a fight to (the scene names are not in the code: this one is the example's).</summary>
+		public static readonly string[] BattleZones = { "battleZone" };
+
+		/// <summary>A level: the standard objects, the player's camera and the spawn point; "battleChoose", the chooser of a
+		/// fight; a battle zone also has the spawner of the round's opponents, high above the world like a battle theatre.</summary>
 		static void Level(string level)
 		{
+			if (level == "battleChoose")
+			{
+				BattleChoose();
+				return;
+			}
+			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(testPlayerChange)).GetComponent(typeof(loadingScreen));
+			ls.Enabled = true;	// the level's loading image, shown until the level runs
+			ls.loadLevel = true;
+			ls.disableOnDone = true;
+			Obj("_KWAS_GameObj", typeof(KWASEngine), typeof(PlayerTracker), typeof(BreakableTracker));
+			GameObject cam = PlayerCamera(true);
+			ActionBar((MouseOver3D)cam.GetComponent(typeof(MouseOver3D)));
+			foreach (System.Type t in new[] { typeof(IxleniaCamera), typeof(AudioSource), typeof(drawDistance), typeof(UnderwaterEffects), typeof(FadeoutLineOfSight), typeof(DepthOfField), typeof(BoostColors), typeof(NoiseEffect), typeof(SepiaToneEffect), typeof(ColorCorrectionEffect) })
+				Art(cam.AddComponent(t));
+			GameObject sun = Obj("Directional Sun Light", typeof(Light), typeof(GameTime));
+			var gt = (GameTime)sun.GetComponent(typeof(GameTime));
+			gt.Sun = sun;
+			gt.BackLight = Obj("Directional Back Light", typeof(Light));
+			Obj("_QuestLog", typeof(QuestLog));
+			Obj("Quests", typeof(QuestManager));
+			Obj("mobs", typeof(mobs));
+			GameObject ps = GameObject.Find("_PlayerSelect");
+			var spawn = new GameObject(ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint");
+			if (System.Array.IndexOf(BattleZones, level) < 0) return;
+			Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic));
+			spawn.transform.position = new Vector3(0, 10000, 0);
+			var floor = (BoxCollider)new GameObject("floor").AddComponent(typeof(BoxCollider));
+			floor.transform.position = spawn.transform.position + new Vector3(0, -1.5f, 0);
+			floor.size = new Vector3(40, 1, 40);
+			var ais = (AISpawner)new GameObject("battleZoneSpawner").AddComponent(typeof(AISpawner));
+			ais.transform.position = spawn.transform.position + new Vector3(0, 0, 6);
+			ais.transform.rotation = Quaternion.Euler(0, 180, 0);
+			ais.destroyWhenMT = true;
+			ais.preSpawn = true;	// a zone's spawner sends its opponents out at once (AISpawner.createAI)
+			var start = new GameObject("startPos").transform;
+			start.parent = ais.transform;
+			start.localPosition = Vector3.zero;
+			start.localRotation = Quaternion.identity;
+		}
+
+		/// <summary>The HUD's action bar (MouseOver3D): the bar is as wide as the screen, and slots knows an item by its icon's
+		/// name (slots.KE_Item_Strings): a skribe's is the item's name, a potion's or a food's has an "F" added.</summary>
+		static void ActionBar(MouseOver3D mo)
+		{
+			mo.player_gui = Tex("player_gui", 1024, 128);
+			string[] skribes = { "Angry", "Carrot", "Fizz", "Ixlenia Hot", "Shine", "Sparkle", "Sweat", "Sweet", "Water", "Krike" }, potions = { "CarrotF", "FizzF", "Ixlenia_FizzF" }, foods = { "AppleF", "JuiceF", "KrabbiosF", "WineF" };
+			mo.skribes = Icons(skribes, ""); mo.skribes_over = Icons(skribes, "_over"); mo.skribes_empty = Icons(skribes, "_empty");
+			mo.potions = Icons(potions, ""); mo.potions_over = Icons(potions, "_over"); mo.potions_empty = Icons(potions, "_empty");
+			mo.foods = Icons(foods, ""); mo.foods_over = Icons(foods, "_over"); mo.foods_empty = Icons(foods, "_empty");
+		}
+		static Texture2D[] Icons(string[] names, string suffix) { return System.Array.ConvertAll(names, n => Tex(n + suffix, 64, 64)); }
+
+		/// <summary>"battleChoose": the opponents and comrades to choose from and the battle zones, with the player's camera for
+		/// its windows.</summary>
+		static void BattleChoose()
+		{
+			PlayerCamera(false);
+			var bc = (battleChoose)Obj("battleChoose", typeof(battleChoose)).GetComponent(typeof(battleChoose));
+			bc.opponent = new[] { EngineHost.Prefab("Imp_Scout", Character), EngineHost.Prefab("Imp_Mage", Character) };
+			bc.comrade = new[] { Prefab("_henchies/Krei"), Prefab("_henchies/Ogre") };
+			bc.battleZone = BattleZones;
+			bc.battleZoneLoadingScreen = new[] { Tex("battleZoneLoadingScreen", 512, 256) };
+			bc.play = new[] { Tex("play0", 128, 128), Tex("play1", 128, 128) };
 		}
 
 		/// <summary>The prefab that Resources.Load asks for, as the project's assets would hold it; null for a blank placeholder.</summary>
 		public static GameObject Prefab(string path)
 		{
-			return null;
+			string[] p = path.Split('/');
+			switch (p[0])
+			{
+				case "_selectIxlenia":
+				case "_netplayers":
+				case "_henchies":
+					return EngineHost.Prefab(p[p.Length - 1], Character);
+				case "_stuff":	// the team flags a battle mounts on its fighters: a flag mesh under a mount
+					if (p[1].EndsWith("TeamFlag")) return EngineHost.Prefab(p[1], go => { var f = new GameObject("flag"); f.transform.parent = go.transform; f.AddComponent(typeof(MeshFilter)); f.AddComponent(typeof(MeshRenderer)); });
+					return null;
+				case "inventory":	// an item as the inventory window shows it: its model
+					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); });
+				case "worldinventory":	// an item lying in the world, picked up with a click or the action key
+					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); });
+				case "FX":
+					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { ((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true; go.AddComponent(typeof(fleeTheatre)); });
+					return null;
+				default:
+					return MenuPrefab(path);
+			}
+		}
+
+		/// <summary>A character: the components the code reads from one, with its avatar camera, and the inspector values it
+		/// moves and fights by.</summary>
+		static void Character(GameObject go)
+		{
+			foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(CharacterController), typeof(NetworkView), typeof(NetworkInterpolatedTransform), typeof(NetworkSyncStates), typeof(AudioListener), typeof(KWASAnimate), typeof(SOLTANIASound), typeof(ColourEngine), typeof(IxleniaControls), typeof(IxleniaAttack), typeof(spells) })
+				Art(go.AddComponent(t));
+			((Behaviour)go.GetComponent(typeof(NetworkInterpolatedTransform))).enabled = false;	// enabled on remote peers only
+			var kc = (IxleniaControls)go.GetComponent(typeof(IxleniaControls));
+			kc.overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;	// no animation forced (the field's 0 is KE_root)
+			kc.walkSpeed = 2; kc.runSpeed = 5; kc.jumpHeight = 1; kc.gravity = 20; kc.JumpGravity = 20; kc.speedSmoothing = 10; kc.rotateSpeed = 250; kc.inAirControlAcceleration = 3;
+			var ka = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+			ka.IxleniaSelect_ID = -1;
+			ka.Str = ka.Dex = ka.Int = ka.Wis = ka.Con = ka.Lck = 5;
+			ka.attackPosition = Vector3.forward;
+			ka.attackRadius = 1.5f;
+			ka.attackDistance = 2;
+			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).weaponMountName = "r_hand_mount";
+			var weapon = new GameObject("weapon");
+			weapon.transform.parent = go.transform;
+			weapon.AddComponent(typeof(MeshFilter));
+			weapon.AddComponent(typeof(MeshRenderer));
+			var cam = new GameObject("avatarCam");
+			cam.transform.parent = go.transform;
+			cam.AddComponent(typeof(Camera));
+			cam.AddComponent(typeof(AvatarHudCam));
 		}
 	}
 }

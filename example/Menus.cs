@@ -1,4 +1,5 @@
-// The menu scenes beside the start screen: character creation, the tutorial and the demo's menus.
+// The menu scenes beside the start screen: character creation, the tutorial, the demo's menu, level and end screen, and
+// the intro cut-scenes.
 using UnityEngine;
 
 namespace Example
@@ -10,9 +11,219 @@ namespace Example
 		{
 			switch (level)
 			{
+				case "StartScreen_demo":
+					DemoMenu();
+					return true;
+				case "forest_tutorial":
+					ForestTutorial();
+					return true;
+				case "kreation":
+					PlayerSelect().isDemoMode = true;
+					Level(level);
+					DemoEnding();
+					return true;
+				case "cathedral_LOD":
+					Level(level);
+					CathedralIntro();
+					return true;
+				case "_end":
+					DemoSelect();
+					Art(new GameObject("_end").AddComponent(typeof(Demo_EndScreen)));
+					return true;
+				case "newIxlenia":
+				case "newIxlenia_demo":
+					NewIxlenia(level.EndsWith("_demo"));
+					return true;
 				default:
 					return false;
 			}
+		}
+
+		/// <summary>The tutorial of the title screen: its own game manager (tutorial mode, the tutorial character), the level's
+		/// standard objects, and the Dorbera tutorial with its actors, rings and cut-scene cameras.</summary>
+		static void ForestTutorial()
+		{
+			IxleniaSelect ks = PlayerSelect();
+			ks.isTutorial = true;
+			ks.demoIxlenia = Prefab("_netplayers/Dorbera");
+			ks.gameObject.AddComponent(typeof(AudioSource));	// the tutorial's "step done" sound
+			Level("forest_tutorial");
+			GameObject cam = GameObject.Find("Player_Camera");
+			GameObject dorbera = Obj("dorbera", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			GameObject teellaActor = Obj("teellaActor", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			GameObject teella = (GameObject)Object.Instantiate(Prefab("_netplayers/Teella"));
+			teella.AddComponent(typeof(AIIxleniaShade));
+			teella.SetActive(false);
+			var aSeqTrig = (animSeqTrig)Obj("animSeqTrig", typeof(animSeqTrig)).GetComponent(typeof(animSeqTrig));
+			aSeqTrig.mainCamera = cam;
+			for (int i = 0; i < 9; i++) new GameObject("Camera" + i);	// the cut-scene's shots, in order
+			// the tutorial comes last: its Start finds the actors started
+			var t = (dorberaTutorial)new GameObject("tutorial").AddComponent(typeof(dorberaTutorial));
+			Art(t);
+			t.mainCamera = cam;
+			t.Slots = (slots)cam.GetComponent(typeof(slots));
+			t.levelMusic = Inactive("levelMusic", typeof(AudioSource));
+			t.dorbera = dorbera;
+			t.dorberaDests = Objs("dorberaDest", 2);
+			t.teellaActor = teellaActor;
+			t.teella = teella;
+			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));
+			t.teellaDests = Objs("teellaDest", 8);
+			t.rings = Objs("ring", 4);
+			foreach (GameObject ring in t.rings) ring.SetActive(false);
+			t.ivy = new GameObject("ivy");
+			t.wallOfFire = Inactive("wallOfFire");
+			t.foeSpell = Inactive("foeSpell");
+			t.henchie = Prefab("_henchies/Teella");
+			t.brutalMoveSnd = new AudioSource[3];
+			for (int i = 0; i < 3; i++) t.brutalMoveSnd[i] = (AudioSource)Inactive("brutalMove" + i, typeof(AudioSource)).GetComponent(typeof(AudioSource));
+			t.aSeqTrig = aSeqTrig;
+		}
+
+		/// <summary>The demo's ending cut-scene in its level, waiting to be switched on when the demo's story ends: smoke,
+		/// the end music, an eye camera, the player placed with the weapon drawn, this object's animation, a fade to black
+		/// along a camera path, then the end screen.</summary>
+		static void DemoEnding()
+		{
+			GameObject go = Inactive("demoEnd", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni), typeof(DemoEnd));
+			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
+			ani.kmfPath = ani.kafPath = "demoEnd/";
+			ani.kmfFile = "demoEnd";
+			ani.kafFiles = new[] { "wait", "rise", "strike" };
+			var end = (DemoEnd)go.GetComponent(typeof(DemoEnd));
+			end.cam = Inactive("endCam", typeof(Camera));
+			end.eyeCam = Inactive("eyeCam", typeof(Camera));
+			end.fs = SplinePath("endCamPath", 1);
+			end.ixleniaPos = new GameObject("ixleniaPos");
+			end.henchiePos = new GameObject("henchiePos");
+			end.levelMusic = Obj("levelMusic", typeof(AudioSource));
+			end.levelAmbient = Obj("levelAmbient", typeof(AudioSource));
+			end.endMusic = Inactive("endMusic", typeof(AudioSource));
+			end.smoke = Inactive("smoke");
+			end.smoke2 = Inactive("smoke2");
+			end.eyeSmoke = Inactive("eyeSmoke");
+			end.blackFader = Fader("blackFader");
+		}
+
+		/// <summary>The forest's intro, the game's intro in "_logo" (IxleniaSelect.isIntro): the camera flies a path that
+		/// stops at five storybook pages (a book camera and character on each), then the start screen.</summary>
+		public static void ForestIntro()
+		{
+			var intro = (forest_Intro)Obj("forestIntro", typeof(forest_Intro)).GetComponent(typeof(forest_Intro));
+			intro.mainCam = GameObject.Find("Player_Camera").camera;
+			intro.bookPageCam = Obj("bookPageCam", typeof(Camera)).camera;
+			intro.bookPageCam.enabled = false;
+			intro.fs = SplinePath("introPath", 15);
+			intro.blackFader = Fader("blackFader");
+			intro.storyText = Fader("storyText");
+			intro.gradientFill = Fader("gradientFill");
+			intro.bookBase = Fader("bookBase");
+			intro.bookPages = new GUITexture[5];
+			intro.bookCams = new Camera[5];
+			intro.bookNPCs = new KWASAni[5];
+			for (int i = 0; i < 5; i++)
+			{
+				intro.bookPages[i] = Fader("bookPage" + i);
+				intro.bookPages[i].enabled = false;
+				intro.bookCams[i] = Obj("bookCam" + i, typeof(Camera)).camera;
+				intro.bookCams[i].enabled = false;
+				intro.bookNPCs[i] = (KWASAni)Obj("bookNPC" + i, typeof(MeshRenderer), typeof(IxleniaColour), typeof(KWASAni)).GetComponent(typeof(KWASAni));
+			}
+			intro.bookPagesStopIDX = new[] { 3, 7, 10, 12, 14 };
+			intro.shadesShadows = new GameObject[0];
+			intro.introMusic = Inactive("introMusic", typeof(AudioSource));
+		}
+
+		/// <summary>The cathedral's intro: story texts fade in over gradients, two camera paths run, a book is shown at
+		/// the path's 7th point, and at the end the "breached" text.</summary>
+		static void CathedralIntro()
+		{
+			var intro = (LODIntro)Obj("LODIntro", typeof(LODIntro)).GetComponent(typeof(LODIntro));
+			intro.mainCam = GameObject.Find("Player_Camera").camera;
+			intro.goodGuys = new IxleniaAttack[0];
+			intro.blackFader = Fader("blackFader");
+			intro.bookBase = Fader("bookBase");
+			intro.bookBase.enabled = false;
+			intro.fs = SplinePath("introPath", 10);
+			intro.fs2 = SplinePath("introPath2", 10);
+			intro.storyText = new[] { Fader("storyText0"), Fader("storyText1") };
+			intro.gradientFill = new[] { Fader("gradientFill0"), Fader("gradientFill1") };
+		}
+
+		/// <summary>A full-screen GUITexture of the cut-scenes.</summary>
+		static GUITexture Fader(string name)
+		{
+			return (GUITexture)new GameObject(name).AddComponent(typeof(GUITexture));
+		}
+
+		/// <summary>A camera path of that many points, one a second.</summary>
+		static FollowSpline SplinePath(string name, int points)
+		{
+			var fs = (FollowSpline)new GameObject(name).AddComponent(typeof(FollowSpline));
+			fs.Points = new Vector3[points];
+			fs.Rotations = new Quaternion[points];
+			for (int i = 0; i < points; i++) { fs.Points[i] = new Vector3(i * 10f, 5f, 0f); fs.Rotations[i] = Quaternion.identity; }
+			fs.Speeds = new float[0];
+			return fs;
+		}
+
+		static GameObject[] Objs(string name, int count)
+		{
+			var a = new GameObject[count];
+			for (int i = 0; i < count; i++) a[i] = new GameObject(name + i);
+			return a;
+		}
+
+		static GameObject Inactive(string name, params System.Type[] components)
+		{
+			GameObject go = Obj(name, components);
+			go.SetActive(false);
+			return go;
+		}
+
+		/// <summary>The demo's own game manager (isDemoMode) and the player's camera, whose IxleniaCamera holds the demo's
+		/// character number (SpawnPlayerNum); on a menu it follows no one.</summary>
+		static void DemoSelect()
+		{
+			PlayerSelect().isDemoMode = true;
+			((Behaviour)PlayerCamera(false).AddComponent(typeof(IxleniaCamera))).enabled = false;
+		}
+
+		/// <summary>The demo's main menu: the demo's own game manager and the menu with its four buttons (play, quit,
+		/// options, home page) over two camera views.</summary>
+		static void DemoMenu()
+		{
+			DemoSelect();
+			var menu = (demoMainMenu)Obj("demoMenu", typeof(demoMainMenu)).GetComponent(typeof(demoMainMenu));
+			menu.buttonPos = new[] { new Vector2(96, 560), new Vector2(96, 640), new Vector2(800, 560), new Vector2(800, 640) };
+			menu.buttonDim = new[] { new Vector2(128, 64), new Vector2(128, 64), new Vector2(128, 64), new Vector2(128, 64) };
+			menu.images = new[] { Tex("menuSky", 1024, 768), Tex("menuHills", 1024, 768), Tex("menuForest", 1024, 768), Tex("menuFrame", 1024, 768) };
+			menu.buttons = new[] { Tex("playDemo", 128, 64), Tex("quitDemo", 128, 64), Tex("optionsDemo", 128, 64), Tex("homePage", 128, 64) };
+			menu.cam = Obj("demoMenuCam", typeof(Camera)).camera;
+			menu.cam2 = Obj("demoMenuCam2", typeof(Camera)).camera;
+			menu.twinkle = new GameObject[3];
+			for (int i = 0; i < 3; i++) { menu.twinkle[i] = new GameObject("twinkle" + i); menu.twinkle[i].SetActive(false); }
+		}
+
+		/// <summary>Character creation: the new-Ixlenia screen, "_PlayerSelect" in its sub menu, the spline camera that
+		/// shows the characters and the colour camera with the colour picker.</summary>
+		static void NewIxlenia(bool demo)
+		{
+			IxleniaSelect ks = PlayerSelect();
+			ks.isInSelectMode = true;
+			ks.isDemoMode = demo;
+			GameObject cam = PlayerCamera(false);
+			if (demo) ((Behaviour)cam.AddComponent(typeof(IxleniaCamera))).enabled = false;	// SpawnPlayerNum: the demo's character
+			Obj("NewIxleniaCamera", typeof(Camera));
+			Obj("ColorIxleniaCamera", typeof(Camera), typeof(ColourEngineGUI)).camera.enabled = false;
+			Obj("newIxlenia", typeof(newIxlenia));
+		}
+
+		/// <summary>The prefabs of the menu scenes: "newIxlenia/NAME", a character to colour (child "Ixlenia"); null for others.</summary>
+		public static GameObject MenuPrefab(string path)
+		{
+			if (!path.StartsWith("newIxlenia/")) return null;
+			return EngineHost.Prefab(path.Substring(11), go => Obj("Ixlenia", typeof(ColourEngine)).transform.parent = go.transform);
 		}
 	}
 }

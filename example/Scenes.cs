@@ -39,6 +39,7 @@ namespace Example
 				case "_logo":
 					PlayerSelect().isIntro = true;
 					PlayerCamera(false);
+					ForestIntro();
 					break;
 				case "StartScreen":
 					StartScreen();
@@ -59,7 +60,9 @@ namespace Example
 			GameObject http = Obj("_httpObject", typeof(httpMaster));
 			http.SetActive(false);
 			GameObject account = Obj("_AccountRegister", typeof(Sake), typeof(GameSpyAccount));
-			((Behaviour)account.GetComponent(typeof(GameSpyAccount))).enabled = false;
+			var sake = (Sake)account.GetComponent(typeof(Sake));
+			sake.enabled = false;	// the account window turns the cloud save on after a login
+			((GameSpyAccount)account.GetComponent(typeof(GameSpyAccount))).sakeScript = sake;
 			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(NetworkView)).GetComponent(typeof(loadingScreen));
 			ls.Enabled = true;
 			ls.playerSelectCam = ks.gameObject;
@@ -71,7 +74,12 @@ namespace Example
 		static IxleniaSelect PlayerSelect()
 		{
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(IxleniaSelect));
-			return (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
+			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
+			ks.col_img = Tex("col_img", 32, 32);	// the colour swatch's mask: a swatch is 32x32
+			Color[] skin = new Color[128 * 128];	// the first realm's palette: one skin colour to choose
+			for (int i = 0; i < skin.Length; i++) skin[i] = new Color(0.6f, 0.4f, 0.3f, 1f);
+			ks.realm_skins[0].SetPixels(skin);
+			return ks;
 		}
 
 		/// <summary>The player's camera with the HUD (and the action bar), and the inventory cameras.</summary>

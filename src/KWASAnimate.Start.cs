@@ -21,13 +21,19 @@ public partial class KWASAnimate : MonoBehaviour
         StartCoroutine(loadKMF());
     }
 
-    // loads the mesh and its animations and mounts what the inspector names
+    // waits for the KMF key, then loads the mesh and its animations and mounts what the inspector names
     IEnumerator loadKMF()
     {
         while (!ks.hasKMFKey())
         {
             yield return new WaitForSeconds(1);
         }
+        loadMesh();
+    }
+
+    // what the key lets run: the mesh, its animations and the mounts
+    void loadMesh()
+    {
         meshType = kw.loadKMF(kmfPath + kmfFile + ".kmf");
         meshIndex = kw.getMeshIndex(meshType);
         kafIndex = kw.LoadAnimation(meshType, kafPath, "root");

@@ -17,6 +17,7 @@ public class LODIntro : MonoBehaviour
   void Start()
   {
     ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+    breachedText_rect = new Rect(Screen.width*0.5f-breachedText.width*0.5f, Screen.height*0.5f-breachedText.height*0.5f, breachedText.width, breachedText.height);
     StartCoroutine(playIntro());
   }
   IEnumerator playIntro()

@@ -296,7 +296,7 @@ public class loadingScreen:MonoBehaviour
                 playerSelectCam.camera.Render();
                 if (ks)
                 {
-                    ks.drawGUI();
+                    ks.drawGui();
                 }
             }
         }//  Enabled

@@ -91,7 +91,7 @@ public class slots : MonoBehaviour
 		string assetName = "";
 		for(int i = 1; i < loadStrings.Length; i++)
 		{
-			if(i < loadStrings.Length-2)		//x > A > B, 0 > 1 > 2
+			if(i < loadStrings.Length-1)		//x > A > B, 0 > 1 > 2
 				assetName += loadStrings[i] + "/";
 			else
 				assetName += loadStrings[i];

@@ -739,7 +739,7 @@ public class KWASCSharp : MonoBehaviour{
 		    if (teellaAnim[0].seq.flags == (uint)KAF_Flags.KE_CyclicAnimation) {
 		        teellaAnim[0].seq.frame = (int)((currentModTime - teellaAnim[0].seq.BeginFrameTime)%teellaAnim[0].seq.lenInTime*teellaAnim[0].seq.FramesPerSecond);
 		    } else {
-		        teellaAnim[0].seq.frame = (int)((currentModTime - teellaAnim[0].seq.BeginFrameTime)*teellaAnim[0].seq.FramesPerSecond);
+		        teellaAnim[0].seq.frame = Mathf.Min((int)((currentModTime - teellaAnim[0].seq.BeginFrameTime)*teellaAnim[0].seq.FramesPerSecond), teellaAnim[0].seq.numKeyFrames - 1);
 		    }
 	   
 			MeshFilter meshFilter = (MeshFilter)GetComponent(typeof(MeshFilter));

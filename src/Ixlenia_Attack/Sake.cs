@@ -161,6 +161,7 @@ public class Sake : MonoBehaviour {
 	
 	void Start () {
 		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		ConnectWinRect = new Rect(Screen.width*0.5f-128, Screen.height*0.5f-64, 256, 128);
 		isSaveDBOpen = IsSaveDBOpen();
 		openDB();
 		getAccount();

@@ -89,7 +89,7 @@ public class BreakableTracker : MonoBehaviour
     /// </summary>
     public void applyDamage(int i, Transform inTran, int dmg, float attackRadSqr)
     {
-        if (i < breakables.Count && getDistance(i, inTran.position) < attackRadSqr)
+        if (i < breakables.Count && getDistance(i, inTran.position) < Mathf.Sqrt(attackRadSqr))
         {
 			breakable_s bs = (breakable_s)breakables[i];
 			if(bs.fx != null)

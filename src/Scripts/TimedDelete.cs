@@ -53,7 +53,7 @@ public class TimedDelete : MonoBehaviour
     private BreakableTracker bt;
     void Start()
     {
-        GameObject trackerObj = GameObject.Find("_SOLTANIA_GameObj");
+        GameObject trackerObj = GameObject.Find("_KWAS_GameObj");
         if (trackerObj != null)
         {
             bt = (BreakableTracker)trackerObj.GetComponent(typeof(BreakableTracker));

@@ -56,15 +56,20 @@ public class projectile : MonoBehaviour
         return t.position + Vector3.up * 0.4f;
     }
 
+    void Start()
+    {
+        endTime = Time.time + lifeTime; // one that is never fired (a lightning without a target) goes too
+    }
+
     void Update()
     {
-        if (!fired)
-            return;
-        if (endTime < Time.time || shooterKA == null)
+        if (endTime < Time.time || (fired && shooterKA == null))
         {
             Destroy(gameObject);
             return;
         }
+        if (!fired)
+            return;
         float step = speed * Time.deltaTime;
         if (target)
         {

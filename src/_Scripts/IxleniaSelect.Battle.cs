@@ -19,6 +19,28 @@ public partial class IxleniaSelect : MonoBehaviour {
         Application.LoadLevel("battleChoose");
     }
     
+    // each round of a battle zone: the zone's spawner brings the opponent chosen in battleChoose, the round lasts while it stands
+    void OnLevelWasLoaded(int level)
+    {
+        // kept through the load: the new level's camera and inventory replace those init() found
+        GameObject g = GameObject.Find("Player_Camera");
+        if( g )
+        {
+            mo = (MouseOver3D)g.GetComponent(typeof(MouseOver3D));
+            Slots = (slots)g.GetComponent(typeof(slots));
+            inv = (Inventory)GameObject.Find("InventoryCam").GetComponent(typeof(Inventory));
+        }
+        GameObject aSpawner = GameObject.Find("battleZoneSpawner");
+        if( !inBattleZone || !aSpawner || opponent == null )
+            return;
+        AISpawner aIS = (AISpawner)aSpawner.GetComponent(typeof(AISpawner));
+        aIS.spawnerTypes = opponent;
+        aIS.spawnerQty = new int[opponent.Length];
+        for( int i = 0; i < opponent.Length; i++ )
+            aIS.spawnerQty[i] = 1;
+        bz.battleZoneSpawner = aSpawner;
+    }
+    
     public void nextBattleRound()
     {
         bz.nextRoundTimer = 0.0f;

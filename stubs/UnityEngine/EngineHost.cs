@@ -191,8 +191,15 @@ namespace UnityEngine
 			return c;
 		}
 
+		// What Unity serializes in a field: plain values, engine types and objects, and the game's [Serializable] types.
+		static bool Serializable(Type t)
+		{
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.Assembly == typeof(Object).Assembly || typeof(Object).IsAssignableFrom(t) || t.IsSerializable;
+		}
+
 		// As when a script is deserialized: an unset public string is "", an unset array or list is empty, and an unset
-		// GUIStyle or serializable class of the game is a new one; unset object references stay null.
+		// GUIStyle or serializable class of the game is a new one; unset object references, and arrays of types Unity
+		// does not serialize, stay null.
 		static void SerializedDefaults(Component c)
 		{
 			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
@@ -201,8 +208,8 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null) || f.GetValue(c) != null) continue;
 					Type ft = f.FieldType;
 					if (ft == typeof(string)) f.SetValue(c, "");
-					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+					else if (ft.IsArray && ft.GetArrayRank() == 1 && Serializable(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && Serializable(ft.GetGenericArguments()[0])) f.SetValue(c, Activator.CreateInstance(ft));
 					else if (ft == typeof(GUIStyle) || (ft.IsClass && ft.IsSerializable && ft.Assembly == t.Assembly && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null))
 						f.SetValue(c, Activator.CreateInstance(ft));
 				}

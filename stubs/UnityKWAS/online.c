@@ -145,8 +145,10 @@ API int Account_GPGetUniqueNick(char *outNick) { put(outNick, 0, ""); return 0; 
 API void Account_DisConnect(void) {}
 API void Account_Shutdown(void) {}
 
-/* ---- G16 SAKE (online part): InitThink 3 = SAKEStartupResult_NOT_AVAILABLE, which Sake.FixedUpdate logs and
- * then finishes (allDone); nothing is ever returned, posted or transferred. ---- */
+/* ---- G16 SAKE (online part): Sake.Start calls Init when a GameSpy account is stored; InitThink 3 =
+ * SAKEStartupResult_NOT_AVAILABLE, which Sake.FixedUpdate logs and then finishes (allDone); nothing is ever
+ * returned, posted or transferred. ---- */
+API void SAKE_Init(void) {}
 API int SAKE_InitThink(void) { return 3; }
 API void SAKE_Shutdown(void) {}
 API void ksakeLogin(const char *nick, const char *email, const char *passwd) {}

@@ -318,9 +318,11 @@ static void load(const char *name, const char *path)
 /* ---- G1 save database and character roster ---- */
 
 /* The data stays loaded after closeSaveDB: calls made before openSaveDB or after closeSaveDB use it, and the row
- * numbers the C# holds stay valid. Opening another file (demo) switches to that file. */
+ * numbers the C# holds stay valid. Opening another file (demo) switches to that file; opening a closed one reads
+ * it again from its file (closeSaveDB wrote it), as a game started again does. */
 void openSaveDB(const char *name)
 {
+	if (!isopen && !dirty) { free(dbpath); dbpath = NULL; }
 	use(name && *name ? name : "ixlenias.kdf");
 	isopen = 1;
 }
@@ -643,6 +645,34 @@ static void del(int idx, int i, int coh, int qty)
 }
 void delInv(int idx, int i, int qty) { del(idx, i, 0, qty); }
 void delCoh(int idx, int i, int qty) { del(idx, i, 1, qty); }
+
+/* Moves qty of row i between the inventory and the closet (addToCOHFromInv into the closet, addToInvFromCOH back): a
+ * plain item stacks on a plain unequipped row of the same prefab, any other gets a row of its own, with no place in
+ * the grid yet; the row left behind keeps the rest. Returns the row it went to, -1 if nothing moved. */
+static int move(int idx, int i, int qty, int tocoh)
+{
+	Rec *r = slotrec(idx);
+	Row *w = row(idx, i, !tocoh), *t = NULL;
+	Rows *to = r ? (tocoh ? &r->coh : &r->inv) : NULL;
+	int k = 0, plain;
+	if (!w || !w->prefab[0] || qty <= 0 || qty > w->qty) return -1;
+	plain = !w->hasclr && !w->nattr;
+	for (; plain && k < to->n; k++)
+		if (!to->v[k].hasclr && !to->v[k].nattr && !to->v[k].equip && !strcmp(to->v[k].prefab, w->prefab)) { t = &to->v[k]; break; }
+	if (!t) {
+		t = addrow(to);
+		k = to->n - 1;
+		t->prefab = sdup(w->prefab); t->hasclr = w->hasclr; t->nattr = w->nattr;
+		memcpy(t->clr, w->clr, sizeof t->clr);
+		t->atype = malloc((w->nattr + 1) * sizeof(int)); t->aval = malloc((w->nattr + 1) * sizeof(int));
+		for (int n = 0; n < w->nattr; n++) { t->atype[n] = w->atype[n]; t->aval[n] = w->aval[n]; }
+	}
+	t->qty += qty;
+	del(idx, i, !tocoh, w->qty - qty + 1);
+	return k;
+}
+int addToCOHFromInv(int idx, int invIDX, int qty) { return move(idx, invIDX, qty, 1); }
+int addToInvFromCOH(int idx, int cohIDX, int qty) { return move(idx, cohIDX, qty, 0); }
 
 /* Adds qty (may be negative: setKrajules passes a change) and returns the row number. A plain item (no colours,
  * no attributes) goes on a plain unequipped row of the same prefab; any other gets a row of its own. clrs is

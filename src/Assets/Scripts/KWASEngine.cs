@@ -184,7 +184,8 @@ public class KWASEngine : MonoBehaviour
 						"death1.kaf", "magicroot.kaf","magicfire.kaf","magiccast.kaf","magiccastroot.kaf",
 						"swimroot.kaf", "swimunderwaterroot.kaf", "swimunderwaterforward.kaf", "swimunderwaterback.kaf", "swimunderwaterup.kaf",
 						"swimunderwaterleft.kaf", "swimunderwaterright.kaf", "swimforward.kaf",
-						"sitroot.kaf", "eat.kaf"};
+						"sitroot.kaf", "eat.kaf",
+						"grab.kaf", "grabtrans.kaf", "grabbed.kaf", "grabbreak.kaf", "grabroll.kaf"};
 	#endregion
 
 	struct aniInfo_s {
@@ -531,6 +532,7 @@ public class KWASEngine : MonoBehaviour
 			}
 			mut.WaitOne ();
 			if (isQuitting) {
+				mut.ReleaseMutex ();
 				break;
 			}
 			float time = Time.time;
@@ -559,9 +561,6 @@ public class KWASEngine : MonoBehaviour
 				}	
 			}
 			mut.ReleaseMutex();		
-		}
-		if (mut != null) {
-			mut.ReleaseMutex ();
 		}
 		gchFrame.Free();
 		gchEnd.Free();
@@ -609,7 +608,7 @@ public class KWASEngine : MonoBehaviour
 	// above call.  Call setAni to set the current animation.	
 	public void setAnimation(int meshIndex, int kafIndex, KE_ANIMATIONINDEX aniIndex, float blendStr, bool blendIt, int blendFrame)
 	{
-		if (kafIndex < 0 || kafIndex > AnimInfo.Length-1) {
+		if (kafIndex < 0 || kafIndex > AnimInfo.Length-1 || aniIndex == KE_ANIMATIONINDEX.KE_NONE) {
 			return;
 		}
 		if (AnimInfo[kafIndex].aniIndex[(int)aniIndex] == -1) {
@@ -626,6 +625,7 @@ public class KWASEngine : MonoBehaviour
 
 	public bool hasAnimation(int kafIndex, KE_ANIMATIONINDEX aniIndex) 
 	{
+		if (aniIndex == KE_ANIMATIONINDEX.KE_NONE) return(false);
 		if (AnimInfo[kafIndex].aniIndex[(int)aniIndex] == -1) {
 			string[] names = AniNames[(int)aniIndex].Split(new char[] {'.'});
 			LoadAnimation(AnimInfo[kafIndex].meshType, AnimInfo[kafIndex].kafpath, names[0]);		

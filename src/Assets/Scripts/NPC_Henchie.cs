@@ -21,6 +21,7 @@ public class NPC_Henchie : MonoBehaviour
 		ks = (IxleniaSelect ) GameObject.Find ("_PlayerSelect").GetComponent (typeof(IxleniaSelect));
 		inv = (Inventory ) GameObject.Find ("InventoryCam").GetComponent (typeof(Inventory));
 		henchieRect.x = Screen.width * 0.5f - 80;
+		henchieRect.y = Screen.height * 0.5f - 64; henchieRect.width = 160; henchieRect.height = 128;
     }
 
 

@@ -19,7 +19,8 @@ public class playVideoTexture : MonoBehaviour {
     }
 
     public void Stopvideo() {
-        movTex.Stop();
+        if (movTex)     // videoTrigger.stopVideo stops every screen, also those without a movie
+            movTex.Stop();
         if (audio)
             audio.Stop();
     }

@@ -155,7 +155,7 @@ public class FollowSpline : MonoBehaviour
 			StartTime = Time.time - curTime;
 			if(playerInReverse)
 			{
-				StartTime = curTime - Time.time;
+				StartTime = Time.time + curTime;
 			}
 			Speed = Speeds[clamp(Pos + 0, Size)];
 		}

@@ -37,7 +37,7 @@ public class MoveObject : MonoBehaviour
 		{
 			curPos+=iMoveSpeed;
 			Vector3 dotSp = curPos-(originalPos+endPosition);
-			if(Vector3.Dot(curPos, dotSp) > 0)
+			if(Vector3.Dot(iMoveSpeed, dotSp) > 0)
 			{
 				iMoveSpeed *= 0.9f;
 				if(iMoveSpeed.sqrMagnitude < sqrDist)
@@ -51,7 +51,7 @@ public class MoveObject : MonoBehaviour
 		{
 			curPos-=iMoveSpeed;
 			Vector3 dotSp = curPos-(originalPos+startPosition);
-			if(Vector3.Dot(curPos, dotSp) < 0)
+			if(Vector3.Dot(iMoveSpeed, dotSp) < 0)
 			{
 				iMoveSpeed *= 0.9f;
 				if(iMoveSpeed.sqrMagnitude < sqrDist)

@@ -41,6 +41,12 @@ public class battleZoneMusic : MonoBehaviour {
 	void Start() {
 		AS = (AudioSource)GetComponent(typeof(AudioSource));
 		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+		roundRect = new Rect(Screen.width*0.5f-round.width*0.5f, Screen.height*0.5f-round.height, round.width, round.height);
+		roundsRect = new Rect(Screen.width*0.5f-rounds[0].width*0.5f, Screen.height*0.5f, rounds[0].width, rounds[0].height);
+		victoryRect = new Rect(Screen.width*0.5f-victory.width*0.5f, Screen.height*0.5f-victory.height*0.5f, victory.width, victory.height);
+		defeatedRect = new Rect(Screen.width*0.5f-defeated.width*0.5f, Screen.height*0.5f-defeated.height*0.5f, defeated.width, defeated.height);
+		battleRect = new Rect(Screen.width*0.5f-battle.width*0.5f, Screen.height*0.5f-battle.height, battle.width, battle.height);
+		completeRect = new Rect(Screen.width*0.5f-complete.width*0.5f, Screen.height*0.5f, complete.width, complete.height);
 		StartCoroutine(monitorMusic());
 	}
 

@@ -15,6 +15,8 @@ public class blazieNPC : MonoBehaviour
 	private void Start() {
 		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+		tWindowRect = new Rect(Screen.width*0.5f-256, Screen.height*0.5f-170, 512, 340);
+		blazieRect = new Rect(22, 22, blaziePic.width, blaziePic.height);
 	}
 
 	private void doNPC() {

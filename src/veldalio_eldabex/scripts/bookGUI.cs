@@ -82,6 +82,7 @@ public class bookGUI : MonoBehaviour
 		page = (Texture2D) ks.LoadResource("bookGui","page",typeof(Texture2D));
 		close = mo.close;
 		bookGUIrect = new Rect(Screen.width*0.5f-page.width*0.5f, Screen.height*0.5f-page.height*0.5f, page.width, page.height);
+		transform.parent.SendMessage("parentName");
 		yield return 0;
 	}
 	

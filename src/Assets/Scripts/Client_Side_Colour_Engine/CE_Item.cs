@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 
 //colours an item's texture through its masks, one colour a mask (CE_SkinRemove, CE_weaponItem)
 public abstract class CE_Item : MonoBehaviour {
@@ -10,6 +11,11 @@ public abstract class CE_Item : MonoBehaviour {
 	private string dbSaveName;
 	private Texture2D baseTex;
 	private Texture2D clrTex;
+
+	//an item spawned with its colours set (loot, a dropped item, a shop item) is coloured by them
+	void Start() {
+		if(!clrTex) doColours();
+	}
 
 	public void setUseCache(bool inBool) {
 		useCache = inBool;
@@ -37,15 +43,25 @@ public abstract class CE_Item : MonoBehaviour {
 		if(!baseTex) baseTex = (Texture2D)mr.sharedMaterial.mainTexture;
 		if(!baseTex) return;
 		TextureTracker tt = (TextureTracker)GameObject.Find("_PlayerSelect").GetComponent(typeof(TextureTracker));
-		int clrCnt = 0;
-		while(clrCnt < masks.Length && clrCnt < clrs.Length && masks[clrCnt] != null) clrCnt++;
-		ColourEngine.applySoft_s aSoft = ColourEngine.queueColours(tt, gameObject, "inventory", baseTex, 0, masks, clrs, clrCnt, null);
+		//the masks in order, each with its colour; a blank colour (no alpha) leaves its mask out
+		ArrayList m = new ArrayList();
+		ArrayList c = new ArrayList();
+		for(int i = 0; i < masks.Length && i < clrs.Length && masks[i] != null; i++) {
+			if(clrs[i].a <= 0) continue;
+			m.Add(masks[i]);
+			c.Add(clrs[i]);
+		}
+		if(m.Count == 0) {
+			setTexture(tt, mr, baseTex);
+			return;
+		}
+		ColourEngine.applySoft_s aSoft = ColourEngine.queueColours(tt, gameObject, "inventory", baseTex, 0, (Texture2D[])m.ToArray(typeof(Texture2D)), (Color[])c.ToArray(typeof(Color)), m.Count, null);
 		setTexture(tt, mr, aSoft.tex);
 	}
 
 	private void setTexture(TextureTracker tt, MeshRenderer mr, Texture2D tex) {
 		if(clrTex) tt.removeTexture2D(clrTex);
-		clrTex = tex;
+		clrTex = tex == baseTex ? null : tex;
 		mr.material.mainTexture = tex;
 	}
 }

@@ -36,4 +36,14 @@ public class UnderwaterEffects : MonoBehaviour
 			RenderSettings.fogColor = normalFog;
 		}
 	}
+
+	// the day's light (GameTime) sets the fog now and then: under water the water's fog stays, the day's is kept for after
+	void LateUpdate()
+	{
+		if (isUnderWater && RenderSettings.fogColor != underWaterFog)
+		{
+			normalFog = RenderSettings.fogColor;
+			RenderSettings.fogColor = underWaterFog;
+		}
+	}
 }

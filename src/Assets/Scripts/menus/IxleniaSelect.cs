@@ -490,8 +490,8 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	string reg_pass;
 	string reg_passAgain;
 	string reg_email;
-	string reg_serial;
-	string reg_error;
+	string reg_serial = "";
+	string reg_error = "";
 	string[] reg_serials;
 	bool[] reg_nextSerial;
 	float regblink=0f;
@@ -556,7 +556,7 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	//
 	int lastDrawPaperDollFrame=0;
 	GameObject lastPDollHighLiteObj = null;
-	int lastRealmSelected = 0;
+	int lastRealmSelected = -1;
 	//
 	dyeVenderTrig dyeVender;
 	bool atDyeVender=false;

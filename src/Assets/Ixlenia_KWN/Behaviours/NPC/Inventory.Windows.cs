@@ -1,5 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
 
 public partial class Inventory : MonoBehaviour {
 	
@@ -20,8 +22,17 @@ public partial class Inventory : MonoBehaviour {
 		"krei_weapon", "krei_a0", "krei_b0", "krei_g0", "krei_h0", "krei_j0", "krei_l0", "krei_n0", "krei_u0",
 		"armBracerL", "armBracerR", "earCuffL1", "earCuffL2", "earCuffL3", "earCuffR1", "earCuffR2", "earCuffR3", "legBracerL", "legBracerR"};
 	
+	[DllImport("UnityKWAS")]
+	private static extern void getMType(int ID, StringBuilder outStr);
+	
 	void Start()
 	{
+		GameObject g = GameObject.Find("_PlayerSelect");
+		ks = (IxleniaSelect)g.GetComponent(typeof(IxleniaSelect));
+		tt = (TextureTracker)g.GetComponent(typeof(TextureTracker));
+		g = GameObject.Find("Player_Camera");
+		mo = (MouseOver3D)g.GetComponent(typeof(MouseOver3D));
+		Slots = (slots)g.GetComponent(typeof(slots));
 		if(invGroups == null)
 		{
 			invGroups = new invGroup_s[invLoaded.Length];
@@ -37,6 +48,10 @@ public partial class Inventory : MonoBehaviour {
 			foreach(string[] drops in new string[][]{AdultStuff, KidStuff, SkribeDrops, FoodDrops})
 				if(drops != null)
 					names.AddRange(drops);
+			//and the action bar's: a skribe's icon is named as its item, a potion's or a food's with an "F" added
+			foreach(Texture2D[] icons in new Texture2D[][]{mo.skribes, mo.potions, mo.foods})
+				for(int i=0;icons != null && i<icons.Length;i++)
+					names.Add(icons == mo.skribes ? icons[i].name : icons[i].name.Substring(0, icons[i].name.Length-1));
 			invPos = new invPos_s[names.Count];
 			for(int i=0;i<invPos.Length;i++)
 			{
@@ -45,13 +60,18 @@ public partial class Inventory : MonoBehaviour {
 				invPos[i].size = new Vector2(1, 1);
 				invPos[i].scale = 1f;
 			}
+			//a level's inventory: the characters that ks keeps through the load, set up when it was loaded (setupIDX)
+			for(int i=0;i<invGroups.Length;i++)
+			{
+				invGroups[i].DBID = ks.getDBIDB(i);
+				if(invGroups[i].DBID < 1)
+					continue;
+				invGroups[i].idx = getIdxFromDB_ID(invGroups[i].DBID);
+				StringBuilder mtype = new StringBuilder(256);
+				getMType(invGroups[i].DBID, mtype);
+				invGroups[i].mtype = mtype.ToString();
+			}
 		}
-		GameObject g = GameObject.Find("_PlayerSelect");
-		ks = (IxleniaSelect)g.GetComponent(typeof(IxleniaSelect));
-		tt = (TextureTracker)g.GetComponent(typeof(TextureTracker));
-		g = GameObject.Find("Player_Camera");
-		mo = (MouseOver3D)g.GetComponent(typeof(MouseOver3D));
-		Slots = (slots)g.GetComponent(typeof(slots));
 		invcam = camera;
 		dragNdropCam = ((invDragNdrop)FindObjectOfType(typeof(invDragNdrop))).camera;
 		dragNdropRect = new Rect(0, 0, 64, 64);
@@ -142,16 +162,31 @@ public partial class Inventory : MonoBehaviour {
 		return page;
 	}
 	
+	//picks up the item: while dragged it sits unscaled where dragNdropCam looks
+	void startDrag(invItem_s item)
+	{
+		mo.doMouseOverHighLite(false);
+		resetMouseOver();
+		dragNdropItem = item;
+		dragNdropHPos = new Vector2(item.col, item.row);
+		Vector2 v = getDragNDropOffset(item.invName);
+		item.item.transform.position = new Vector3(0, -2000.1f+v.y, 1f);
+		item.item.transform.localScale = item.item.transform.localScale/getScale(item.invName);
+		dragPos = new Vector2(dragNdropRect.width*0.5f, dragNdropRect.height*0.5f);
+		renderDragNDrop = true;
+	}
+	
 	public void DrawInv(int id, Rect rPos, bool hasFocus)
 	{
 		bool dragging = renderDragNDrop;
 		GUIStyle s = new GUIStyle();
 		Rect grid = getGridRect(rPos);
+		invBGRec = new Rect(rPos.x+grid.x, rPos.y+grid.y, grid.width, grid.height);
 		GUI.DrawTexture(grid, InventoryBG);
 		int over = drawGrid(rPos, hasFocus && !dragging, invGroups[id].invItems, invGroups[id].invPage, 10, ref lastDrawInvFrame);
 		
 		//dragging onto "next" may start a new page
-		int page = drawPageArrows(rPos, showPrev, showNext || dragging, s, out overPrev, out overNext);
+		int page = drawPageArrows(rPos, showPrev, showNext || (dragging && dragNdropItem.fromInv), s, out overPrev, out overNext);
 		if(page != 0 && hasFocus && !dragging)
 		{
 			invGroups[id].invPage += page;
@@ -164,71 +199,110 @@ public partial class Inventory : MonoBehaviour {
 		
 		if(!dragging)
 		{
-			//pick up the item under the mouse: while dragged it sits unscaled where dragNdropCam looks
 			if(over > -1 && invGroups[id].invItems[over].item != null && IxleniaInput.input.getKey(IxleniaInput.KI_Keys.actionButton) && !Slots.IsDragNDrop())
-			{
-				mo.doMouseOverHighLite(false);
-				resetMouseOver();
-				dragNdropItem = invGroups[id].invItems[over];
-				dragNdropHPos = new Vector2(dragNdropItem.col, dragNdropItem.row);
-				Vector2 v = getDragNDropOffset(dragNdropItem.invName);
-				dragNdropItem.item.transform.position = new Vector3(0, -2000.1f+v.y, 1f);
-				dragNdropItem.item.transform.localScale = dragNdropItem.item.transform.localScale/getScale(dragNdropItem.invName);
-				dragPos = new Vector2(dragNdropRect.width*0.5f, dragNdropRect.height*0.5f);
-				renderDragNDrop = true;
-			}
-			return;
+				startDrag(invGroups[id].invItems[over]);
 		}
-		if(IxleniaInput.input.getKey(IxleniaInput.KI_Keys.actionButton))
-			return;
-		
-		//dropped
+		else if(dragNdropItem.fromInv && !IxleniaInput.input.getKey(IxleniaInput.KI_Keys.actionButton))
+			dropItem(id);
+	}
+	
+	public void DrawCOH(int id, Rect rpos, bool hasFocus, GUIStyle gstyle)
+	{
+		bool dragging = renderDragNDrop;
+		Rect grid = getGridRect(rpos);
+		cohBGRec = new Rect(rpos.x+grid.x, rpos.y+grid.y, grid.width, grid.height);
+		int over = drawGrid(rpos, hasFocus && !dragging, invGroups[id].COHItems, invGroups[id].cohPage, 11, ref lastDrawCOHFrame);
+		int page = drawPageArrows(rpos, showCOHPrev, showCOHNext || (dragging && !dragNdropItem.fromInv), gstyle, out overCOHPrev, out overCOHNext);
+		if(page != 0 && hasFocus && !dragging)
+		{
+			invGroups[id].cohPage += page;
+			showCOHPage(id, invGroups[id].cohPage);
+			resetMouseOver();
+		}
+		if(!dragging)
+		{
+			if(over > -1 && invGroups[id].COHItems[over].item != null && IxleniaInput.input.getKey(IxleniaInput.KI_Keys.actionButton) && !Slots.IsDragNDrop())
+				startDrag(invGroups[id].COHItems[over]);
+		}
+		else if(!dragNdropItem.fromInv && !IxleniaInput.input.getKey(IxleniaInput.KI_Keys.actionButton))
+			dropItem(id);
+	}
+	
+	//the dragged item let go: on a free cell of its grid it moves there, on a page arrow to that page, on the other
+	//window the closet keeps it or gives it back, on the paper doll it is worn, on the action bar it is slotted; on the
+	//trash can, or (from the inventory) outside the windows, the quantity window asks how many to trash or to drop
+	void dropItem(int id)
+	{
 		invItem_s cur = dragNdropItem;
 		int col = (int)dragNdropHPos.x, row = (int)dragNdropHPos.y;
 		renderDragNDrop = false;
 		dragNdropItem.item = null;
-		if(overPrev || overNext)
-		{
-			moveItemToPage(id, col, row, overNext);
-			showInventoryPage(id, invGroups[id].invPage);
-			return;
-		}
 		Vector3 p = Input.mousePosition;
 		p.y = Screen.height - p.y;
-		grid.x += rPos.x;
-		grid.y += rPos.y;
-		if(mo.isMouseOverButton(p, grid))
+		if(cur.fromInv)
 		{
-			int c = (int)((p.x-grid.x)/64f), rw = (int)((p.y-grid.y)/64f);
-			if(getInvName(id, c, rw) == null && validatePlacement(id, c, rw, cur))
+			if(overPrev || overNext)
 			{
-				clearInventory(id, col, row);
-				int pos = placeItem(id, invGroups[id].invPage*20+rw*4+c, cur);
-				col = invGroups[id].invItems[pos].col;
-				row = invGroups[id].invItems[pos].row;
+				moveItemToPage(id, col, row, overNext);
+				showInventoryPage(id, invGroups[id].invPage);
+				return;
+			}
+			if(mo.isMouseOverButton(p, invBGRec))
+			{
+				int c = (int)((p.x-invBGRec.x)/64f), rw = (int)((p.y-invBGRec.y)/64f);
+				if(getInvName(id, c, rw) == null && validatePlacement(id, c, rw, cur))
+				{
+					clearInventory(id, col, row);
+					int pos = placeItem(id, invGroups[id].invPage*20+rw*4+c, cur);
+					col = invGroups[id].invItems[pos].col;
+					row = invGroups[id].invItems[pos].row;
+				}
+			}
+			else if(mo.isOverCOH() && moveToCOH(id, col, row, cur))
+				return;
+			else if(mo.isOverPaperDoll())
+			{
+				//wear it: armour pieces go on the armour mounts, clothes swap with the paper doll's
+				overAvatar = cur.idx;
+				StartCoroutine(resetOverAvatar());
+				if(cur.invName.IndexOf("earCuff") > -1 || cur.invName.IndexOf("Bracer") > -1)
+					switchArmourNInv(id, col, row);
+				else
+					switchPDollNInv(id, col, row);
+				if(getInvItem(id, col, row) != cur.item)
+					return;
 			}
 		}
-		else if(mo.isOverPaperDoll() && !cur.useable)
+		else
 		{
-			//wear it: armour pieces go on the armour mounts, clothes swap with the paper doll's
-			overAvatar = cur.idx;
-			StartCoroutine(resetOverAvatar());
-			if(cur.invName.IndexOf("earCuff") > -1 || cur.invName.IndexOf("Bracer") > -1)
-				switchArmourNInv(id, col, row);
-			else
-				switchPDollNInv(id, col, row);
-			if(getInvItem(id, col, row) != cur.item)
+			if(overCOHPrev || overCOHNext)
+			{
+				moveCOHItemToPage(id, col, row, overCOHNext);
+				showCOHPage(id, invGroups[id].cohPage);
+				return;
+			}
+			if(mo.isMouseOverButton(p, cohBGRec))
+			{
+				int c = (int)((p.x-cohBGRec.x)/64f), rw = (int)((p.y-cohBGRec.y)/64f);
+				if(getCOHName(id, c, rw) == null && validateCOHPlacement(id, c, rw, cur))
+				{
+					clearCOH(id, col, row);
+					int pos = placeCOHItem(id, invGroups[id].cohPage*20+rw*4+c, cur);
+					col = invGroups[id].COHItems[pos].col;
+					row = invGroups[id].COHItems[pos].row;
+				}
+			}
+			else if(mo.isOverInventory() && !overTrash && moveToInv(id, col, row, cur))
 				return;
 		}
 		cur.item.transform.position = getInvPos(cur.invName, col, row, true);
 		cur.item.transform.localScale = cur.item.transform.localScale*getScale(cur.invName);
-		if(mo.isOverPlayGUI())
+		if(cur.fromInv && mo.isOverPlayGUI())
 			Slots.IsSlotable(cur.invName);
-		else if(overTrash || (!mo.isOverInventory() && !mo.isOverPaperDoll() && !mo.isOverCOH()))
+		else if(overTrash || (cur.fromInv && !mo.isOverInventory() && !mo.isOverPaperDoll() && !mo.isOverCOH()))
 		{
-			//how many to trash, or to drop into the world
 			usingTrashQty = overTrash;
-			trashFromInv = true;
+			trashFromInv = cur.fromInv;
 			trashPos = dragNdropHPos;
 			dragNdropItem = cur;
 			getUserQty(id);
@@ -236,15 +310,49 @@ public partial class Inventory : MonoBehaviour {
 		}
 	}
 	
-	public void DrawCOH(int id, Rect rpos, bool hasFocus, GUIStyle gstyle)
+	//the closet keeps the whole stack: the inventory's row goes into the closet's list (stacked or a new row)
+	bool moveToCOH(int id, int col, int row, invItem_s cur)
 	{
-		drawGrid(rpos, hasFocus, invGroups[id].COHItems, invGroups[id].cohPage, 11, ref lastDrawCOHFrame);
-		int page = drawPageArrows(rpos, showCOHPrev, showCOHNext, gstyle, out overCOHPrev, out overCOHNext);
-		if(page != 0 && hasFocus)
+		int i = addToCOHFromInv(invGroups[id].idx, cur.idx, cur.qty);
+		if(i < 0)
+			return false;
+		delInventory(id, col, row);
+		Slots.updateSlotQty(id, cur.invName);
+		for(int j=0;invGroups[id].COHItems != null && j<invGroups[id].COHItems.Length;j++)
 		{
-			invGroups[id].cohPage += page;
-			showCOHPage(id, invGroups[id].cohPage);
-			resetMouseOver();
+			if(invGroups[id].COHItems[j].invName != null && invGroups[id].COHItems[j].parent == -1 && invGroups[id].COHItems[j].idx == i)
+			{
+				invGroups[id].COHItems[j].qty += cur.qty;
+				return true;
+			}
 		}
+		createCOH(id, i);
+		showCOHPage(id, invGroups[id].cohPage);
+		return true;
+	}
+	
+	//and gives it back
+	bool moveToInv(int id, int col, int row, invItem_s cur)
+	{
+		int i = addToInvFromCOH(invGroups[id].idx, cur.idx, cur.qty);
+		if(i < 0)
+			return false;
+		delCOH(id, col, row);
+		for(int j=0;j<invGroups[id].invItems.Length;j++)
+		{
+			if(invGroups[id].invItems[j].invName != null && invGroups[id].invItems[j].parent == -1 && invGroups[id].invItems[j].idx == i)
+			{
+				invGroups[id].invItems[j].qty += cur.qty;
+				i = -1;
+				break;
+			}
+		}
+		if(i > -1)
+		{
+			createInventory(id, i);
+			showInventoryPage(id, invGroups[id].invPage);
+		}
+		Slots.updateSlotQty(id, cur.invName);
+		return true;
 	}
 }

@@ -261,7 +261,7 @@ public partial class Inventory : MonoBehaviour {
 		string path = "";
 		for(int i=1;i<parse.Length;i++)
 		{
-			if(i<parse.Length-2)
+			if(i<parse.Length-1)
 				path += parse[i] + "/";
 			else
 				path += parse[i];
@@ -609,7 +609,7 @@ public partial class Inventory : MonoBehaviour {
 						if(holdDownUserQtyTime < Time.time)
 						{
 						    holdDownUserQtyTime = Time.time+0.2f;
-						    if(qtyItem.qty > 10)
+						    if(userQty > 10)
 					    	{
 					    		qtyItem.qty += 10;
 					    		userQty -= 10;
@@ -2882,7 +2882,7 @@ public partial class Inventory : MonoBehaviour {
 		invItem_s cur = getInventory(id, (int)col, (int)row);
 		for(int j=0; j<invGroups[id].pdollItems.Length; j++)
 		{
-			if(invGroups[id].pdollItems[j].item.name.Equals(cur.item.name))
+			if(invGroups[id].pdollItems[j].item != null && invGroups[id].pdollItems[j].item.name.Equals(cur.item.name))
 			{
 				string name = invGroups[id].pdollItems[j].invName;
 				Vector3 v = getInvPos(name, 0, 0, false);
@@ -3473,6 +3473,8 @@ public partial class Inventory : MonoBehaviour {
 	//10 webplayer issue
 	public void prepSlots(int id)
 	{
+		if(invGroups == null)
+			Start();
 		if(!invLoaded[id])
 		{
 			loadInventory(id);

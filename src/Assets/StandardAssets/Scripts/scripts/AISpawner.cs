@@ -129,8 +129,6 @@ public class AISpawner : MonoBehaviour
 			setDestroyState(inState);
 			if(!hasSpawn())	spawnCount = 0;
 			StartCoroutine(checkDistance());
-		}else{
-			StartCoroutine(runStart());
 		}
 	}
 	

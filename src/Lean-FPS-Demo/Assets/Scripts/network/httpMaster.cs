@@ -450,7 +450,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 						else
 						{
 							string[] bar = lineBreak[i].Split('|');
-							if ((bar != null) && (bar.Length > 18))
+							if ((bar != null) && (bar.Length > 24))
 							{
 								int uid = int.Parse(bar[1]);
 								bool foundNetPlayer = false;
@@ -2836,7 +2836,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
                     else
                     if (a[1].Equals("mob"))
                     {
-						if (a.Length < 15) continue;
+						if (a.Length < 16) continue;
 						
                         if (netMobs == null)
                         {
@@ -3107,7 +3107,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 						{
 							if (groupPlayers[kk].actor.uid == (int)group[k])
 							{
-								newGroupPlayers[j] = groupPlayers[kk];
+								newGroupPlayers[j++] = groupPlayers[kk];
 								break;
 							}
 						}

@@ -54,6 +54,7 @@ public class GameSpyAccount : MonoBehaviour
         ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
         mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
         ls = (loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen));
+        accountRect = new Rect(Screen.width * 0.5f - 184, Screen.height * 0.5f - 128, 368, 256);
     }
     void getAccount()
     {

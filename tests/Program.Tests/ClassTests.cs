@@ -1,0 +1,207 @@
+// The jobs of the classes that were missing: spells and ranged attacks that fly, an act's quest step, the world map,
+// the graphics options, videos on NPCs and triggers, and the water effects while diving.
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class ClassTests : GameTest
+	{
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
+
+		/// <summary>Story mode from the start: the first level with the player at its spawn point and, behind the key, its model loaded.</summary>
+		void InStory()
+		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
+			if (Drawn("English")) Do("click English");
+			Do("wait 1.5");
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);	// the select screen's model, once the key has come
+			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
+			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
+			EngineHost.Send(Player, "loadMesh", null);
+			Do("frames 2");
+		}
+
+		/// <summary>The player's spells as the scene holds them: the realms book that counts them and the spells' prefabs.</summary>
+		static spells Armed()
+		{
+			Ks.KaRa = EngineHost.Prefab("KaRa", k =>
+			{
+				k.AddComponent(typeof(kaRaRealmGrp));
+				k.AddComponent(typeof(kaRaSpellGrps));
+				var c = new GameObject("KaRaCamera");
+				c.transform.parent = k.transform;
+				c.AddComponent(typeof(Camera));
+				c.AddComponent(typeof(FollowSpline));
+			});
+			var sp = (spells)Player.GetComponent(typeof(spells));
+			sp.spellObjs = new GameObject[(int)spells.KE_SPELLS.MAXSPELLS];
+			sp.spellObjs[(int)spells.KE_SPELLS.ARROW] = EngineHost.Prefab("arrow", a => a.AddComponent(typeof(projectile)));
+			sp.spellObjs[(int)spells.KE_SPELLS.LIGHTNING] = EngineHost.Prefab("lightning", a => ((projectile)a.AddComponent(typeof(projectile))).isLightning = true);
+			return sp;
+		}
+
+		[Fact]
+		public void MOpensTheWorldMapWhereAnAreaBeenInTravelsToItsSpawnPoint()
+		{
+			InStory();
+			var map = (worldMapGUI)Cam(typeof(worldMapGUI));	// the map's areas, as the scene's inspector holds them
+			map.mapSegs = new[] { Scenes.Tex("segForest", 64, 64), Scenes.Tex("segAdobe", 64, 64) };
+			map.mapSegsRects = new[] { new Rect(100, 100, 64, 64), new Rect(300, 100, 64, 64) };
+			map.mapSegsLevels = new[] { "forest", "adobe_inside" };
+			map.mapSegsSpawnPoints = new[] { "forestSpawn", "adobeSpawn2" };
+			map.mapSegsLoadScreens = new[] { Scenes.Tex("toForest", 512, 256), Scenes.Tex("toAdobe", 512, 256) };
+			Do("press M");
+			Assert.True(Drawn("mapImage") && Drawn("segAdobe"));
+			Assert.False(Drawn("segForest"));	// not been there yet
+			Do("click segAdobe", "click travel", "frames 1");
+			Assert.True(Drawn("toAdobe"));	// the area's loading screen
+			Do("wait 1");
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			Assert.Equal(GameObject.Find("adobeSpawn2").transform.position.x, Player.transform.position.x);
+		}
+
+		[Fact]
+		public void TheOptionsWindowsGraphicsPageSetsTheShaders()
+		{
+			InStory();
+			Do("press Escape", "frames 1", "click option", "frames 1", "click graphics", "frames 1", "click low", "frames 1");
+			Assert.True(Drawn("[low]"));
+			Assert.Equal(PerformanceTweak.ShaderSettings.LOW, ((TextureTracker)Ks.GetComponent(typeof(TextureTracker))).getPrefs().othershaders);	// the last row: everything else
+			Assert.True(PlayerPrefs.HasKey("othershaders") && PlayerPrefs.GetInt("othershaders") == 0);	// kept for the next start
+		}
+
+		[Fact]
+		public void ClickingAVideoNPCPlaysItsVideoInTheMovieWindow()
+		{
+			InStory();
+			var movie = new MovieTexture();
+			GameObject gate = null;
+			EngineHost.Layout(() =>
+			{
+				GameObject npc = Scenes.Obj("videoNPC", typeof(BoxCollider), typeof(playVideoTexture), typeof(NPC_PlayVideo));
+				npc.tag = "NPC";
+				npc.transform.position = Player.transform.position + new Vector3(0, 0, 1);
+				((playVideoTexture)npc.GetComponent(typeof(playVideoTexture))).movTex = movie;
+				var n = (NPC_PlayVideo)npc.GetComponent(typeof(NPC_PlayVideo));
+				n.theVideo = movie;
+				n.DestroyObjects = new[] { gate = new GameObject("gate") };
+			});
+			Do("press Tab", "frames 1");
+			Assert.True(movie.isPlaying);
+			Assert.True(Drawn("movTexGfx"));	// the movie window
+			Do("wait 4");
+			Assert.True(gate == null);	// gone once the video has ended
+		}
+
+		[Fact]
+		public void AnActsTriggerHoldsThePlayerUntilItsStepIsDoneThenGivesTheXP()
+		{
+			InStory();
+			var movie = new MovieTexture();
+			GameObject act = null;
+			EngineHost.Layout(() =>
+			{
+				act = Scenes.Obj("act", typeof(BoxCollider), typeof(ActStatus), typeof(videoTrigger));
+				((ActStatus)act.GetComponent(typeof(ActStatus))).act = Ks.gameAct;
+				var vt = (videoTrigger)act.GetComponent(typeof(videoTrigger));
+				vt.actNum = Ks.gameAct;
+				vt.stopPlayer = true;
+				GameObject mural = Scenes.Obj("mural", typeof(playVideoTexture));
+				((playVideoTexture)mural.GetComponent(typeof(playVideoTexture))).movTex = movie;
+				vt.videoGUITextureObjects = new[] { mural, Scenes.Obj("screenWithoutMovie", typeof(playVideoTexture)) };
+				var step = new GameObject("openTheStats");	// the act's step: open the character sheet
+				step.transform.parent = act.transform;
+				((act8)step.AddComponent(typeof(act8))).XP = 2;
+			});
+			int xp = Ks.getCurrentXP(0);
+			Do("frames 1");
+			EngineHost.Send(act, "OnTriggerEnter", Player.collider);
+			Do("frames 2");
+			Assert.True(movie.isPlaying && Drawn("movTexGfx"));	// the act's video
+			Vector3 at = Player.transform.position;
+			Do("hold W", "wait 0.5", "release W");
+			Assert.Equal(at.z, Player.transform.position.z);	// held
+			Do("press C", "frames 1");
+			Assert.Equal(xp + 2, Ks.getCurrentXP(0));
+			Assert.False(movie.isPlaying);
+			Do("hold W", "wait 0.5", "release W");
+			Assert.True(Player.transform.position.z > at.z + 0.3f);	// free again
+		}
+
+		[Fact]
+		public void AnArrowFliesToTheFoeAheadAndHurtsIt()
+		{
+			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block
+			InStory();
+			IxleniaAttack foe = null;
+			EngineHost.Layout(() =>
+			{
+				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), Player.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
+				go.tag = "Enemy";
+				foe = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+				foe.IxleniaSelect_ID = -1;	// a monster
+			});
+			spells sp = Armed();
+			Do("wait 6");	// fighters take no hits in their first seconds
+			int health = foe.healthPoints;
+			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// at the firing animation's trigger frame
+			Do("frames 1");
+			GameObject arrow = GameObject.Find("arrow(Clone)");
+			Assert.NotNull(arrow);
+			float z = arrow.transform.position.z;
+			Do("frames 5");
+			Assert.True(arrow.transform.position.z > z);	// it flies
+			Do("wait 1");
+			Assert.True(arrow == null);
+			Assert.True(foe.healthPoints < health);
+		}
+
+		[Fact]
+		public void ShotsThatFindNoFoeAreGoneAfterTheirTime()
+		{
+			InStory();
+			spells sp = Armed();
+			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// into the empty room
+			sp.shootIt(spells.KE_SPELLS.LIGHTNING, false, spells.KE_SPELLSTYPE.PROJECTILE);	// strikes only a target: not fired
+			Do("wait 4");
+			GameObject arrow = GameObject.Find("arrow(Clone)"), lightning = GameObject.Find("lightning(Clone)");
+			Assert.True(arrow && lightning);
+			Do("wait 1.5");
+			Assert.True(arrow == null && lightning == null);
+		}
+
+		[Fact]
+		public void WalkingOffTheDockAndDivingSwitchesTheWaterEffects()
+		{
+			GameObject simple = null, complex = null;
+			UnderwaterEffects ue = null;
+			System.Action<string> load = EngineHost.SceneLoader;
+			EngineHost.SceneLoader = level =>	// the first level, with a dock over deep water
+			{
+				load(level);
+				if (level != "adobe_inside") return;
+				var dock = new GameObject("dock");
+				((BoxCollider)dock.AddComponent(typeof(BoxCollider))).size = new Vector3(4, 8, 4);	// its top at y = 4
+				GameObject.Find(Ks.spawnPoint).transform.position = new Vector3(0, 5, 0);	// the spawn point on it
+				var surface = new GameObject("waterSurface");
+				surface.transform.position = new Vector3(0, 3.5f, 0);
+				ue = (UnderwaterEffects)GameObject.Find("Player_Camera").GetComponent(typeof(UnderwaterEffects));
+				ue.waterSurface = surface.transform;
+				ue.simpleWater = simple = new GameObject("simpleWater");
+				ue.complexWater = complex = new GameObject("complexWater");
+			};
+			InStory();
+			Do("wait 0.5");
+			Assert.True(complex.activeSelf && !simple.activeSelf);
+			Assert.NotEqual(ue.underWaterFog, RenderSettings.fogColor);
+			Do("hold W", "wait 1.5", "release W", "hold V", "wait 1", "release V");	// off the dock, and dive
+			Assert.True(simple.activeSelf && !complex.activeSelf);
+			Assert.Equal(ue.underWaterFog, RenderSettings.fogColor);	// the look under water
+		}
+	}
+}

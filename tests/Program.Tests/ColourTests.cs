@@ -1,0 +1,209 @@
+// The colour engine: a character's colours through its masks, the dye vendor, items that keep their colours, the
+// light maps of the day. The art is missing: where a test shows colouring through a mask it writes a tiny PNG where
+// the code reads it (textures/<mtype>/masks/…) in its own working folder.
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class ColourTests : GameTest
+	{
+		// a grey PNG, w x h, top row first
+		static void Png(string path, int w, int h, Func<int, int, byte> grey)
+		{
+			var z = new MemoryStream();
+			using (var d = new ZLibStream(z, CompressionLevel.Fastest, true))
+				for (int y = 0; y < h; y++) { d.WriteByte(0); for (int x = 0; x < w; x++) d.WriteByte(grey(x, y)); }
+			var png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+			Chunk(png, "IHDR", Be(w).Concat(Be(h)).Concat(new byte[] { 8, 0, 0, 0, 0 }).ToArray());
+			Chunk(png, "IDAT", z.ToArray());
+			Chunk(png, "IEND", new byte[0]);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, png.ToArray());
+		}
+		static byte[] Be(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
+		static void Chunk(Stream s, string type, byte[] data)
+		{
+			byte[] t = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+			uint c = ~0u;
+			foreach (byte b in t) { c ^= b; for (int k = 0; k < 8; k++) c = (c >> 1) ^ (0xEDB88320u & (uint)-(int)(c & 1)); }
+			s.Write(Be(data.Length)); s.Write(t); s.Write(Be((int)~c));
+		}
+
+		static readonly string[] ToStartScreen = { "wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5" };
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+
+		[Fact]
+		public void TheTerrainsLightMapFollowsTheHour()
+		{
+			Do("wait 6", "click play", "wait 2");	// the logo scene: the game's manager is up
+			Png("textures/_logo/lm180.png", 2, 2, (x, y) => 128);
+			Png("textures/_logo/lmnight.png", 2, 2, (x, y) => 64);
+			Ks.timeOfDay = 183;	// dusk; a degree a second
+			Terrain terrain = null;
+			EngineHost.Layout(() =>
+			{
+				terrain = (Terrain)Scenes.Obj("Terrain", typeof(Terrain)).GetComponent(typeof(Terrain));
+				Scenes.Obj("Directional Sun Light", typeof(Light), typeof(GameTime)).GetComponent<GameTime>().Sun = GameObject.Find("Directional Sun Light");
+			});
+			Do("wait 0.5");
+			Assert.Equal("lm180_RemoveMe", terrain.terrainData.lightmap.name);
+			Assert.Equal(128 / 255f, terrain.terrainData.lightmap.GetPixel(0, 0).r, 2);
+			Do("wait 1.5");
+			Assert.Equal("lmnight_RemoveMe", terrain.terrainData.lightmap.name);
+			Assert.Equal(64 / 255f, terrain.terrainData.lightmap.GetPixel(0, 0).r, 2);
+		}
+
+		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
+
+		// a world item (worldinventory/shirt) of the given colour: its texture and one mask, whose file marks the left half
+		static GameObject Shirt(Color clr)
+		{
+			if (!File.Exists("textures/inventory/masks/shirtMask.png"))
+			{
+				Png("textures/inventory/masks/shirtMask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
+				Func<string, GameObject> scene = EngineHost.PrefabLoader;
+				EngineHost.PrefabLoader = path => path != "worldinventory/shirt" ? scene(path) : EngineHost.Prefab("shirt", go =>
+				{
+					go.AddComponent(typeof(BoxCollider));
+					go.AddComponent(typeof(pickup));
+					((MeshRenderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Scenes.Tex("shirt", 4, 4) };
+					((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Scenes.Tex("shirtMask", 4, 4);
+				});
+			}
+			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/shirt", typeof(GameObject)));
+			item.GetComponent<CE_SkinRemove>().clrs[0] = clr;
+			return item;
+		}
+
+		// the colour of each of a texture's four columns: X the given colour, . the blank texture (white)
+		static void Columns(GameObject model, Color clr, string cols)
+		{
+			var tex = (Texture2D)model.renderer.material.mainTexture;
+			for (int x = 0; x < 4; x++)
+			{
+				Color c = tex.GetPixel(x, 0), e = cols[x] == 'X' ? clr : Color.white;
+				Assert.True(Mathf.Abs(c.r - e.r) < 0.01f && Mathf.Abs(c.g - e.g) < 0.01f && Mathf.Abs(c.b - e.b) < 0.01f, tex.name + " column " + x + ": " + c);
+			}
+		}
+
+		[Fact]
+		public void DyePadsColourAnItemAndTheSharedStashKeepsItemsColours()
+		{
+			Do("wait 6", "click play", "wait 2");
+			GameObject share = null, sender = null, receiver = null;
+			EngineHost.Layout(() =>
+			{
+				Scenes.Obj("_stuff", typeof(PerformanceTweak));
+				share = Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger));
+				sender = Scenes.Obj("dyeSender", typeof(BoxCollider), typeof(dyeSenderTrigger));
+				receiver = Scenes.Obj("dyeReciever", typeof(BoxCollider), typeof(dyeRecieverTrigger));
+				sender.GetComponent<dyeSenderTrigger>().dyeReciever = receiver;
+				sender.GetComponent<dyeSenderTrigger>().shareTriggerObj = share;
+				receiver.GetComponent<dyeRecieverTrigger>().dyeSender = sender;
+				receiver.GetComponent<dyeRecieverTrigger>().shareTriggerObj = share;
+			});
+			GameObject red = Shirt(Red), green = Shirt(Green), plain = Shirt(new Color());
+			Do("wait 1.2");
+			Columns(red, Red, "XX..");	// spawned with their colours: coloured through the mask
+			Columns(green, Green, "XX..");
+			Assert.Equal("shirt", plain.renderer.material.mainTexture.name);	// no colour: its own texture
+			UnityEngine.Object.Destroy(plain);
+			EngineHost.Send(sender, "OnTriggerEnter", red.collider);
+			EngineHost.Send(receiver, "OnTriggerEnter", green.collider);
+			Do("wait 0.2");
+			Columns(green, Red, "XX..");
+
+			// both went into the stash: laid out again, it holds them with their colours
+			UnityEngine.Object.Destroy(share); UnityEngine.Object.Destroy(red); UnityEngine.Object.Destroy(green);
+			EngineHost.Layout(() => Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger)));
+			Do("wait 1.2");
+			CE_SkinRemove[] items = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().ToArray();
+			Assert.Equal(2, items.Length);
+			Columns(items.Single(i => i.clrs[0] == Red).gameObject, Red, "XX..");
+		}
+
+		// the character models' art as test data: a model's one material "body" with the masks of its skin (first column of
+		// the texture) and eyes (second), and its body part (inventory/dorbera_body) whose mask marks the right half
+		static void DorberaArt(string model)
+		{
+			Png("textures/dorbera/masks/skinMask.png", 4, 4, (x, y) => (byte)(x == 0 ? 255 : 0));
+			Png("textures/dorbera/masks/eyeMask.png", 4, 4, (x, y) => (byte)(x == 1 ? 255 : 0));
+			Png("textures/dorbera/masks/clothMask.png", 4, 4, (x, y) => (byte)(x >= 2 ? 255 : 0));
+			Func<string, GameObject> scene = EngineHost.PrefabLoader;
+			EngineHost.PrefabLoader = path => path == model ? EngineHost.Prefab("Dorbera", go =>
+			{
+				GameObject ix = go;
+				if (model.StartsWith("newIxlenia/")) (ix = new GameObject("Ixlenia")).transform.parent = go.transform;
+				((MeshRenderer)ix.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "body", mainTexture = Scenes.Tex("body", 4, 4) };
+				var ce = (ColourEngine)ix.AddComponent(typeof(ColourEngine));
+				ce.skinMasks = new[] { Scenes.Tex("skinMask", 4, 4) };
+				ce.faceMasks[0] = Scenes.Tex("eyeMask", 4, 4);
+			}) : path == "inventory/dorbera_body" ? EngineHost.Prefab("dorbera_body", go =>
+			{
+				((MeshRenderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Scenes.Tex("bodyIcon", 4, 4) };
+				var part = (CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove));
+				part.masks[0] = Scenes.Tex("clothMask", 4, 4);
+				part.clrGrp = null;	// as Unity leaves it: skin_clr_s is not [Serializable]
+			}) : scene(path);
+		}
+
+		static readonly Color Skin = new Color(0.6f, 0.4f, 0.3f, 1);	// the first colour of the first realm's palette
+
+		[Fact]
+		public void ColoursChosenForANewIxleniaColourItsSkinMakeUpAndBodyPartThroughTheirMasks()
+		{
+			DorberaArt("newIxlenia/Dorbera");
+			Do(ToStartScreen);
+			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
+			Do("frames 2", "move 640 730", "click 640 730", "click start", "wait 1.5");
+			GameObject model = Ks.getCurrentIxlenia(0);
+			Do("click 725 180", "wait 0.2");	// the skin (selected first): the palette's first colour
+			Columns(model, Skin, "X...");
+			Do("click eyes", "click 725 180", "wait 0.2");	// make-up
+			Columns(model, Skin, "XX..");
+			Do("click dorbera_body", "click 725 180", "wait 0.2");
+			Columns(model, Skin, "XXXX");
+		}
+
+		[Fact]
+		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
+		{
+			DorberaArt("_selectIxlenia/Dorbera");
+			Do(ToStartScreen);
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
+			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
+			GameObject player = GameObject.FindWithTag("Player");
+			player.AddComponent(typeof(PackTexture));
+			GameObject vendor = null;
+			EngineHost.Layout(() =>
+			{
+				vendor = Scenes.Obj("dyeVender", typeof(BoxCollider), typeof(dyeVenderTrig));
+				vendor.GetComponent<dyeVenderTrig>().paperDollSpawner = new GameObject("paperDollSpawner");
+			});
+			Do("frames 2");
+			EngineHost.Send(vendor, "OnTriggerEnter", player.collider);
+			Do("wait 1.5", "click 725 180", "wait 0.2");	// the skin: the palette's first colour
+			GameObject doll = GameObject.Find("Dorbera(Clone)");	// the paper doll beside the player ("Dorbera")
+			Columns(doll, Skin, "X...");
+			Do("move 98 227", "click 98 227", "click 725 180", "wait 0.2");	// the body part, the same colour
+			Columns(doll, Skin, "X.XX");
+			Do("click save", "frames 2");
+			Columns(player, Skin, "X.XX");
+
+			// saved: the next visit's doll has the colours
+			EngineHost.Send(vendor, "OnTriggerExit", player.collider);
+			EngineHost.Send(vendor, "OnTriggerEnter", player.collider);
+			Do("wait 0.2");
+			Columns(GameObject.Find("Dorbera(Clone)"), Skin, "X.XX");
+		}
+	}
+}

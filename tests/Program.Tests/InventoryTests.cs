@@ -1,0 +1,218 @@
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	// The inventory (Inventory on "InventoryCam", key I), the closet, the paper doll's armour, drops and the trash can,
+	// and the action bar (slots on "Player_Camera"), used by a player in the first level, behind the key. The windows
+	// open in the middle of the screen; the inventory's grid of 64-pixel cells starts at 384, 192.
+	public class InventoryTests : GameTest
+	{
+		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
+
+		static void Run(Host game, params string[] commands) { foreach (string c in commands) Assert.True(game.Execute(c), c); }
+
+		// Story mode from the start, behind the key: the first level with the player at its spawn point, the level's
+		// load reported to the kept manager as the engine does (OnLevelWasLoaded).
+		static void InLevel(Host game)
+		{
+			Run(game, "wait 6", "click play", "wait 2", "press Space", "frames 2");
+			if (Drawn("English")) Run(game, "click English");
+			Run(game, "wait 1.5");
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Run(game, "frames 2");
+			if (Drawn("Name:")) Run(game, "click Yes");	// a character without a name is asked for one
+			Run(game, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
+			for (int i = 0; i < 60 && !Player; i++) Run(game, "frames 1");
+			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);
+			EngineHost.Send(Player, "loadMesh", null);
+			Run(game, "wait 1");
+		}
+
+		// An item lying in front of the player, as a level or a drop leaves it.
+		GameObject Lay(string item, int qty)
+		{
+			GameObject go = null;
+			Transform p = Player.transform;
+			EngineHost.Layout(() =>
+			{
+				go = (GameObject)Object.Instantiate(Resources.Load("worldinventory/" + item, typeof(GameObject)), p.position + p.forward * 2 + Vector3.up, Quaternion.identity);
+				((pickup)go.GetComponent(typeof(pickup))).qty = qty;
+			});
+			return go;
+		}
+
+		// A click where the player's camera sees the object.
+		static void ClickOn(Host game, GameObject go)
+		{
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Run(game, "move " + at, "wait 0.3", "click " + at, "wait 0.5");
+		}
+		void ClickOn(GameObject go) { ClickOn(Game, go); }
+
+		void Drag(string from, string to) { Do("move " + from, "hold Mouse0", "frames 1", "move " + to, "frames 1", "release Mouse0", "frames 1"); }
+
+		// The window in the middle, dragged by its title bar to the left side and clicked to take the focus.
+		void WindowAside() { Drag("400 165", "50 165"); Do("click 250 480", "frames 1"); }
+
+		// Where the inventory's camera shows the item's model within the grid, in pixels from its top-left corner, and in
+		// which window: layer 10 is the inventory's, 11 the closet's; null when no window shows it.
+		static Vector3? Seen(string item)
+		{
+			Camera cam = GameObject.Find("InventoryCam").camera;
+			GameObject model = EngineHost.AllObjects.FirstOrDefault(g => g.name == item + "(Clone)" && g.layer >= 10 && ((Renderer)g.GetComponent(typeof(MeshRenderer))).enabled);
+			if (!model) return null;
+			Vector3 s = cam.WorldToScreenPoint(model.transform.position);
+			return new Vector3(s.x - cam.pixelRect.x, cam.pixelRect.yMax - s.y, model.layer);
+		}
+
+		static Rect At(string control) { return EngineHost.FindControl(control).Rect; }
+
+		[Fact]
+		public void TheInventoryOpensWithIAndShowsTheSavedItemsWhereTheyWereLeft()
+		{
+			InLevel(Game);
+			ClickOn(Lay("hpotion", 3));
+			ClickOn(Lay("apple", 2));
+			Do("press I", "frames 2");
+			Drag("480 224", "480 352");	// the apples from the second cell two rows down
+			Do("press I", "frames 2", "quit");
+			var again = new Host(Output);
+			again.Start();
+			InLevel(again);
+			Assert.False(Drawn("x 3"));
+			Run(again, "press I", "frames 2");
+			Assert.Equal(new Rect(384, 192, 64, 64), At("x 3"));
+			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
+			Assert.Equal(new Rect(448, 320, 64, 64), At("x 2"));
+			Assert.Equal(new Vector3(96, 160, 10), Seen("apple"));
+			Run(again, "press I", "frames 2");
+			Assert.False(Drawn("x 3"));
+			again.Execute("quit");
+		}
+
+		[Fact]
+		public void AnItemPickedUpInTheWorldIsInTheInventory()
+		{
+			InLevel(Game);
+			GameObject potion = Lay("hpotion", 3);
+			ClickOn(potion);
+			Assert.False(potion);
+			ClickOn(Lay("hpotion", 2));	// more of the same stack
+			Do("press I", "frames 2");
+			Assert.Equal(new Rect(384, 192, 64, 64), At("x 5"));
+			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
+		}
+
+		[Fact]
+		public void AnArmourPieceDroppedOnThePaperDollIsWornAndAClickOnItTakesItOff()
+		{
+			InLevel(Game);
+			ClickOn(Lay("earCuffL1", 1));
+			Do("press I", "frames 2", "press P", "frames 2");
+			WindowAside();	// the paper doll, from over the inventory
+			Do("click 600 560", "frames 1");
+			Drag("416 224", "160 300");
+			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn
+			Assert.Null(Seen("earCuffL1"));
+			// the worn piece on the doll, as the character's model holds it, where the paper doll's camera shows it
+			Ray ray = Ks.camera.ScreenPointToRay(new Vector3(160, UnityEngine.Screen.height - 300, 0));
+			EngineHost.Layout(() =>
+			{
+				var mount = new GameObject("earCuffL1");
+				mount.transform.parent = Ks.getPaperDoll(0).transform;
+				var mesh = new GameObject("mesh", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+				mesh.transform.parent = mount.transform;
+				mesh.transform.position = ray.GetPoint(2);
+			});
+			Do("move 160 300", "frames 1", "click 160 300", "frames 1");
+			Assert.Contains("inv\t1\tearCuffL1\t1\t0\t", Saved);
+			Assert.Equal(new Vector3(32, 32, 10), Seen("earCuffL1"));
+		}
+
+		[Fact]
+		public void AStackMovesFromTheInventoryToTheClosetAndBack()
+		{
+			InLevel(Game);
+			ClickOn(Lay("hpotion", 3));
+			GameObject closet = null;
+			Transform p = Player.transform;
+			EngineHost.Layout(() =>
+			{
+				closet = new GameObject("closet", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+				closet.tag = "coh";
+				closet.transform.position = p.position + p.forward * 2 + Vector3.up;
+			});
+			ClickOn(closet);
+			Do("press I", "frames 2");
+			WindowAside();	// the inventory, from over the closet
+			Drag("66 224", "416 224");
+			Assert.Equal(new Rect(384, 192, 64, 64), At("x 3"));	// in the closet
+			Assert.Equal(new Vector3(32, 32, 11), Seen("hpotion"));
+			Assert.Contains("coh\t1\thpotion\t3\t", Saved);
+			Assert.DoesNotContain("inv\t1\thpotion", Saved);
+			Do("click 600 560", "frames 1");
+			Drag("416 224", "130 300");
+			Assert.Equal(new Rect(34, 192, 64, 64), At("x 3"));	// back in the inventory
+			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
+			Assert.Contains("inv\t1\thpotion\t3\t", Saved);
+			Assert.DoesNotContain("coh\t1\thpotion", Saved);
+		}
+
+		[Fact]
+		public void AStackDroppedOutsideTheWindowsLeavesTheChosenNumberInTheWorld()
+		{
+			InLevel(Game);
+			ClickOn(Lay("hpotion", 12));
+			Do("press I", "frames 2");
+			Drag("416 224", "850 400");
+			Assert.True(Drawn("x 1"));	// the quantity window: how many?
+			Do("move 560 360", "frames 1", "hold Mouse0", "wait 1.3", "move 800 400", "release Mouse0");	// held on +, it counts by ten
+			Assert.True(Drawn("x 11"));
+			Do("click Yes", "frames 1");
+			pickup dropped = (pickup)Object.FindObjectsOfType(typeof(pickup)).Single();
+			Assert.Equal("hpotion(Clone)", dropped.name);
+			Assert.Equal(11, dropped.qty);
+			Assert.True((dropped.transform.position - Player.transform.position).magnitude < 2);
+			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));	// one left
+			Assert.Contains("inv\t1\thpotion\t1\t", Saved);
+		}
+
+		[Fact]
+		public void AnItemDroppedOnTheTrashCanIsThrownAway()
+		{
+			InLevel(Game);
+			ClickOn(Lay("apple", 1));
+			Do("press I", "frames 2");
+			Drag("416 224", "512 532");
+			Do("click Yes", "frames 1");
+			Assert.Null(Seen("apple"));
+			Assert.Empty(Object.FindObjectsOfType(typeof(pickup)));
+			Assert.DoesNotContain("apple", Saved);
+		}
+
+		[Fact]
+		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
+		{
+			InLevel(Game);
+			ClickOn(Lay("Angry", 3));	// a skribe: its buff raises the armour class
+			Do("press I", "frames 2");
+			Drag("416 224", "592 725");	// onto the bar's fifth button, key F1
+			Do("move 800 400", "frames 1");
+			Assert.Equal(new Rect(560, 693, 64, 64), At("Angry"));
+			Assert.Equal(new Rect(560, 693, 64, 64), At("x3"));
+			Do("press F1", "frames 1");
+			Assert.Equal(new Rect(560, 693, 64, 64), At("x2"));
+			Assert.Equal(new Rect(256, 70, 32, 32), At("Angry_over"));	// the buff's timer
+			Assert.True(Ks.getModAC(0) > 0);
+			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
+		}
+	}
+}

@@ -1,0 +1,172 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class LevelTests : GameTest
+	{
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+
+		// From the start to the title screen; then, behind the key, the chosen character as the select screen would show it,
+		// and the Play button's choices.
+		static void PlayChoices(Host game)
+		{
+			foreach (string c in new[] { "wait 6", "click play", "wait 2", "press Space", "frames 2" })
+				Assert.True(game.Execute(c), c);
+			if (Drawn("English")) game.Execute("click English");	// the first run asks for the language
+			game.Execute("wait 1.5");
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			if (game.Execute("frames 2") && Drawn("Name:")) game.Execute("click Yes");	// a character without a name is asked for one
+			Assert.True(game.Execute("move 666 210") && game.Execute("click 666 210") && game.Execute("frames 2"));
+		}
+
+		// Story mode: the level at its spawn point, with the model loaded (what the key lets run).
+		void Story(Host game)
+		{
+			PlayChoices(game);
+			Assert.True(game.Execute("click Story Mode") && game.Execute("wait 1.1"));
+			for (int i = 0; i < 60 && !Player; i++) game.Execute("frames 1");
+			EngineHost.Send(Player, "loadMesh", null);
+		}
+
+		static void AtSpawnPoint(string level, string spawn)
+		{
+			Assert.Equal(level, Application.loadedLevelName);
+			Vector3 d = GameObject.Find(spawn).transform.position - Player.transform.position;
+			Assert.True(d.x == 0 && d.z == 0);
+		}
+
+		[Fact]
+		public void StoryLoadsTheFirstLevelWhereThePlayerWalksAndJumpsAndTheCameraFollows()
+		{
+			PlayChoices(Game);
+			string spawn = Ks.spawnPoint;	// the start screen's: where a new game begins
+			Do("click Story Mode");
+			for (int i = 0; i < 100 && !Drawn("logoTex_s"); i++) Do("frames 1");
+			Assert.True(Drawn("logoTex_s"));	// the loading image
+			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
+			AtSpawnPoint("adobe_inside", spawn);
+			Do("frames 2");
+			Assert.True(Drawn("player_gui"));	// the HUD
+			EngineHost.Send(Player, "loadMesh", null);
+			Transform cam = GameObject.Find("Player_Camera").transform;
+			Vector3 start = Player.transform.position, camStart = cam.position;
+			Do("hold W", "wait 1", "release W");
+			Assert.True(Player.transform.position.z - start.z > 1);
+			Assert.True(cam.position.z - camStart.z > 1);	// the camera follows
+			Do("hold Space", "frames 10");
+			Assert.True(Player.transform.position.y > start.y + 0.2f);
+			Do("release Space", "wait 2");
+			Assert.Equal(start.y, Player.transform.position.y, 2);
+		}
+
+		[Fact]
+		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
+		{
+			Story(Game);
+			EngineHost.Layout(() =>
+			{
+				var door = new GameObject("door");
+				door.tag = "door";
+				door.transform.position = new Vector3(0, 1, 3);
+				var d = (doorObject)door.AddComponent(typeof(doorObject));
+				d.levelNames = new[] { "adobe_inside", "forest" };
+				d.spawnNames = new[] { "adobeSpawn", "forestSpawn" };
+				d.loadingScreenImage = new Texture2D[2];
+			});
+			Do("press Tab", "wait 1");
+			AtSpawnPoint("forest", "forestSpawn");
+			GameObject trig = null;
+			EngineHost.Layout(() =>
+			{
+				trig = new GameObject("toInn");
+				var t = (LoadLevelTrig)trig.AddComponent(typeof(LoadLevelTrig));
+				t.levelName = "inn_inside";
+				t.spawnerName = "spawnPointInn2";
+			});
+			EngineHost.Send(trig, "OnTriggerEnter", Player.collider);
+			Do("wait 1");
+			AtSpawnPoint("inn_inside", "spawnPointInn2");
+		}
+	
+		[Fact]
+		public void TheGameSavesAndStartedAgainContinuesWhereItWas()
+		{
+			Story(Game);
+			Ks.spawnPoint = "forestSpawn";
+			Ks.LoadLevel("forest", null);
+			Do("wait 1", "quit");
+			var again = new Host(Output);
+			again.Start();
+			Story(again);
+			AtSpawnPoint("forest", "forestSpawn");
+			again.Execute("quit");
+		}
+	
+		// battleChoose's Play, then the zone: the round's setup as the engine's OnLevelWasLoaded runs it, and the player's
+		// model loaded and in view (what the key lets run), weapon drawn before the opponent comes.
+		void ToBattleZone()
+		{
+			Do("click 928 672");
+			for (int i = 0; i < 200 && Application.loadedLevelName != "battleZone"; i++) Do("frames 1");
+			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);
+			Do("frames 2");
+			EngineHost.Send(Player, "loadMesh", null);
+			EngineHost.Send(Player, "OnBecameVisible", null);
+			Live(0.1);
+			Do("press F");	// the weapon drawn
+			Live(1.5);
+		}
+
+		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
+		static void Live(float seconds)
+		{
+			for (float end = Time.time + seconds; Time.time < end; System.Threading.Thread.Sleep(20)) EngineHost.Frame();
+		}
+
+		static GameObject Opponent()
+		{
+			GameObject[] e = GameObject.FindGameObjectsWithTag("Enemy");
+			return e.Length > 0 ? e[0] : null;
+		}
+
+		[Fact]
+		public void ArcadeLeadsThroughBattleChooseToAZoneWhereTheOpponentIsBeatenForXP()
+		{
+			PlayChoices(Game);
+			Do("click Arcade Mode", "frames 2");
+			Assert.Equal("battleChoose", Application.loadedLevelName);
+			Assert.True(Drawn("opponents"));
+			ToBattleZone();
+			Assert.True(Drawn("Fight: 1 of 2 Round: 1 of 3"));
+			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
+			GameObject foe = Opponent();
+			EngineHost.Send(foe, "loadMesh", null);
+			EngineHost.Send(foe, "OnBecameVisible", null);
+			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5);
+			Do("hold LeftControl");	// the attack cycle
+			var pka = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack)); var eka = (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)); string st = "";
+			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) { Live(0.5); st += "t=" + Time.time + " php=" + pka.healthPoints + " ehp=" + (foe ? eka.healthPoints.ToString() : "gone") + " epos=" + (foe ? foe.transform.position.ToString() : "") + " ppos=" + Player.transform.position + " mounted=" + ((KWASAnimate)Player.GetComponent(typeof(KWASAnimate))).IsWeaponMounted() + "\n"; }
+			if (!Drawn("Victory!!")) System.IO.File.WriteAllText("/tmp/levels-fail-" + System.DateTime.Now.Ticks + ".txt", st + Screen());
+			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
+			Assert.True(Drawn("Victory!!"));
+			Assert.True(Ks.getCurrentXP(0) > 0);
+		}
+
+		[Fact]
+		public void VersusFightsTheChosenOpponentAndTeamBringsTheChosenComrade()
+		{
+			PlayChoices(Game);
+			Do("click Versus Mode", "frames 2", "click 928 672", "frames 2");
+			Assert.Equal("battleChoose", Application.loadedLevelName);	// no opponent chosen yet
+			Do("click Imp_Mage", "frames 1");
+			Assert.True(Drawn("selected"));
+			ToBattleZone();
+			Assert.Same(Ks.opponent[0].name, "Imp_Mage");
+			Assert.True(Drawn("Fight: 1 of 1 Round: 1 of 3"));
+		}
+	}
+}

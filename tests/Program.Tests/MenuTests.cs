@@ -1,0 +1,210 @@
+// The menus and screens around the game: the title screen's Play and Tutorial, the tutorial, the demo's menu and end
+// screen, the intro cut-scenes, the dialog window, tomes, the battle-zone music and the online account screens.
+// Outside demo mode the models wait for the KMF key (never granted): tests of what lies behind it begin behind it.
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class MenuTests : GameTest
+	{
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+
+		/// <summary>From the patcher to the title screen, English chosen.</summary>
+		void ToTitle() { Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2"); }
+
+		/// <summary>The saved character's model, as the select screen shows it once the key is there.</summary>
+		static void SelectModel()
+		{
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+		}
+
+		/// <summary>Story mode from the title screen, behind the key: the first level with the player's model loaded.</summary>
+		void Story()
+		{
+			ToTitle();
+			SelectModel();
+			Do("move 666 210", "click play_over", "frames 1", "click Story Mode", "wait 1.1");
+			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Do("frames 1");
+			EngineHost.Send(GameObject.FindWithTag("Player"), "loadMesh", null);
+			Do("wait 1");
+		}
+
+		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
+
+		/// <summary>Runs the game a second at a time until the condition holds, at most that many seconds.</summary>
+		void WaitFor(System.Func<bool> condition, int seconds) { for (int i = 0; i < seconds && !condition(); i++) Do("wait 1"); }
+
+		[Fact]
+		public void PlayOffersTheGameTypesAndCancelClosesThem()
+		{
+			ToTitle();
+			Do("move 666 210", "click play_over", "frames 1");
+			foreach (string mode in new[] { "Story Mode", "Arcade Mode", "Versus Mode", "Team Mode", "Survival Mode" }) Assert.True(Drawn(mode), mode);
+			Do("click Cancel", "frames 2");
+			Assert.False(Drawn("Story Mode"));
+		}
+
+		[Fact]
+		public void TheTutorialButtonLoadsTheTutorialWhoseStepsAdvance()
+		{
+			ToTitle();
+			SelectModel();
+			Do("click Tutorial");
+			Assert.Equal("forest_tutorial", Application.loadedLevelName);
+			foreach (KWASAni actor in Object.FindObjectsOfType(typeof(KWASAni))) actor.SendMessage("init");	// what the key lets the actors run
+			Do("wait 1");
+			Assert.True(Drawn("mainPagePic"));
+			Do("move 460 620", "click 460 620", "wait 10");	// the page's button; then the cut-scene
+			Assert.False(Drawn("mainPagePic"));
+			Assert.True(Drawn("fullScreenTutorialPics0"));	// the first hint page
+			Do("move 880 620", "click 880 620", "wait 1.1");
+			Assert.True(Drawn("fullScreenTutorialPics1"));
+			Do("click 880 620", "frames 2");
+			Assert.True(Drawn("tutorialPics0"));	// the first step's picture
+			Assert.True(GameObject.Find("ring0").activeSelf);	// and its ring
+		}
+
+		[Fact]
+		public void TheDemoMenuPlaysTheDemoLevel()
+		{
+			Load("StartScreen_demo");
+			Do("frames 2", "click English", "wait 1");
+			Assert.True(Drawn("menuFrame"));
+			Do("move 150 590");
+			Assert.True(Drawn("playDemo"));	// the button under the mouse
+			Do("click 150 590", "frames 2");
+			Assert.Equal("kreation", Application.loadedLevelName);
+			Assert.True(Ks.isDemoMode);
+		}
+
+		[Fact]
+		public void TheDemosEndLeadsToTheEndScreenWhoseQuitOpensTheShop()
+		{
+			Load("StartScreen_demo");
+			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "wait 1");
+			foreach (GameObject go in EngineHost.AllObjects) if (go.name == "demoEnd") go.SetActive(true);	// the demo's story is over
+			Do("wait 25");
+			Assert.Equal("_end", Application.loadedLevelName);
+			Assert.True(Drawn("backGround"));
+			Do("click close");
+			Assert.True(Game.Ended);
+			Assert.Contains("http://www.demo-shop.example/node/83", EngineHost.OpenedURLs);
+		}
+
+		[Fact]
+		public void TheIntroShowsItsStorybookPagesThenTheStartScreen()
+		{
+			Do("wait 6", "click play", "wait 2");
+			Assert.Equal("_logo", Application.loadedLevelName);
+			var intro = (forest_Intro)GameObject.Find("forestIntro").GetComponent(typeof(forest_Intro));
+			WaitFor(() => intro.bookPages[0].enabled, 20);
+			Assert.True(intro.bookPages[0].enabled);	// the first page
+			WaitFor(() => Drawn("burdenText"), 20);
+			Assert.True(EngineHost.FindControl("burdenText").Rect.width > 0);	// the fourth page's text
+			WaitFor(() => Application.loadedLevelName == "StartScreen", 10);
+			Assert.Equal("StartScreen", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void TheCathedralsIntroEndsWithTheBreachedText()
+		{
+			ToTitle();
+			Load("cathedral_LOD");
+			Do("wait 2");
+			Assert.True(Ks.noShowAIGui);	// no AI health bars while the story text shows
+			Do("wait 20");
+			GUIRecordEntry breached = EngineHost.FindControl("breachedText");
+			Assert.True(breached != null && breached.Rect.width > 0);
+		}
+
+		[Fact]
+		public void ATomeClickedShowsItsPageAndIsKeptAsRead()
+		{
+			Story();
+			Transform p = GameObject.FindWithTag("Player").transform;
+			GameObject tome = null;
+			EngineHost.Layout(() =>
+			{
+				tome = new GameObject("tome_page1");	// a pedestal: its name gives the page
+				tome.tag = "tome";
+				tome.transform.position = p.position + p.forward * 3f + Vector3.up;
+				tome.AddComponent(typeof(BoxCollider));
+				tome.AddComponent(typeof(bookGUIPedastal));
+				new GameObject("book").AddComponent(typeof(bookGUI)).transform.parent = tome.transform;
+			});
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(tome.transform.position);
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Do("move " + at, "wait 0.3", "click " + at, "frames 1");
+			Assert.True(Drawn("page"));
+			Assert.True(Ks.tomeHasBeenRead(0, 1));
+			Rect page = EngineHost.FindControl("page").Rect;
+			Do("click " + (int)(page.xMax - 3) + " " + (int)(page.y + 4), "frames 1");	// its close button, at the page's top right
+			Assert.False(Drawn("page"));
+		}
+
+		/// <summary>Sets a field of the battle zone's state (its fields are internal to the game).</summary>
+		static void Bz(string field, object value)
+		{
+			object bz = Ks.bz;
+			bz.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(bz, value);
+			Ks.bz = (IxleniaSelect.battlezone_s)bz;
+		}
+
+		[Fact]
+		public void TheBattleZoneMusicAnnouncesTheRoundThenTheVictory()
+		{
+			ToTitle();
+			Ks.initBattleZoneStruct();	// as the title's Arcade does: three rounds
+			Bz("maxTimer", 60f);
+			Bz("timer", Time.time + 65f);	// a round begins (nextBattleRound)
+			bool[] won = new bool[3];
+			Bz("winRound", won);
+			AudioSource music = null;
+			EngineHost.Layout(() => music = (AudioSource)Example.Scenes.Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic)).GetComponent(typeof(AudioSource)));
+			Do("wait 0.5");
+			Assert.True(Drawn("rounds0"));
+			Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
+			Assert.StartsWith("battleMusics", music.clip.name);
+			Do("wait 3");
+			Assert.False(Drawn("rounds0"));
+			Bz("currentRound", 3);	// the last round, won
+			Bz("battleCount", 1);
+			won[0] = true;
+			Do("wait 1.5");
+			Assert.True(Drawn("victory"));
+			Assert.Equal("EndMusic", music.clip.name);
+			Assert.True(music.isPlaying);
+		}
+
+		[Fact]
+		public void TheGameSpyLoginAndTheCloudSyncAtQuitGetTheUnavailableAnswers()
+		{
+			ToTitle();
+			GameObject.Find("_AccountRegister").SendMessage("init");	// what the key lets the account screen run
+			Do("frames 2");
+			Assert.True(Drawn("Email:") && Drawn("Login"));
+			Assert.False(Drawn("newIxlenia"));	// the title waits behind it
+			Do("click 540 327", "type player1@example.com", "click 540 372", "type player1", "click 540 417", "type secret", "click Login", "frames 2");
+			Assert.Contains("Error: GSI Back End Unavailable", EngineHost.LogLines(0));
+			Assert.True(Drawn("Email:"));
+			Do("click Cancel", "frames 2");
+			Assert.False(Drawn("Email:"));
+			Assert.True(Drawn("newIxlenia"));
+			Do("click quit", "frames 2", "click Yes", "wait 2.5");	// the account is kept: quitting syncs it first
+			Assert.Contains("Error: Sake Server NOT AVAILABLE", EngineHost.LogLines(0));
+			Assert.True(Game.Ended);
+		}
+
+		[Fact]
+		public void TheDialogWindowShowsTheQuestTalk()
+		{
+			Story();
+			var kdw = (IxleniaDialogWindow)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaDialogWindow));
+			kdw.addToMessage("Kara:\n  Welcome home.");	// as httpQuest adds a quest's talk (the quest server is offline)
+			Do("frames 2");
+			Assert.True(Drawn("Kara:\n  Welcome home.\n"));
+		}
+	}
+}

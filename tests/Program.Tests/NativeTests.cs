@@ -1,0 +1,289 @@
+// The jobs that rest on the native plugins: the save databases (what a player keeps across runs), the online
+// services that cannot be had (each ends in its offline answer) and the licence server that refuses, and the KWAS
+// animation engine.
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class NativeTests : GameTest
+	{
+		/// <summary>The game from its start to the title screen, the language chosen on a first run.</summary>
+		void ToTitle(Host host)
+		{
+			Run(host, "wait 6", "click play", "wait 2", "press Space", "frames 2");
+			if (Drawn("English")) Run(host, "click English");
+			Run(host, "wait 1.5");
+		}
+
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+
+		static void Run(Host host, params string[] commands) { foreach (string c in commands) Assert.True(host.Execute(c), c); }
+
+		/// <summary>From the title screen into the story (Play, Story Mode), with the select model that the key would show.</summary>
+		void ToStory(Host host)
+		{
+			ToTitle(host);
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Run(host, "move 666 210", "click 666 210", "frames 5", "click Story Mode", "wait 2");
+			if (Drawn("Name:")) Run(host, "click Yes", "frames 2");	// a new character's name, asked once
+		}
+
+		/// <summary>Lays out one object with a component, set up as a scene would hold it.</summary>
+		static T Place<T>(string name, System.Action<T> setUp) where T : Component
+		{
+			T c = null;
+			EngineHost.Layout(() => { c = (T)new GameObject(name).AddComponent(typeof(T)); setUp(c); });
+			return c;
+		}
+
+		/// <summary>Quits the game and starts it again in the same working folder.</summary>
+		Host StartAgain()
+		{
+			if (!Game.Ended) Game.Execute("quit");
+			var again = new Host(Output);
+			again.Start();
+			return again;
+		}
+
+		[Fact]
+		public void StoryPlayGoesOnNextRunFromTheLastSavePoint()
+		{
+			ToStory(Game);
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			var gate = Place<LoadLevelTrig>("toCove", t => { t.levelName = "cove"; t.spawnerName = "spawnPointCove2"; });
+			EngineHost.Send(gate.gameObject, "OnTriggerEnter", Player.collider);
+			Do("wait 2");
+			Assert.Equal("cove", Application.loadedLevelName);
+			var save = Place<saveTrig>("savePoint", t => t.spawnPoint = new GameObject("coveShrine"));
+			Do("frames 1");
+			EngineHost.Send(save.gameObject, "OnTriggerEnter", Player.collider);
+			Host next = StartAgain();
+			ToStory(next);
+			Assert.Equal("cove", Application.loadedLevelName);
+			Assert.NotNull(GameObject.Find("coveShrine"));	// the player was placed at the saved spawn point
+			next.Execute("quit");
+		}
+
+		/// <summary>A gate of the level (a portal with its trigger) to the graveyard; a base portal (id -1) leads to the last gate activated.</summary>
+		static portal Gate(int id, out GameObject on, out GameObject trigger)
+		{
+			GameObject o = new GameObject("gate" + id + "On"), t = null;
+			portal p = Place<portal>("gate" + id, g =>
+			{
+				g.id = id; g.isBasePortal = id < 0; g.LevelName = "graveyard"; g.spawnPoint = new GameObject("graveSpawn");
+				g.portal_On = o; g.portal_Off = new GameObject("gate" + id + "Off");
+				t = new GameObject("gate" + id + "Trig");
+				t.transform.parent = g.transform;
+				var trig = (LoadLevelTrig)t.AddComponent(typeof(LoadLevelTrig));
+				if (id >= 0) { trig.levelName = "graveyard"; trig.spawnerName = "graveSpawn"; }
+			});
+			on = o; trigger = t;
+			return p;
+		}
+
+		[Fact]
+		public void AGateOnceActivatedStaysActiveAndTheBasePortalLeadsToIt()
+		{
+			ToStory(Game);
+			GameObject on, trigger, on4, trigger4;
+			Gate(3, out on, out trigger);
+			Do("wait 1.1");
+			Assert.False(on.activeSelf);
+			EngineHost.Send(trigger, "OnTriggerEnter", Player.collider);
+			Do("wait 2");
+			Assert.Equal("graveyard", Application.loadedLevelName);
+			Host next = StartAgain();
+			ToStory(next);
+			Gate(3, out on, out trigger);
+			Gate(4, out on4, out trigger4);
+			Gate(-1, out GameObject baseOn, out GameObject baseTrigger);
+			Run(next, "wait 1.1");
+			Assert.True(on.activeSelf);
+			Assert.False(on4.activeSelf);
+			Assert.True(baseOn.activeSelf);
+			EngineHost.Send(baseTrigger, "OnTriggerEnter", Player.collider);
+			Run(next, "wait 2");
+			Assert.Equal("graveyard", Application.loadedLevelName);
+			Assert.True(baseOn == null);	// the level was loaded again
+			next.Execute("quit");
+		}
+
+		/// <summary>A tome of the level two metres in front of the player: a pedestal named "..._page2" with its book.</summary>
+		static void Tome()
+		{
+			Transform p = Player.transform;
+			Place<bookGUIPedastal>("tome_page2", t =>
+			{
+				t.tag = "tome";
+				t.transform.position = p.position + p.forward * 2;
+				new GameObject("book").AddComponent(typeof(bookGUI)).transform.parent = t.transform;
+			});
+		}
+
+		[Fact]
+		public void ReadingATomePageGivesXPOnceAndLevelsUpAndIsRememberedNextRun()
+		{
+			ToStory(Game);
+			Tome();
+			Do("frames 2");
+			Assert.Equal(1, Ks.getLevel(0));
+			Do("press Tab", "frames 2");
+			Assert.Equal(2, Ks.getLevel(0));	// 100 XP for a page read at level 1
+			Host next = StartAgain();
+			ToStory(next);
+			Assert.Equal(2, Ks.getLevel(0));
+			int xp = Ks.getCurrentXP(0);
+			Tome();
+			Run(next, "frames 2", "press Tab", "frames 2");
+			Assert.Equal(xp, Ks.getCurrentXP(0));	// the page was read before: no XP again
+			Assert.Equal(2, Ks.getLevel(0));
+			next.Execute("quit");
+		}
+
+		/// <summary>Lets KWASEngine's worker thread, which animates the meshes in real time, catch up with the game's time (the
+		/// host runs frames far faster than real time); an animation's frames count from the worker's first look at it.</summary>
+		static void Settle() { Thread.Sleep(40); EngineHost.Frame(); }
+
+		/// <summary>The player in the story's level, a sword in its scabbard, its model loaded (what the key lets run) and seen by its camera.</summary>
+		KWASAnimate Hero()
+		{
+			ToStory(Game);
+			GameObject pl = Player;
+			var kwas = (KWASAnimate)pl.GetComponent(typeof(KWASAnimate));
+			var ka = (IxleniaAttack)pl.GetComponent(typeof(IxleniaAttack));
+			kwas.weaponMountName = "r_hand_mount";
+			((IxleniaControls)pl.GetComponent(typeof(IxleniaControls))).overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
+			ka.attackPosition = new Vector3(0, 0, 1); ka.attackRadius = 1.5f;
+			EngineHost.Layout(() => { var w = new GameObject("weapon"); w.AddComponent(typeof(MeshRenderer)); w.transform.parent = pl.transform; });
+			EngineHost.Send(pl, "loadMesh", null);
+			EngineHost.Send(pl, "OnBecameVisible", null);
+			Do("frames 5");
+			Settle();
+			return kwas;
+		}
+
+		/// <summary>A foe of another team a step in front of the player, facing away, its model loaded and seen.</summary>
+		static IxleniaAttack Foe(GameObject ragDoll)
+		{
+			Transform p = Player.transform;
+			var foe = (GameObject)Object.Instantiate(Ks.LoadResource("_henchies", "Krei", typeof(GameObject)), p.position + p.forward * 1.2f, p.rotation);
+			foe.tag = "Enemy";
+			var ka = (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack));
+			ka.IxleniaSelect_ID = -1;	// a monster
+			ka.ragDoll = ragDoll;
+			EngineHost.Frame();
+			ka.setTeamID(1);
+			EngineHost.Send(foe, "loadMesh", null);
+			EngineHost.Send(foe, "OnBecameVisible", null);
+			return ka;
+		}
+
+		/// <summary>Draws the sword (F) and, once the foe can be hurt (6 s after it came), strikes (the attack cycle key).</summary>
+		void Strike()
+		{
+			Do("press F", "wait 6.5", "hold LeftControl", "frames 2", "release LeftControl");
+		}
+
+		[Fact]
+		public void ACharacterStandsWalksAndAttacksAndTheHitLandsOnTheTriggerFrame()
+		{
+			KWASAnimate kwas = Hero();
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_root, kwas.getCurAni());
+			Do("hold W", "wait 1.2");
+			Settle();
+			Do("wait 0.3");
+			Settle();
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_stride, kwas.getCurAni());
+			Assert.InRange(kwas.getCurrentFrame(), 1, kwas.getEndFrame() - 1);
+			Do("release W", "wait 1");
+			IxleniaAttack foe = Foe(null);
+			int health = foe.healthPoints;
+			Strike();
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_wattack1a_r, kwas.getCurAni());
+			Do("wait 0.9");
+			Assert.Equal(health, foe.healthPoints);
+			Do("wait 0.2");	// the attack's trigger frame, one second in
+			Assert.True(foe.healthPoints < health);
+		}
+
+		[Fact]
+		public void ASpellIsCastWhenItsCastAnimationEnds()
+		{
+			KWASAnimate kwas = Hero();
+			var mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
+			// the spell's slot on the action bar, as a click on it does (slots.useItem)
+			((spells)Player.GetComponent(typeof(spells))).IsSpell(mo.spells[(int)spells.KE_SPELLS.HOLD].name);
+			Do("frames 2");
+			Settle();
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_magiccast, kwas.getCurAni());
+			Do("wait 1.7");
+			Settle();
+			Assert.Null(GameObject.Find("magicBallFoe(Clone)"));
+			Do("wait 0.5");
+			Settle();
+			Do("wait 0.2");
+			Assert.NotNull(GameObject.Find("magicBallFoe(Clone)"));
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_root, kwas.getCurAni());
+		}
+
+		[Fact]
+		public void AFoeKilledPlaysItsDeathAndItsRagdollSettles()
+		{
+			Hero();
+			GameObject ragDoll = EngineHost.Prefab("kreiRagDoll", go =>
+			{
+				go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer));
+				var ani = (KWASAni)go.AddComponent(typeof(KWASAni));
+				ani.isRagDoll = true; ani.kmfFile = "krei"; ani.kafFiles = new[] { "death1" };
+				GameObject pelvis = new GameObject("pelvis|0"), head = new GameObject("head|1");
+				pelvis.AddComponent(typeof(Rigidbody)); head.AddComponent(typeof(Rigidbody));
+				pelvis.transform.parent = go.transform; head.transform.parent = pelvis.transform;
+				ani.ragDollRoot = pelvis;
+			});
+			IxleniaAttack foe = Foe(ragDoll);
+			var foeAni = (KWASAnimate)foe.GetComponent(typeof(KWASAnimate));
+			foe.healthPoints = 1;
+			Strike();
+			Do("wait 1.1");
+			Settle();
+			Assert.True(foeAni.IsDead());
+			GameObject doll = GameObject.Find("kreiRagDoll(Clone)");
+			Assert.NotNull(doll);
+			Assert.False(foe.renderer.enabled);	// the ragdoll shows the body now
+			GameObject ragRoot = doll.transform.Find("pelvis|0").gameObject;
+			Do("wait 3.5");
+			Settle();
+			Assert.Equal(foeAni.getEndFrame() - 1, foeAni.getCurrentFrame());	// the death played to its end and holds
+			Assert.True(ragRoot.activeSelf);
+			Do("wait 5");	// a ragdoll falls for at most 8 seconds, then rests
+			Assert.False(ragRoot.activeSelf);
+			Assert.True(foeAni.IsDead());
+		}
+
+		/// <summary>The threads this thread started (on Linux an unnamed thread carries the name of the thread that started it).</summary>
+		static string[] GameThreads()
+		{
+			string me = File.ReadAllText("/proc/thread-self/comm").Trim();
+			return Directory.GetDirectories("/proc/self/task").Where(d => { try { return File.ReadAllText(d + "/comm").Trim() == me; } catch (IOException) { return false; } }).Select(Path.GetFileName).ToArray();
+		}
+
+		[Fact]
+		public void TheAnimationWorkerThreadEndsWhenTheGameQuits()
+		{
+			string[] before = GameThreads();
+			ToStory(Game);
+			string[] worker = GameThreads().Except(before).ToArray();
+			Assert.NotEmpty(worker);
+			Do("quit");
+			Thread.Sleep(200);
+			Assert.Empty(GameThreads().Intersect(worker));
+		}
+	}
+}

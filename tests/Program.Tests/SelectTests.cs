@@ -1,0 +1,203 @@
+// IxleniaSelect, the game's manager on "_PlayerSelect", on the start screen: the character select, character creation,
+// the quit and registration windows, the language and level loading. Outside demo mode the select screen shows no
+// model (the KMF key never comes); tests of what the model enables begin behind that check.
+using System.Reflection;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	public class SelectTests : GameTest
+	{
+		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		static readonly string[] ToStart = { "wait 6", "click play", "wait 2", "press Space", "frames 2" };
+
+		static void Run(Host h, params string[] commands) { foreach (string c in commands) Assert.True(h.Execute(c), c); }
+
+		void ToStartScreen() { Do(ToStart); Do("click English", "wait 1.5"); }
+
+		// The game quits and starts again in the same working folder, up to the start screen.
+		Host Restart()
+		{
+			Game.Execute("quit");
+			var again = new Host(Output);
+			again.Start();
+			Run(again, ToStart);
+			Run(again, "wait 1.5");
+			return again;
+		}
+
+		// New Ixlenia (the button waits for the model, so its method is called): Krei, the first skin colour, Save.
+		void CreateKrei()
+		{
+			Ks.newGame();
+			Do("frames 2", "move 720 730", "click 720 730", "click start", "wait 1.5", "click 741 164", "click save", "wait 1.5");
+		}
+
+		static void SetPrivate(string field, object value) { typeof(IxleniaSelect).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ks, value); }
+
+		[Fact]
+		public void ANewIxleniaIsColouredSavedAndKeptForTheNextRun()
+		{
+			ToStartScreen();
+			Assert.True(Drawn("1 / 1"));
+			Ks.newGame();
+			Do("frames 2");
+			Assert.Equal("newIxlenia", Application.loadedLevelName);
+			Do("move 720 730", "click 720 730", "click start", "wait 1.5");
+			Assert.True(Drawn("realms0") && Drawn("skin"));	// the colour window and the body parts
+			Do("click 741 164", "click save", "wait 1.5");
+			Assert.Equal("StartScreen", Application.loadedLevelName);
+			Assert.True(Drawn("2 / 2"));
+
+			Restart();
+			Assert.True(Drawn("2 / 2"));
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			GameObject krei = Ks.spawnTemp(0, s.position, s.rotation);	// the model, as the key would show it
+			int n; int[] types; Vector4[] clrs;
+			((ColourEngine)krei.GetComponent(typeof(ColourEngine))).getSurfaceColours(out n, out types, out clrs);
+			Assert.Equal("Krei(Clone)", krei.name);
+			Assert.Equal(new Vector4(153, 102, 76.5f, 255), clrs[0]);	// the skin colour chosen
+		}
+
+		[Fact]
+		public void TheSelectWindowChoosesAndDeletesAndTheDeletionIsKept()
+		{
+			ToStartScreen();
+			CreateKrei();
+			Do("click prev");
+			Assert.True(Drawn("1 / 2"));
+			Do("click next");
+			Assert.True(Drawn("2 / 2"));
+			SetPrivate("deleteIxleniaAsked", true);	// the delete button, once the model is shown
+			Do("frames 2");
+			Assert.True(Drawn("Do you wish to delete this ixlenia?"));
+			Do("click Yes", "click next");
+			Assert.True(Drawn("1 / 1"));
+
+			Host again = Restart();
+			Run(again, "click next");
+			Assert.True(Drawn("1 / 1"));
+		}
+
+		[Fact]
+		public void QuitAsksAndNoStaysWhileYesQuits()
+		{
+			ToStartScreen();
+			Do("click quit", "frames 2");
+			Assert.True(Drawn("Do you wish to Quit?"));
+			Do("click No", "frames 2");
+			Assert.False(Drawn("Do you wish to Quit?"));
+			Do("click quit", "frames 2", "click Yes", "wait 1.5");
+			Assert.True(Game.Ended);
+			Assert.Contains("The game quit.", Output.ToString());
+		}
+
+		[Fact]
+		public void RegistrationChecksTheSerialThenShowsTheLicenceServersRefusal()
+		{
+			ToStartScreen();
+			SetPrivate("registerIxlenia", true);	// as the licence server's "None" answer to a registration sets it
+			Do("frames 2");
+			Assert.True(Drawn("Register"));
+			Do("type player1", "click 400 296", "type secret", "click 680 296", "type secret", "click 570 364", "type player1@example.com",
+				"click 280 496", "type ABCDEF", "type 1234567", "click 530 496", "type GHIJKL", "type 1234", "type MNOPQR", "click Yes");
+			Assert.True(Drawn("Serial Number is invalid"));
+			Do("type 8");	// the check put the focus on the short group
+			Assert.True(Drawn("12345678"));
+			Do("click Yes", "frames 2");	// sent; the refusal opens the window again with its text
+			Assert.True(Drawn("Register") && Drawn("Serial Number is invalid"));
+		}
+
+		[Fact]
+		public void TheChosenLanguageIsKeptForTheNextRun()
+		{
+			Do(ToStart);
+			Do("click Deutsch", "wait 1.5", "click quit", "frames 2");
+			Assert.True(Drawn("Möchten Sie beendigen?"));
+
+			Host again = Restart();
+			Assert.False(Drawn("Deutsch"));	// no language window
+			Run(again, "click quit", "frames 2");
+			Assert.True(Drawn("Möchten Sie beendigen?"));
+		}
+
+		[Fact]
+		public void LoadLevelDrawsTheLoadingImageThenLoadsTheLevel()
+		{
+			ToStartScreen();
+			Ks.LoadLevel("cove", Scenes.Tex("coveLoading", 256, 256));
+			Do("frames 1");
+			Assert.True(Drawn("coveLoading"));
+			Assert.Equal("cove", Application.loadedLevelName);
+		}
+
+		// Story mode from the start screen, with the model the select screen shows once the key has come.
+		static void Story(Host h)
+		{
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Run(h, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
+			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Run(h, "frames 1");
+		}
+
+		[Fact]
+		public void StoryModeIsSavedAndContinuedInTheNextRun()
+		{
+			ToStartScreen();
+			Story(Game);
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			Ks.spawnPoint = "spawnPointCove2";	// a portal to the cove
+			Ks.LoadLevel("cove", null);
+			Do("wait 1");
+			Assert.Equal("cove", Application.loadedLevelName);
+
+			Host again = Restart();	// the game saves as it quits
+			Story(again);
+			Assert.Equal("cove", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void TheWorldAsksANewCharactersNameOnceAndKeepsIt()
+		{
+			ToStartScreen();
+			Story(Game);
+			Do("wait 1.5");
+			Assert.True(Drawn("Name:"));
+			Do("type Mira", "click Yes", "frames 2");
+			Assert.False(Drawn("Name:"));
+
+			Host again = Restart();
+			Story(again);
+			Run(again, "wait 1.5");
+			Assert.False(Drawn("Name:"));
+			Run(again, "press C", "frames 2");
+			Assert.True(Drawn("Name: DorberaMira"));
+		}
+
+		[Fact]
+		public void LevelsGiveBuildPointsThatTheStatsWindowSpends()
+		{
+			ToStartScreen();
+			Story(Game);
+			Do("wait 1.5");
+			if (Drawn("Name:")) Do("click Yes");	// the name it was offered
+			Ks.addToXP(0, 3);	// a defeated mob's XP: enough for level 2
+			Do("press C", "frames 2");
+			Assert.Equal("2", NextText("Level:"));
+			Assert.Equal(" 3", NextText("Build Points:"));
+			Do("click 436 428", "click save", "frames 1");	// + on strength, Save
+			Assert.Equal(" 2", NextText("Build Points:"));
+			Assert.Equal(" 11", NextText("statsImages4"));
+		}
+
+		// the text drawn right after the control with that text (a label's value)
+		static string NextText(string label)
+		{
+			var r = EngineHost.GUIRecord;
+			for (int i = 0; i + 1 < r.Count; i++) if (r[i].Text == label || r[i].Texture == label) return r[i + 1].Text;
+			return null;
+		}
+	}
+}
