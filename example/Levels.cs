@@ -94,6 +94,8 @@ namespace Example
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); });
 				case "worldinventory":	// an item lying in the world, picked up with a click or the action key
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); });
+				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers)
+					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; });
 				case "FX":
 					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { ((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true; go.AddComponent(typeof(fleeTheatre)); });
 					return null;

@@ -70,6 +70,8 @@ namespace Example
 			PlayerCamera(true);
 		}
 
+		static readonly string[] Realms = { "beastrealm", "contrivance", "darkness", "dreams", "light", "solar", "ixleniaworld", "landofdead" };
+
 		/// <summary>"_PlayerSelect": the game's manager, with the components the code finds beside it.</summary>
 		static IxleniaSelect PlayerSelect()
 		{
@@ -79,6 +81,17 @@ namespace Example
 			Color[] skin = new Color[128 * 128];	// the first realm's palette: one skin colour to choose
 			for (int i = 0; i < skin.Length; i++) skin[i] = new Color(0.6f, 0.4f, 0.3f, 1f);
 			ks.realm_skins[0].SetPixels(skin);
+			ks.realms = new Texture2D[Realms.Length];	// a picture per realm
+			for (int i = 0; i < ks.realms.Length; i++) ks.realms[i] = Tex(Realms[i], 128, 128);
+			ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the wizard's book: a marker per realm, the spell groups and its camera
+			{
+				var grp = (kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp));
+				grp.realmObjs = new GameObject[Realms.Length];
+				for (int i = 0; i < grp.realmObjs.Length; i++) (grp.realmObjs[i] = new GameObject(Realms[i])).transform.parent = k.transform;
+				k.AddComponent(typeof(kaRaSpellGrps));
+				var c = new GameObject("KaRaCamera", typeof(Camera), typeof(FollowSpline));
+				c.transform.parent = k.transform;
+			});
 			return ks;
 		}
 
@@ -88,7 +101,7 @@ namespace Example
 			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput), typeof(MouseOver3D), typeof(worldMapGUI));
 			if (actionBar) Art(cam.AddComponent(typeof(slots)));
 			cam.tag = "MainCamera";
-			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(Inventory));
+			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(AudioSource), typeof(Inventory));
 			inv.camera.orthographic = true;
 			inv.camera.orthographicSize = 0.875f;
 			GameObject drag = Obj("InventoryDragCam", typeof(Camera), typeof(invDragNdrop));

@@ -73,7 +73,7 @@ public class MotionTrails : MonoBehaviour
 		if ( ms )
 			endPos=ms.localPosition;
 		else
-			Debug.LogWarning ("Missing START marker");
+			Debug.LogWarning ("Missing END marker");
 
 		ms = transform.Find("start2");
 		if ( ms ) {
@@ -112,7 +112,7 @@ public class MotionTrails : MonoBehaviour
 		updateTrailsStarted=false;
 	}
 	[RenderBeforeQueues (4000)]
-	void OnRenderObject(int queueIndex)
+	void OnRenderObject()
 	{
 		if ((trailCount[0]==0 && trailCount[1]==0) || !this.renderer.enabled) {
 			return;

@@ -30,7 +30,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject g in objects.ToArray()) if (g.transform.parent == null) DestroyNow(g);
-			objects.Clear(); coroutines.Clear(); destroyQueue.Clear(); assets.Clear();
+			objects.Clear(); coroutines.Clear(); visible.Clear(); destroyQueue.Clear(); assets.Clear();
 			lock (log) log.Clear();
 			pendingLevel = null; layoutDepth = 0; QuitRequested = false; OpenedURLs.Clear(); SceneLoader = null; PrefabLoader = null;
 			Resources.Clear();
@@ -79,6 +79,7 @@ namespace UnityEngine
 			Time.Advance(FixedStep);
 			BeginInputFrame();
 			RunStarts();
+			BecameVisible();
 			ForEachBehaviour("FixedUpdate");
 			ResumeCoroutines(true);
 			ForEachBehaviour("Update");
@@ -118,6 +119,18 @@ namespace UnityEngine
 							if (r is IEnumerator) StartCoroutine((MonoBehaviour)c, (IEnumerator)r, "Start");
 						}
 				if (!any) break;
+			}
+		}
+
+		// Nothing is culled: an object is in view from the first frame its renderer is on.
+		static readonly HashSet<GameObject> visible = new HashSet<GameObject>();
+		static void BecameVisible()
+		{
+			foreach (GameObject g in objects.ToArray())
+			{
+				if (!g.activeInHierarchy || visible.Contains(g)) continue;
+				var r = (Renderer)g.GetComponent(typeof(Renderer));
+				if (r && r.enabled && visible.Add(g)) Send(g, "OnBecameVisible", null);
 			}
 		}
 
@@ -167,6 +180,7 @@ namespace UnityEngine
 					Application.loadedLevelName = level;
 				}
 				Layout(() => { if (SceneLoader != null) SceneLoader(level); });
+				if (!additive) foreach (GameObject g in objects.ToArray()) if (g.activeInHierarchy) Send(g, "OnLevelWasLoaded", 0);
 			}
 			if (assets.Count > 4096) assets.RemoveAll(w => { Object o; return !w.TryGetTarget(out o) || o.destroyed; });
 		}
@@ -279,6 +293,7 @@ namespace UnityEngine
 					if (c.awoken) Call(c, "OnDestroy", null);
 				foreach (Component c in go.components) c.destroyed = true;
 				go.destroyed = true;
+				visible.Remove(go);
 				coroutines.RemoveAll(co => co.owner.go == go);
 				go.transform.SetParentKeepLocal(null);
 				objects.Remove(go);

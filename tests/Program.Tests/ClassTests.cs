@@ -12,20 +12,6 @@ namespace Program.Tests
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
 
-		/// <summary>Story mode from the start: the first level with the player at its spawn point and, behind the key, its model loaded.</summary>
-		void InStory()
-		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
-			if (Drawn("English")) Do("click English");
-			Do("wait 1.5");
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);	// the select screen's model, once the key has come
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
-			Do("frames 2");
-		}
-
 		/// <summary>The player's spells as the scene holds them: the realms book that counts them and the spells' prefabs.</summary>
 		static spells Armed()
 		{
@@ -48,7 +34,7 @@ namespace Program.Tests
 		[Fact]
 		public void MOpensTheWorldMapWhereAnAreaBeenInTravelsToItsSpawnPoint()
 		{
-			InStory();
+			IntoStory();
 			var map = (worldMapGUI)Cam(typeof(worldMapGUI));	// the map's areas, as the scene's inspector holds them
 			map.mapSegs = new[] { Scenes.Tex("segForest", 64, 64), Scenes.Tex("segAdobe", 64, 64) };
 			map.mapSegsRects = new[] { new Rect(100, 100, 64, 64), new Rect(300, 100, 64, 64) };
@@ -68,7 +54,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheOptionsWindowsGraphicsPageSetsTheShaders()
 		{
-			InStory();
+			IntoStory();
 			Do("press Escape", "frames 1", "click option", "frames 1", "click graphics", "frames 1", "click low", "frames 1");
 			Assert.True(Drawn("[low]"));
 			Assert.Equal(PerformanceTweak.ShaderSettings.LOW, ((TextureTracker)Ks.GetComponent(typeof(TextureTracker))).getPrefs().othershaders);	// the last row: everything else
@@ -78,7 +64,7 @@ namespace Program.Tests
 		[Fact]
 		public void ClickingAVideoNPCPlaysItsVideoInTheMovieWindow()
 		{
-			InStory();
+			IntoStory();
 			var movie = new MovieTexture();
 			GameObject gate = null;
 			EngineHost.Layout(() =>
@@ -101,7 +87,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnActsTriggerHoldsThePlayerUntilItsStepIsDoneThenGivesTheXP()
 		{
-			InStory();
+			IntoStory();
 			var movie = new MovieTexture();
 			GameObject act = null;
 			EngineHost.Layout(() =>
@@ -137,7 +123,7 @@ namespace Program.Tests
 		public void AnArrowFliesToTheFoeAheadAndHurtsIt()
 		{
 			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block
-			InStory();
+			IntoStory();
 			IxleniaAttack foe = null;
 			EngineHost.Layout(() =>
 			{
@@ -164,7 +150,7 @@ namespace Program.Tests
 		[Fact]
 		public void ShotsThatFindNoFoeAreGoneAfterTheirTime()
 		{
-			InStory();
+			IntoStory();
 			spells sp = Armed();
 			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// into the empty room
 			sp.shootIt(spells.KE_SPELLS.LIGHTNING, false, spells.KE_SPELLSTYPE.PROJECTILE);	// strikes only a target: not fired
@@ -195,7 +181,7 @@ namespace Program.Tests
 				ue.simpleWater = simple = new GameObject("simpleWater");
 				ue.complexWater = complex = new GameObject("complexWater");
 			};
-			InStory();
+			IntoStory();
 			Do("wait 0.5");
 			Assert.True(complex.activeSelf && !simple.activeSelf);
 			Assert.NotEqual(ue.underWaterFog, RenderSettings.fogColor);

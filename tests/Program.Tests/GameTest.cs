@@ -38,6 +38,26 @@ namespace Program.Tests
 			return Output.ToString();
 		}
 
+		/// <summary>From the start into story mode, behind the licence key: the title screen (English), the select model the
+		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
+		/// loaded as KWASAnimate does once the key has come.</summary>
+		protected GameObject IntoStory()
+		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
+			if (Drawn("English")) Do("click English");
+			Do("wait 1.5");
+			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			ks.spawnTemp(0, s.position, s.rotation);
+			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
+			GameObject player = null;
+			for (int i = 0; i < 60 && !(player = GameObject.FindWithTag("Player")); i++) Do("frames 1");
+			if (Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
+			EngineHost.Send(player, "loadMesh", null);
+			Do("frames 2");
+			return player;
+		}
+
 		protected static bool Drawn(string textOrTexture) { return EngineHost.FindControl(textOrTexture) != null; }
 
 		public void Dispose()

@@ -73,7 +73,7 @@ namespace Program.Tests
 			return new Vector3(s.x - cam.pixelRect.x, cam.pixelRect.yMax - s.y, model.layer);
 		}
 
-		static Rect At(string control) { return EngineHost.FindControl(control).Rect; }
+		static Rect? At(string control) { GUIRecordEntry e = EngineHost.FindControl(control); return e == null ? (Rect?)null : e.Rect; }
 
 		[Fact]
 		public void TheInventoryOpensWithIAndShowsTheSavedItemsWhereTheyWereLeft()
@@ -213,6 +213,59 @@ namespace Program.Tests
 			Assert.Equal(new Rect(256, 70, 32, 32), At("Angry_over"));	// the buff's timer
 			Assert.True(Ks.getModAC(0) > 0);
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
+		}
+
+		[Fact]
+		public void AnEnemyKilledLeavesItemsToPickUp()
+		{
+			InLevel(Game);
+			Transform p = Player.transform;
+			GameObject fire = null;
+			EngineHost.Layout(() => ((damageTrig)(fire = new GameObject("fire", typeof(BoxCollider))).AddComponent(typeof(damageTrig))).damagePercent = 1);
+			pickup loot = null;
+			for (int i = 0; i < 10 && !loot; i++)	// a monster leaves krajules or a potion, often both, now and then nothing
+			{
+				var foe = (GameObject)Object.Instantiate(Ks.LoadResource("_henchies", "Krei", typeof(GameObject)), p.position + p.forward * 2, p.rotation);
+				foe.tag = "Enemy";
+				((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IxleniaSelect_ID = -1;
+				Do("frames 1");
+				EngineHost.Send(fire, "OnTriggerEnter", foe.collider);	// it walks into the fire
+				Do("frames 2");
+				Assert.True(((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());
+				loot = (pickup)Object.FindObjectsOfType(typeof(pickup)).FirstOrDefault();
+			}
+			string[] names = Object.FindObjectsOfType(typeof(pickup)).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			Assert.Subset(new System.Collections.Generic.HashSet<string> { "krajules", "hpotion", "spotion", "mpotion" }, new System.Collections.Generic.HashSet<string>(names));
+			Assert.True((loot.transform.position - (p.position + p.forward * 2)).magnitude < 1.5f);	// where it fell
+			Do("press Tab", "frames 2", "press I", "frames 2");	// the action key picks up what lies near
+			Assert.Empty(Object.FindObjectsOfType(typeof(pickup)));
+			Assert.All(names, n => Assert.NotNull(Seen(n)));
+		}
+
+		[Fact]
+		public void MoreOfAStackThatWasMovedGoesOnTheMovedStack()
+		{
+			InLevel(Game);
+			ClickOn(Lay("hpotion", 3));
+			Do("press I", "frames 2");
+			Drag("416 224", "544 224");	// to the third cell
+			Do("press I", "frames 2");
+			ClickOn(Lay("hpotion", 2));
+			Do("press I", "frames 2");
+			Assert.Equal(new Rect(512, 192, 64, 64), At("x 5"));
+		}
+
+		[Fact]
+		public void ClothesDroppedOnAPaperDollWithoutTheirKindGoBackToTheirCell()
+		{
+			InLevel(Game);
+			ClickOn(Lay("dorbera_a0", 1));
+			Do("press I", "frames 2", "press P", "frames 2");
+			WindowAside();
+			Do("click 600 560", "frames 1");
+			Drag("416 224", "160 300");
+			Assert.Equal(new Vector3(32, 32, 10), Seen("dorbera_a0"));
+			Assert.Contains("inv\t1\tdorbera_a0\t1\t0\t", Saved);
 		}
 	}
 }

@@ -116,15 +116,15 @@ namespace Program.Tests
 			Do("frames 2");
 			EngineHost.Send(Player, "loadMesh", null);
 			EngineHost.Send(Player, "OnBecameVisible", null);
-			Live(0.1);
+			Live(0.1f);
 			Do("press F");	// the weapon drawn
-			Live(1.5);
+			Live(1.5f);
 		}
 
 		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
 		static void Live(float seconds)
 		{
-			for (float end = Time.time + seconds; Time.time < end; System.Threading.Thread.Sleep(20)) EngineHost.Frame();
+			for (float end = Time.time + seconds; Time.time < end; System.Threading.Thread.Sleep(12)) EngineHost.Frame();
 		}
 
 		static GameObject Opponent()
@@ -146,27 +146,37 @@ namespace Program.Tests
 			GameObject foe = Opponent();
 			EngineHost.Send(foe, "loadMesh", null);
 			EngineHost.Send(foe, "OnBecameVisible", null);
-			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5);
+			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("hold LeftControl");	// the attack cycle
-			var pka = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack)); var eka = (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)); string st = "";
-			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) { Live(0.5); st += "t=" + Time.time + " php=" + pka.healthPoints + " ehp=" + (foe ? eka.healthPoints.ToString() : "gone") + " epos=" + (foe ? foe.transform.position.ToString() : "") + " ppos=" + Player.transform.position + " mounted=" + ((KWASAnimate)Player.GetComponent(typeof(KWASAnimate))).IsWeaponMounted() + "\n"; }
-			if (!Drawn("Victory!!")) System.IO.File.WriteAllText("/tmp/levels-fail-" + System.DateTime.Now.Ticks + ".txt", st + Screen());
+			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) Live(0.5f);
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Ks.getCurrentXP(0) > 0);
 		}
 
 		[Fact]
-		public void VersusFightsTheChosenOpponentAndTeamBringsTheChosenComrade()
+		public void VersusFightsTheChosenOpponent()
 		{
 			PlayChoices(Game);
 			Do("click Versus Mode", "frames 2", "click 928 672", "frames 2");
-			Assert.Equal("battleChoose", Application.loadedLevelName);	// no opponent chosen yet
+			Assert.False(Drawn("vsImg"));	// no opponent chosen yet
 			Do("click Imp_Mage", "frames 1");
 			Assert.True(Drawn("selected"));
 			ToBattleZone();
-			Assert.Same(Ks.opponent[0].name, "Imp_Mage");
+			Assert.Equal("Imp_Mage", Ks.opponent[0].name);
 			Assert.True(Drawn("Fight: 1 of 1 Round: 1 of 3"));
+		}
+
+		[Fact]
+		public void TeamBringsTheChosenComradeIntoTheZone()
+		{
+			PlayChoices(Game);
+			Do("click Team Mode", "frames 2", "click Arcade Mode", "frames 2");
+			Assert.True(Drawn("comrades"));
+			Do("click Krei", "frames 1", "click 928 672", "frames 2");
+			Assert.True(Drawn("opponents"));
+			ToBattleZone();
+			Assert.Equal("Krei(Clone)", Ks.getHenchman().name);
 		}
 	}
 }

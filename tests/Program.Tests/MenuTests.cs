@@ -20,17 +20,6 @@ namespace Program.Tests
 			Ks.spawnTemp(0, s.position, s.rotation);
 		}
 
-		/// <summary>Story mode from the title screen, behind the key: the first level with the player's model loaded.</summary>
-		void Story()
-		{
-			ToTitle();
-			SelectModel();
-			Do("move 666 210", "click play_over", "frames 1", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Do("frames 1");
-			EngineHost.Send(GameObject.FindWithTag("Player"), "loadMesh", null);
-			Do("wait 1");
-		}
-
 		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
 
 		/// <summary>Runs the game a second at a time until the condition holds, at most that many seconds.</summary>
@@ -122,7 +111,7 @@ namespace Program.Tests
 		[Fact]
 		public void ATomeClickedShowsItsPageAndIsKeptAsRead()
 		{
-			Story();
+			IntoStory(); Do("wait 1");
 			Transform p = GameObject.FindWithTag("Player").transform;
 			GameObject tome = null;
 			EngineHost.Layout(() =>
@@ -200,7 +189,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheDialogWindowShowsTheQuestTalk()
 		{
-			Story();
+			IntoStory(); Do("wait 1");
 			var kdw = (IxleniaDialogWindow)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaDialogWindow));
 			kdw.addToMessage("Kara:\n  Welcome home.");	// as httpQuest adds a quest's talk (the quest server is offline)
 			Do("frames 2");

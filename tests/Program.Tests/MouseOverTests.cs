@@ -10,26 +10,13 @@ namespace Program.Tests
 	{
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 
-		// Story mode from the start, behind the key: the first level with the player at its spawn point.
-		void InLevel()
-		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			ks.spawnTemp(0, s.position, s.rotation);
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
-			Do("wait 1");
-		}
-
 		// Where the last frame drew the window whose box is at x, y (later is on top); -1 when it is not drawn.
 		static int Layer(float x, float y) { return EngineHost.GUIRecord.ToList().FindLastIndex(e => e.Kind == "Box" && e.Rect.x == x && e.Rect.y == y); }
 
 		[Fact]
 		public void AWindowDrawsTakesFocusWhenClickedAndClosesWithItsCloseButton()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			Assert.True(Layer(10, 502) > -1);	// the quest dialog, opened at the start
 			Do("press Escape", "frames 1");
 			Assert.True(Layer(10, 150) > Layer(10, 502));	// the menu opens on top of it
@@ -43,7 +30,7 @@ namespace Program.Tests
 		[Fact]
 		public void AWindowIsDraggedByItsTitleBar()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			Do("move 100 510", "hold Mouse0", "move 200 410", "release Mouse0", "frames 1");
 			Assert.True(Layer(110, 402) > -1);
 			Assert.Equal(-1, Layer(10, 502));
@@ -52,7 +39,7 @@ namespace Program.Tests
 		[Fact]
 		public void AHudButtonShowsItsTooltipWhileTheMouseIsOverIt()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			Do("move 143 120", "frames 1");
 			Assert.True(Drawn("emote_over"));
 			Assert.Equal("Label", EngineHost.FindControl("emote_tooltip0").Kind);
@@ -63,7 +50,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheHudShowsThePlayersHealth()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			Do("move 40 120", "frames 1");	// over the health orb
 			Assert.True(Drawn("health"));
 			Assert.True(Drawn(" 75 / 75"));
@@ -96,7 +83,7 @@ namespace Program.Tests
 		[Fact]
 		public void ClickingADoorWithinReachOpensIt()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			GameObject far = ClickOn("door", typeof(doorObject), 10f);	// out of reach: only looked at
 			Do("wait 1");
 			Assert.Equal(0f, far.transform.localEulerAngles.y);
@@ -125,7 +112,7 @@ namespace Program.Tests
 		[Fact]
 		public void ClickingATaggedObjectSendsItsMessageToItsReceiver()
 		{
-			InLevel();
+			IntoStory(); Do("wait 1");
 			var rows = new (string tag, string message, System.Type[] receivers)[]
 			{
 				("door", "doDoor", new[] { typeof(doorObject) }),

@@ -147,6 +147,61 @@ namespace Program.Tests
 			next.Execute("quit");
 		}
 
+		[Fact]
+		public void ItemsPickedUpAreInTheInventoryAndOnTheirSlotNextRun()
+		{
+			ToStory(Game);
+			Transform p = Player.transform;
+			Place<pickup>("Carrot", t => { t.tag = "potion"; t.qty = 3; t.transform.position = p.position + p.forward * 2; t.gameObject.AddComponent(typeof(AudioSource)); });
+			Do("frames 2", "press Tab", "frames 2");
+			Assert.Null(GameObject.Find("Carrot"));
+			Assert.True(Drawn("x3"));	// the carrot potions' slot on the action bar
+			Host next = StartAgain();
+			ToStory(next);
+			Run(next, "frames 2");
+			Assert.True(Drawn("x3"));
+			next.Execute("quit");
+		}
+
+		/// <summary>KaRa, the book of realms (the prefab on "_PlayerSelect", or one in the level with its tag), with the light realm.</summary>
+		static GameObject KaRa(string tag)
+		{
+			System.Action<GameObject> book = k =>
+			{
+				GameObject light = new GameObject("light");
+				light.transform.parent = k.transform;
+				((kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp))).realmObjs = new[] { light };
+				if (!k.GetComponent(typeof(kaRaSpellGrps))) k.AddComponent(typeof(kaRaSpellGrps));
+				GameObject cam = new GameObject("KaRaCamera");
+				cam.AddComponent(typeof(Camera)); cam.AddComponent(typeof(FollowSpline));
+				cam.transform.parent = k.transform;
+			};
+			if (tag == null) return Ks.KaRa = EngineHost.Prefab("KaRa", book);
+			Transform p = Player.transform;
+			return Place<kaRaSpellGrps>("KaRa", k => { k.tag = tag; k.transform.position = p.position + p.forward * 2; book(k.gameObject); }).gameObject;
+		}
+
+		[Fact]
+		public void ARealmGainedIsTheCharactersNextRun()
+		{
+			ToStory(Game);
+			KaRa(null);
+			Transform p = Player.transform;
+			Place<KaRaJules>("light", j => { j.tag = "karajule"; j.transform.position = p.position + p.forward * 2; j.gameObject.AddComponent(typeof(pickup)); j.gameObject.AddComponent(typeof(AudioSource)); });
+			Do("frames 2", "press Tab", "frames 2");	// the light realm's jewel
+			KaRa("questObject");
+			Do("frames 2", "press Tab", "wait 1");	// given to KaRa
+			Host next = StartAgain();
+			ToStory(next);
+			KaRa(null);
+			KaRaJules light = Place<KaRaJules>("light", j => j.transform.position = new Vector3(20, 0, 20));
+			KaRaJules dark = Place<KaRaJules>("darkness", j => j.transform.position = new Vector3(-20, 0, 20));
+			Run(next, "wait 1.5");
+			Assert.True(light == null);	// the realm is the player's: its markers are gone
+			Assert.False(dark == null);
+			next.Execute("quit");
+		}
+
 		/// <summary>Lets KWASEngine's worker thread, which animates the meshes in real time, catch up with the game's time (the
 		/// host runs frames far faster than real time); an animation's frames count from the worker's first look at it.</summary>
 		static void Settle() { Thread.Sleep(40); EngineHost.Frame(); }
@@ -265,6 +320,19 @@ namespace Program.Tests
 			Do("wait 5");	// a ragdoll falls for at most 8 seconds, then rests
 			Assert.False(ragRoot.activeSelf);
 			Assert.True(foeAni.IsDead());
+		}
+
+		[Fact]
+		public void TheGameBoardOffersTheGamesToPlayAloneSinceNoServerAnswers()
+		{
+			ToStory(Game);
+			Transform p = Player.transform;
+			Place<GameBoard>("gameBoard", b => { b.tag = "GameBoard"; b.transform.position = p.position + p.forward * 2; });
+			Do("frames 2", "press Tab", "frames 2");
+			Assert.True(Drawn("Arcade Mode") && Drawn("Versus Mode"));	// the games to play here, alone
+			Do("click Cancel", "frames 2");
+			Assert.False(Drawn("Arcade Mode"));
+			Assert.True(Drawn("hud_offline"));
 		}
 
 		/// <summary>The threads this thread started (on Linux an unnamed thread carries the name of the thread that started it).</summary>

@@ -46,7 +46,7 @@ namespace Program.Tests
 			Do("frames 2");
 			Assert.Equal("newIxlenia", Application.loadedLevelName);
 			Do("move 720 730", "click 720 730", "click start", "wait 1.5");
-			Assert.True(Drawn("realms0") && Drawn("skin"));	// the colour window and the body parts
+			Assert.True(Drawn("beastrealm") && Drawn("skin"));	// the colour window and the body parts
 			Do("click 741 164", "click save", "wait 1.5");
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			Assert.True(Drawn("2 / 2"));

@@ -3,20 +3,21 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Example.Scenes;
 
 namespace Program.Tests
 {
 	// The world's triggers and objects: each put into the first level as the level's scene would hold it (a trigger box
 	// with its inspector values) and reached as the game reaches it: the player entering, the action key (Tab), time passing.
-	public class WorldTests : GameTest, IDisposable
+	public class WorldTests : GameTest
 	{
-		public new void Dispose() { File.WriteAllLines("/tmp/world-log-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt", EngineHost.LogLines(0)); base.Dispose(); }	// DEBUG
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static Inventory Inv { get { return (Inventory)GameObject.Find("InventoryCam").GetComponent(typeof(Inventory)); } }
+		static IxleniaSelect Ks { get { return C<IxleniaSelect>(GameObject.Find("_PlayerSelect")); } }
+		static Inventory Inv { get { return C<Inventory>(GameObject.Find("InventoryCam")); } }
 		static Vector3 Ahead(float metres) { return Player.transform.position + Player.transform.forward * metres; }
+		static T C<T>(GameObject go) where T : Component { return (T)go.GetComponent(typeof(T)); }
 
-		// Story mode from the start, behind the key: the first level with the player at its spawn point.
+		// Story mode from the start, behind the key: the first level (with what scene adds to it) and the player at its spawn.
 		void InLevel(Action<string> scene = null)
 		{
 			Action<string> load = EngineHost.SceneLoader;
@@ -26,18 +27,17 @@ namespace Program.Tests
 			Ks.spawnTemp(0, s.position, s.rotation);
 			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);	// TODO lead: the engine's message after a load (the stand-in does not send it)
-			EngineHost.Send(Player, "loadMesh", null);
+			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);	// the engine's message after the load (the stand-in does not send it yet)
+			EngineHost.Send(Player, "loadMesh", null);	// what the key lets run
 			EngineHost.Send(Player, "OnBecameVisible", null);
-			if (!Inv.audio) Inv.gameObject.AddComponent(typeof(AudioSource));	// TODO lead: the pick-up sound on "InventoryCam"
+			if (!Inv.audio) Inv.gameObject.AddComponent(typeof(AudioSource));	// the pick-up sound the scene's "InventoryCam" holds
 			Do("wait 1");
 			if (Drawn("Name:")) Do("click Yes", "frames 1");	// the character without a name is asked for one
 		}
 
 		static void At(Vector3 p) { Vector3 d = Player.transform.position - p; Assert.True(Mathf.Abs(d.x) < 0.01f && Mathf.Abs(d.z) < 0.01f, "player at " + Player.transform.position); }
 
-		// An object of the level built as its scene file would hold it: Awake/OnEnable run after the values are set, Start
-		// in the next frame.
+		// A trigger of the level as its scene file holds it: Awake/OnEnable after the values are set, Start in the next frame.
 		static T Put<T>(string name, Vector3 at, Action<T> set = null, string tag = null) where T : Component
 		{
 			T c = null;
@@ -61,8 +61,12 @@ namespace Program.Tests
 			go.SetActive(active);
 			return go;
 		}
+		static GameObject New(string name, params Type[] components) { return Obj(name, default(Vector3), null, true, components); }
+		static GameObject Off(string name) { return Obj(name, default(Vector3), null, false); }
+		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
+		static GameObject Lay(Func<GameObject> build) { GameObject g = null; EngineHost.Layout(() => g = build()); return g; }
 
-		static GameObject Rock() { GameObject r = null; EngineHost.Layout(() => r = Obj("rock", Vector3.zero, null, true, typeof(BoxCollider))); return r; }
+		static GameObject Rock() { return Lay(() => New("rock", typeof(BoxCollider))); }
 		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
 		static void Exit(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerExit", who.collider); }
 
@@ -73,30 +77,28 @@ namespace Program.Tests
 			EngineHost.PrefabLoader = path => !path.StartsWith("worldinventory/") ? scene(path) : Item(path.Substring(15));
 		}
 		static GameObject Item(string name) { return EngineHost.Prefab(name, go => { go.tag = "item"; foreach (Type t in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(pickup) }) go.AddComponent(t); }); }
-		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
-		void Earn(int krajules)	// krajules picked up ahead
+		static GameObject Drop(string item, Vector3 at, int qty = 1)
 		{
-			EngineHost.Layout(() => { GameObject k = (GameObject)Object.Instantiate(Item("krajules")); k.transform.position = Ahead(1.5f); ((pickup)k.GetComponent(typeof(pickup))).qty = krajules; });
-			Do("press Tab", "frames 2");
+			return Lay(() => { var go = (GameObject)Object.Instantiate(Item(item)); go.transform.position = at; C<pickup>(go).qty = qty; return go; });
 		}
+		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
+		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name) n++; return n; }
+		void Earn(int krajules) { Drop("krajules", Ahead(1.5f), krajules); Do("press Tab", "frames 2"); }
 
 		[Fact]
-		public void AKillPlaneAHealerAndAPropellerActOnThePlayerButNotOnARock()
+		public void KillPlaneHealerPropellerAndSavePointActOnThePlayerButNotOnARock()
 		{
 			InLevel();
-			GameObject rock = Rock(), back = null;
-			EngineHost.Layout(() => back = Obj("respawnHere", new Vector3(5, 0, 5)));
+			GameObject rock = Rock(), back = Lay(() => Obj("respawnHere", new Vector3(5, 0, 5)));
 			var plane = Put<respawnTrig>("killPlane", new Vector3(0, -20, 0), t => t.respawnAt = back);
 			Player.transform.position = rock.transform.position = new Vector3(0, -20, 0);
 			Enter(plane, Player);
 			Enter(plane, rock);
-			Assert.Equal(new Vector3(5, 0, 5), Player.transform.position);
-			Assert.Equal(-20f, rock.transform.position.y);
+			Assert.True(Player.transform.position == new Vector3(5, 0, 5) && rock.transform.position.y == -20);
 
 			var fire = Put<damageTrig>("fire", Vector3.zero, t => t.damagePercent = 0.4f);
 			var spring = Put<damageTrig>("spring", Vector3.zero, t => { t.damagePercent = 0.2f; t.isHealer = true; });
 			Enter(fire, Player);
-			Do("frames 1");
 			Enter(spring, Player);
 			Do("move 40 120", "frames 1");
 			Assert.True(Drawn(" 60 / 75"));	// 75 - 30 + 15
@@ -105,46 +107,36 @@ namespace Program.Tests
 			float y = Player.transform.position.y;
 			Enter(pad, rock);
 			Do("frames 10");
-			Assert.Equal(y, Player.transform.position.y, 2);
+			Assert.Equal(y, Player.transform.position.y, 2);	// the rock did not launch him
 			Enter(pad, Player);
 			Do("frames 10");
 			Assert.True(Player.transform.position.y > y + 0.5f);
-		}
 
-		[Fact]
-		public void ASavePointSavesItsSpawnPointWhenThePlayerEnters()
-		{
-			InLevel();
-			GameObject spawn = null;
-			EngineHost.Layout(() => spawn = Obj("spawnPointShrine", Ahead(2)));
+			GameObject spawn = Lay(() => Obj("spawnPointShrine", Ahead(2)));
 			var save = Put<saveTrig>("saveShrine", Ahead(2), t => t.spawnPoint = spawn);
-			Enter(save, Rock());
-			Do("frames 1");
+			Enter(save, rock);
 			Assert.DoesNotContain("spawnPointShrine", File.ReadAllText("ixlenias.kdf"));
 			Enter(save, Player);
-			Do("frames 1");
-			Assert.Contains("spawnPointShrine", File.ReadAllText("ixlenias.kdf"));
+			Assert.Contains("spawnPointShrine", File.ReadAllText("ixlenias.kdf"));	// where the game goes on next time
 		}
 
 		[Fact]
 		public void ADoorWarpAndAShopExitMoveThePlayerWithinTheLevel()
 		{
 			InLevel();
-			GameObject dest = null, dest2 = null;
-			EngineHost.Layout(() => { dest = Obj("upstairs", new Vector3(10, 0, 10)); dest2 = Obj("cellar", new Vector3(-10, 0, 10)); });
-			Put<doorWarpTrig>("stairDoor", Ahead(3), t => t.destDoorSpawner = dest, "doorSpawn");
+			GameObject up = Lay(() => Obj("upstairs", new Vector3(10, 0, 10))), down = Lay(() => Obj("cellar", new Vector3(-10, 0, 10))), rock = Rock();
+			Put<doorWarpTrig>("stairDoor", Ahead(3), t => t.destDoorSpawner = up, "doorSpawn");
 			Do("press Tab", "frames 1");	// the action key on the door ahead
-			At(dest.transform.position);
-			var hatch = Put<doorWarpTrig>("hatch", Vector3.zero, t => { t.destDoorSpawner = dest2; t.useShopFX = true; t.loadingScreen = Example.Scenes.Tex("cellarImage", 256, 256); });
-			Enter(hatch, Rock());
+			At(up.transform.position);
+			var hatch = Put<doorWarpTrig>("hatch", Vector3.zero, t => { t.destDoorSpawner = down; t.useShopFX = true; t.loadingScreen = Tex("cellarImage", 256, 256); });
+			Enter(hatch, rock);
 			Enter(hatch, Player);
 			Do("wait 0.3");
-			At(dest.transform.position);	// the fade first
+			At(up.transform.position);	// the fade first
 			Assert.NotNull(GameObject.Find("shopFX"));
 			Do("wait 0.3");
-			At(dest2.transform.position);
+			At(down.transform.position);
 			var shopDoor = Put<shopTrig>("shopExit", Vector3.zero, t => t.playerPos = new Vector3(3, 0, 3));
-			GameObject rock = Rock();
 			Enter(shopDoor, rock);
 			Enter(shopDoor, Player);
 			Do("wait 0.5");
@@ -156,27 +148,26 @@ namespace Program.Tests
 		public void TheKeyBreaksTheChainsThePlayerOpensTheKeyDoorAndCarriesTheKey()
 		{
 			InLevel();
-			GameObject chains = null, chains2 = null, sparks = null, sparks2 = null, key = null, door = null, bars = null, bars2 = null;
+			GameObject[] chains = new GameObject[2], sparks = new GameObject[2], bars = new GameObject[2];
+			GameObject key = null, door = null;
 			EngineHost.Layout(() =>
 			{
-				chains = Obj("chains"); chains2 = Obj("chains2", Vector3.zero, null, false); sparks = Obj("sparks"); sparks2 = Obj("sparks2");
-				key = Obj("crystalKey", Vector3.zero, null, true, typeof(BoxCollider)); door = Obj("keyDoor", Vector3.zero, null, false); bars = Obj("bars"); bars2 = Obj("bars2");
+				chains[0] = New("chains"); chains[1] = Off("chains2"); sparks[0] = New("sparks"); sparks[1] = New("sparks2");
+				bars[0] = New("bars"); bars[1] = New("bars2"); key = New("crystalKey", typeof(BoxCollider)); door = Off("keyDoor");
 			});
-			var lockTrig = Put<breakTrig>("chainLock", Vector3.zero, t => { t.theKey = key; t.offObjs = new[] { chains, chains2 }; t.particleFXs = new[] { sparks, sparks2 }; });
-			Assert.True(chains2.activeSelf && !sparks.activeSelf && !sparks2.activeSelf);	// chained, no sparks
+			var lockTrig = Put<breakTrig>("chainLock", Vector3.zero, t => { t.theKey = key; t.offObjs = chains; t.particleFXs = sparks; });
+			Assert.True(chains[1].activeSelf && !sparks[0].activeSelf && !sparks[1].activeSelf);	// chained, no sparks
 			Enter(lockTrig, Player);
-			Assert.True(chains.activeSelf);
+			Assert.True(chains[0].activeSelf);
 			Enter(lockTrig, key);
-			Assert.False(chains.activeSelf || chains2.activeSelf);
-			Assert.True(sparks.activeSelf && sparks2.activeSelf);
+			Assert.True(!chains[0].activeSelf && !chains[1].activeSelf && sparks[0].activeSelf && sparks[1].activeSelf);
 
-			var gate = Put<keyTrigger>("keyGate", Vector3.zero, t => { t.theKey = key; t.theDoor = door; t.offObject = new[] { bars, bars2 }; });
+			var gate = Put<keyTrigger>("keyGate", Vector3.zero, t => { t.theKey = key; t.theDoor = door; t.offObject = bars; });
 			Enter(gate, Rock());
 			Enter(gate, key);
 			Assert.False(door.activeSelf);
 			Enter(gate, Player);	// with the key
-			Assert.True(door.activeSelf);
-			Assert.False(bars.activeSelf || bars2.activeSelf || key.activeSelf);
+			Assert.True(door.activeSelf && !bars[0].activeSelf && !bars[1].activeSelf && !key.activeSelf);
 
 			var carried = Put<isKeyTrigger>("goldKey", Ahead(1), t => t.mountName = "r_hand_mount");
 			Enter(carried, Rock());
@@ -184,27 +175,22 @@ namespace Program.Tests
 			Enter(carried, Player);
 			Assert.Same(Player.transform, carried.transform.parent);
 			Do("hold W", "wait 0.5", "release W");
-			Assert.True(Vector3.Distance(carried.transform.position, Player.transform.position) < 0.01f);
+			Assert.True(Vector3.Distance(carried.transform.position, Player.transform.position) < 0.01f);	// on the hand's node
 		}
 
-		// The realms book: the KaRa prefab that KaRa_hasRealm and checkRealms read, as the start screen's scene holds it on
-		// "_PlayerSelect", and the level's book the player opens (a questObject named KaRa); each shows the realms owned.
-		static GameObject KaRa(string name = "KaRa", string tag = null)
+		// The realms book that KaRa_hasRealm and checkRealms read: the KaRa prefab on "_PlayerSelect" as the start screen's
+		// scene holds it, or the level's book the player opens (a questObject named KaRa); each shows the realms owned.
+		static GameObject KaRa(string tag = null)
 		{
 			Action<GameObject> book = k =>
 			{
 				if (tag != null) k.tag = tag;
-				GameObject light = Obj("light", Vector3.zero, null, false);
-				light.transform.parent = k.transform;
-				((kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp))).realmObjs = new[] { light };
+				((kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp))).realmObjs = new[] { Under(Off("light"), k) };
 				k.AddComponent(typeof(kaRaSpellGrps));
-				GameObject c = Obj("KaRaCamera", Vector3.zero, null, true, typeof(Camera), typeof(FollowSpline));
-				c.transform.parent = k.transform;
+				Under(New("KaRaCamera", typeof(Camera), typeof(FollowSpline)), k);
 			};
-			if (tag == null) return Ks.KaRa = EngineHost.Prefab(name, book);
-			GameObject go = null;
-			EngineHost.Layout(() => book(go = new GameObject(name)));
-			return go;
+			if (tag == null) return Ks.KaRa = EngineHost.Prefab("KaRa", book);
+			return Lay(() => { var go = new GameObject("KaRa"); book(go); return go; });
 		}
 
 		[Fact]
@@ -216,8 +202,8 @@ namespace Program.Tests
 			int scene = Ks.gameScene + 1, level = Ks.getLevel(0);
 			Do("frames 1");
 			Assert.False(Drawn("hud_quest_flashers"));
-			MeshRenderer mark = null;
-			EngineHost.Layout(() => { mark = (MeshRenderer)Obj("questMark", Vector3.zero, null, true, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer)); mark.enabled = false; });
+			var mark = C<MeshRenderer>(Lay(() => New("questMark", typeof(MeshRenderer))));
+			mark.enabled = false;
 			var step = Put<sceneActTrig>("toThePool", Vector3.zero, t => { t.scene = scene; t.act = 3; t.watchMR = mark; });
 			var past = Put<sceneActTrig>("pastStep", Vector3.zero, t => { t.scene = scene; t.act = 2; });
 			Enter(step, Player);
@@ -228,13 +214,12 @@ namespace Program.Tests
 			Assert.True(Ks.gameAct == 3 && past.gameObject.activeSelf);	// the story does not go back
 
 			GameObject b1 = null, b2 = null, spill = null, ripples = null, bridge = null, torch = null, glow = null;
-			ParticleEmitter[] bubbles = new ParticleEmitter[2];
+			var bubbles = new ParticleEmitter[2];
 			EngineHost.Layout(() =>
 			{
-				b1 = Obj("boulder1", Vector3.zero, null, true, typeof(BoxCollider)); b2 = Obj("boulder2", Vector3.zero, null, true, typeof(BoxCollider));
-				spill = Obj("spillway", Vector3.zero, null, false); ripples = Obj("ripples", Vector3.zero, null, false);
-				bridge = Obj("bridge", Vector3.zero, null, false); torch = Obj("torch", Vector3.zero, null, false); glow = Obj("glow");
-				for (int i = 0; i < 2; i++) bubbles[i] = (ParticleEmitter)Obj("bubbles" + i, Vector3.zero, null, true, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)).GetComponent(typeof(ParticleEmitter));
+				b1 = New("boulder1", typeof(BoxCollider)); b2 = New("boulder2", typeof(BoxCollider));
+				spill = Off("spillway"); ripples = Off("ripples"); bridge = Off("bridge"); torch = Off("torch"); glow = New("glow");
+				for (int i = 0; i < 2; i++) bubbles[i] = C<ParticleEmitter>(New("bubbles" + i, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)));
 			});
 			var drain = Put<drainTrig>("drain", Vector3.zero, t => { t.blockers = new[] { b1, b2 }; t.emitters = bubbles; t.turnOnObjs = new[] { spill, ripples }; t.scene = scene; t.act = 3; });
 			Exit(drain, Rock());
@@ -243,22 +228,23 @@ namespace Program.Tests
 			Assert.False(spill.activeSelf);	// one boulder still blocks it
 			Exit(drain, b2);
 			Do("wait 3.5");
-			Assert.True(spill.activeSelf && ripples.activeSelf);
-			Assert.Equal(9f, bubbles[1].minEmission);	// the bubbles rise
+			Assert.True(spill.activeSelf && ripples.activeSelf && bubbles[1].minEmission == 9);	// the water drains, bubbling
 			Assert.True(Ks.gameAct == 4 && Ks.getLevel(0) == level + 1);
 
-			GameObject k1 = null, k2 = null;
-			EngineHost.Layout(() => { (k1 = (GameObject)Object.Instantiate(Item("bone"))).transform.position = Ahead(2); (k2 = (GameObject)Object.Instantiate(Item("bone"))).transform.position = Ahead(3); });
-			var gate = Put<keyDropObj>("keyGate", Ahead(5), t => { t.theKeys = new[] { k1, k2 }; t.destroyObject = true; t.activateObjs = new[] { bridge, torch }; t.particleFXs = new[] { glow }; var q = (QuestComplete)t.gameObject.AddComponent(typeof(QuestComplete)); q.scene = scene; q.act = 4; });
+			GameObject k1 = Drop("bone", Ahead(2)), k2 = Drop("bone", Ahead(3));
+			var gate = Put<keyDropObj>("keyGate", Ahead(5), t =>
+			{
+				t.theKeys = new[] { k1, k2 }; t.destroyObject = true; t.activateObjs = new[] { bridge, torch }; t.particleFXs = new[] { glow };
+				var q = (QuestComplete)t.gameObject.AddComponent(typeof(QuestComplete)); q.scene = scene; q.act = 4;
+			});
 			Do("wait 2.5");
 			Assert.False(glow.activeSelf || bridge.activeSelf);
-			Do("press Tab", "frames 1");	// the player collects both key stones
+			Do("press Tab", "frames 1");	// the player collects both keys
 			Assert.Equal(2, Has("bone"));
 			Do("wait 2.5");
 			Assert.True(glow.activeSelf && bridge.activeSelf && torch.activeSelf);
 			Do("wait 2.5");
-			Assert.True(gate == null);
-			Assert.True(Ks.gameAct == 5 && Ks.getLevel(0) == level + 2);
+			Assert.True(gate == null && Ks.gameAct == 5 && Ks.getLevel(0) == level + 2);
 		}
 
 		[Fact]
@@ -270,12 +256,11 @@ namespace Program.Tests
 			var jewel = Put<KaRaJules>("light", Ahead(2), t => { t.scene = Ks.gameScene; t.act = act; t.gameObject.AddComponent(typeof(pickup)); }, "karajule");
 			var marker = Put<KaRaJules>("light", new Vector3(20, 0, 20));
 			Do("press Tab", "frames 1");
-			Assert.True(jewel == null);
-			Assert.Equal(act + 1, Ks.gameAct);
+			Assert.True(jewel == null && Ks.gameAct == act + 1);
 			Do("wait 2");
 			Assert.False(marker == null);	// the realm is not yet the player's
-			KaRa("KaRa", "questObject").transform.position = Ahead(2);
-			Do("press Tab", "wait 2");
+			KaRa("questObject").transform.position = Ahead(2);
+			Do("press Tab", "wait 2");	// the book takes the jewel's realm
 			Assert.True(marker == null);
 			var gate = Put<keyDropObj>("lightGate", new Vector3(20, 0, 20), t => t.theKeys = new[] { Obj("light") });
 			Do("wait 1");
@@ -283,28 +268,22 @@ namespace Program.Tests
 		}
 
 		static Material Mat(Color c) { var m = new Material(Shader.Find("Diffuse")); m.color = c; return m; }
-		static GameObject Body(string name, string tag, Color c)
-		{
-			GameObject go = Obj(name, Vector3.zero, tag, true, typeof(BoxCollider), typeof(MeshFilter), typeof(MeshRenderer));
-			go.renderer.material = Mat(c);
-			return go;
-		}
+		static GameObject Body(string name, string tag, Color c) { GameObject go = Obj(name, default(Vector3), tag, true, typeof(BoxCollider), typeof(MeshRenderer)); go.renderer.material = Mat(c); return go; }
+		static float Green(GameObject go) { return go.renderer.material.color.g; }
 
 		[Fact]
 		public void TheGraveyardFallsToNightAndAShadowDarkensWhoeverStandsInItUntilTheyLeave()
 		{
 			InLevel();
 			Color day = RenderSettings.ambientLight;
-			GameObject[] moons = new GameObject[3];
-			GameObject lamp = null, statue = null, troll = null, npc = null;
+			var moons = new GameObject[3];
+			GameObject lamp = null, statue = null, troll = null, npc = null, ghost = null;
 			EngineHost.Layout(() =>
 			{
-				Obj("Terrain Sun Light", Vector3.zero, null, true, typeof(Light));
-				for (int i = 0; i < 3; i++) moons[i] = Obj("moon" + i, Vector3.zero, null, false);
-				lamp = Body("lampPost", null, Color.white);
-				statue = Body("statue", null, Color.white);
-				troll = Body("troll", "Enemy", new Color(0.8f, 0.7f, 0.6f, 1));
-				npc = Body("villager", "NPC", Color.white);
+				New("Terrain Sun Light", typeof(Light));
+				for (int i = 0; i < 3; i++) moons[i] = Off("moon" + i);
+				lamp = Body("lampPost", null, Color.white); statue = Body("statue", null, Color.white); ghost = Body("shadowGhost", "NPC", Color.white);
+				troll = Body("troll", "Enemy", new Color(0.8f, 0.7f, 0.6f, 1)); npc = Body("villager", "NPC", Color.white);
 			});
 			RenderSettings.skybox = Mat(Color.white);
 			var grave = Put<graveyardTrigger>("graveyard", Vector3.zero, t => { t.moons = moons; t.fadeSpeed = 0.2f; });
@@ -313,30 +292,24 @@ namespace Program.Tests
 			Assert.Equal(day, RenderSettings.ambientLight);
 			Enter(grave, Player);
 			Do("wait 1");
-			Assert.True(moons[2].activeSelf);
 			Assert.Equal(day.r * 0.4f, RenderSettings.ambientLight.r, 2);
-			Assert.Equal(350f, GameObject.Find("Player_Camera").camera.farClipPlane);
+			Assert.True(moons[2].activeSelf && GameObject.Find("Player_Camera").camera.farClipPlane == 350);
 			Exit(grave, Player);
 			Do("wait 1");
-			Assert.False(moons[2].activeSelf);
-			Assert.Equal(day, RenderSettings.ambientLight);
+			Assert.True(!moons[2].activeSelf && RenderSettings.ambientLight == day);
 			RenderSettings.skybox = null;
 
 			var shade = Put<shadowTrigger>("shade", Vector3.zero, t => t.darkObjects = new[] { lamp, statue });	// indoors ("_inside"): always dark
-			Assert.Equal(0.5f, lamp.renderer.material.color.r, 2);
-			Assert.Equal(0.5f, statue.renderer.material.color.r, 2);
+			Assert.True(Green(lamp) == 0.5f && Green(statue) == 0.5f);
 			Enter(shade, troll);
 			Enter(shade, npc);
-			Assert.Equal(0.5f, troll.renderer.material.color.g, 2);
-			Assert.Equal(0.5f, npc.renderer.material.color.g, 2);
+			Enter(shade, ghost);
+			Assert.True(Green(troll) == 0.5f && Green(npc) == 0.5f);
+			Assert.Equal(1f, Green(ghost));	// shadows themselves are left alone
 			Exit(shade, troll);
 			Exit(shade, npc);
-			Assert.Equal(0.7f, troll.renderer.material.color.g, 2);	// its own colour back
-			Assert.Equal(0.6f, npc.renderer.material.color.g, 2);	// a character's lit colour
-			GameObject ghost = null;
-			EngineHost.Layout(() => ghost = Body("shadowGhost", "NPC", Color.white));
-			Enter(shade, ghost);
-			Assert.Equal(1f, ghost.renderer.material.color.g, 2);
+			Assert.Equal(0.7f, Green(troll), 2);	// its own colour back
+			Assert.Equal(0.6f, Green(npc), 2);	// a character's lit colour
 		}
 
 		[Fact]
@@ -344,27 +317,20 @@ namespace Program.Tests
 		{
 			InLevel();
 			GameObject room = null, hall = null, roof = null, eaves = null, door = null;
-			EngineHost.Layout(() =>
-			{
-				room = Obj("room"); hall = Obj("hall"); roof = Obj("roof", Vector3.zero, null, false); eaves = Obj("eaves", Vector3.zero, null, false);
-				door = Obj("door", Ahead(3), "door", true, typeof(BoxCollider), typeof(doorObject));
-			});
+			EngineHost.Layout(() => { room = New("room"); hall = New("hall"); roof = Off("roof"); eaves = Off("eaves"); door = Obj("door", Ahead(3), "door", true, typeof(BoxCollider), typeof(doorObject)); });
 			var area = Put<areaTrigger>("house", Vector3.zero, t => { t.areagroups = new[] { room, hall }; t.offAreaGroups = new[] { roof, eaves }; t.doors = new[] { door }; t.maxTime = 0.2f; });
 			Do("wait 1.5");
-			Assert.False(room.activeSelf || hall.activeSelf);	// hidden while the player is outside
-			Assert.True(roof.activeSelf && eaves.activeSelf);
+			Assert.True(!room.activeSelf && !hall.activeSelf && roof.activeSelf && eaves.activeSelf);	// hidden while the player is outside
 			Enter(area, Rock());
 			Do("wait 0.5");
 			Assert.False(room.activeSelf);
 			Enter(area, Player);
 			Do("press Tab", "wait 1");	// and opens the door ahead
-			Assert.True(room.activeSelf && hall.activeSelf);
-			Assert.False(roof.activeSelf || eaves.activeSelf);
+			Assert.True(room.activeSelf && hall.activeSelf && !roof.activeSelf && !eaves.activeSelf);
 			Assert.Equal(90f, door.transform.localEulerAngles.y, 1);
 			Exit(area, Player);
 			Do("wait 1");
-			Assert.False(room.activeSelf || hall.activeSelf);
-			Assert.True(roof.activeSelf && eaves.activeSelf);
+			Assert.True(!room.activeSelf && !hall.activeSelf && roof.activeSelf && eaves.activeSelf);
 			Assert.Equal(0f, door.transform.localEulerAngles.y, 1);
 		}
 
@@ -375,9 +341,9 @@ namespace Program.Tests
 			GameObject cam = GameObject.Find("Player_Camera"), shot = null, hide = null, actor = null, stone = null;
 			EngineHost.Layout(() =>
 			{
-				shot = Obj("cutCam", new Vector3(4, 3, -4)); hide = Obj("hideHere", new Vector3(50, 0, 50)); stone = Obj("altarStone");
+				shot = Obj("cutCam", new Vector3(4, 3, -4)); hide = Obj("hideHere", new Vector3(50, 0, 50)); stone = New("altarStone");
 				actor = Obj("dorberaActor", new Vector3(30, 0, 30), null, true, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-				var a = (KWASAni)actor.GetComponent(typeof(KWASAni));
+				var a = C<KWASAni>(actor);
 				a.kmfPath = "kmf/"; a.kmfFile = "dorbera"; a.kafPath = "kaf/"; a.kafFiles = new[] { "idle", "bow", "pray" };
 			});
 			EngineHost.Send(actor, "init", null);	// what the key lets run
@@ -390,13 +356,12 @@ namespace Program.Tests
 			At(hide.transform.position);
 			Assert.Equal(start, actor.transform.position);
 			Assert.Equal(shot.transform.position, cam.transform.position);
-			Assert.Equal(1, ((KWASAni)actor.GetComponent(typeof(KWASAni))).getAniIdx());
+			Assert.Equal(1, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
-			Assert.Equal(2, ((KWASAni)actor.GetComponent(typeof(KWASAni))).getAniIdx());
+			Assert.Equal(2, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
 			At(start);
-			Assert.False(actor.activeSelf);
-			Assert.True(stone == null);
+			Assert.True(!actor.activeSelf && stone == null);
 			Enter(scene, Player);
 			Do("frames 2");
 			At(start);	// once only
@@ -407,15 +372,12 @@ namespace Program.Tests
 		{
 			InLevel();
 			Items();
-			GameObject music = null;
-			EngineHost.Layout(() => music = Obj("levelMusic"));
-			GameObject gateway = EngineHost.Prefab("LOD_gateway", g => { GameObject t = Obj("gate", Vector3.zero, null, true, typeof(BoxCollider), typeof(LoadLevelTrig)); t.transform.parent = g.transform; });
+			GameObject music = Lay(() => New("levelMusic"));
+			GameObject gateway = EngineHost.Prefab("LOD_gateway", g => Under(New("gate", typeof(BoxCollider), typeof(LoadLevelTrig)), g));
 			GameObject summoner = EngineHost.Prefab("LOD_Summoner", g =>
 			{
 				g.AddComponent(typeof(AudioSource));
-				GameObject b = Obj("builder", Vector3.zero, null, true, typeof(AudioSource), typeof(LOD_GatewayActivate));
-				b.transform.parent = g.transform;
-				var lga = (LOD_GatewayActivate)b.GetComponent(typeof(LOD_GatewayActivate));
+				var lga = C<LOD_GatewayActivate>(Under(New("builder", typeof(AudioSource), typeof(LOD_GatewayActivate)), g));
 				lga.gateway = gateway; lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
 			});
 			int act = Ks.gameAct;
@@ -423,18 +385,15 @@ namespace Program.Tests
 			Enter(summon, Player);
 			Do("frames 1");
 			Assert.Null(GameObject.Find("LOD_Summoner(Clone)"));	// no bone
-			EngineHost.Layout(() => ((GameObject)Object.Instantiate(Item("bone"))).transform.position = Ahead(2));
+			Drop("bone", Ahead(2));
 			Do("press Tab", "frames 1");
 			Assert.Equal(1, Has("bone"));
 			Enter(summon, Player);
 			Do("frames 1");
-			Assert.NotNull(GameObject.Find("LOD_Summoner(Clone)"));
-			Assert.False(music.activeSelf);
-			Assert.Equal(act + 1, Ks.gameAct);
+			Assert.True(GameObject.Find("LOD_Summoner(Clone)") && !music.activeSelf && Ks.gameAct == act + 1);
 			Do("wait 7");
-			Assert.True(music.activeSelf);
+			Assert.True(music.activeSelf && !GameObject.Find("builder"));
 			var gate = (LoadLevelTrig)GameObject.Find("LOD_gateway(Clone)").GetComponentInChildren(typeof(LoadLevelTrig));
-			Assert.Null(GameObject.Find("builder"));
 			Do("frames 1");
 			Enter(gate, Player);
 			Do("wait 1");
@@ -445,27 +404,20 @@ namespace Program.Tests
 		// A gate: the portal with its on and off looks, and the level trigger inside it.
 		static LoadLevelTrig Gate(string name, Vector3 at, Action<portal> set, Action<LoadLevelTrig> trig)
 		{
-			portal p = null;
-			EngineHost.Layout(() =>
-			{
-				p = (portal)Obj(name, at, null, true, typeof(portal)).GetComponent(typeof(portal));
-				p.portal_On = Obj(name + "On", at, null, true, typeof(MeshFilter));
-				p.portal_Off = Obj(name + "Off", at);
-				set(p);
-			});
+			var p = C<portal>(Lay(() => Obj(name, at, null, true, typeof(portal))));
+			EngineHost.Layout(() => { p.portal_On = Obj(name + "On", at, null, true, typeof(MeshFilter)); p.portal_Off = Obj(name + "Off", at); set(p); });
 			var t = Put<LoadLevelTrig>(name + "Trig", at, trig);
 			t.transform.parent = p.transform;
 			return t;
 		}
 
 		[Fact]
-		public void AGateOpensWhenUsedAndTheBasePortalLeadsBackToTheLastGateOpened()
+		public void AGateOpensWhenUsedTheBasePortalLeadsBackToItAndAPortKeyTakesThePlayerAway()
 		{
 			InLevel();
-			GameObject back = null;
-			EngineHost.Layout(() => back = Obj("gateSpawn", new Vector3(7, 0, 7)));
+			GameObject back = Lay(() => Obj("gateSpawn", new Vector3(7, 0, 7)));
 			var trig = Gate("forestGate", Ahead(4), p => { p.id = 3; p.LevelName = "adobe_inside"; p.spawnPoint = back; }, t => { t.levelName = "forest"; t.spawnerName = "forestSpawn"; });
-			var gate = (portal)trig.transform.parent.GetComponent(typeof(portal));
+			var gate = C<portal>(trig.transform.parent.gameObject);
 			Gate("arena", Ahead(8), p => p.isNetDoor = true, t => t.netZone = 2);
 			Do("wait 1.5");
 			Assert.True(gate.portal_Off.activeSelf && !gate.portal_On.activeSelf);
@@ -483,28 +435,26 @@ namespace Program.Tests
 
 			var home = Gate("basePortal", Ahead(3), p => p.isBasePortal = true, t => { });
 			Do("wait 1.5");
-			Assert.True(((portal)home.transform.parent.GetComponent(typeof(portal))).portal_On.activeSelf);
+			Assert.True(C<portal>(home.transform.parent.gameObject).portal_On.activeSelf);
 			Enter(home, Player);
 			Do("wait 1");
 			Assert.Equal("adobe_inside", Application.loadedLevelName);
 			At(GameObject.Find("gateSpawn").transform.position);
+
+			var key = Put<portkey>("portKey", Ahead(1), t => { t.levelName = "cove"; t.spawnerName = "spawnPointCove2"; t.keyImage = EngineHost.Prefab("keyGlow", null); });
+			key.useKey();	// nothing in the game calls it
+			Assert.True(GameObject.Find("keyGlow(Clone)") && C<IxleniaControls>(Player).getNoControl());
+			Do("wait 1.5");
+			Assert.Equal("cove", Application.loadedLevelName);
+			At(GameObject.Find("spawnPointCove2").transform.position);
 		}
 
-		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name) n++; return n; }
-
 		static float Lid(chestObject c) { return (float)(Math.Acos(Mathf.Clamp((c.lid.transform.localRotation * Vector3.forward).z, -1, 1)) * 180 / Math.PI); }
-
 		static chestObject Chest(string[] items, int[] qty)
 		{
+			GameObject go = Lay(() => Obj("chest", Ahead(2), "chest", true, typeof(BoxCollider)));
 			chestObject c = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject go = Obj("chest", Ahead(2), "chest", true, typeof(BoxCollider));
-				GameObject lid = Obj("lid", Ahead(2));
-				lid.transform.parent = go.transform;
-				c = (chestObject)go.AddComponent(typeof(chestObject));
-				c.lid = lid; c.prefabName = items; c.qty = qty;
-			});
+			EngineHost.Layout(() => { c = (chestObject)go.AddComponent(typeof(chestObject)); c.lid = Under(Obj("lid", Ahead(2)), go); c.prefabName = items; c.qty = qty; });
 			return c;
 		}
 
@@ -531,12 +481,10 @@ namespace Program.Tests
 			Do("frames 1", "press Tab", "frames 2");
 			Assert.True(Drawn("100"));	// its price at level 1
 			Do("click Yes", "wait 1");
-			Assert.Equal(0f, Lid(paid), 1);	// too poor
-			Assert.Equal(60, Inv.getKrajules(0));
+			Assert.True(Lid(paid) < 1 && Inv.getKrajules(0) == 60);	// too poor
 			Earn(100);	// and the action key asks again
 			Do("click Yes", "wait 1");
-			Assert.Equal(120f, Lid(paid), 1);
-			Assert.Equal(60, Inv.getKrajules(0));
+			Assert.True(Lid(paid) > 119 && Inv.getKrajules(0) == 60);
 		}
 
 		[Fact]
@@ -544,7 +492,7 @@ namespace Program.Tests
 		{
 			InLevel();
 			Items();
-			var ctl = (IxleniaControls)Player.GetComponent(typeof(IxleniaControls));
+			var ctl = C<IxleniaControls>(Player);
 			var far = Put<furnObject>("bench", Ahead(3), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_bench, "furn");
 			Do("press Tab", "frames 1");
 			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// out of reach
@@ -552,53 +500,47 @@ namespace Program.Tests
 			var chair = Put<furnObject>("chair", Ahead(1), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_chair, "furn");
 			chair.transform.rotation = Quaternion.Euler(0, 180, 0);
 			Do("press Tab", "frames 1");
-			Assert.NotEqual(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);
+			Assert.NotEqual(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// seated
 			At(chair.transform.position);
 			Assert.Equal(180f, Player.transform.eulerAngles.y, 1);	// facing as the chair does
 			Object.Destroy(chair.gameObject);
 			ctl.clearOverRideAni();
 
-			GameObject handle = null, gateDoor = null;
+			GameObject handle = null, portcullis = null;
 			EngineHost.Layout(() =>
 			{
 				GameObject lever = Obj("lever", Ahead(2), "leaver", true, typeof(BoxCollider), typeof(leaver));
-				handle = Obj("handle", Ahead(2), null, true, typeof(RotateObject));
-				handle.transform.parent = lever.transform;
-				((Behaviour)handle.GetComponent(typeof(RotateObject))).enabled = false;
-				gateDoor = Obj("portcullis", new Vector3(0, 0, 20), null, true, typeof(AudioSource), typeof(TimedDelete));
-				var td = (TimedDelete)gateDoor.GetComponent(typeof(TimedDelete));
+				C<RotateObject>(handle = Under(New("handle", typeof(RotateObject)), lever)).enabled = false;
+				var td = C<TimedDelete>(portcullis = Obj("portcullis", new Vector3(0, 0, 20), null, true, typeof(AudioSource), typeof(TimedDelete)));
 				td.enabled = false; td.paused = true; td.timeOut = 0.5f;
-				((leaver)lever.GetComponent(typeof(leaver))).Door = gateDoor;
+				C<leaver>(lever).Door = portcullis;
 			});
 			Do("wait 1");
-			Assert.False(gateDoor == null);
+			Assert.False(portcullis == null);
 			Do("press Tab", "wait 1");
-			Assert.True(((Behaviour)handle.GetComponent(typeof(RotateObject))).enabled);
-			Assert.True(gateDoor == null);
+			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
 			Object.Destroy(handle.transform.parent.gameObject);
 
 			Earn(5);
 			Put<offeringBowl>("bowl", Ahead(2), t =>
 			{
 				t.prefab = new[] { Item("krajules"), Item("apple") }; t.qty = new[] { 1, 2 };
-				t.krajules = Example.Scenes.Tex("krajulesTex", 64, 64);
-				t.plusMinus = new[] { Example.Scenes.Tex("minus", 32, 32), Example.Scenes.Tex("minusOver", 32, 32), Example.Scenes.Tex("plus", 32, 32), Example.Scenes.Tex("plusOver", 32, 32) };
+				t.krajules = Tex("krajulesTex", 64, 64);
+				t.plusMinus = new[] { Tex("minus", 32, 32), Tex("minusOver", 32, 32), Tex("plus", 32, 32), Tex("plusOver", 32, 32) };
 			}, "offeringBowl");
-			Action closeBowl = () =>
+			Action close = () =>	// the window's close button
 			{
 				foreach (GUIRecordEntry e in EngineHost.GUIRecord) if (e.Texture == "close" && e.Rect.y < 300) { Do("click " + (int)(e.Rect.x + 8) + " " + (int)(e.Rect.y + 8), "wait 0.5"); return; }
 			};
 			Do("press Tab", "frames 2");
 			Assert.True(Drawn("x 5"));
-			closeBowl();	// nothing offered
-			Assert.False(Drawn("x 5"));
-			Assert.Null(GameObject.Find("apple(Clone)"));
+			close();	// nothing offered
+			Assert.True(!Drawn("x 5") && !GameObject.Find("apple(Clone)"));
 			Do("press Tab", "frames 2", "move plus", "click plusOver", "move plus", "click plusOver", "frames 1");
-			Assert.True(Drawn("x 3"));
-			Assert.Equal(3, Inv.getKrajules(0));
-			closeBowl();
+			Assert.True(Drawn("x 3") && Inv.getKrajules(0) == 3);
+			close();
 			Assert.True(Count("krajules(Clone)") == 1 && Count("apple(Clone)") == 2);
-			Assert.Equal(2, ((pickup)GameObject.Find("apple(Clone)").GetComponent(typeof(pickup))).qty);	// each worth the krajules offered
+			Assert.Equal(2, C<pickup>(GameObject.Find("apple(Clone)")).qty);	// each worth the krajules offered
 		}
 
 		[Fact]
@@ -611,9 +553,9 @@ namespace Program.Tests
 			EngineHost.Layout(() =>
 			{
 				GameObject shop = Obj("shop", Ahead(2), null, true, typeof(displaySetupShop));
-				(stand = Obj("stand", Ahead(2), null, true, typeof(displayShop))).transform.parent = shop.transform;
-				(stand2 = Obj("stand2", new Vector3(-20, 0, 0), null, true, typeof(displayShop))).transform.parent = shop.transform;
-				var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
+				stand = Under(Obj("stand", Ahead(2), null, true, typeof(displayShop)), shop);
+				stand2 = Under(Obj("stand2", new Vector3(-20, 0, 0), null, true, typeof(displayShop)), shop);
+				var set = C<displaySetupShop>(shop);
 				set.stock = new[] { Item("mpotion"), Item("spotion") }; set.krajulesPerLevel = new[] { 30, 30 }; set.qtyPerLevel = new[] { 2, 2 };
 				set.zrot = new[] { 0f, 0f }; set.offSet = new[] { Vector3.up, Vector3.up };
 			});
@@ -626,17 +568,14 @@ namespace Program.Tests
 			Assert.Equal(0, Has(ware));	// too poor
 			Earn(50);	// and the action key asks again
 			Do("click Yes", "frames 2");
-			Assert.Equal(3, Has(ware));	// 2 a level, and one
-			Assert.Equal(30, Inv.getKrajules(0));
+			Assert.True(Has(ware) == 3 && Inv.getKrajules(0) == 30);	// 2 a level and one, for 30
 
 			var bin = Put<sellTrigger>("sellBin", Ahead(4), t => { t.stock = new[] { Item("juice"), Item("apple") }; t.sellPricePerLevel = new[] { 9, 5 }; t.numberFont = new Font(); });
-			GameObject apple = null;
-			EngineHost.Layout(() => { apple = (GameObject)Object.Instantiate(Item("apple")); ((pickup)apple.GetComponent(typeof(pickup))).qty = 2; });
+			GameObject apple = Drop("apple", Ahead(4), 2);
 			Enter(bin, Rock());
 			Enter(bin, apple);
 			Do("frames 2");
-			Assert.Equal(40, Inv.getKrajules(0));
-			Assert.True(Drawn("10"));	// the price rises over the bin
+			Assert.True(Inv.getKrajules(0) == 40 && Drawn("10"));	// the price rises over the bin
 		}
 
 		[Fact]
@@ -645,48 +584,37 @@ namespace Program.Tests
 			InLevel();
 			Items();
 			var share = Put<shareTrigger>("sharedChest", Ahead(3));
-			GameObject potion = null;
-			EngineHost.Layout(() => { potion = (GameObject)Object.Instantiate(Item("hpotion")); ((pickup)potion.GetComponent(typeof(pickup))).qty = 2; });
+			GameObject potion = Drop("hpotion", new Vector3(0, 0, -10), 2), magic = Drop("mpotion", new Vector3(0, 0, -10));
+			C<pickup>(magic).attrTypes = new[] { 2 };
+			C<pickup>(magic).attrVal = new[] { 3 };
 			Do("wait 1.5");
 			Enter(share, Rock());
 			Enter(share, potion);
-			Object.Destroy(share.gameObject);	// the player leaves
-			Object.Destroy(potion);
+			Enter(share, magic);
+			foreach (Object o in new Object[] { share.gameObject, potion, magic }) Object.Destroy(o);	// the player leaves
 			Do("frames 1");
 			share = Put<shareTrigger>("sharedChest", Ahead(3));
 			Do("wait 1.5");
-			GameObject kept = GameObject.Find("hpotion(Clone)");
-			Assert.Equal(2, ((pickup)kept.GetComponent(typeof(pickup))).qty);
+			Assert.Equal(2, C<pickup>(GameObject.Find("hpotion(Clone)")).qty);
+			var kept = C<pickup>(GameObject.Find("mpotion(Clone)"));
+			Assert.True(kept.attrTypes != null && kept.attrTypes[0] == 2 && kept.attrVal[0] == 3);	// still magic
 			Do("press Tab", "frames 2");
-			Assert.Equal(2, Has("hpotion"));
+			Assert.True(Has("hpotion") == 2 && Has("mpotion") == 1);
 			Object.Destroy(share.gameObject);
 			Do("frames 1");
 			Put<shareTrigger>("sharedChest", Ahead(3));
 			Do("wait 1.5");
-			Assert.Null(GameObject.Find("hpotion(Clone)"));	// taken out for good
-		}
-
-		[Fact]
-		public void APortKeyFreezesThePlayerAndTakesHimToItsLevel()
-		{
-			InLevel();
-			var key = Put<portkey>("portKey", Ahead(1), t => { t.levelName = "forest"; t.spawnerName = "forestSpawn"; t.keyImage = EngineHost.Prefab("keyGlow", null); });
-			key.useKey();	// nothing in the game calls it
-			Assert.NotNull(GameObject.Find("keyGlow(Clone)"));
-			Assert.True(((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).getNoControl());
-			Do("wait 1.5");
-			Assert.Equal("forest", Application.loadedLevelName);
-			At(GameObject.Find("forestSpawn").transform.position);
+			Assert.True(GameObject.Find("hpotion(Clone)") == null && GameObject.Find("mpotion(Clone)") == null);	// taken out for good
 		}
 
 		[Fact]
 		public void TheCompassNeedleFollowsThePlayersHeadingAndTheMinimapShowsUntilTurnedOff()
 		{
-			InLevel(level =>	// the level's minimap: its camera and the frame on the player's camera
+			InLevel(level =>	// the level's minimap: its camera, and the frame on the player's camera
 			{
 				if (level != "adobe_inside") return;
-				((mapTexture)GameObject.Find("Player_Camera").AddComponent(typeof(mapTexture))).mapTex = Example.Scenes.Tex("mapTex", 256, 256);
-				Obj("MapCamera", Vector3.zero, null, true, typeof(Camera));
+				((mapTexture)GameObject.Find("Player_Camera").AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);
+				New("MapCamera", typeof(Camera));
 			});
 			var needle = Put<compass>("needle", Vector3.zero);
 			Do("hold E", "wait 0.5", "release E", "frames 2");

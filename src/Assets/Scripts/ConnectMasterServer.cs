@@ -19,7 +19,7 @@ public class ConnectMasterServer : MonoBehaviour
 
 	private float newHeight = 128;
 
-	Rect windowRect;
+	Rect windowRect = new Rect(Screen.width * 0.5f - 256.0f, 64.0f, 512, 128);
 	private bool hideTest;
 	private string testMessage = "Undetermined NAT capabilities";
 

@@ -367,6 +367,12 @@ public class shareTrigger : MonoBehaviour {
 			handleClrs = System.Runtime.InteropServices.GCHandle.Alloc(clrs, System.Runtime.InteropServices.GCHandleType.Pinned);
 			idx = shareTrigger.pickUp(shareIDX, name[0], qty, handleClrs.AddrOfPinnedObject(), newSize, (System.IntPtr)NULL, (System.IntPtr)NULL);
 			handleClrs.Free();
+		}else if(attrType!=null) {
+			handleType = System.Runtime.InteropServices.GCHandle.Alloc(attrType, System.Runtime.InteropServices.GCHandleType.Pinned);
+			handleVal = System.Runtime.InteropServices.GCHandle.Alloc(attrVal, System.Runtime.InteropServices.GCHandleType.Pinned);
+			idx = shareTrigger.pickUp(shareIDX, name[0], qty, (System.IntPtr)NULL, newSize, handleType.AddrOfPinnedObject(), handleVal.AddrOfPinnedObject());
+			handleType.Free();
+			handleVal.Free();
 		}else {
 			idx = pickUp(shareIDX, name[0], qty, (System.IntPtr)NULL, newSize, (System.IntPtr)NULL, (System.IntPtr)NULL);
 		}

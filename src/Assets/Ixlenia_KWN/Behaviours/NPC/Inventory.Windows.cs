@@ -133,7 +133,6 @@ public partial class Inventory : MonoBehaviour {
 				mo.doMouseOverHighLite(false);
 				mo.resetMouseOver();
 				mo.doMouseOverObj(lastObj.transform);
-				mo.doMouseOverHighLite(true);
 			}
 			printInvAttrs = items[over].invAttrs;
 			doMagicPopup(items[over], rPos);

@@ -4425,7 +4425,7 @@ public partial class Inventory : MonoBehaviour {
 			return;
 		for(int i=0;i<invGroups[id].invItems.Length;i++)
 		{
-			if(invGroups[id].invItems[i].idx == pos)
+			if(invGroups[id].invItems[i].invName != null && invGroups[id].invItems[i].idx == pos)
 			{
 				invGroups[id].invItems[i].qty += qty;
 				Slots.updateSlotQty(id, invGroups[id].invItems[i].invName);
