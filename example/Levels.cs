@@ -22,9 +22,9 @@ namespace Example
 			ls.loadLevel = true;
 			ls.disableOnDone = true;
 			Obj("_KWAS_GameObj", typeof(KWASEngine), typeof(PlayerTracker), typeof(BreakableTracker));
-			GameObject cam = PlayerCamera(true);
+			GameObject cam = PlayerCamera(true, true);
 			ActionBar((MouseOver3D)cam.GetComponent(typeof(MouseOver3D)));
-			foreach (System.Type t in new[] { typeof(IxleniaCamera), typeof(AudioSource), typeof(drawDistance), typeof(UnderwaterEffects), typeof(FadeoutLineOfSight), typeof(DepthOfField), typeof(BoostColors), typeof(NoiseEffect), typeof(SepiaToneEffect), typeof(ColorCorrectionEffect) })
+			foreach (System.Type t in new[] { typeof(AudioSource), typeof(drawDistance), typeof(UnderwaterEffects), typeof(FadeoutLineOfSight), typeof(DepthOfField), typeof(BoostColors), typeof(NoiseEffect), typeof(SepiaToneEffect), typeof(ColorCorrectionEffect) })
 				Art(cam.AddComponent(t));
 			GameObject sun = Obj("Directional Sun Light", typeof(Light), typeof(GameTime));
 			var gt = (GameTime)sun.GetComponent(typeof(GameTime));
@@ -52,11 +52,10 @@ namespace Example
 			start.localRotation = Quaternion.identity;
 		}
 
-		/// <summary>The HUD's action bar (MouseOver3D): the bar is as wide as the screen, and slots knows an item by its icon's
-		/// name (slots.KE_Item_Strings): a skribe's is the item's name, a potion's or a food's has an "F" added.</summary>
+		/// <summary>The icons of the HUD's action bar (MouseOver3D): slots knows an item by its icon's name (slots.KE_Item_Strings):
+		/// a skribe's is the item's name, a potion's or a food's has an "F" added.</summary>
 		static void ActionBar(MouseOver3D mo)
 		{
-			mo.player_gui = Tex("player_gui", 1024, 128);
 			string[] skribes = { "Angry", "Carrot", "Fizz", "Ixlenia Hot", "Shine", "Sparkle", "Sweat", "Sweet", "Water", "Krike" }, potions = { "CarrotF", "FizzF", "Ixlenia_FizzF" }, foods = { "AppleF", "JuiceF", "KrabbiosF", "WineF" };
 			mo.skribes = Icons(skribes, ""); mo.skribes_over = Icons(skribes, "_over"); mo.skribes_empty = Icons(skribes, "_empty");
 			mo.potions = Icons(potions, ""); mo.potions_over = Icons(potions, "_over"); mo.potions_empty = Icons(potions, "_empty");

@@ -95,10 +95,13 @@ namespace Example
 			return ks;
 		}
 
-		/// <summary>The player's camera with the HUD (and the action bar), and the inventory cameras.</summary>
-		static GameObject PlayerCamera(bool actionBar)
+		/// <summary>The player's camera with the HUD (and the action bar; in a level, first the camera script that spawns
+		/// the player the HUD is set up for), and the inventory cameras.</summary>
+		static GameObject PlayerCamera(bool actionBar, bool level = false)
 		{
-			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput), typeof(MouseOver3D), typeof(worldMapGUI));
+			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput));
+			if (level) Art(cam.AddComponent(typeof(IxleniaCamera)));
+			foreach (System.Type t in new[] { typeof(MouseOver3D), typeof(worldMapGUI) }) Art(cam.AddComponent(t));
 			if (actionBar) Art(cam.AddComponent(typeof(slots)));
 			cam.tag = "MainCamera";
 			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(AudioSource), typeof(Inventory));

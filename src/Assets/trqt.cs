@@ -112,7 +112,7 @@ public class MotionTrails : MonoBehaviour
 		updateTrailsStarted=false;
 	}
 	[RenderBeforeQueues (4000)]
-	void OnRenderObject()
+	void OnRenderObject(int queueIndex)
 	{
 		if ((trailCount[0]==0 && trailCount[1]==0) || !this.renderer.enabled) {
 			return;

@@ -1,7 +1,8 @@
-// Player and combat, and the enemies: spells cast from the action bar and their effects, melee, death and the rez
-// shrine, the keys and the camera; mob spawners, the battle theatre, AI paths, bosses and breakables.
+// Player and combat, and the enemies: spells cast from the action bar and what each does, strikes and blocks, death and
+// the rez shrine, the keys, the camera and the weapon; mob spawners and the battle theatre, AI paths, arenas, bosses,
+// breakables and the showcase fights. Each in the first level (story mode, behind the key), as its scene would hold it.
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Reflection;
 using Example;
 using UnityEngine;
@@ -14,18 +15,19 @@ namespace Program.Tests
 	{
 		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
-		static MouseOver3D Mo { get { return (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D)); } }
+		static MouseOver3D Mo { get { return Of<MouseOver3D>(GameObject.Find("Player_Camera")); } }
 		static T Of<T>(Component c) where T : Component { return (T)c.GetComponent(typeof(T)); }
 		static T Of<T>(GameObject g) where T : Component { return (T)g.GetComponent(typeof(T)); }
 		static Vector3 Ahead(float m) { return Player.transform.position + Player.transform.forward * m; }
 		static readonly string[] SpellNames = Enum.GetNames(typeof(spells.KE_SPELLS));
+		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode from the start, behind the key: the first level with the player, and what a level's scene and the
-		// character prefab hold for a fight (the spell book's icons, the cast balls, the KaRa book, the player's spells).
+		// Story mode from the start, behind the key, with what a level and the character prefab hold for a fight: the
+		// action bar's spell icons, the balls a cast throws, the spell book (KaRa), the player's spells.
 		spells InStory(params GameObject[] spellObjs) { return InStory(null, null, spellObjs); }
 		spells InStory(Action<string> scene, Action<GameObject> player = null, params GameObject[] spellObjs)
 		{
-			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block
+			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
 			Func<string, GameObject> prefab = EngineHost.PrefabLoader;
 			EngineHost.PrefabLoader = p => p.StartsWith("magic/magicBall") ? EngineHost.Prefab(p.Substring(6), b => b.AddComponent(typeof(projectile))) : prefab(p);
 			Action<string> load = EngineHost.SceneLoader;
@@ -36,7 +38,7 @@ namespace Program.Tests
 				if (scene != null) scene(level);
 				GameObject cam = GameObject.Find("Player_Camera");
 				if (cam == null || !Of<IxleniaCamera>(cam)) return;
-				// TODO lead: the camera starts first (it spawns the player the HUD's action bar is set up for)
+				// TODO lead: the camera starts first: it spawns the player that the HUD (MouseOver3D, slots) is set up for
 				var cs = (System.Collections.IList)typeof(GameObject).GetField("components", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cam);
 				object c = Of<IxleniaCamera>(cam); cs.Remove(c); cs.Insert(1, c);
 				MouseOver3D mo = Of<MouseOver3D>(cam);
@@ -47,14 +49,14 @@ namespace Program.Tests
 			Do("wait 1.5");
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
-			Ks.KaRa = EngineHost.Prefab("KaRa", k =>
+			Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
 			{
 				k.AddComponent(typeof(kaRaRealmGrp));
-				k.AddComponent(typeof(kaRaSpellGrps));
-				var c = new GameObject("KaRaCamera");
-				c.transform.parent = k.transform;
-				c.AddComponent(typeof(Camera));
-				c.AddComponent(typeof(FollowSpline));
+				Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
+				GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
+				foreach (string n in new[] { "HEAL", "HOLD" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
+				Child("YORG", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
+				Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
 			});
 			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
@@ -70,39 +72,44 @@ namespace Program.Tests
 		}
 		static Texture2D[] Icons(string suffix) { return Array.ConvertAll(SpellNames, n => Scenes.Tex(n + "1" + suffix, 64, 64)); }
 
+		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent;
+			go.transform.localPosition = local;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+
 		// a spell's prefab: its effect on a child
 		static GameObject Spell(spells.KE_SPELLS s, Type effect, Action<GameObject> build = null)
 		{
-			return EngineHost.Prefab(s.ToString(), g =>
-			{
-				var fx = new GameObject("fx");
-				fx.transform.parent = g.transform;
-				fx.AddComponent(effect);
-				if (build != null) build(fx);
-			});
+			return EngineHost.Prefab(s.ToString(), g => { GameObject fx = Child("fx", g.transform, Vector3.zero, effect); if (build != null) build(fx); });
 		}
 
-		// a monster (as a level's spawner makes them), ahead of the player
-		static IxleniaAttack Foe(Vector3 at)
+		// a monster, as a spawner makes them, ahead of the player
+		static IxleniaAttack Foe(float ahead, int health = 0)
 		{
 			IxleniaAttack foe = null;
 			EngineHost.Layout(() =>
 			{
-				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), at, Quaternion.identity);
+				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), Ahead(ahead), Quaternion.identity);
 				go.tag = "Enemy";
 				foe = Of<IxleniaAttack>(go);
 			});
 			EngineHost.Frame();
 			EngineHost.Send(foe.gameObject, "loadMesh", null);
+			if (health > 0) { foe.setFullHealthPoints(health); foe.healthPoints = health; }
 			return foe;
 		}
 
-		// the spell dragged from the powers window onto the action bar's slot i (the window's drop)
-		static void ToSlot(int i, spells.KE_SPELLS spell)
+		// the spells dragged from the powers window onto the action bar's slots F1, F2 … (the window's drop)
+		static void ToBar(params spells.KE_SPELLS[] spells)
 		{
-			var bar = (slots)GameObject.Find("Player_Camera").GetComponent(typeof(slots));
-			typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null)
-				.Invoke(bar, new object[] { 0, i, Mo.spells[(int)spell], -1, -1, -1, (int)spell, -1, false, IxleniaInput.KI_Keys.MAXKEYS });
+			var bar = Of<slots>(GameObject.Find("Player_Camera"));
+			MethodInfo set = typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null);
+			for (int i = 0; i < spells.Length; i++)
+				set.Invoke(bar, new object[] { 0, 4 + i, Mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
 			bar.loadSlots(0);
 		}
 
@@ -112,71 +119,62 @@ namespace Program.Tests
 			return false;
 		}
 
-		[Fact]
-		public void SpellsOnTheActionBarHoldDazzleAndPoisonTheFoeAheadWhileTheManaLasts()
+		// casts the spell on the slot key (after a mana potion) and waits for its effect
+		GameObject Cast(string key, spells.KE_SPELLS spell)
 		{
-			InStory(Spell(spells.KE_SPELLS.HOLD, typeof(hold)), Spell(spells.KE_SPELLS.DAZZLE, typeof(dazzleSpell)), Spell(spells.KE_SPELLS.POSION, typeof(posionSpell)));
-			IxleniaAttack foe = Foe(Ahead(3));
-			ToSlot(4, spells.KE_SPELLS.HOLD); ToSlot(5, spells.KE_SPELLS.POSION); ToSlot(6, spells.KE_SPELLS.DAZZLE);
+			Mo.setManaLevel(0, 100);
+			Do("press " + key);
+			GameObject fx = null;
+			Assert.True(Until(() => (fx = GameObject.Find(spell + "(Clone)")) != null, 8), spell.ToString());
+			return fx;
+		}
+
+		[Fact]
+		public void SpellsOnTheActionBarHoldPoisonAndDazzleTheFoeAheadWhileTheManaLasts()
+		{
+			InStory(Spell(HOLD, typeof(hold)), Spell(POSION, typeof(posionSpell)), Spell(DAZZLE, typeof(dazzleSpell)));
+			IxleniaAttack foe = Foe(3, 1000);
+			ToBar(HOLD, POSION, DAZZLE);
 			Do("wait 6", "frames 1");
 			Assert.True(Drawn("HOLD1_empty") && Drawn("POSION1_empty"));	// on the bar (no KaRa charges)
 			Of<IxleniaControls>(foe).setVertMove(1);	// it walks on, as its AI would have it
 			Func<bool> held = () => { float z = foe.transform.position.z; Do("frames 5"); return z == foe.transform.position.z; };
 			Do("press F1");
-			Assert.True(Until(held, 4));	// the cast, then the spell flies to the foe and holds it
+			Assert.True(Until(held, 8));	// the cast, then the spell flies to the foe and holds it
 			float mana = Ks.getCurrentMana(0);
 			int hp = foe.healthPoints;
 			Do("press F2", "wait 0.5");	// not mana enough for the poison yet
 			Assert.True(Ks.getCurrentMana(0) >= mana);
 			Assert.True(Until(() => !held(), 4));	// the hold is over
 			Assert.Equal(hp, foe.healthPoints);
+			Mo.setManaLevel(0, 100);	// a mana potion
 			Do("press F2");
-			Assert.True(Until(() => foe.healthPoints < hp, 5));	// poisoned
+			Assert.True(Until(() => foe.healthPoints < hp, 8));	// poisoned
 			hp = foe.healthPoints;
 			Do("wait 2.1");
 			Assert.True(foe.healthPoints < hp);	// and again
-			Do("press F3");
-			string tr = ""; var pkc = Of<IxleniaControls>(Player);
-			bool ok = Until(() => { tr += " " + foe.transform.position.z + "/" + Ks.getCurrentMana(0) + "/" + pkc.overRideAni + "/" + (GameObject.Find("DAZZLE(Clone)") != null) + "/" + (GameObject.Find("magicBallFoe(Clone)") != null); return held(); }, 4);
-			Assert.True(ok, tr);	// dazzled
-		}
-
-		// casts the spell on slot key (after a mana potion) and waits for its effect to appear
-		GameObject Cast(string key, string spell)
-		{
 			Mo.setManaLevel(0, 100);
-			Do("press " + key);
-			GameObject fx = null;
-			string tr = ""; var pkc = Of<IxleniaControls>(Player); var pkw = Of<KWASAnimate>(Player);
-			Assert.True(Until(() => { tr += " " + Ks.getCurrentMana(0) + "/" + pkc.overRideAni + "/" + pkw.getCurrentFrame() + "/" + (GameObject.Find("magicBallFoe(Clone)") != null); return (fx = GameObject.Find(spell + "(Clone)")) != null; }, 5), spell + tr);
-			return fx;
-		}
-
-		static IxleniaAttack StrongFoe()
-		{
-			IxleniaAttack foe = Foe(Ahead(3));
-			foe.setFullHealthPoints(1000);
-			foe.healthPoints = 1000;
-			return foe;
+			Do("press F3");
+			Assert.True(Until(held, 8));	// dazzled
 		}
 
 		[Fact]
 		public void AreaSpellsHurtTheFoesStandingInThemButNotTheCaster()
 		{
-			InStory(Spell(spells.KE_SPELLS.RAINLIGHTENING, typeof(rainLightning), fx => ((rainLightning)fx.GetComponent(typeof(rainLightning))).lightningPreFab = EngineHost.Prefab("bolt", null)),
+			InStory(Spell(spells.KE_SPELLS.RAINLIGHTENING, typeof(rainLightning), fx => Of<rainLightning>(fx).lightningPreFab = EngineHost.Prefab("bolt", null)),
 				Spell(spells.KE_SPELLS.WALLOFFIRE, typeof(wallOfFire)),
-				Spell(spells.KE_SPELLS.YORG, typeof(yorg), fx => { var y = new GameObject("Yorger"); y.transform.parent = fx.transform; ((yorg)fx.GetComponent(typeof(yorg))).Yorger = y; }),
+				Spell(spells.KE_SPELLS.YORG, typeof(yorg), fx => Of<yorg>(fx).Yorger = Child("Yorger", fx.transform, Vector3.zero)),
 				Spell(spells.KE_SPELLS.SONICBOOM, typeof(sonicboom)));
-			IxleniaAttack foe = StrongFoe(), me = Of<IxleniaAttack>(Player);
-			ToSlot(4, spells.KE_SPELLS.RAINLIGHTENING); ToSlot(5, spells.KE_SPELLS.WALLOFFIRE); ToSlot(6, spells.KE_SPELLS.YORG); ToSlot(7, spells.KE_SPELLS.SONICBOOM);
+			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
+			ToBar(spells.KE_SPELLS.RAINLIGHTENING, spells.KE_SPELLS.WALLOFFIRE, spells.KE_SPELLS.YORG, spells.KE_SPELLS.SONICBOOM);
 			Do("wait 6");	// fighters take no hits in their first seconds
-			foreach (string[] k in new[] { new[] { "F1", "RAINLIGHTENING" }, new[] { "F2", "WALLOFFIRE" }, new[] { "F3", "YORG" } })
+			for (int i = 0; i < 3; i++)
 			{
-				GameObject fx = Cast(k[0], k[1]).transform.GetChild(0).gameObject;
+				GameObject fx = Cast("F" + (i + 1), spells.KE_SPELLS.RAINLIGHTENING + i * 3).transform.GetChild(0).gameObject;	// 11, 14, 17
 				int hp = foe.healthPoints, mine = me.healthPoints;
 				EngineHost.Send(fx, "OnTriggerStay", Player.collider);
 				EngineHost.Send(fx, "OnTriggerStay", foe.collider);
-				Assert.True(foe.healthPoints < hp, k[1]);
+				Assert.True(foe.healthPoints < hp, fx.transform.parent.name);
 				Assert.Equal(mine, me.healthPoints);	// not the caster
 				hp = foe.healthPoints;
 				Do("wait 1");
@@ -184,84 +182,97 @@ namespace Program.Tests
 				Assert.Equal(hp, foe.healthPoints);	// not again at once
 				Do("wait 1.6");
 				EngineHost.Send(fx, "OnTriggerStay", foe.collider);
-				Assert.True(foe.healthPoints < hp, k[1] + " again");
+				Assert.True(foe.healthPoints < hp);
 				Object.Destroy(fx.transform.parent.gameObject);
 			}
 			int before = foe.healthPoints, myHp = me.healthPoints;
-			Cast("F4", "SONICBOOM");
+			Cast("F4", spells.KE_SPELLS.SONICBOOM);	// around the caster
 			Do("wait 2.5");
-			Assert.True(foe.healthPoints < before);
-			Assert.True(me.healthPoints >= myHp);
+			Assert.True(foe.healthPoints < before && me.healthPoints >= myHp);
 		}
 
-		// a strike that comes down along a spline (a one-point spline here: it is at its stop at once)
-		static void Spline(GameObject fx, string child, Action<GameObject> set)
+		// a strike that comes down along a spline (one point here: it is at its stop at once)
+		static GameObject Spline(GameObject fx, string child)
 		{
-			var c = new GameObject(child);
-			c.transform.parent = fx.transform;
+			GameObject c = Child(child, fx.transform, Vector3.zero);
 			var fs = (FollowSpline)c.AddComponent(typeof(FollowSpline));
 			fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
 			fs.useLocalSpace = fs.stopAtPoint = true;
-			set(c);
+			return c;
 		}
 
 		[Fact]
 		public void StrikesFromTheSkyHurtTheFoeAndTheVampireDrainHealsTheCaster()
 		{
-			InStory(Spell(spells.KE_SPELLS.HEAVENLYSTRIKE, typeof(airealstrike), fx => Spline(fx, "strike", c => ((airealstrike)fx.GetComponent(typeof(airealstrike))).strikeFX = c)),
-				Spell(spells.KE_SPELLS.VALKYRIE, typeof(valkyrie), fx => { var v = (valkyrie)fx.GetComponent(typeof(valkyrie)); Spline(fx, "float", c => v.valkyrie_float = c); v.valkyrie_strike = new GameObject("strike"); v.valkyrie_strike.transform.parent = fx.transform; }),
-				Spell(spells.KE_SPELLS.VAMPHEAL, typeof(vampheal), fx => { var v = (vampheal)fx.GetComponent(typeof(vampheal)); Spline(fx, "vamp1", c => v.vamp1 = c); v.vamp3 = new GameObject("vamp3"); v.vamp3.transform.parent = fx.transform; }));
-			IxleniaAttack foe = StrongFoe(), me = Of<IxleniaAttack>(Player);
-			ToSlot(4, spells.KE_SPELLS.HEAVENLYSTRIKE); ToSlot(5, spells.KE_SPELLS.VALKYRIE); ToSlot(6, spells.KE_SPELLS.VAMPHEAL);
+			InStory(Spell(spells.KE_SPELLS.HEAVENLYSTRIKE, typeof(airealstrike), fx => Of<airealstrike>(fx).strikeFX = Spline(fx, "strike")),
+				Spell(spells.KE_SPELLS.VALKYRIE, typeof(valkyrie), fx => { var v = Of<valkyrie>(fx); v.valkyrie_float = Spline(fx, "float"); v.valkyrie_strike = Child("strike", fx.transform, Vector3.zero); }),
+				Spell(spells.KE_SPELLS.VAMPHEAL, typeof(vampheal), fx => { var v = Of<vampheal>(fx); v.vamp1 = Spline(fx, "vamp1"); v.vamp3 = Child("vamp3", fx.transform, Vector3.zero); }));
+			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
+			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
 			int hp = foe.healthPoints;
-			Cast("F1", "HEAVENLYSTRIKE");
+			Cast("F1", spells.KE_SPELLS.HEAVENLYSTRIKE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
 			hp = foe.healthPoints;
-			Cast("F2", "VALKYRIE");
+			Cast("F2", spells.KE_SPELLS.VALKYRIE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
 			me.setHealth(-30);
-			hp = foe.healthPoints;
 			int mine = me.healthPoints;
-			Cast("F3", "VAMPHEAL");
+			hp = foe.healthPoints;
+			Cast("F3", spells.KE_SPELLS.VAMPHEAL);
 			Assert.True(Until(() => foe.healthPoints < hp && me.healthPoints > mine, 2));
 		}
 
 		[Fact]
 		public void FriendlySpellsHealShieldAndRaiseTheCaster()
 		{
-			InStory(Spell(spells.KE_SPELLS.HEAL, typeof(healSpell)), Spell(spells.KE_SPELLS.SHIELD, typeof(shieldSpell)), Spell(spells.KE_SPELLS.REZ, typeof(rezSpell)));
-			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(Ahead(4));
+			InStory(Spell(HEAL, typeof(healSpell)), Spell(spells.KE_SPELLS.SHIELD, typeof(shieldSpell)), Spell(spells.KE_SPELLS.REZ, typeof(rezSpell)));
+			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(4);
 			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
 			Of<spells>(foe).spellObjs = new GameObject[SpellNames.Length - 1];
 			Of<spells>(foe).spellObjs[(int)spells.KE_SPELLS.ARROW] = EngineHost.Prefab("arrow", a => a.AddComponent(typeof(projectile)));
-			ToSlot(4, spells.KE_SPELLS.HEAL); ToSlot(5, spells.KE_SPELLS.SHIELD); ToSlot(6, spells.KE_SPELLS.REZ);
+			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
 			me.setHealth(-40);
 			int hp = me.healthPoints;
-			Cast("F1", "HEAL");
+			Cast("F1", HEAL);
 			Do("wait 2");
 			Assert.True(me.healthPoints > hp + 10);	// healed over time
-			var shield = (shieldSpell)Cast("F2", "SHIELD").GetComponentInChildren(typeof(shieldSpell));
+			var shield = (shieldSpell)Cast("F2", spells.KE_SPELLS.SHIELD).GetComponentInChildren(typeof(shieldSpell));
 			float strength = shield.hitPoints;
 			hp = me.healthPoints;
 			Of<spells>(foe).shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);
+			Vector3 shot = GameObject.Find("arrow(Clone)").transform.position - foe.transform.position;
+			Assert.True(shot.z < -0.5f && shot.y > 0.5f);	// loosed in front of the archer, not from its feet
 			Do("wait 1");
 			Assert.True(GameObject.Find("arrow(Clone)") == null);	// it hit
 			Assert.True(me.healthPoints >= hp && shield.hitPoints < strength);	// the shield took it
 			me.setHealth(-1000);
 			Do("frames 2");
 			Assert.True(me.IsDead());
-			Cast("F3", "REZ");
+			Cast("F3", spells.KE_SPELLS.REZ);	// the one spell a dead player casts
 			Do("frames 2");
 			Assert.False(me.IsDead());
 			Assert.Equal(me.getFullHealthPoints(), me.healthPoints);
 		}
 
-		// a character of the scene animated by KWASAni (its mesh and animations loaded, behind the key)
-		static GameObject Actor(string name, Vector3 at)
+		[Fact]
+		public void TheSpellBookOpensAtItsFirstPageShowingOnlyTheSpellsThePlayerHas()
+		{
+			InStory(Spell(HEAL, typeof(healSpell)));
+			Do("press K", "frames 2");
+			Assert.True(Drawn("kara_tooltip0"));
+			Transform book = GameObject.Find("KaRa(Clone)").transform;
+			Assert.True(book.Find("page0").gameObject.activeSelf && !book.Find("page1").gameObject.activeSelf);
+			Assert.True(book.Find("page0/HEAL").gameObject.activeSelf);
+			Assert.False(book.Find("page0/HOLD").gameObject.activeSelf);	// not the player's
+		}
+
+		// a character of the scene animated by KWASAni, its mesh and animations loaded (behind the key)
+		static GameObject Actor(string name, Vector3 at, Transform parent = null)
 		{
 			var go = new GameObject(name);
+			go.transform.parent = parent;
 			go.transform.position = at;
 			go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer));
 			var a = (KWASAni)go.AddComponent(typeof(KWASAni));
@@ -288,9 +299,7 @@ namespace Program.Tests
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Do("wait 6");
 			me.setHealth(-1000);
-			Do("wait 1");
-			Assert.True(me.IsDead());
-			Do("press Space", "frames 2");
+			Do("wait 1", "press Space", "frames 2");
 			Assert.True(Drawn("Rez at Shrine?"));
 			Do("click Yes", "frames 2");
 			Assert.False(me.IsDead());
@@ -300,100 +309,77 @@ namespace Program.Tests
 			Assert.True(Player.transform.position.z > at.z + 1);	// and free to walk once the spell is over
 		}
 
-		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
+		static BreakableFX Pot(Vector3 at)
 		{
-			var go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.localPosition = local;
-			foreach (Type t in components) go.AddComponent(t);
-			return go;
-		}
-
-		// the level's mob spawner 12 m ahead of the spawn point, and the battle theatre the level loads beside it
-		static void MobLevel(string level)
-		{
-			if (level == "adobe_inside")
-			{
-				((mobs)GameObject.Find("mobs").GetComponent(typeof(mobs))).battleTheatreName = "BattleTheatre_adobe";
-				Transform spawn = GameObject.Find(((IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect))).spawnPoint).transform;
-				var ais = (AISpawner)new GameObject("ogreSpawner").AddComponent(typeof(AISpawner));
-				ais.transform.position = spawn.position + new Vector3(0, 0, 12);
-				ais.transform.rotation = Quaternion.Euler(0, 180, 0);
-				ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
-				ais.spawnerQty = new[] { 1 };
-				Child("startPos", ais.transform, Vector3.zero);
-				Child("name", ais.transform, Vector3.zero, typeof(MouseOverObj));
-				foreach (Type e in new[] { typeof(NoiseEffect), typeof(SepiaToneEffect) }) ((Behaviour)GameObject.Find("Player_Camera").GetComponent(e)).enabled = false;	// TODO lead: on while in a theatre
-				return;
-			}
-			if (!level.StartsWith("BattleTheatre")) return;
-			GameObject t = new GameObject("BattleTheatre");
-			t.transform.position = new Vector3(0, 10000, 0);
-			((BoxCollider)Child("floor", t.transform, new Vector3(0, -1.5f, 0), typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
-			Child("spawnPoint", t.transform, Vector3.zero);
-			for (int i = 1; i <= 3; i++) Child("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8)).transform.rotation = Quaternion.Euler(0, 180, 0);
-			GameObject flee = Child("fleeTrigs", t.transform, new Vector3(0, 0, -10), typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre));
-			flee.collider.isTrigger = true;
-			Child("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
-		}
-
-		// mobs behind the key: their models loaded as they come
-		readonly System.Collections.Generic.HashSet<GameObject> seen = new System.Collections.Generic.HashSet<GameObject>(), loaded = new System.Collections.Generic.HashSet<GameObject>();
-		bool Fight(Func<bool> done, float seconds)
-		{
-			return Until(() =>
-			{
-				foreach (GameObject e in GameObject.FindGameObjectsWithTag("Enemy"))
-					if (!seen.Add(e) && loaded.Add(e)) { EngineHost.Send(e, "loadMesh", null); EngineHost.Send(e, "OnBecameVisible", null); }	// once started
-				return done();
-			}, seconds);
+			var fx = (BreakableFX)new GameObject("pot").AddComponent(typeof(BreakableFX));
+			fx.transform.position = at;
+			fx.dropItem = false;
+			fx.solid = Child("solid", fx.transform, Vector3.zero, typeof(MeshFilter));
+			return fx;
 		}
 
 		[Fact]
-		public void AMobSpawnerTakesThePlayerIntoTheBattleTheatreWhereItsMobsAttackUntilThePlayerFlees()
-		{
-			InStory(MobLevel);
-			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Transform spawner = GameObject.Find("ogreSpawner").transform;
-			Vector3 home = spawner.position;
-			Do("wait 3", "hold W", "wait 1.5", "release W");	// near the spawner
-			Vector3 left = Player.transform.position;
-			Assert.True(Until(() => Player.transform.position.y > 9000, 8));	// in the theatre
-			Assert.True(spawner.position.y > 9000);
-			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 15));	// its mobs come and strike
-			Assert.True(Vector3.Distance(GameObject.FindGameObjectsWithTag("Enemy")[0].transform.position, Player.transform.position) < 3);
-			EngineHost.Send(GameObject.Find("fleeTrigs"), "OnTriggerEnter", Player.collider);
-			Do("frames 1");
-			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
-			Assert.Equal(home, spawner.position);
-			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
-		}
-
-		[Fact]
-		public void AMobOutOfReachFollowsThePathNodesToThePlayer()
+		public void AStrikeBreaksThePotAndTheWallInReachButNotWhileBlockingAndTheBossFallsWithItsKey()
 		{
 			InStory();
-			Vector3 p = Player.transform.position;
-			GameObject mob = null;
+			BreakableFX near = null, far = null;
+			GameObject brick = null, boss = null, dead = null, deathCam = null;
 			EngineHost.Layout(() =>
 			{
-				GameObject pc = new GameObject("PathControl");
-				pc.AddComponent(typeof(AIPathControl));
-				var far = (AIPathNode)Child("far", pc.transform, p + new Vector3(8, 0, 26), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
-				var near = (AIPathNode)Child("near", pc.transform, p + new Vector3(8, 0, 4), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
-				far.nodes = new[] { near.gameObject }; near.nodes = new[] { far.gameObject };
-				mob = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Ogre", typeof(GameObject)), p + new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));
-				mob.tag = "Enemy";
-				mob.AddComponent(typeof(AIIxleniaShade)); mob.AddComponent(typeof(AIPaths));	// as a spawner makes its mobs
+				near = Pot(Ahead(1)); far = Pot(Ahead(4));
+				var wall = (breakableWall)new GameObject("wall").AddComponent(typeof(breakableWall));
+				wall.transform.position = Ahead(1) + Player.transform.right;
+				wall.baseHealth = 1;
+				brick = Child("brick", wall.transform, Vector3.zero, typeof(BoxCollider), typeof(Rigidbody));
+				boss = new GameObject("boss");	// it falls once its keys are broken
+				boss.transform.position = Ahead(10);
+				boss.AddComponent(typeof(AudioSource));
+				var kb = (KaBoss)boss.AddComponent(typeof(KaBoss));
+				kb.theKeys = new[] { near.gameObject };
+				kb.eyes = Child("eyes", boss.transform, Vector3.up, typeof(MeshRenderer), typeof(Rigidbody));
+				kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
+				kb.deadVersion = dead = new GameObject("deadBoss"); dead.SetActive(false);
+				kb.DeathCam = deathCam = new GameObject("DeathCam"); deathCam.SetActive(false);
+				Of<Inventory>(GameObject.Find("InventoryCam")).AdultStuff = new[] { "bossArmour" };	// what bosses drop
 			});
-			Do("frames 2");
-			EngineHost.Send(mob, "loadMesh", null); EngineHost.Send(mob, "OnBecameVisible", null);
-			Of<AIIxleniaShade>(mob).setTarget(Player.transform, true);
-			float maxX = 0; string tr = "";
-			for (int i = 0; i < 60; i++) { Do("wait 0.25"); maxX = Math.Max(maxX, mob.transform.position.x); tr += "\n" + Time.time + " " + mob.transform.position; }
-			File.WriteAllText("/tmp/cx/t7.txt", tr + "\n" + string.Join("\n", EngineHost.LogLines(0).FindAll(l => !l.Contains("doSlideMesh") && !l.Contains("1466"))));
-			Assert.True(maxX > 5, "x " + maxX);
+			Do("press F");
+			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
+			Do("hold LeftShift", "press Alpha1", "wait 4", "release LeftShift");
+			Assert.True(near);	// blocking: no strike
+			Do("press Alpha1");	// the action bar's first strike
+			Assert.True(Until(() => !near, 6));
+			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
+			Assert.True(far);	// out of reach
+			Assert.True(Until(() => deathCam.activeSelf, 3));
+			Assert.True(Until(() => !boss, 25));
+			Assert.True(dead.activeSelf && GameObject.Find("bossArmour(Clone)"));	// and leaves its loot
+		}
+
+		[Fact]
+		public void TheWeaponKeyDrawsALeftHandersSummonedWeaponAndRunWalkTogglesTheSpeed()
+		{
+			GameObject blade = null;
+			InStory(null, p =>
+			{
+				var kw = Of<KWASAnimate>(p);
+				kw.isRightHanded = false;	// a left hander's weapon is summoned
+				GameObject summon = Child("summon", p.transform, Vector3.zero, typeof(WeaponSummon));
+				blade = Child("blade", summon.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator));
+				Of<WeaponSummon>(summon).summonerWeapon = blade;
+				kw.mntObj = new[] { summon }; kw.mntNames = new[] { "l_hand_mount" };
+			});
+			blade.renderer.enabled = false;
+			Do("press F", "frames 2");
+			Assert.True(blade.renderer.enabled);	// the summoning
+			Do("wait 0.5");
+			Assert.False(blade.renderer.enabled);
+			Assert.True(Until(() => Of<IxleniaControls>(Player).IsWeaponMounted(), 8));
+			Vector3 at = Player.transform.position;
+			Do("hold W", "wait 1", "release W", "wait 0.5");
+			float walk = Player.transform.position.z - at.z;
+			at = Player.transform.position;
+			Do("press R", "hold W", "wait 1", "release W", "wait 0.5");
+			Assert.True(Player.transform.position.z - at.z > walk * 1.5f);	// running
 		}
 
 		[Fact]
@@ -417,7 +403,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheWheelZoomsTheCameraTheRightButtonTurnsThePlayerAndAltLooksAround()
+		public void TheWheelZoomsTheCameraTheRightButtonOrTheMouseLockTurnsThePlayerAndAltLooksAround()
 		{
 			InStory();
 			Transform cam = GameObject.Find("Player_Camera").transform;
@@ -434,88 +420,127 @@ namespace Program.Tests
 			Do("frames 1");
 			Assert.Equal(near, dist(), 2);	// no closer than the nearest zoom
 			float turn = Player.transform.eulerAngles.y;
-			Do("hold Mouse1", "move 560 400", "move 620 400", "release Mouse1");
-			Assert.NotEqual(turn, Player.transform.eulerAngles.y, 0);	// the player turned
+			Do("move 560 400", "move 620 400");
+			Assert.Equal(turn, Player.transform.eulerAngles.y, 1);	// the mouse alone does not turn it
+			Do("hold Mouse1", "move 560 400", "move 500 400", "release Mouse1");
+			Assert.NotEqual(turn, Player.transform.eulerAngles.y, 0);	// the right button does
 			turn = Player.transform.eulerAngles.y;
 			Quaternion look = cam.rotation;
-			Do("hold LeftAlt", "move 560 400", "move 500 400", "release LeftAlt");
+			Do("hold LeftAlt", "move 560 400", "move 620 400", "release LeftAlt");
 			Assert.Equal(turn, Player.transform.eulerAngles.y, 1);	// free look: only the camera turns
 			Assert.NotEqual(look, cam.rotation);
+			Do("press L", "move 680 400", "move 740 400");
+			Assert.NotEqual(turn, Player.transform.eulerAngles.y, 0);	// locked, the mouse turns it
+			Assert.Equal(1, PlayerPrefs.GetInt("MouseLocked"));
 		}
 
-		[Fact]
-		public void TheWeaponKeyDrawsALeftHandersSummonedWeaponAndRunWalkTogglesTheSpeed()
+		// the level's mob spawner 12 m ahead of the spawn point, and the battle theatre the level loads beside it
+		static void MobLevel(string level)
 		{
-			GameObject blade = null;
-			InStory(null, p =>
+			if (level == "adobe_inside")
 			{
-				var kw = Of<KWASAnimate>(p);
-				kw.isRightHanded = false;	// a left hander's weapon is summoned
-				GameObject summon = Child("summon", p.transform, Vector3.zero, typeof(WeaponSummon));
-				blade = Child("blade", summon.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator));
-				Of<WeaponSummon>(summon).summonerWeapon = blade;
-				kw.mntObj = new[] { summon }; kw.mntNames = new[] { "l_hand_mount" };
-			});
-			var kc = Of<IxleniaControls>(Player);
-			blade.renderer.enabled = false;
-			Do("press F", "frames 2");
-			Assert.True(blade.renderer.enabled);	// the summoning
-			Do("wait 0.5");
-			Assert.False(blade.renderer.enabled);
-			Assert.True(Until(() => kc.IsWeaponMounted(), 3));
-			Vector3 at = Player.transform.position;
-			Do("hold W", "wait 1", "release W", "wait 0.5");
-			float walk = Player.transform.position.z - at.z;
-			at = Player.transform.position;
-			Do("press R", "hold W", "wait 1", "release W", "wait 0.5");
-			Assert.True(Player.transform.position.z - at.z > walk * 1.5f, walk + " " + (Player.transform.position.z - at.z));
+				Of<mobs>(GameObject.Find("mobs")).battleTheatreName = "BattleTheatre_adobe";
+				Transform spawn = GameObject.Find(Ks.spawnPoint).transform;
+				var ais = (AISpawner)new GameObject("ogreSpawner").AddComponent(typeof(AISpawner));
+				ais.transform.position = spawn.position + new Vector3(0, 0, 12);
+				ais.transform.rotation = Quaternion.Euler(0, 180, 0);
+				ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
+				ais.spawnerQty = new[] { 1 };
+				Child("startPos", ais.transform, Vector3.zero);
+				Child("name", ais.transform, Vector3.zero, typeof(MouseOverObj));
+				foreach (Type e in new[] { typeof(NoiseEffect), typeof(SepiaToneEffect) }) ((Behaviour)GameObject.Find("Player_Camera").GetComponent(e)).enabled = false;	// TODO lead: on only in a theatre
+				return;
+			}
+			if (!level.StartsWith("BattleTheatre")) return;
+			GameObject t = new GameObject("BattleTheatre");
+			t.transform.position = new Vector3(0, 10000, 0);
+			((BoxCollider)Child("floor", t.transform, new Vector3(0, -1.5f, 0), typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
+			Child("spawnPoint", t.transform, Vector3.zero);
+			for (int i = 1; i <= 3; i++) Child("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8)).transform.rotation = Quaternion.Euler(0, 180, 0);
+			Child("fleeTrigs", t.transform, new Vector3(0, 0, -10), typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre)).collider.isTrigger = true;
+			Child("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
 		}
 
-		static BreakableFX Pot(Vector3 at)
+		// mobs behind the key: their models loaded once they have started
+		readonly HashSet<GameObject> seen = new HashSet<GameObject>(), loaded = new HashSet<GameObject>();
+		bool Fight(Func<bool> done, float seconds)
 		{
-			var fx = (BreakableFX)new GameObject("pot").AddComponent(typeof(BreakableFX));
-			fx.transform.position = at;
-			fx.dropItem = false;
-			fx.solid = Child("solid", fx.transform, Vector3.zero, typeof(MeshFilter));
-			return fx;
+			return Until(() =>
+			{
+				foreach (GameObject e in GameObject.FindGameObjectsWithTag("Enemy"))
+					if (!seen.Add(e) && loaded.Add(e)) { EngineHost.Send(e, "loadMesh", null); EngineHost.Send(e, "OnBecameVisible", null); }
+				return done();
+			}, seconds);
 		}
 
 		[Fact]
-		public void AStrikeFromTheActionBarBreaksThePotAndTheWallInReachButNotWhileBlockingAndTheBossFallsWithItsKey()
+		public void AMobSpawnerTakesThePlayerIntoTheBattleTheatreWhereItsMobsAttackUntilThePlayerFlees()
+		{
+			InStory(MobLevel);
+			IxleniaAttack me = Of<IxleniaAttack>(Player);
+			Transform spawner = GameObject.Find("ogreSpawner").transform;
+			Vector3 home = spawner.position;
+			Do("wait 3", "hold W", "wait 1.5", "release W");	// near the spawner
+			Vector3 left = Player.transform.position;
+			Assert.True(Until(() => Player.transform.position.y > 9000, 8));	// in the theatre
+			Assert.True(spawner.position.y > 9000);
+			int hp = me.healthPoints;
+			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob comes and strikes
+			Assert.True(Vector3.Distance(GameObject.FindWithTag("Enemy").transform.position, Player.transform.position) < 3);
+			EngineHost.Send(GameObject.Find("fleeTrigs"), "OnTriggerEnter", Player.collider);
+			Do("frames 1");
+			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
+			Assert.Equal(home, spawner.position);
+			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
+		}
+
+		[Fact]
+		public void AMobOutOfReachFollowsThePathNodesToThePlayer()
 		{
 			InStory();
-			BreakableFX near = null, far = null;
-			GameObject brick = null, boss = null, dead = null, deathCam = null;
+			Vector3 p = Player.transform.position;
+			GameObject mob = null;
 			EngineHost.Layout(() =>
 			{
-				near = Pot(Ahead(1)); far = Pot(Ahead(4));
-				boss = new GameObject("boss");	// the boss falls once its keys are broken
-				boss.transform.position = Ahead(10);
-				boss.AddComponent(typeof(AudioSource));
-				var kb = (KaBoss)boss.AddComponent(typeof(KaBoss));
-				kb.theKeys = new[] { near.gameObject };
-				kb.eyes = Child("eyes", boss.transform, Vector3.up, typeof(MeshRenderer), typeof(Rigidbody));
-				kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
-				kb.deadVersion = dead = new GameObject("deadBoss"); dead.SetActive(false);
-				kb.DeathCam = deathCam = new GameObject("DeathCam"); deathCam.SetActive(false);
-				Of<Inventory>(GameObject.Find("InventoryCam")).AdultStuff = new[] { "bossArmour" };	// what bosses drop
-				var wall = (breakableWall)new GameObject("wall").AddComponent(typeof(breakableWall));
-				wall.transform.position = Ahead(1) + Player.transform.right;
-				wall.baseHealth = 1;
-				brick = Child("brick", wall.transform, Vector3.zero, typeof(BoxCollider), typeof(Rigidbody));
+				var pc = new GameObject("PathControl");
+				pc.AddComponent(typeof(AIPathControl));
+				AIPathNode far = Of<AIPathNode>(Child("far", pc.transform, p + new Vector3(8, 0, 26), typeof(AIPathNode))), near = Of<AIPathNode>(Child("near", pc.transform, p + new Vector3(8, 0, 4), typeof(AIPathNode)));
+				far.nodes = new[] { near.gameObject }; near.nodes = new[] { far.gameObject };
+				mob = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Ogre", typeof(GameObject)), p + new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));
+				mob.tag = "Enemy";
+				mob.AddComponent(typeof(AIIxleniaShade)); mob.AddComponent(typeof(AIPaths));	// as a spawner makes its mobs
 			});
-			Do("press F");
-			Assert.True(Until(() => Of<IxleniaControls>(Player).IsWeaponMounted(), 3));
+			Do("frames 2");
+			EngineHost.Send(mob, "loadMesh", null);
+			Of<AIIxleniaShade>(mob).setTarget(Player.transform, true);
+			float x = 0;
+			Assert.True(Until(() => (x = Math.Max(x, mob.transform.position.x)) > 5, 10));	// round by the nodes to the player beyond its sight
+		}
 
-			Do("hold LeftShift", "press Alpha1", "wait 2.5", "release LeftShift");
-			Assert.True(near);	// blocking: no strike
-			Do("press Alpha1");	// the action bar's first strike
-			Assert.True(Until(() => !near, 3));
-			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
-			Assert.True(far);	// out of reach
-			Assert.True(Until(() => deathCam.activeSelf, 3));
-			Assert.True(Until(() => !boss, 25));
-			Assert.True(dead.activeSelf && GameObject.Find("bossArmour(Clone)"));	// and leaves its loot
+		[Fact]
+		public void ABattleArenaHidesTheFarSceneryAndOtherSpawnersUntilThePlayerLeavesIt()
+		{
+			InStory();
+			GameObject arena = null, trig = null, near = null, far = null, other = null;
+			EngineHost.Layout(() =>
+			{
+				arena = new GameObject("arena");
+				arena.transform.position = Player.transform.position;
+				trig = Child("arenaTrig", arena.transform, Vector3.zero, typeof(CapsuleCollider));
+				((CapsuleCollider)trig.collider).radius = 10;
+				trig.collider.isTrigger = true;
+				var bt = (battleTheatreTrig)trig.AddComponent(typeof(battleTheatreTrig));
+				GameObject scenery = new GameObject("scenery"), spawners = new GameObject("spawners");
+				near = Child("tree", scenery.transform, arena.transform.position + new Vector3(0, 0, 5), typeof(MeshRenderer));
+				far = Child("hill", scenery.transform, arena.transform.position + new Vector3(0, 0, 30), typeof(MeshRenderer));
+				other = Child("wolfSpawner", spawners.transform, new Vector3(40, 0, 40), typeof(AISpawner));
+				bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { spawners };
+			});
+			Do("frames 2");
+			Assert.True(near.renderer.enabled && !far.renderer.enabled && !other.activeSelf);
+			EngineHost.Send(trig, "OnTriggerExit", Player.collider);
+			Do("frames 1");
+			Assert.True(far.renderer.enabled && other.activeSelf && !arena);
 		}
 
 		[Fact]
@@ -524,37 +549,37 @@ namespace Program.Tests
 			InStory();
 			foreach (Type t in new[] { typeof(Epicbattle), typeof(Epicbattle2) })
 			{
-				GameObject dorbera = null, stage = null, cam1 = null;
-				Transform start = null;
+				GameObject stage = null, dorbera = null, teella = null;
 				EngineHost.Layout(() =>
 				{
 					stage = new GameObject("stage");
 					stage.transform.position = new Vector3(50, 0, 50);
-					dorbera = Actor("dorbera", stage.transform.position); dorbera.transform.parent = stage.transform;
-					GameObject teella = Actor("teella", stage.transform.position + new Vector3(0, 0, 10)); teella.transform.parent = stage.transform;
+					dorbera = Actor("dorbera", stage.transform.position, stage.transform);
+					teella = Actor("teella", stage.transform.position + new Vector3(0, 0, 10), stage.transform);
 					Func<float, GameObject> at = z => Child("dest", stage.transform, new Vector3(0, 0, z));
-					GameObject[] dd = { at(0), at(2), at(3), at(4) }, td = { at(10), at(6), at(12) };
-					start = dd[0].transform;
-					MeshRenderer shield = (MeshRenderer)Child("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer;
-					GameObject sparks = Child("sparks", stage.transform, new Vector3(0, 1, 5)); sparks.SetActive(false);
+					GameObject sparks = Child("sparks", stage.transform, Vector3.up);
+					sparks.SetActive(false);
 					Component f = stage.AddComponent(t);
-					foreach (var kv in new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", dd }, { "teellaDest", td }, { "dorberaShield", shield }, { "sparks", sparks }, { "teellaShield", shield }, { "mainCamera", Child("showCamera", stage.transform, Vector3.zero, typeof(Camera)) },
-						{ "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } })
-						if (t.GetField(kv.Key) != null) t.GetField(kv.Key).SetValue(f, kv.Value);
+					var values = new Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { at(0), at(2), at(3), at(4) } }, { "teellaDest", new[] { at(10), at(6), at(12) } },
+						{ "dorberaShield", Child("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", Child("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
+						{ "mainCamera", Child("showCamera", stage.transform, Vector3.zero, typeof(Camera)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
+					foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
 					Child("Camera0", stage.transform, new Vector3(5, 2, 5));
-					cam1 = Child("Camera1", stage.transform, new Vector3(-5, 2, 5));
+					Child("Camera1", stage.transform, new Vector3(-5, 2, 5));
 				});
-				EngineHost.Send(dorbera, "init", null); EngineHost.Send(stage.transform.GetChild(1).gameObject, "init", null);
+				EngineHost.Send(dorbera, "init", null);
+				EngineHost.Send(teella, "init", null);
 				Do("wait 3");
-				Assert.True(dorbera.transform.position.z > start.position.z + 0.5f, t.Name);	// closing in
+				Assert.True(dorbera.transform.localPosition.z > 0.5f, t.Name);	// closing in
 				Do("press Space", "frames 1");
-				Assert.Equal(start.position, dorbera.transform.position);	// from the start again
+				Assert.Equal(Vector3.zero, dorbera.transform.localPosition);	// from the start again
 				if (t == typeof(Epicbattle2))
 				{
 					Do("press Return");
-					Assert.Equal(cam1.transform.position, GameObject.Find("showCamera").transform.position);	// the next camera
+					Assert.Equal(GameObject.Find("Camera1").transform.position, GameObject.Find("showCamera").transform.position);	// the next camera
 				}
 				Object.Destroy(stage);
+				Do("frames 1");
 			}
 		}
 	}

@@ -17,8 +17,7 @@ namespace Program.Tests
 
 		static void Run(Host game, params string[] commands) { foreach (string c in commands) Assert.True(game.Execute(c), c); }
 
-		// Story mode from the start, behind the key: the first level with the player at its spawn point, the level's
-		// load reported to the kept manager as the engine does (OnLevelWasLoaded).
+		// Story mode for a game started again, as IntoStory goes there.
 		static void InLevel(Host game)
 		{
 			Run(game, "wait 6", "click play", "wait 2", "press Space", "frames 2");
@@ -26,13 +25,10 @@ namespace Program.Tests
 			Run(game, "wait 1.5");
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
-			Run(game, "frames 2");
-			if (Drawn("Name:")) Run(game, "click Yes");	// a character without a name is asked for one
 			Run(game, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			for (int i = 0; i < 60 && !Player; i++) Run(game, "frames 1");
-			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);
 			EngineHost.Send(Player, "loadMesh", null);
-			Run(game, "wait 1");
+			Run(game, "frames 2");
 		}
 
 		// An item lying in front of the player, as a level or a drop leaves it.
@@ -49,18 +45,18 @@ namespace Program.Tests
 		}
 
 		// A click where the player's camera sees the object.
-		static void ClickOn(Host game, GameObject go)
+		void ClickOn(GameObject go)
 		{
 			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
 			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Run(game, "move " + at, "wait 0.3", "click " + at, "wait 0.5");
+			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
 		}
-		void ClickOn(GameObject go) { ClickOn(Game, go); }
 
 		void Drag(string from, string to) { Do("move " + from, "hold Mouse0", "frames 1", "move " + to, "frames 1", "release Mouse0", "frames 1"); }
 
-		// The window in the middle, dragged by its title bar to the left side and clicked to take the focus.
-		void WindowAside() { Drag("400 165", "50 165"); Do("click 250 480", "frames 1"); }
+		// The top window in the middle, dragged by its title bar to the left side; a click in a window gives it the focus.
+		void WindowAside() { Drag("400 165", "50 165"); }
+		const string ClickLeft = "click 250 480", ClickMiddle = "click 600 560";
 
 		// Where the inventory's camera shows the item's model within the grid, in pixels from its top-left corner, and in
 		// which window: layer 10 is the inventory's, 11 the closet's; null when no window shows it.
@@ -78,7 +74,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheInventoryOpensWithIAndShowsTheSavedItemsWhereTheyWereLeft()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("hpotion", 3));
 			ClickOn(Lay("apple", 2));
 			Do("press I", "frames 2");
@@ -101,7 +97,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnItemPickedUpInTheWorldIsInTheInventory()
 		{
-			InLevel(Game);
+			IntoStory();
 			GameObject potion = Lay("hpotion", 3);
 			ClickOn(potion);
 			Assert.False(potion);
@@ -114,11 +110,11 @@ namespace Program.Tests
 		[Fact]
 		public void AnArmourPieceDroppedOnThePaperDollIsWornAndAClickOnItTakesItOff()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("earCuffL1", 1));
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();	// the paper doll, from over the inventory
-			Do("click 600 560", "frames 1");
+			Do(ClickMiddle, "frames 1");
 			Drag("416 224", "160 300");
 			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn
 			Assert.Null(Seen("earCuffL1"));
@@ -140,7 +136,7 @@ namespace Program.Tests
 		[Fact]
 		public void AStackMovesFromTheInventoryToTheClosetAndBack()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("hpotion", 3));
 			GameObject closet = null;
 			Transform p = Player.transform;
@@ -153,12 +149,13 @@ namespace Program.Tests
 			ClickOn(closet);
 			Do("press I", "frames 2");
 			WindowAside();	// the inventory, from over the closet
+			Do(ClickLeft, "frames 1");
 			Drag("66 224", "416 224");
 			Assert.Equal(new Rect(384, 192, 64, 64), At("x 3"));	// in the closet
 			Assert.Equal(new Vector3(32, 32, 11), Seen("hpotion"));
 			Assert.Contains("coh\t1\thpotion\t3\t", Saved);
 			Assert.DoesNotContain("inv\t1\thpotion", Saved);
-			Do("click 600 560", "frames 1");
+			Do(ClickMiddle, "frames 1");
 			Drag("416 224", "130 300");
 			Assert.Equal(new Rect(34, 192, 64, 64), At("x 3"));	// back in the inventory
 			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
@@ -169,7 +166,7 @@ namespace Program.Tests
 		[Fact]
 		public void AStackDroppedOutsideTheWindowsLeavesTheChosenNumberInTheWorld()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("hpotion", 12));
 			Do("press I", "frames 2");
 			Drag("416 224", "850 400");
@@ -188,7 +185,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnItemDroppedOnTheTrashCanIsThrownAway()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("apple", 1));
 			Do("press I", "frames 2");
 			Drag("416 224", "512 532");
@@ -201,15 +198,15 @@ namespace Program.Tests
 		[Fact]
 		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("Angry", 3));	// a skribe: its buff raises the armour class
 			Do("press I", "frames 2");
-			Drag("416 224", "592 725");	// onto the bar's fifth button, key F1
+			Drag("416 224", "540 700");	// onto the bar's ninth button, key 5
 			Do("move 800 400", "frames 1");
-			Assert.Equal(new Rect(560, 693, 64, 64), At("Angry"));
-			Assert.Equal(new Rect(560, 693, 64, 64), At("x3"));
-			Do("press F1", "frames 1");
-			Assert.Equal(new Rect(560, 693, 64, 64), At("x2"));
+			Assert.Equal(new Rect(522, 674, 64, 64), At("Angry"));
+			Assert.Equal(new Rect(522, 674, 64, 64), At("x3"));
+			Do("press Alpha5", "frames 1");
+			Assert.Equal(new Rect(522, 674, 64, 64), At("x2"));
 			Assert.Equal(new Rect(256, 70, 32, 32), At("Angry_over"));	// the buff's timer
 			Assert.True(Ks.getModAC(0) > 0);
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
@@ -218,7 +215,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnEnemyKilledLeavesItemsToPickUp()
 		{
-			InLevel(Game);
+			IntoStory();
 			Transform p = Player.transform;
 			GameObject fire = null;
 			EngineHost.Layout(() => ((damageTrig)(fire = new GameObject("fire", typeof(BoxCollider))).AddComponent(typeof(damageTrig))).damagePercent = 1);
@@ -235,7 +232,7 @@ namespace Program.Tests
 				loot = (pickup)Object.FindObjectsOfType(typeof(pickup)).FirstOrDefault();
 			}
 			string[] names = Object.FindObjectsOfType(typeof(pickup)).Select(o => o.name.Replace("(Clone)", "")).ToArray();
-			Assert.Subset(new System.Collections.Generic.HashSet<string> { "krajules", "hpotion", "spotion", "mpotion" }, new System.Collections.Generic.HashSet<string>(names));
+			Assert.All(names, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion" }));
 			Assert.True((loot.transform.position - (p.position + p.forward * 2)).magnitude < 1.5f);	// where it fell
 			Do("press Tab", "frames 2", "press I", "frames 2");	// the action key picks up what lies near
 			Assert.Empty(Object.FindObjectsOfType(typeof(pickup)));
@@ -245,10 +242,10 @@ namespace Program.Tests
 		[Fact]
 		public void MoreOfAStackThatWasMovedGoesOnTheMovedStack()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("hpotion", 3));
 			Do("press I", "frames 2");
-			Drag("416 224", "544 224");	// to the third cell
+			Drag("416 224", "530 224");	// to the third cell
 			Do("press I", "frames 2");
 			ClickOn(Lay("hpotion", 2));
 			Do("press I", "frames 2");
@@ -258,11 +255,11 @@ namespace Program.Tests
 		[Fact]
 		public void ClothesDroppedOnAPaperDollWithoutTheirKindGoBackToTheirCell()
 		{
-			InLevel(Game);
+			IntoStory();
 			ClickOn(Lay("dorbera_a0", 1));
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();
-			Do("click 600 560", "frames 1");
+			Do(ClickMiddle, "frames 1");
 			Drag("416 224", "160 300");
 			Assert.Equal(new Vector3(32, 32, 10), Seen("dorbera_a0"));
 			Assert.Contains("inv\t1\tdorbera_a0\t1\t0\t", Saved);

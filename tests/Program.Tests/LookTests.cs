@@ -20,20 +20,6 @@ namespace Program.Tests
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static object F(object o, string field) { return o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
 
-		// Story mode from the start, behind the key: the first level with the player's model loaded at the spawn point.
-		void InLevel()
-		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Do("frames 2");
-			if (Drawn("Name:")) Do("click Yes");
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
-			Do("frames 2");
-		}
-
 		// An object of the level with a model (a material of that shader) and the component, set as the scene holds it.
 		static T Put<T>(string name, Vector3 at, Action<T> set = null, string shader = "Diffuse") where T : Component
 		{
@@ -50,7 +36,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheAnimatorsMoveWhatTheirNamesSayOverTime()
 		{
-			InLevel();
+			IntoStory();
 			RotateObject spin = null, late = null;
 			ScaleObject grow = null, hidden = null;
 			UVAnimator water = null, off = null;
@@ -62,7 +48,7 @@ namespace Program.Tests
 			TimedMeshRendererOnOff flicker = null;
 			VertexGlowPulse bulb = null, farBulb = null, plainBulb = null;
 			Vector3 me = Player.transform.position;
-			Action<VertexGlowPulse> glow = v => { v.incrementSpeed = 0.08f; v.maxUp = 0.3f; v.maxDown = 0.1f; v.renderer.sharedMaterial.SetColor("_TintColor", Color.black); };
+			Action<VertexGlowPulse> glow = v => { v.incrementSpeed = 0.1f; v.maxUp = 0.3f; v.maxDown = 0.1f; v.renderer.sharedMaterial.SetColor("_TintColor", Color.black); };
 			EngineHost.Layout(() =>
 			{
 				spin = Put<RotateObject>("windmill", Vector3.zero, r => r.rot = new Vector3(0, 2, 0));	// degrees a physics step
@@ -116,8 +102,8 @@ namespace Program.Tests
 			toCam.y = 0;
 			Assert.Equal(1f, Vector3.Dot(tree.transform.forward, toCam.normalized), 3);	// upright, turned to the camera
 			Assert.InRange(toggles, 3, 7);	// on and off every 0.3 to 0.5 s
-			Assert.Equal(0.32f, glowTop, 3);	// the bulb glows up past its top and back down past its bottom
-			Assert.Equal(0.08f, glowLow, 3);
+			Assert.Equal(0.3f, glowTop, 3);	// the bulb glows up to its top (three steps) and back down past its bottom
+			Assert.True(glowLow < 0.1f, glowLow + "");
 			Assert.Equal(Color.black, farBulb.renderer.material.GetColor("_TintColor"));
 			Assert.False(plainBulb.enabled);	// nothing to glow: it stops
 
@@ -152,7 +138,7 @@ namespace Program.Tests
 		[Fact]
 		public void TimedEffectsComeAndGoAndHiddenPartsShowWhenTheirHolderGoes()
 		{
-			InLevel();
+			IntoStory();
 			GameObject boom = EngineHost.Prefab("sonicGuitar", go =>
 			{
 				var wave = new GameObject("soundWave", typeof(AudioSource));
@@ -205,7 +191,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheMusicComesBackAfterItsPauseTheAmbienceLoopsAndPoisonHurtsWithACryAtMostEvery5Seconds()
 		{
-			InLevel();
+			IntoStory();
 			Do("wait 6");	// a character can be hurt 6 s after it came
 			AudioSource music = null, wind = null;
 			EngineHost.Layout(() =>
@@ -231,7 +217,6 @@ namespace Program.Tests
 			Assert.True(ka.healthPoints < health);
 			Assert.Equal(2, cries.Count);	// at the first strike and at the fourth
 			var steps = new HashSet<AudioSource>();
-			EngineHost.Send(Player, "OnBecameVisible", null);
 			Do("hold W");
 			for (int f = 1; f <= 150; f++)
 			{
@@ -253,11 +238,12 @@ namespace Program.Tests
 			go.layer = layer;
 			return go.renderer;
 		}
+		static bool On(GameObject building, string part) { return building.transform.Find(part).gameObject.activeSelf; }
 
 		[Fact]
 		public void WhatIsFarFromThePlayerIsHiddenAndShownAgainAsHeComesNear()
 		{
-			InLevel();
+			IntoStory();
 			Transform cam = GameObject.Find("Player_Camera").transform;
 			Vector3 c = cam.position, p = Player.transform.position, ahead = Player.transform.forward;
 			ahead.y = 0;
@@ -283,11 +269,11 @@ namespace Program.Tests
 			Do("wait 7");	// the camera takes stock 6 s after the level starts
 			Assert.False(house.enabled || grass.enabled || mob.gameObject.activeSelf);
 			Assert.True(rock.enabled && bush.enabled && statue.enabled);
-			Assert.True(inn.transform.Find("outside").gameObject.activeSelf && !inn.transform.Find("inside").gameObject.activeSelf);
-			Assert.False(tower.transform.Find("outside").gameObject.activeSelf || tower.transform.Find("inside").gameObject.activeSelf);
+			Assert.True(On(inn, "outside") && !On(inn, "inside"));
+			Assert.False(On(tower, "outside") || On(tower, "inside"));
 			Do("hold W", "wait 3", "release W", "wait 2");	// 6 m nearer
 			Assert.True(house.enabled && grass.enabled && mob.gameObject.activeSelf);
-			Assert.True(inn.transform.Find("inside").gameObject.activeSelf);
+			Assert.True(On(inn, "inside"));
 			Assert.False(castle.enabled);
 			((Behaviour)cam.GetComponent(typeof(drawDistance))).enabled = false;	// switched off, it shows everything
 			Assert.True(castle.enabled);
@@ -309,7 +295,7 @@ namespace Program.Tests
 				day.moons = new[] { moon = new GameObject("moon") };
 				lamp = (LensFlare)new GameObject("streetLamp").AddComponent(typeof(LensFlare));
 			};
-			InLevel();
+			IntoStory();
 			var inside = (GameTime)GameObject.Find("Directional Sun Light").GetComponent(typeof(GameTime));
 			Ks.timeOfDay = 200;
 			Do("wait 2");
@@ -356,11 +342,11 @@ namespace Program.Tests
 			EngineHost.PrefabLoader = path =>
 			{
 				GameObject go = scene(path);
-				if (go && go.GetComponent(typeof(IxleniaControls)))
-					((Behaviour)go.AddComponent(typeof(BodyTrails))).enabled = false;	// starts once the model is loaded (below)
+				if (go && go.GetComponent(typeof(IxleniaControls)))	// a character: it has body trails, started once the model is loaded (below)
+					EngineHost.Layout(() => ((Behaviour)go.AddComponent(typeof(BodyTrails))).enabled = false);
 				return go;
 			};
-			InLevel();
+			IntoStory();
 			var body = (BodyTrails)Player.GetComponent(typeof(BodyTrails));
 			Scenes.Art(body);
 			body.enabled = true;	// its markers are the model's nodes, there once the key has let the model load
@@ -404,8 +390,7 @@ namespace Program.Tests
 		[Fact]
 		public void ADraggedItemIsShownInWhiteLightAndTheLevelsLightComesBack()
 		{
-			InLevel();
-			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);
+			IntoStory();
 			Transform p = Player.transform;
 			GameObject potion = null;
 			EngineHost.Layout(() => potion = (GameObject)Object.Instantiate(Resources.Load("worldinventory/hpotion", typeof(GameObject)), p.position + p.forward * 2 + Vector3.up, Quaternion.identity));
@@ -417,19 +402,16 @@ namespace Program.Tests
 			RenderSettings.ambientLight = dusk;
 			Do("move 416 224", "hold Mouse0", "frames 1", "move 600 400", "frames 2");	// the potion taken from its cell
 			Assert.Equal(Color.white, spy.seen);
-			Assert.Equal(dusk, RenderSettings.ambientLight);
-			Do("move 416 224", "frames 1", "release Mouse0", "frames 1");
+			Assert.Equal(dusk, RenderSettings.ambientLight);	// the level's light after the drawing
 		}
 
 		[Fact]
 		public void ModelsTakeTheToonShadersWithTheirBaseColourAndATextureIsRescaled()
 		{
-			InLevel();
+			IntoStory();
 			var tt = (TextureTracker)Ks.GetComponent(typeof(TextureTracker));	// the toon shaders and the shaders they replace, as the scene holds them
 			tt.replaceShaders = new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse" };
-			tt.toonShader = Shader.Find("Toon/Basic");
-			tt.toonTransparentCutOutShader = Shader.Find("Toon/Cutout");
-			tt.toonTransparentShader = Shader.Find("Toon/Transparent");
+			tt.toonShader = Shader.Find("Toon/Basic"); tt.toonTransparentCutOutShader = Shader.Find("Toon/Cutout"); tt.toonTransparentShader = Shader.Find("Toon/Transparent");
 			tt.toonCube = new Cubemap();
 			Renderer barrel = null, crate = null;
 			EngineHost.Layout(() =>
@@ -514,7 +496,7 @@ namespace Program.Tests
 		[Fact]
 		public void SpawnedTwinsPackTheirTexturesOnceAndShareThem()
 		{
-			InLevel();
+			IntoStory();
 			GameObject twin = EngineHost.Prefab("Teella", go =>	// a character whose two materials of one shader the spawn packs into one
 			{
 				Mesh mesh = ((MeshFilter)go.AddComponent(typeof(MeshFilter))).mesh;

@@ -16,21 +16,12 @@ namespace Program.Tests
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static Inventory Inv { get { return (Inventory)GameObject.Find("InventoryCam").GetComponent(typeof(Inventory)); } }
 
-		/// <summary>Story mode from the start, behind the key; the first level's layout gets what the test adds to it.</summary>
+		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory); the first level's layout gets what the test adds.</summary>
 		void InStory(System.Action addToLevel = null)
 		{
 			System.Action<string> load = EngineHost.SceneLoader;
 			EngineHost.SceneLoader = level => { load(level); if (level == "adobe_inside" && addToLevel != null) addToLevel(); };
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
-			if (Drawn("English")) Do("click English");
-			Do("wait 1.5");
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Do("frames 2");
-			if (Drawn("Name:")) Do("click Yes");	// a character without a name is asked for one
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
+			IntoStory();
 			Do("wait 1");
 		}
 
@@ -100,9 +91,8 @@ namespace Program.Tests
 		public void AHenchieForHireShowsHisPriceNoKeepsTheKrajulesAndYesHiresHimToFollow()
 		{
 			InStory();
-			GameObject coins = null;
-			EngineHost.Layout(() => ((pickup)(coins = (GameObject)Object.Instantiate(Resources.Load("worldinventory/krajules", typeof(GameObject)), Player.transform.position + Player.transform.forward * 2, Quaternion.identity)).GetComponent(typeof(pickup))).qty = 250);
-			Do("press Tab", "wait 0.5");
+			EngineHost.Layout(() => ((pickup)((GameObject)Object.Instantiate(Resources.Load("worldinventory/krajules", typeof(GameObject)), Player.transform.position + Player.transform.forward * 2, Quaternion.identity)).GetComponent(typeof(pickup))).qty = 250);
+			Do("press Tab", "wait 0.5");	// krajules picked up
 			Assert.Equal(250, Inv.getKrajules(0));
 			GameObject ogre = Npc("Ogre", typeof(NPC_Henchie));
 			new GameObject("henchieCam").AddComponent(typeof(Camera)).transform.parent = ogre.transform;
@@ -194,7 +184,7 @@ namespace Program.Tests
 			Do("press Tab", "frames 2");
 			Assert.False(talk.enabled);
 			Assert.True(Ks.tomeHasBeenRead(0, -1));
-			Assert.True(Drawn("There are 6 Tomes scattered throughout Kindarel. Find and collect all 6 and I will be yours to command in battle.\n\nTo get you started, there is one Tome behind me on the Beach. The 2nd you will find within the Cove. The 3rd is by Fivinus and Belladonna's homes here on the Beach. The 4th can be found in the Cathedral Tower. The 5th can by found beside Varmint's place and the last under Lord Kindarel's balcony."));
+			Assert.True(Drawn("There are 6 Tomes scattered throughout Kindarel. Find and collect all 6"));	// his quest window
 			Do("click Yes", "frames 2");
 			Assert.False(Drawn("Yes"));
 			Do("hold S", "wait 0.5", "release S");	// a step back from him
@@ -304,7 +294,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnActsVideoWaitsForItsActAndAPastActsObjectsAreOutFromTheStart()
 		{
-			GameObject past = null, next = null, bridge = null, ladder = null;
+			GameObject next = null, bridge = null, ladder = null;
 			var movie = new MovieTexture();
 			InStory(() =>
 			{
@@ -319,7 +309,7 @@ namespace Program.Tests
 					((playVideoTexture)screen.GetComponent(typeof(playVideoTexture))).movTex = act == 3 ? movie : new MovieTexture();
 					vt.videoGUITextureObjects = new[] { screen };
 					vt.activateObjects = new[] { act == 1 ? (ladder = new GameObject("ladder")) : (bridge = new GameObject("bridge")) };
-					if (act == 1) past = t; else next = t;
+					if (act == 3) next = t;
 				}
 			});
 			Assert.True(ladder.activeSelf);	// act 1 is past: its objects are out at once

@@ -162,7 +162,7 @@ public class BodyTrails : MonoBehaviour {
 		
 		//MOTION TRAIL RENDERER
 		[RenderBeforeQueues(4000)]
-		void OnRenderObject() {
+		void OnRenderObject(int queueIndex) {
 			
 			if (!renderer.enabled) {
 				return;

@@ -27,7 +27,7 @@ public class IxleniaAttack : MonoBehaviour {
 	public spells.KE_SPELLS rangeSpell;
 	public spells.KE_SPELLSTYPE rangeSpellType;
 	public string rangeNode;
-	private int rangeNodeIDX;
+	private int rangeNodeIDX = -1;
 	public float rangeAttackDist;
 	
 	public int getRangeNodeIDX()

@@ -99,7 +99,7 @@ public class VertexGlowPulse : MonoBehaviour {
 					clr.z += incrementSpeed;
 				}
 				//turn around at the top when cycling
-				if(cycle && clr.z > maxUp)
+				if(cycle && clr.z >= maxUp)
 					goUp = false;
 			}else{
 				clr.x -= incrementSpeed;

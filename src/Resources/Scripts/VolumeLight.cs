@@ -13,7 +13,7 @@ using UnityEngine;
 	public Material mat;
 	
 	[RenderBeforeQueues(4000)]
-	void OnRenderObject () {		
+	void OnRenderObject (int queueIndex) {		
 		Vector3 pointDown = new Vector3(0, -LPDistance, 0);
 		float width = LightDimensions.x * 0.5f;
 		float depth = LightDimensions.z * 0.5f;

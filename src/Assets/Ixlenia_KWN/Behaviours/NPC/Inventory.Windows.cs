@@ -91,7 +91,7 @@ public partial class Inventory : MonoBehaviour {
 	}
 	
 	//renders the models of a page (layer 10 inventory, 11 closet), draws the quantities and the box under the mouse,
-	//highlights that item with its magic popup and returns its list position, -1 if none
+	//makes that item the mouse-over object (it turns) with its magic popup and returns its list position, -1 if none
 	int drawGrid(Rect rPos, bool hasFocus, invItem_s[] items, int page, int layer, ref int lastFrame)
 	{
 		Rect grid = getGridRect(rPos);
@@ -130,18 +130,13 @@ public partial class Inventory : MonoBehaviour {
 			if(lastObj != items[over].item)
 			{
 				lastObj = items[over].item;
-				mo.doMouseOverHighLite(false);
-				mo.resetMouseOver();
 				mo.doMouseOverObj(lastObj.transform);
 			}
 			printInvAttrs = items[over].invAttrs;
 			doMagicPopup(items[over], rPos);
 		}
 		else if(lastObj != null && lastObj.layer == layer)
-		{
-			mo.doMouseOverHighLite(false);
 			resetMouseOver();
-		}
 		return over;
 	}
 	
@@ -164,7 +159,6 @@ public partial class Inventory : MonoBehaviour {
 	//picks up the item: while dragged it sits unscaled where dragNdropCam looks
 	void startDrag(invItem_s item)
 	{
-		mo.doMouseOverHighLite(false);
 		resetMouseOver();
 		dragNdropItem = item;
 		dragNdropHPos = new Vector2(item.col, item.row);
