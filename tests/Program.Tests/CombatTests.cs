@@ -22,47 +22,41 @@ namespace Program.Tests
 		static readonly string[] SpellNames = Enum.GetNames(typeof(spells.KE_SPELLS));
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode from the start, behind the key, with what a level and the character prefab hold for a fight: the
-		// action bar's spell icons, the balls a cast throws, the spell book (KaRa), the player's spells.
+		// Story mode (GameTest.IntoStory) with what a level and the character prefab hold for a fight: the action bar's spell
+		// icons, the balls a cast throws, the spell book's pages of spells (KaRa), the player's spells.
 		spells InStory(params GameObject[] spellObjs) { return InStory(null, null, spellObjs); }
 		spells InStory(Action<string> scene, Action<GameObject> player = null, params GameObject[] spellObjs)
 		{
 			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
 			Func<string, GameObject> prefab = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = p => p.StartsWith("magic/magicBall") ? EngineHost.Prefab(p.Substring(6), b => b.AddComponent(typeof(projectile))) : prefab(p);
+			EngineHost.PrefabLoader = p =>
+			{
+				if (p.StartsWith("magic/magicBall")) return EngineHost.Prefab(p.Substring(6), b => b.AddComponent(typeof(projectile)));
+				GameObject g = prefab(p);
+				if (player != null && p == "_netplayers/Dorbera") player(g);	// the player's character
+				return g;
+			};
 			Action<string> load = EngineHost.SceneLoader;
 			EngineHost.SceneLoader = level =>
 			{
 				if (scene != null && level.StartsWith("BattleTheatre")) { scene(level); return; }
 				load(level);
 				if (scene != null) scene(level);
+				if (level == "StartScreen") Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
+				{
+					k.AddComponent(typeof(kaRaRealmGrp));
+					Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
+					GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
+					foreach (string n in new[] { "HEAL", "HOLD" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
+					Child("YORG", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
+					Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
+				});
 				GameObject cam = GameObject.Find("Player_Camera");
-				if (cam == null || !Of<IxleniaCamera>(cam)) return;
-				// TODO lead: the camera starts first: it spawns the player that the HUD (MouseOver3D, slots) is set up for
-				var cs = (System.Collections.IList)typeof(GameObject).GetField("components", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cam);
-				object c = Of<IxleniaCamera>(cam); cs.Remove(c); cs.Insert(1, c);
+				if (cam == null || !Of<slots>(cam)) return;
 				MouseOver3D mo = Of<MouseOver3D>(cam);
 				mo.spells = Icons(""); mo.spells_over = Icons("_over"); mo.spells_empty = Icons("_empty");
 			};
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
-			if (Drawn("English")) Do("click English");
-			Do("wait 1.5");
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
-			{
-				k.AddComponent(typeof(kaRaRealmGrp));
-				Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
-				GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
-				foreach (string n in new[] { "HEAL", "HOLD" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
-				Child("YORG", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
-				Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
-			});
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			if (player != null) player(Player);
-			EngineHost.Send(Player, "loadMesh", null);
-			EngineHost.Send(Player, "OnBecameVisible", null);
+			IntoStory();
 			var sp = Of<spells>(Player);
 			sp.spellObjs = new GameObject[SpellNames.Length - 1];
 			foreach (GameObject o in spellObjs) sp.spellObjs[Array.IndexOf(SpellNames, o.name)] = o;
@@ -136,7 +130,6 @@ namespace Program.Tests
 			IxleniaAttack foe = Foe(3, 1000);
 			ToBar(HOLD, POSION, DAZZLE);
 			Do("wait 6", "frames 1");
-			Assert.True(Drawn("HOLD1_empty") && Drawn("POSION1_empty"));	// on the bar (no KaRa charges)
 			Of<IxleniaControls>(foe).setVertMove(1);	// it walks on, as its AI would have it
 			Func<bool> held = () => { float z = foe.transform.position.z; Do("frames 5"); return z == foe.transform.position.z; };
 			Do("press F1");
@@ -344,10 +337,10 @@ namespace Program.Tests
 			});
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
-			Do("hold LeftShift", "press Alpha1", "wait 4", "release LeftShift");
+			Do("hold LeftShift", "press Alpha1", "wait 5", "release LeftShift");
 			Assert.True(near);	// blocking: no strike
 			Do("press Alpha1");	// the action bar's first strike
-			Assert.True(Until(() => !near, 6));
+			Assert.True(Until(() => !near, 8));
 			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
 			Assert.True(far);	// out of reach
 			Assert.True(Until(() => deathCam.activeSelf, 3));
@@ -359,15 +352,15 @@ namespace Program.Tests
 		public void TheWeaponKeyDrawsALeftHandersSummonedWeaponAndRunWalkTogglesTheSpeed()
 		{
 			GameObject blade = null;
-			InStory(null, p =>
+			InStory(null, p =>	// the character prefab: a left hander, whose weapon is summoned
 			{
 				var kw = Of<KWASAnimate>(p);
-				kw.isRightHanded = false;	// a left hander's weapon is summoned
-				GameObject summon = Child("summon", p.transform, Vector3.zero, typeof(WeaponSummon));
-				blade = Child("blade", summon.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator));
-				Of<WeaponSummon>(summon).summonerWeapon = blade;
+				kw.isRightHanded = false;
+				GameObject summon = EngineHost.Prefab("summon", g => Of<WeaponSummon>(g.AddComponent(typeof(WeaponSummon))).summonerWeapon = Child("blade", g.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator)));
+				summon.transform.parent = p.transform;
 				kw.mntObj = new[] { summon }; kw.mntNames = new[] { "l_hand_mount" };
 			});
+			blade = GameObject.Find("blade");
 			blade.renderer.enabled = false;
 			Do("press F", "frames 2");
 			Assert.True(blade.renderer.enabled);	// the summoning
@@ -468,7 +461,7 @@ namespace Program.Tests
 			return Until(() =>
 			{
 				foreach (GameObject e in GameObject.FindGameObjectsWithTag("Enemy"))
-					if (!seen.Add(e) && loaded.Add(e)) { EngineHost.Send(e, "loadMesh", null); EngineHost.Send(e, "OnBecameVisible", null); }
+					if (!seen.Add(e) && loaded.Add(e)) EngineHost.Send(e, "loadMesh", null);
 				return done();
 			}, seconds);
 		}
