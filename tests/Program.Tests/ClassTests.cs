@@ -12,18 +12,9 @@ namespace Program.Tests
 		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
 
-		/// <summary>The player's spells as the scene holds them: the realms book that counts them and the spells' prefabs.</summary>
+		/// <summary>The player's spells as the scene holds them: the spells' prefabs.</summary>
 		static spells Armed()
 		{
-			Ks.KaRa = EngineHost.Prefab("KaRa", k =>
-			{
-				k.AddComponent(typeof(kaRaRealmGrp));
-				k.AddComponent(typeof(kaRaSpellGrps));
-				var c = new GameObject("KaRaCamera");
-				c.transform.parent = k.transform;
-				c.AddComponent(typeof(Camera));
-				c.AddComponent(typeof(FollowSpline));
-			});
 			var sp = (spells)Player.GetComponent(typeof(spells));
 			sp.spellObjs = new GameObject[(int)spells.KE_SPELLS.MAXSPELLS];
 			sp.spellObjs[(int)spells.KE_SPELLS.ARROW] = EngineHost.Prefab("arrow", a => a.AddComponent(typeof(projectile)));
