@@ -136,7 +136,7 @@ public class offeringBowl : MonoBehaviour {
 				
 				Vector3 origPos = gameObject.transform.position;
 				
-				Vector3 v3b = gameObject.transform.TransformDirection(Vector3.forward);
+				Vector3 v3b = gameObject.transform.TransformPoint(Vector3.forward);
 				v3b = v3b.normalized;
 				v3b *= 0.2f;
 				

@@ -224,7 +224,7 @@ public class QuestManager : MonoBehaviour {
         gs.font = scoreFont;
         GUIStyleState	gsNormal = gs.normal;
 
-        Color textCol = new Color(210/255f, 210/255f,210/255f, 1);
+        Color textCol = new Color(210, 210,210, 255);
 
         gsNormal.textColor = textCol;
 

@@ -450,7 +450,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 						else
 						{
 							string[] bar = lineBreak[i].Split('|');
-							if ((bar != null) && (bar.Length > 24))
+							if ((bar != null) && (bar.Length > 18))
 							{
 								int uid = int.Parse(bar[1]);
 								bool foundNetPlayer = false;
