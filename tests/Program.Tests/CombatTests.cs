@@ -109,7 +109,8 @@ namespace Program.Tests
 
 		bool Until(Func<bool> done, float seconds)
 		{
-			for (float end = Time.time + seconds; Time.time < end; Do("frames 1")) if (done()) return true;
+			// at about the engine's pace, so the animation worker (on its own thread) sees every frame of a strike
+			for (float end = Time.time + seconds; Time.time < end; Do("frames 1"), System.Threading.Thread.Sleep(10)) if (done()) return true;
 			return false;
 		}
 
