@@ -22,17 +22,8 @@ namespace Program.Tests
 		{
 			Action<string> load = EngineHost.SceneLoader;
 			if (scene != null) EngineHost.SceneLoader = level => { load(level); scene(level); };
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Do("frames 1");
-			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);	// the engine's message after the load (the stand-in does not send it yet)
-			EngineHost.Send(Player, "loadMesh", null);	// what the key lets run
-			EngineHost.Send(Player, "OnBecameVisible", null);
-			if (!Inv.audio) Inv.gameObject.AddComponent(typeof(AudioSource));	// the pick-up sound the scene's "InventoryCam" holds
+			IntoStory();
 			Do("wait 1");
-			if (Drawn("Name:")) Do("click Yes", "frames 1");	// the character without a name is asked for one
 		}
 
 		static void At(Vector3 p) { Vector3 d = Player.transform.position - p; Assert.True(Mathf.Abs(d.x) < 0.01f && Mathf.Abs(d.z) < 0.01f, "player at " + Player.transform.position); }
