@@ -26,6 +26,7 @@ namespace Example
 			ActionBar((MouseOver3D)cam.GetComponent(typeof(MouseOver3D)));
 			foreach (System.Type t in new[] { typeof(AudioSource), typeof(drawDistance), typeof(UnderwaterEffects), typeof(FadeoutLineOfSight), typeof(DepthOfField), typeof(BoostColors), typeof(NoiseEffect), typeof(SepiaToneEffect), typeof(ColorCorrectionEffect) })
 				Art(cam.AddComponent(t));
+			foreach (System.Type t in new[] { typeof(NoiseEffect), typeof(SepiaToneEffect) }) ((Behaviour)cam.GetComponent(t)).enabled = false;	// on in a battle theatre only (IxleniaSelect.setupBattleTheatre)
 			GameObject sun = Obj("Directional Sun Light", typeof(Light), typeof(GameTime));
 			var gt = (GameTime)sun.GetComponent(typeof(GameTime));
 			gt.Sun = sun;
@@ -60,6 +61,8 @@ namespace Example
 			mo.skribes = Icons(skribes, ""); mo.skribes_over = Icons(skribes, "_over"); mo.skribes_empty = Icons(skribes, "_empty");
 			mo.potions = Icons(potions, ""); mo.potions_over = Icons(potions, "_over"); mo.potions_empty = Icons(potions, "_empty");
 			mo.foods = Icons(foods, ""); mo.foods_over = Icons(foods, "_over"); mo.foods_empty = Icons(foods, "_empty");
+			string[] spellIcons = System.Array.ConvertAll(System.Enum.GetNames(typeof(spells.KE_SPELLS)), n => n + "1");	// a spell's icon: its name and one letter (slots drops it)
+			mo.spells = Icons(spellIcons, ""); mo.spells_over = Icons(spellIcons, "_over"); mo.spells_empty = Icons(spellIcons, "_empty");
 		}
 		static Texture2D[] Icons(string[] names, string suffix) { return System.Array.ConvertAll(names, n => Tex(n + suffix, 64, 64)); }
 
@@ -93,7 +96,8 @@ namespace Example
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); });
 				case "worldinventory":	// an item lying in the world, picked up with a click or the action key
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); });
-				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers)
+				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers); a cast's ball flies
+					if (p[1].StartsWith("magicBall")) return EngineHost.Prefab(p[1], go => go.AddComponent(typeof(projectile)));
 					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; });
 				case "FX":
 					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { ((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true; go.AddComponent(typeof(fleeTheatre)); });

@@ -57,6 +57,7 @@ namespace Example
 			ks.isInSelectMode = true;
 			ks.subMenuNewIxlenia = false;
 			new GameObject("_PlayerSelectSpawner");
+			Obj("_KWAS_GameObj", typeof(KWASEngine), typeof(PlayerTracker), typeof(BreakableTracker));	// the select models' animation engine
 			GameObject http = Obj("_httpObject", typeof(httpMaster));
 			http.SetActive(false);
 			GameObject account = Obj("_AccountRegister", typeof(Sake), typeof(GameSpyAccount));

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Example;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -31,7 +30,6 @@ namespace Program.Tests
 			Func<string, GameObject> prefab = EngineHost.PrefabLoader;
 			EngineHost.PrefabLoader = p =>
 			{
-				if (p.StartsWith("magic/magicBall")) return EngineHost.Prefab(p.Substring(6), b => b.AddComponent(typeof(projectile)));
 				GameObject g = prefab(p);
 				if (player != null && p == "_netplayers/Dorbera") player(g);	// the player's character
 				return g;
@@ -51,10 +49,6 @@ namespace Program.Tests
 					Child("YORG", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
 					Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
 				});
-				GameObject cam = GameObject.Find("Player_Camera");
-				if (cam == null || !Of<slots>(cam)) return;
-				MouseOver3D mo = Of<MouseOver3D>(cam);
-				mo.spells = Icons(""); mo.spells_over = Icons("_over"); mo.spells_empty = Icons("_empty");
 			};
 			IntoStory();
 			var sp = Of<spells>(Player);
@@ -64,7 +58,6 @@ namespace Program.Tests
 			Do("frames 2");
 			return sp;
 		}
-		static Texture2D[] Icons(string suffix) { return Array.ConvertAll(SpellNames, n => Scenes.Tex(n + "1" + suffix, 64, 64)); }
 
 		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
 		{
@@ -350,6 +343,33 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void StrikesOnASpawnerGiveXPUntilItBreaks()
+		{
+			InStory();
+			AISpawner sp = null;
+			GameObject[] looks = null;
+			EngineHost.Layout(() =>
+			{
+				sp = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
+				sp.transform.position = Ahead(1);
+				sp.destroyOnly = sp.destroyWhenMT = true;	// a target only, gone once broken
+				sp.healthPoints = 10;	// times its level, 1 to 5
+				looks = new[] { Child("whole", sp.transform, Vector3.zero), Child("cracked", sp.transform, Vector3.zero), Child("broken", sp.transform, Vector3.zero) };
+				sp.destroyables = looks;
+			});
+			Do("wait 1.5");
+			Assert.True(looks[0].activeSelf && !looks[1].activeSelf);	// whole
+			int xp = Ks.getCurrentXP(0), hp = sp.healthPoints;
+			Do("press F");
+			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
+			Do("press Alpha1");
+			Assert.True(Until(() => sp.healthPoints < hp, 8));
+			Assert.True(Ks.getCurrentXP(0) > xp);
+			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 3); }
+			Assert.False(sp);	// broken: gone
+		}
+
+		[Fact]
 		public void TheWeaponKeyDrawsALeftHandersSummonedWeaponAndRunWalkTogglesTheSpeed()
 		{
 			GameObject blade = null;
@@ -442,7 +462,6 @@ namespace Program.Tests
 				ais.spawnerQty = new[] { 1 };
 				Child("startPos", ais.transform, Vector3.zero);
 				Child("name", ais.transform, Vector3.zero, typeof(MouseOverObj));
-				foreach (Type e in new[] { typeof(NoiseEffect), typeof(SepiaToneEffect) }) ((Behaviour)GameObject.Find("Player_Camera").GetComponent(e)).enabled = false;	// TODO lead: on only in a theatre
 				return;
 			}
 			if (!level.StartsWith("BattleTheatre")) return;
@@ -486,6 +505,37 @@ namespace Program.Tests
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Equal(home, spawner.position);
 			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
+		}
+
+		[Fact]
+		public void WhenTheTheatresLastMobFallsAnExitAppearsThatTakesThePlayerBack()
+		{
+			InStory(level =>
+			{
+				MobLevel(level);
+				if (level != "adobe_inside") return;
+				AISpawner sp = Of<AISpawner>(GameObject.Find("ogreSpawner"));
+				sp.hasNoBody = sp.destroyWhenMT = true;	// a spawner with no body of its own: gone with its mobs
+			});
+			IxleniaAttack me = Of<IxleniaAttack>(Player);
+			Do("wait 3", "hold W", "wait 1.5", "release W");
+			Vector3 left = Player.transform.position;
+			Assert.True(Until(() => Player.transform.position.y > 9000, 12));	// in the theatre
+			int hp = me.healthPoints;
+			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob has come
+			Assert.Null(GameObject.Find("theatreExit"));
+			IxleniaAttack ogre = Of<IxleniaAttack>(GameObject.FindWithTag("Enemy"));
+			Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
+			Player.transform.LookAt(at);	// facing it, a killing strike once it can be hurt
+			Assert.True(Until(() => { ogre.ApplyDamage(Player, 0, me, 100000, 0, 0, Player.transform); return ogre.IsDead(); }, 10));
+			Assert.True(Until(() => GameObject.Find("theatreExit"), 10));
+			Assert.True(Player.transform.position.y > 9000);
+			Assert.Null(GameObject.Find("ogreSpawner"));
+			Do("frames 1");
+			EngineHost.Send(GameObject.Find("theatreExit"), "OnTriggerEnter", Player.collider);
+			Do("frames 1");
+			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
+			Assert.Null(GameObject.Find("theatreExit"));
 		}
 
 		[Fact]

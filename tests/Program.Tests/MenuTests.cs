@@ -187,6 +187,22 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void TheHTTPMultiPlayerButtonTakesTheServerLinkIntoTheLevelWhichRunsOnWithoutTheServer()
+		{
+			ToTitle();
+			SelectModel();
+			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;	// a title without its Play art: the developer's buttons
+			Do("frames 2", "click Yes", "frames 2", "click HTTP MultiPlayer", "frames 1");
+			int seen = EngineHost.LogCount;
+			Do("click adobe_inside", "wait 3");
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			httpMaster http = Ks.getHTTPMaster();
+			Assert.True(http && http.gameObject.activeSelf);	// kept through the load, its level's objects found
+			Assert.Equal(0, http.getMyUID());	// no login: no serial, since the licence server refuses registration
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
+		}
+
+		[Fact]
 		public void TheDialogWindowShowsTheQuestTalk()
 		{
 			IntoStory(); Do("wait 1");

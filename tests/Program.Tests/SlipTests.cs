@@ -76,10 +76,9 @@ namespace Program.Tests
 		public void ASpawnerRegistersOnce()
 		{
 			ToStartScreen();
-			PlayerTracker pt = null;
+			var pt = (PlayerTracker)GameObject.Find("_KWAS_GameObj").GetComponent(typeof(PlayerTracker));
 			EngineHost.Layout(() =>
 			{
-				pt = Make<PlayerTracker>("_KWAS_GameObj");
 				var sp = Make<AISpawner>("ogreSpawner");
 				sp.spawnerTypes = new[] { EngineHost.Prefab("ogre", null) };
 				sp.spawnerQty = new[] { 1 };

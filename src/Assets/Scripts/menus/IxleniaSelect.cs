@@ -594,7 +594,7 @@ public partial class IxleniaSelect : MonoBehaviour {	//*****GO
 	//CODER
 	TextureResize tr = null;
 	TextureTracker tt = null;
-	private string combatMagicStr = null;
+	private string combatMagicStr = "";
 	float httpGP_life_timer = 0f;
 	/*
 	 * Network Game
