@@ -106,16 +106,14 @@ namespace Program.Tests
 			again.Execute("quit");
 		}
 	
-		// battleChoose's Play, then the zone: the round's setup as the engine's OnLevelWasLoaded runs it, and the player's
-		// model loaded and in view (what the key lets run), weapon drawn before the opponent comes.
+		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), weapon drawn before the
+		// opponent comes.
 		void ToBattleZone()
 		{
 			Do("click 928 672");
 			for (int i = 0; i < 200 && Application.loadedLevelName != "battleZone"; i++) Do("frames 1");
-			EngineHost.Send(Ks.gameObject, "OnLevelWasLoaded", 0);
 			Do("frames 2");
 			EngineHost.Send(Player, "loadMesh", null);
-			EngineHost.Send(Player, "OnBecameVisible", null);
 			Live(0.1f);
 			Do("press F");	// the weapon drawn
 			Live(1.5f);
@@ -145,13 +143,38 @@ namespace Program.Tests
 			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
 			GameObject foe = Opponent();
 			EngineHost.Send(foe, "loadMesh", null);
-			EngineHost.Send(foe, "OnBecameVisible", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("hold LeftControl");	// the attack cycle
 			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) Live(0.5f);
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Ks.getCurrentXP(0) > 0);
+		}
+
+		[Fact]
+		public void APlayerBeatenInAZoneLosesTheRoundAndTheNextRoundBegins()
+		{
+			PlayChoices(Game);
+			Do("click Arcade Mode", "frames 2");
+			ToBattleZone();
+			GameObject foe = null;
+			for (int i = 0; i < 20 && !(foe = Opponent()); i++) Do("wait 0.5");
+			EngineHost.Send(foe, "loadMesh", null);
+			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
+			var me = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack));
+			for (int i = 0; i < 50 && !me.IsDead(); i++)
+			{
+				me.ApplyDamage(foe, -1, (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)), 100000, 0, 0, foe.transform);	// its killing strike
+				Live(0.1f);
+			}
+			for (int i = 0; i < 20 && !Drawn("Defeated!"); i++) Live(0.5f);
+			Assert.True(Drawn("Defeated!"));
+			Assert.True(Drawn("Next Round in: 14"));
+			int seen = EngineHost.LogCount;
+			Do("wait 15.5");
+			Assert.True(Player && Player != me.gameObject && !Ks.IsDead(0));	// the zone again, the player standing
+			Assert.NotNull(GameObject.Find("battleZoneSpawner"));
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 		}
 
 		[Fact]
