@@ -76,7 +76,7 @@ namespace Example
 		/// <summary>"_PlayerSelect": the game's manager, with the components the code finds beside it.</summary>
 		static IxleniaSelect PlayerSelect()
 		{
-			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(IxleniaSelect));
+			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
 			ks.col_img = Tex("col_img", 32, 32);	// the colour swatch's mask: a swatch is 32x32
 			Color[] skin = new Color[128 * 128];	// the first realm's palette: one skin colour to choose

@@ -206,25 +206,19 @@ namespace Program.Tests
 		/// host runs frames far faster than real time); an animation's frames count from the worker's first look at it.</summary>
 		static void Settle() { Thread.Sleep(40); EngineHost.Frame(); }
 
-		/// <summary>The player in the story's level, a sword in its scabbard, its model loaded (what the key lets run) and seen by its camera.</summary>
+		/// <summary>The player in the story's level, a sword in its scabbard, its model loaded (what the key lets run).</summary>
 		KWASAnimate Hero()
 		{
 			ToStory(Game);
 			GameObject pl = Player;
 			var kwas = (KWASAnimate)pl.GetComponent(typeof(KWASAnimate));
-			var ka = (IxleniaAttack)pl.GetComponent(typeof(IxleniaAttack));
-			kwas.weaponMountName = "r_hand_mount";
-			((IxleniaControls)pl.GetComponent(typeof(IxleniaControls))).overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
-			ka.attackPosition = new Vector3(0, 0, 1); ka.attackRadius = 1.5f;
-			EngineHost.Layout(() => { var w = new GameObject("weapon"); w.AddComponent(typeof(MeshRenderer)); w.transform.parent = pl.transform; });
 			EngineHost.Send(pl, "loadMesh", null);
-			EngineHost.Send(pl, "OnBecameVisible", null);
 			Do("frames 5");
 			Settle();
 			return kwas;
 		}
 
-		/// <summary>A foe of another team a step in front of the player, facing away, its model loaded and seen.</summary>
+		/// <summary>A foe of another team a step in front of the player, facing away, its model loaded.</summary>
 		static IxleniaAttack Foe(GameObject ragDoll)
 		{
 			Transform p = Player.transform;
@@ -236,7 +230,6 @@ namespace Program.Tests
 			EngineHost.Frame();
 			ka.setTeamID(1);
 			EngineHost.Send(foe, "loadMesh", null);
-			EngineHost.Send(foe, "OnBecameVisible", null);
 			return ka;
 		}
 

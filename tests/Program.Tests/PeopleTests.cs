@@ -413,7 +413,6 @@ namespace Program.Tests
 			InStory();
 			Assert.Null(Player.GetComponent(typeof(NetworkView)));	// the story's player is made local: its network parts are off
 			Assert.Null(Player.GetComponent(typeof(NetworkSyncStates)));
-			EngineHost.Layout(() => Ks.gameObject.AddComponent(typeof(comrade)));	// GameSpy presence, beside the manager
 			var lobby = (ConnectMasterServer)Place("MultiPlayObj", Vector3.zero, typeof(ConnectMasterServer)).GetComponent(typeof(ConnectMasterServer));
 			lobby.playerPrefab = new[] { ((GameObject)Resources.Load("_netplayers/Teella", typeof(GameObject))).transform, ((GameObject)Resources.Load("_netplayers/Krei", typeof(GameObject))).transform };
 			Do("frames 2");
