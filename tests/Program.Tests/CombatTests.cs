@@ -593,7 +593,7 @@ namespace Program.Tests
 			InStory();
 			foreach (Type t in new[] { typeof(Epicbattle), typeof(Epicbattle2) })
 			{
-				GameObject stage = null, dorbera = null, teella = null;
+				GameObject stage = null, dorbera = null, teella = null, show = null;
 				EngineHost.Layout(() =>
 				{
 					stage = new GameObject("stage");
@@ -604,9 +604,11 @@ namespace Program.Tests
 					GameObject sparks = Child("sparks", stage.transform, Vector3.up);
 					sparks.SetActive(false);
 					Component f = stage.AddComponent(t);
+					show = Child("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
+					Of<FPSCam>(show).enabled = false;
 					var values = new Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { at(0), at(2), at(3), at(4) } }, { "teellaDest", new[] { at(10), at(6), at(12) } },
 						{ "dorberaShield", Child("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", Child("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
-						{ "mainCamera", Child("showCamera", stage.transform, Vector3.zero, typeof(Camera)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
+						{ "mainCamera", show }, { "fpsCam", Of<FPSCam>(show) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
 					foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
 					Child("Camera0", stage.transform, new Vector3(5, 2, 5));
 					Child("Camera1", stage.transform, new Vector3(-5, 2, 5));
@@ -620,7 +622,10 @@ namespace Program.Tests
 				if (t == typeof(Epicbattle2))
 				{
 					Do("press Return");
-					Assert.Equal(GameObject.Find("Camera1").transform.position, GameObject.Find("showCamera").transform.position);	// the next camera
+					Assert.Equal(GameObject.Find("Camera1").transform.position, show.transform.position);	// the next camera
+					Vector3 was = show.transform.position;
+					Do("wait 0.5", "press M", "hold W", "wait 0.5", "release W");
+					Assert.True(Vector3.Distance(was, show.transform.position) > 2);	// the free camera flies
 				}
 				Object.Destroy(stage);
 				Do("frames 1");
