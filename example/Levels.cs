@@ -31,6 +31,7 @@ namespace Example
 			var gt = (GameTime)sun.GetComponent(typeof(GameTime));
 			gt.Sun = sun;
 			gt.BackLight = Obj("Directional Back Light", typeof(Light));
+			if (level.ToLower().IndexOf("_inside") < 0) Obj("Terrain", typeof(Terrain));	// outdoors: the ground GameTime's light maps light
 			Obj("_QuestLog", typeof(QuestLog));
 			Obj("Quests", typeof(QuestManager));
 			Obj("mobs", typeof(mobs));
@@ -42,7 +43,6 @@ namespace Example
 			var floor = (BoxCollider)new GameObject("floor").AddComponent(typeof(BoxCollider));
 			floor.transform.position = spawn.transform.position + new Vector3(0, -1.5f, 0);
 			floor.size = new Vector3(40, 1, 40);
-			Obj("Terrain", typeof(Terrain)).transform.position = spawn.transform.position + new Vector3(0, -1, 0);	// the zone's ground, lit by GameTime's light maps
 			var ais = (AISpawner)new GameObject("battleZoneSpawner").AddComponent(typeof(AISpawner));
 			ais.transform.position = spawn.transform.position + new Vector3(0, 0, 6);
 			ais.transform.rotation = Quaternion.Euler(0, 180, 0);

@@ -20,6 +20,7 @@ namespace Example
 				case "kreation":
 					PlayerSelect().isDemoMode = true;
 					Level(level);
+					DemoQuest();
 					DemoEnding();
 					return true;
 				case "cathedral_LOD":
@@ -78,6 +79,40 @@ namespace Example
 			t.brutalMoveSnd = new AudioSource[3];
 			for (int i = 0; i < 3; i++) t.brutalMoveSnd[i] = (AudioSource)Inactive("brutalMove" + i, typeof(AudioSource)).GetComponent(typeof(AudioSource));
 			t.aSeqTrig = aSeqTrig;
+		}
+
+		/// <summary>The demo's quest (IxleniaDemoTutorial): the arrows that show the way, off; the brackets to take, the
+		/// first in front of the spawn point; three boards, the first with the skeleton on it, the next two hidden, the
+		/// second with its rider; Krei's quest, off until the dartboard is done.</summary>
+		static void DemoQuest()
+		{
+			GameObject[] arrows = Objs("arrow", 7), brackets = new GameObject[6];
+			foreach (GameObject a in arrows) a.SetActive(false);
+			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), new Vector3(0, 2, 2 + 10 * i), Quaternion.identity);
+			var boards = new MeshRenderer[3];
+			for (int i = 0; i < boards.Length; i++)
+			{
+				boards[i] = (MeshRenderer)Obj("board" + i, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer));
+				boards[i].transform.position = new Vector3(20, 0, 10 * i);
+				boards[i].enabled = i == 0;
+			}
+			var riders = new IxleniaAttack[2];
+			for (int i = 0; i < riders.Length; i++)
+			{
+				var go = new GameObject(i == 0 ? "skeleton" : "rider");
+				Character(go);
+				go.transform.position = boards[i].transform.position + Vector3.up;
+				riders[i] = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+			}
+			var krei = (NPC_Quest)Obj("krei", typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));
+			krei.enabled = false;
+			var t = (IxleniaDemoTutorial)new GameObject("demoQuest").AddComponent(typeof(IxleniaDemoTutorial));	// last: the skeleton has started
+			t.playerIndicatorObjs = arrows;
+			t.watchObjs = brackets;
+			t.skeletonIxleniaAttack = riders[0];
+			t.watchMRs = boards;
+			t.watchKAs = riders;
+			t.kreiQuest = krei;
 		}
 
 		/// <summary>The demo's ending cut-scene in its level, waiting to be switched on when the demo's story ends: smoke,

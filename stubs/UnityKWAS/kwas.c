@@ -6,8 +6,9 @@
  * - a .kmf mesh has the vertices the Unity mesh has, in rest pose, and a node for every name asked for
  *   (getNodeIDX); nodes are identity (rotation 0,0,0,1, position 0, scale 1) until set;
  * - a .kaf animation lasts 2 seconds at 30 frames a second (60 frames, 0..59; the cut-scenes wait for frames up to
- *   59, ogreTutorial.cs:374, Epicbattle2.cs:331), does not loop (it holds its last frame, as a non-cyclic KAF does),
- *   and has one trigger at its middle frame (30, 1 second in).
+ *   59, ogreTutorial.cs:374, Epicbattle2.cs:331) and has one trigger at its middle frame (30, 1 second in); the idles
+ *   (root*.kaf: KWASEngine's KE_ANI_IDLE_LOOP is KE_root; teellaliveTutorial.cs:718 waits for one to come round) loop,
+ *   every other holds its last frame, as a non-cyclic KAF does.
  * Called from KWASEngine's worker thread and the main thread: all state is under one mutex. */
 #include <pthread.h>
 #include <stdlib.h>
@@ -40,6 +41,7 @@ static inst_t *get(int i) { return i >= 0 && i < ninst && inst[i].used ? &inst[i
 static node_t *node(int i, int n) { inst_t *m = get(i); return m && n >= 0 && n < NODES ? &m->node[n] : NULL; }
 /* Frame shown: backward play runs from the last frame down to 0 (setKAFFrame sets the frames played). */
 static int frame(const inst_t *m) { return m->forward ? (int)m->pos : FRAMES - 1 - (int)m->pos; }
+static int cyclic(const inst_t *m) { const char *b = strrchr(anis[m->ani], '/'); return strncmp(b ? b + 1 : anis[m->ani], "root", 4) == 0; }
 static void clamp(inst_t *m) { if (m->pos < 0) m->pos = 0; if (m->pos > FRAMES - 1) m->pos = FRAMES - 1; }
 
 /* LoadMesh / LoadAni: a handle per file name, the same one when it is loaded again; -1 only without a name. */
@@ -233,6 +235,7 @@ int updateAni(int meshType, int meshIndex, float inTime, int *frameNum, int *end
 	if ((m = get(meshIndex)) && m->ani >= 0) {
 		int old = frame(m);
 		if (m->timed && inTime > m->last) m->pos += (inTime - m->last) * FPS / 1000 * m->speed;
+		while (cyclic(m) && m->pos >= FRAMES) m->pos -= FRAMES;
 		clamp(m);
 		changed = !m->timed || frame(m) != old;
 		m->timed = 1; m->last = inTime;

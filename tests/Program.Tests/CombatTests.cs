@@ -474,6 +474,18 @@ namespace Program.Tests
 			Child("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
 		}
 
+		// a walk towards the spawner ahead, then the wait to be taken into its theatre; where the player left from
+		Vector3 IntoTheatre(float seconds)
+		{
+			Vector3 left = Player.transform.position;
+			Func<bool> inTheatre = () => { if (Player.transform.position.y > 9000) return true; left = Player.transform.position; return false; };
+			Do("wait 3", "hold W");
+			Until(inTheatre, 1.5f);
+			Do("release W");
+			Assert.True(Until(inTheatre, seconds));
+			return left;
+		}
+
 		// mobs behind the key: their models loaded once they have started
 		readonly HashSet<GameObject> seen = new HashSet<GameObject>(), loaded = new HashSet<GameObject>();
 		bool Fight(Func<bool> done, float seconds)
@@ -493,9 +505,7 @@ namespace Program.Tests
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Transform spawner = GameObject.Find("ogreSpawner").transform;
 			Vector3 home = spawner.position;
-			Do("wait 3", "hold W", "wait 1.5", "release W");	// near the spawner
-			Vector3 left = Player.transform.position;
-			Assert.True(Until(() => Player.transform.position.y > 9000, 8));	// in the theatre
+			Vector3 left = IntoTheatre(8);
 			Assert.True(spawner.position.y > 9000);
 			int hp = me.healthPoints;
 			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob comes and strikes
@@ -518,9 +528,7 @@ namespace Program.Tests
 				sp.hasNoBody = sp.destroyWhenMT = true;	// a spawner with no body of its own: gone with its mobs
 			});
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Do("wait 3", "hold W", "wait 1.5", "release W");
-			Vector3 left = Player.transform.position;
-			Assert.True(Until(() => Player.transform.position.y > 9000, 12));	// in the theatre
+			Vector3 left = IntoTheatre(12);
 			int hp = me.healthPoints;
 			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob has come
 			Assert.Null(GameObject.Find("theatreExit"));

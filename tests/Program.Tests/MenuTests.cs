@@ -82,6 +82,96 @@ namespace Program.Tests
 			Assert.Contains("http://www.demo-shop.example/node/83", EngineHost.OpenedURLs);
 		}
 
+		/// <summary>The quest's window, as webQuest sizes it (its page comes from the quest server, offline: it is empty).</summary>
+		static bool QuestWindow() { return System.Linq.Enumerable.Any(EngineHost.GUIRecord, e => e.Kind == "Box" && e.Rect.width == 420); }
+
+		[Fact]
+		public void TheDemosQuestTalksThenPointsToTheBracketsAndGoesOnWhenOneIsTaken()
+		{
+			Load("StartScreen_demo");
+			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "wait 1");
+			Assert.Equal("kreation", Application.loadedLevelName);
+			for (int page = 0; page < 5; page++)
+			{
+				Assert.True(QuestWindow());
+				Do("click close", "wait 0.5");	// the page read: the next one opens
+			}
+			GameObject arrow0 = GameObject.Find("arrow0"), bracket = GameObject.Find("bracket(Clone)");
+			Assert.True(arrow0 && QuestWindow());	// the arrow points to the first bracket
+			Do("click close", "wait 0.5");
+			Assert.False(QuestWindow());
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(bracket.transform.position);
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");	// taken
+			Assert.False(bracket);
+			Assert.False(arrow0.activeSelf);
+			Assert.True(GameObject.Find("arrow1") && QuestWindow());	// on to the next three, with the next page
+		}
+
+		/// <summary>A camera path of that many points, 10 apart, one a second.</summary>
+		static FollowSpline Path(GameObject go, int points)
+		{
+			var fs = (FollowSpline)go.AddComponent(typeof(FollowSpline));
+			fs.Points = new Vector3[points];
+			fs.Rotations = new Quaternion[points];
+			for (int i = 0; i < points; i++) { fs.Points[i] = new Vector3(i * 10f, 5f, 0f); fs.Rotations[i] = Quaternion.identity; }
+			fs.Speeds = new float[0];
+			return fs;
+		}
+
+		[Fact]
+		public void TheDemosFlyThroughFliesItsPathThenOpensTheDemoMenu()
+		{
+			System.Action<string> load = EngineHost.SceneLoader;
+			EngineHost.SceneLoader = level =>	// the demo's attract mode: the player's camera flies over the demo level
+			{
+				load(level);
+				if (level != "kreation") return;
+				GameObject cam = GameObject.Find("Player_Camera");
+				var fly = (DemoFlyTrough)new GameObject("flyThrough").AddComponent(typeof(DemoFlyTrough));
+				fly.fs = Path(cam, 4);
+				fly.activateCam = (IxleniaCamera)cam.GetComponent(typeof(IxleniaCamera));
+				fly.fadeCam = (FadeoutLineOfSight)cam.GetComponent(typeof(FadeoutLineOfSight));
+				fly.triggerAtIndex = 3;
+			};
+			Load("kreation");
+			Do("wait 1.5");
+			Transform cam = GameObject.Find("Player_Camera").transform;
+			Assert.True(Mathf.Abs(cam.position.y - 5) < 0.01f && cam.position.x > 10 && cam.position.x < 20);	// on its path, not behind the player
+			Do("wait 2");
+			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
+			Assert.True(Drawn("menuFrame"));
+		}
+
+		[Fact]
+		public void TheDemosIntroShowsItsTitleOnTheWayThenOpensTheDemoMenu()
+		{
+			GameObject title = null, logo = null;
+			System.Action<string> load = EngineHost.SceneLoader;
+			EngineHost.SceneLoader = level =>	// the demo's own intro: a camera flies a path, the title shows, the logo goes
+			{
+				if (level != "_logo") { load(level); return; }
+				var intro = (DemoLoadLevel)new GameObject("introCam", typeof(Camera)).AddComponent(typeof(DemoLoadLevel));
+				Path(intro.gameObject, 4).stopIDX = 3;
+				intro.levelName = "StartScreen_demo";
+				intro.activeAtIDX = 1;
+				intro.activeObjs = new[] { title = new GameObject("title") };
+				title.SetActive(false);
+				intro.deActiveAtIDX = 2;
+				intro.deActiveObjs = new[] { logo = new GameObject("logo") };
+			};
+			Do("wait 6", "click play");
+			for (int i = 0; i < 200 && Application.loadedLevelName != "_logo"; i++) Do("frames 1");
+			Assert.False(title.activeSelf);
+			Do("wait 1.5");
+			Assert.True(title.activeSelf && logo.activeSelf);
+			Do("wait 1");
+			Assert.False(logo.activeSelf);
+			Do("wait 2");
+			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
+			Assert.True(Drawn("menuFrame"));
+		}
+
 		[Fact]
 		public void TheIntroShowsItsStorybookPagesThenTheStartScreen()
 		{
