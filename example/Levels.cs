@@ -123,6 +123,7 @@ namespace Example
 			ka.Str = ka.Dex = ka.Int = ka.Wis = ka.Con = ka.Lck = 5;
 			ka.attackPosition = Vector3.forward;
 			ka.attackRadius = 1.5f;
+			ka.meleeFills = System.Array.ConvertAll(new[] { 0, 1, 2, 3 }, i => Tex("meleeFills" + i, 512, 64));	// the strike meter fills a quarter at a time (IxleniaAttack.cs:647)
 			ka.attackDistance = 2;
 			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).weaponMountName = "r_hand_mount";
 			var weapon = new GameObject("weapon");

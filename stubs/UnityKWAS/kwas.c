@@ -6,9 +6,10 @@
  * - a .kmf mesh has the vertices the Unity mesh has, in rest pose, and a node for every name asked for
  *   (getNodeIDX); nodes are identity (rotation 0,0,0,1, position 0, scale 1) until set;
  * - a .kaf animation lasts 2 seconds at 30 frames a second (60 frames, 0..59; the cut-scenes wait for frames up to
- *   59, ogreTutorial.cs:374, Epicbattle2.cs:331) and has one trigger at its middle frame (30, 1 second in); the idles
- *   (root*.kaf: KWASEngine's KE_ANI_IDLE_LOOP is KE_root; teellaliveTutorial.cs:718 waits for one to come round) loop,
- *   every other holds its last frame, as a non-cyclic KAF does.
+ *   59, ogreTutorial.cs:374, Epicbattle2.cs:331) and has one trigger at its middle frame (30, 1 second in); the idles,
+ *   without and with the weapon (root*.kaf, wroot*.kaf: KWASEngine's KE_ANI_IDLE_LOOP is KE_root;
+ *   teellaliveTutorial.cs:718 waits for one to come round), loop; every other holds its last frame, as a non-cyclic
+ *   KAF does.
  * Called from KWASEngine's worker thread and the main thread: all state is under one mutex. */
 #include <pthread.h>
 #include <stdlib.h>
@@ -41,7 +42,7 @@ static inst_t *get(int i) { return i >= 0 && i < ninst && inst[i].used ? &inst[i
 static node_t *node(int i, int n) { inst_t *m = get(i); return m && n >= 0 && n < NODES ? &m->node[n] : NULL; }
 /* Frame shown: backward play runs from the last frame down to 0 (setKAFFrame sets the frames played). */
 static int frame(const inst_t *m) { return m->forward ? (int)m->pos : FRAMES - 1 - (int)m->pos; }
-static int cyclic(const inst_t *m) { const char *b = strrchr(anis[m->ani], '/'); return strncmp(b ? b + 1 : anis[m->ani], "root", 4) == 0; }
+static int cyclic(const inst_t *m) { const char *b = strrchr(anis[m->ani], '/'); b = b ? b + 1 : anis[m->ani]; return strncmp(b, "root", 4) == 0 || strncmp(b, "wroot", 5) == 0; }
 static void clamp(inst_t *m) { if (m->pos < 0) m->pos = 0; if (m->pos > FRAMES - 1) m->pos = FRAMES - 1; }
 
 /* LoadMesh / LoadAni: a handle per file name, the same one when it is loaded again; -1 only without a name. */

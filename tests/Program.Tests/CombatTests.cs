@@ -367,6 +367,9 @@ namespace Program.Tests
 			Assert.True(Ks.getCurrentXP(0) > xp);
 			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 3); }
 			Assert.False(sp);	// broken: gone
+			Until(() => false, 3);
+			Do("press F");	// after a stand, the weapon put away
+			Assert.True(Until(() => !Of<IxleniaControls>(Player).IsWeaponMounted(), 8));
 		}
 
 		[Fact]
@@ -632,7 +635,7 @@ namespace Program.Tests
 					Do("press Return");
 					Assert.Equal(GameObject.Find("Camera1").transform.position, show.transform.position);	// the next camera
 					Vector3 was = show.transform.position;
-					Do("wait 0.5", "press M", "hold W", "wait 0.5", "release W");
+					Do("wait 0.6", "press M", "hold W", "wait 0.5", "release W");	// M once the keys' half-second pause is over
 					Assert.True(Vector3.Distance(was, show.transform.position) > 2);	// the free camera flies
 				}
 				Object.Destroy(stage);
