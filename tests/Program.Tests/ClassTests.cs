@@ -8,8 +8,6 @@ namespace Program.Tests
 {
 	public class ClassTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
 
 		/// <summary>The player's spells as the scene holds them: the spells' prefabs.</summary>

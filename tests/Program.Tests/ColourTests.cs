@@ -38,7 +38,6 @@ namespace Program.Tests
 		}
 
 		static readonly string[] ToStartScreen = { "wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5" };
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()

@@ -3,7 +3,6 @@
 // breakables and the showcase fights. Each in the first level (story mode, behind the key), as its scene would hold it.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -12,8 +11,6 @@ namespace Program.Tests
 {
 	public class CombatTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static MouseOver3D Mo { get { return Of<MouseOver3D>(GameObject.Find("Player_Camera")); } }
 		static T Of<T>(Component c) where T : Component { return (T)c.GetComponent(typeof(T)); }
 		static T Of<T>(GameObject g) where T : Component { return (T)g.GetComponent(typeof(T)); }
@@ -88,23 +85,6 @@ namespace Program.Tests
 			EngineHost.Send(foe.gameObject, "loadMesh", null);
 			if (health > 0) { foe.setFullHealthPoints(health); foe.healthPoints = health; }
 			return foe;
-		}
-
-		// the spells dragged from the powers window onto the action bar's slots F1, F2 … (the window's drop)
-		static void ToBar(params spells.KE_SPELLS[] spells)
-		{
-			var bar = Of<slots>(GameObject.Find("Player_Camera"));
-			MethodInfo set = typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null);
-			for (int i = 0; i < spells.Length; i++)
-				set.Invoke(bar, new object[] { 0, 4 + i, Mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
-			bar.loadSlots(0);
-		}
-
-		bool Until(Func<bool> done, float seconds)
-		{
-			// at about the engine's pace, so the animation worker (on its own thread) sees every frame of a strike
-			for (float end = Time.time + seconds; Time.time < end; Do("frames 1"), System.Threading.Thread.Sleep(10)) if (done()) return true;
-			return false;
 		}
 
 		// casts the spell on the slot key (after a mana potion) and waits for its effect

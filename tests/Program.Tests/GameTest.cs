@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -59,6 +60,29 @@ namespace Program.Tests
 		}
 
 		protected static bool Drawn(string textOrTexture) { return EngineHost.FindControl(textOrTexture) != null; }
+
+		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
+		protected static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+
+		/// <summary>The spells dragged from the powers window onto the action bar's slots F1, F2 … (the window's drop).</summary>
+		protected static void ToBar(params spells.KE_SPELLS[] spells)
+		{
+			GameObject cam = GameObject.Find("Player_Camera");
+			var bar = (slots)cam.GetComponent(typeof(slots));
+			var mo = (MouseOver3D)cam.GetComponent(typeof(MouseOver3D));
+			MethodInfo set = typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null);
+			for (int i = 0; i < spells.Length; i++)
+				set.Invoke(bar, new object[] { 0, 4 + i, mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
+			bar.loadSlots(0);
+		}
+
+		/// <summary>Runs the game at about the engine's pace, that many frames a step, until done, at most that many seconds of
+		/// game time: the animation worker (on its own thread) sees the frames of a strike or a cut-scene.</summary>
+		protected bool Until(Func<bool> done, float seconds, int frames = 1)
+		{
+			for (float end = Time.time + seconds; Time.time < end; Do("frames " + frames), System.Threading.Thread.Sleep(10)) if (done()) return true;
+			return false;
+		}
 
 		public void Dispose()
 		{

@@ -11,8 +11,6 @@ namespace Program.Tests
 	// open in the middle of the screen; the inventory's grid of 64-pixel cells starts at 384, 192.
 	public class InventoryTests : GameTest
 	{
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
 		static void Run(Host game, params string[] commands) { foreach (string c in commands) Assert.True(game.Execute(c), c); }

@@ -6,8 +6,6 @@ namespace Program.Tests
 {
 	public class LevelTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 
 		// From the start to the title screen; then, behind the key, the chosen character as the select screen would show it,
 		// and the Play button's choices.

@@ -16,8 +16,6 @@ namespace Program.Tests
 {
 	public class LookTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static object F(object o, string field) { return o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
 
 		// An object of the level with a model (a material of that shader) and the component, set as the scene holds it.

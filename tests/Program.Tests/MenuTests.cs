@@ -8,7 +8,6 @@ namespace Program.Tests
 {
 	public class MenuTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 
 		/// <summary>From the patcher to the title screen, English chosen.</summary>
 		void ToTitle() { Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2"); }

@@ -8,7 +8,6 @@ namespace Program.Tests
 	// MouseOver3D on "Player_Camera": the windows, the tooltips, the HUD and the clicks on tagged objects of the world.
 	public class MouseOverTests : GameTest
 	{
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 
 		// Where the last frame drew the window whose box is at x, y (later is on top); -1 when it is not drawn.
 		static int Layer(float x, float y) { return EngineHost.GUIRecord.ToList().FindLastIndex(e => e.Kind == "Box" && e.Rect.x == x && e.Rect.y == y); }

@@ -20,8 +20,6 @@ namespace Program.Tests
 			Run(host, "wait 1.5");
 		}
 
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 
 		static void Run(Host host, params string[] commands) { foreach (string c in commands) Assert.True(host.Execute(c), c); }
 

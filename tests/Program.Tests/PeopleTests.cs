@@ -12,8 +12,6 @@ namespace Program.Tests
 {
 	public class PeopleTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 		static Inventory Inv { get { return (Inventory)GameObject.Find("InventoryCam").GetComponent(typeof(Inventory)); } }
 
 		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory); the first level's layout gets what the test adds.</summary>

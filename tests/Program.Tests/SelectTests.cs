@@ -10,7 +10,6 @@ namespace Program.Tests
 {
 	public class SelectTests : GameTest
 	{
-		static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		static readonly string[] ToStart = { "wait 6", "click play", "wait 2", "press Space", "frames 2" };
 
 		static void Run(Host h, params string[] commands) { foreach (string c in commands) Assert.True(h.Execute(c), c); }

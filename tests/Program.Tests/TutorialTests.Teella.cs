@@ -13,7 +13,6 @@ namespace Program.Tests
 {
 	public partial class TutorialTests : GameTest
 	{
-		static IxleniaSelect TeellaKs { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 
 		/// <summary>Story mode with the game manager in tutorial mode and its "step done" sound; the player fed (a hungry
 		/// player loses health through the long cut-scenes).</summary>
@@ -24,8 +23,8 @@ namespace Program.Tests
 			{
 				load(level);
 				if (level != "adobe_inside") return;
-				TeellaKs.isTutorial = true;
-				TeellaKs.gameObject.AddComponent(typeof(AudioSource));
+				Ks.isTutorial = true;
+				Ks.gameObject.AddComponent(typeof(AudioSource));
 			};
 			GameObject player = IntoStory();
 			((MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D))).setHungerLevel(0, 1);
@@ -81,14 +80,6 @@ namespace Program.Tests
 			return go;
 		}
 
-		/// <summary>Runs the game at about the engine's pace (the actors' frames come from the animation worker's thread)
-		/// until the picture is drawn, at most that many seconds of game time.</summary>
-		bool TeellaUntilDrawn(string picture, float seconds)
-		{
-			for (float end = Time.time + seconds; Time.time < end; Do("frames 5"), System.Threading.Thread.Sleep(10)) if (Drawn(picture)) return true;
-			return false;
-		}
-
 		/// <summary>The main page and its button (the middle bottom), the intro cut-scene, the lesson's two hint pages and
 		/// their button (the bottom right), then the lesson's picture.</summary>
 		void TeellaPageCutSceneAndHints(float cutScene)
@@ -97,7 +88,7 @@ namespace Program.Tests
 			Assert.True(Drawn("mainPagePic"));
 			Do("move 512 670", "click 512 670", "wait 1.1");
 			Assert.False(Drawn("mainPagePic"));
-			Assert.True(TeellaUntilDrawn("fullScreenTutorialPics0", cutScene));
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics0"), cutScene, 5));
 			Do("move 928 670", "click 928 670", "wait 1.1");
 			Assert.True(Drawn("fullScreenTutorialPics1"));
 			Do("click 928 670", "frames 2");
@@ -155,14 +146,11 @@ namespace Program.Tests
 			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 540 700", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "frames 2");
 			Assert.Equal(1, TeellaSmilies);
 			// the vampire drain, dragged from the powers window onto the bar's F1 (the window's drop), cast at Dorbera
-			var bar = (slots)cam.GetComponent(typeof(slots));
-			typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null)
-				.Invoke(bar, new object[] { 0, 4, ((MouseOver3D)cam.GetComponent(typeof(MouseOver3D))).spells[(int)spells.KE_SPELLS.VAMPHEAL], -1, -1, -1, (int)spells.KE_SPELLS.VAMPHEAL, -1, false, IxleniaInput.KI_Keys.MAXKEYS });
-			bar.loadSlots(0);
+			ToBar(spells.KE_SPELLS.VAMPHEAL);
 			Do("press F1");
-			for (float end = Time.time + 5; Time.time < end && TeellaSmilies < 2; System.Threading.Thread.Sleep(10)) Do("frames 1");
+			Until(() => TeellaSmilies >= 2, 5);
 			Assert.Equal(2, TeellaSmilies);
-			Assert.True(TeellaUntilDrawn("fullScreenTutorialPics2", 10));	// the next lesson's hint
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 10, 5));	// the next lesson's hint
 		}
 
 		[Fact]
@@ -204,9 +192,9 @@ namespace Program.Tests
 			Assert.Equal(strike + Vector3.up, player.transform.position);	// at the lightning's last strike
 			Do("hold W", "wait 2", "release W", "frames 2");	// forward, out of the strike's reach
 			Assert.Equal(1, TeellaSmilies);
-			for (float end = Time.time + 4; Time.time < end && TeellaSmilies < 2; System.Threading.Thread.Sleep(10)) Do("frames 1");
+			Until(() => TeellaSmilies >= 2, 4);
 			Assert.Equal(2, TeellaSmilies);	// the strike missed
-			Assert.True(TeellaUntilDrawn("fullScreenTutorialPics2", 20));	// Teella falls; the next lesson's hint
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 20, 5));	// Teella falls; the next lesson's hint
 		}
 	}
 }

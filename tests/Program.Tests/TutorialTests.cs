@@ -11,7 +11,6 @@ namespace Program.Tests
 {
 	public partial class TutorialTests : GameTest
 	{
-		static GameObject KreiOgrePlayer { get { return GameObject.FindWithTag("Player"); } }
 
 		/// <summary>Story mode with the tutorial laid out in its level, the game manager in tutorial mode with its "step done"
 		/// sound; the actors started as the key would let them.</summary>
@@ -83,13 +82,6 @@ namespace Program.Tests
 			return go;
 		}
 
-		bool KreiOgreUntil(Func<bool> done, float seconds)
-		{
-			// at about the engine's pace, so the animation worker (on its own thread) sees the frames of a strike
-			for (float end = Time.time + seconds; Time.time < end; Do("frames 1"), System.Threading.Thread.Sleep(10)) if (done()) return true;
-			return false;
-		}
-
 		/// <summary>The page's button, then the intro cut-scene up to the first lesson's hint pages, turned with Next.</summary>
 		void KreiOgrePageThenHints()
 		{
@@ -152,12 +144,12 @@ namespace Program.Tests
 			Assert.True(skeleton.activeSelf);	// the bones thrown have become a skeleton
 			// the step: a damage skribe from the action bar, the weapon drawn (on a step towards the skeleton: drawn after a
 			// long stand it is put away at once), a strike that hurts it
-			Vector3 at = skeleton.transform.position; at.y = KreiOgrePlayer.transform.position.y;
-			KreiOgrePlayer.transform.LookAt(at);
+			Vector3 at = skeleton.transform.position; at.y = Player.transform.position.y;
+			Player.transform.LookAt(at);
 			Do("press F3", "hold W", "frames 5", "release W", "press F");
-			Assert.True(KreiOgreUntil(() => ((IxleniaControls)KreiOgrePlayer.GetComponent(typeof(IxleniaControls))).IsWeaponMounted(), 8));
-			Assert.True(KreiOgreUntil(() => { if (Time.frameCount % 50 == 0) Do("press Alpha1"); return Drawn("smilie"); }, 10));
-			Assert.True(KreiOgreUntil(() => Drawn("fullScreenTutorialPics2"), 5));	// the next lesson's hint page
+			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted(), 8));
+			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press Alpha1"); return Drawn("smilie"); }, 10));
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));	// the next lesson's hint page
 		}
 
 		/// <summary>The Ogre tutorial: Teella strikes the ogre's staff, Dorbera and Ivy come, Teella summons claws and a
@@ -206,10 +198,10 @@ namespace Program.Tests
 			KreiOgrePageThenHints();
 			Assert.True(GameObject.Find("ring0").activeSelf);
 			Assert.True(GameObject.Find("deathKnight").activeSelf);	// the knight in the ring
-			Assert.True(((IxleniaControls)KreiOgrePlayer.GetComponent(typeof(IxleniaControls))).IsWeaponMounted());	// the weapon drawn for the lesson
+			Assert.True(((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted());	// the weapon drawn for the lesson
 			// the step: combos 1 and 2, each strike keyed again once the strike meter shows its second fill
 			bool smiled = false;
-			Assert.True(KreiOgreUntil(() =>
+			Assert.True(Until(() =>
 			{
 				if (!Drawn("meleeBG") || (Drawn("meleeFills1") && !Drawn("meleeFills2"))) Do("press Alpha1");
 				smiled |= Drawn("smilie");	// a part of the step done

@@ -11,8 +11,6 @@ namespace Program.Tests
 	// with its inspector values) and reached as the game reaches it: the player entering, the action key (Tab), time passing.
 	public class WorldTests : GameTest
 	{
-		static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
-		static IxleniaSelect Ks { get { return C<IxleniaSelect>(GameObject.Find("_PlayerSelect")); } }
 		static Inventory Inv { get { return C<Inventory>(GameObject.Find("InventoryCam")); } }
 		static Vector3 Ahead(float metres) { return Player.transform.position + Player.transform.forward * metres; }
 		static T C<T>(GameObject go) where T : Component { return (T)go.GetComponent(typeof(T)); }
