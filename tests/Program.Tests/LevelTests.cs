@@ -118,10 +118,7 @@ namespace Program.Tests
 		}
 
 		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
-		static void Live(float seconds)
-		{
-			for (float end = Time.time + seconds; Time.time < end; System.Threading.Thread.Sleep(12)) EngineHost.Frame();
-		}
+		void Live(float seconds) { Until(() => false, seconds); }
 
 		static GameObject Opponent()
 		{
