@@ -103,6 +103,7 @@ namespace Example
 			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput));
 			if (level) Art(cam.AddComponent(typeof(IxleniaCamera)));
 			foreach (System.Type t in new[] { typeof(MouseOver3D), typeof(worldMapGUI) }) Art(cam.AddComponent(t));
+			((MouseOver3D)cam.GetComponent(typeof(MouseOver3D))).close = Tex("close", 32, 32);	// the windows' close button
 			if (actionBar) Art(cam.AddComponent(typeof(slots)));
 			cam.tag = "MainCamera";
 			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(AudioSource), typeof(Inventory));

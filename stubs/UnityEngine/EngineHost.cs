@@ -77,6 +77,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.Advance(FixedStep);
+			if (Time.WorkerRuns) System.Threading.Thread.Sleep(10);	// the engine's pace: a worker that samples the time every 10 ms sees each frame's time before its updates
 			BeginInputFrame();
 			RunStarts();
 			BecameVisible();

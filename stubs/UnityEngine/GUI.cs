@@ -84,7 +84,7 @@ namespace UnityEngine
 		static string hitKind, hitId;
 		static Rect hitRect;
 		static string focus, nextName, dragSlider;
-		static int currentWindow = -1, hitWindow = -1, dragWindow = -1;
+		static int currentWindow = -1, hitWindow = -1, dragWindow = -1, layoutWindow = -1, script, hitScript;
 		static Vector2 dragAnchor;
 
 		// ---- hooks of the frame loop ----
@@ -92,7 +92,7 @@ namespace UnityEngine
 		{
 			clickFrame = Input.down.Contains(KeyCode.Mouse0) || Input.up.Contains(KeyCode.Mouse0);
 			hasHit = claimed = typedUsed = false;
-			hitWindow = -1;
+			hitWindow = layoutWindow = -1;
 			if (!Input.held.Contains(KeyCode.Mouse0)) { dragSlider = null; dragWindow = -1; }
 		}
 		internal static void BeginPass(int p)
@@ -103,6 +103,7 @@ namespace UnityEngine
 		}
 		internal static void BeginScript()
 		{
+			script++;
 			groups.Clear();
 			nextName = null; currentWindow = -1;
 			GUILayout.Reset();
@@ -147,8 +148,9 @@ namespace UnityEngine
 
 		// ---- recording and hits ----
 		/// <summary>Records a control of the input pass (when visible) and tells whether it is the one this frame's click is on:
-		/// the layout pass finds the last interactive control drawn under the mouse, the input pass gives the click once to the
-		/// first control like it (kind, rect, text, texture).</summary>
+		/// the layout pass finds the first interactive control that a behaviour's OnGUI draws under the mouse (a window's own
+		/// controls before the window), a later behaviour's (drawn on top) before an earlier one's; the input pass gives the
+		/// click once to the first control like it (kind, rect, text, texture).</summary>
 		static GUIRecordEntry Draw(string kind, Rect r, string text, Texture image, GUIStyle style, bool interactive, out bool hit, out Rect s)
 		{
 			hit = false;
@@ -162,7 +164,7 @@ namespace UnityEngine
 			if (!interactive || !visible || !clickFrame) return e;
 			bool at = s.Contains(Input.mouseGUI) && g.clip.Contains(Input.mouseGUI);
 			string id = (kind == "TextField" || kind == "PasswordField" ? "" : text) + "|" + TextureName(image, text, style);
-			if (pass == 0) { if (at) { hasHit = true; hitKind = kind; hitRect = s; hitId = id; } }
+			if (pass == 0) { if (at && (!hasHit || hitScript != script || (hitKind == "Window" && currentWindow == layoutWindow))) { hasHit = true; hitScript = script; hitKind = kind; hitRect = s; hitId = id; } }
 			else if (at && !claimed && (!hasHit || (kind == hitKind && Same(s, hitRect) && id == hitId))) hit = claimed = true;
 			return e;
 		}
@@ -265,6 +267,7 @@ namespace UnityEngine
 			bool hit; Rect s;
 			Draw("Window", clientRect, text, null, style, true, out hit, out s);
 			if (hit) hitWindow = id;
+			if (pass == 0 && hasHit && hitKind == "Window" && Same(hitRect, s)) layoutWindow = id;
 			PushGroup(clientRect, 0f, 0f);
 			GUILayout.PushArea(20f, clientRect.width, clientRect.height - 20f);
 			currentWindow = id;

@@ -192,7 +192,8 @@ namespace UnityEngine
 	}
 
 	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
-	/// Nothing stops it sideways.</summary>
+	/// Nothing stops it sideways. Its moves send the trigger messages, to the trigger and to itself: OnTriggerEnter when its bounds
+	/// start to overlap a trigger collider's, OnTriggerStay while they go on, OnTriggerExit when they stop.</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
@@ -201,6 +202,7 @@ namespace UnityEngine
 		public float stepOffset = 0.3f;
 		CollisionFlags flags;
 		float fallSpeed;
+		List<Collider> inside = new List<Collider>();
 
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
 		public CollisionFlags collisionFlags { get { return flags; } }
@@ -246,7 +248,29 @@ namespace UnityEngine
 				{
 					gameObject = groundObject, point = new Vector3(after.x, groundY, after.z), normal = Vector3.up, moveDirection = motion.normalized
 				});
+			Triggers();
 			return flags;
+		}
+
+		void Triggers()
+		{
+			Bounds me = bounds;
+			var now = new List<Collider>();
+			foreach (Collider c in SceneQuery.Live<Collider>())
+			{
+				if (c == this || !c.enabled || !c.isTrigger || c.transform.IsChildOf(transform.root)) continue;
+				Bounds b = c.bounds;
+				if (me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.y <= b.max.y && me.max.y >= b.min.y && me.min.z <= b.max.z && me.max.z >= b.min.z) now.Add(c);
+			}
+			List<Collider> was = inside;
+			inside = now;
+			foreach (Collider c in was) if (c && c.enabled && c.gameObject.activeInHierarchy && !now.Contains(c)) Touch(c, "OnTriggerExit");	// one switched off meanwhile sends nothing
+			foreach (Collider c in now) if (c && this) Touch(c, was.Contains(c) ? "OnTriggerStay" : "OnTriggerEnter");
+		}
+		void Touch(Collider trigger, string message)
+		{
+			EngineHost.Send(trigger.gameObject, message, this);
+			if (this && trigger) EngineHost.Send(gameObject, message, trigger);
 		}
 
 		/// <summary>Moves at speed (its y ignored) with gravity that builds up while not grounded.</summary>

@@ -6,7 +6,18 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float time { get; private set; }
+		static float now;
+		static int frameThread;
+		static long workerRead = long.MinValue / 2;
+		/// <summary>The game time of this frame; a read from another thread (the game's animation worker) is noted, so the
+		/// frames keep the engine's pace for it.</summary>
+		public static float time
+		{
+			get { if (Environment.CurrentManagedThreadId != frameThread) workerRead = Environment.TickCount64; return now; }
+			private set { now = value; }
+		}
+		/// <summary>Whether a worker thread has read the time in the last 100 ms.</summary>
+		internal static bool WorkerRuns { get { return Environment.TickCount64 - workerRead < 100; } }
 		public static float deltaTime { get; private set; }
 		public static float fixedDeltaTime { get { return EngineHost.FixedStep; } set { EngineHost.FixedStep = value; } }
 		public static int frameCount { get; private set; }
@@ -15,12 +26,13 @@ namespace UnityEngine
 
 		internal static void Advance(float step)
 		{
+			frameThread = Environment.CurrentManagedThreadId;
 			frameCount++;
 			deltaTime = step * timeScale;
 			time += deltaTime;
 			realtimeSinceStartup += step;
 		}
-		internal static void Reset() { time = 0; deltaTime = 0; frameCount = 0; realtimeSinceStartup = 0; timeScale = 1f; }
+		internal static void Reset() { workerRead = long.MinValue / 2; time = 0; deltaTime = 0; frameCount = 0; realtimeSinceStartup = 0; timeScale = 1f; }
 	}
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor, LinuxPlayer }

@@ -76,11 +76,10 @@ namespace Program.Tests
 			bar.loadSlots(0);
 		}
 
-		/// <summary>Runs the game at about the engine's pace, that many frames a step, until done, at most that many seconds of
-		/// game time: the animation worker (on its own thread) sees the frames of a strike or a cut-scene.</summary>
+		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
 		protected bool Until(Func<bool> done, float seconds, int frames = 1)
 		{
-			for (float end = Time.time + seconds; Time.time < end; Do("frames " + frames), System.Threading.Thread.Sleep(10)) if (done()) return true;
+			for (float end = Time.time + seconds; Time.time < end; Do("frames " + frames)) if (done()) return true;
 			return false;
 		}
 
