@@ -286,7 +286,7 @@ public partial class IxleniaSelect : MonoBehaviour
         {
             deleteIxlenia(ID);
             ID = getPrevID(ID);
-            if (ID < 0) ID = 0;
+            if (ID < 0) ID = getNextID(0);
 
             newIxlenia = false;
             deleteIxleniaAsked = false;

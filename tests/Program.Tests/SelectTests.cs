@@ -67,17 +67,20 @@ namespace Program.Tests
 			CreateKrei();
 			Do("click prev");
 			Assert.True(Drawn("1 / 2"));
+			Do("click prev");	// the first stays chosen
+			Assert.True(Drawn("1 / 2"));
 			Do("click next");
 			Assert.True(Drawn("2 / 2"));
+			Do("click prev");
 			SetPrivate("deleteIxleniaAsked", true);	// the delete button, once the model is shown
 			Do("frames 2");
 			Assert.True(Drawn("Do you wish to delete this ixlenia?"));
-			Do("click Yes", "click next");
-			Assert.True(Drawn("1 / 1"));
+			Do("click Yes", "frames 1");	// the first deleted: the next one is chosen
+			Assert.True(Drawn("2 / 2"));
 
 			Host again = Restart();
-			Run(again, "click next");
-			Assert.True(Drawn("1 / 1"));
+			Run(again, "click prev");
+			Assert.True(Drawn("2 / 2"));
 		}
 
 		[Fact]

@@ -329,7 +329,7 @@ public partial class IxleniaSelect : MonoBehaviour {
 			if(ce == null || (ce != null && !ce.IsWorking())){
 				ID = getPrevID (ID);
 				if(ID<0){
-					ID = 0;
+					ID = getNextID (0);
 				}
 				maxID = getMaxID ();
 			}
