@@ -39,16 +39,17 @@ public partial class IxleniaSelect : MonoBehaviour {
         for( int i = 0; i < opponent.Length; i++ )
             aIS.spawnerQty[i] = 1;
         bz.battleZoneSpawner = aSpawner;
-    }
-    
-    public void nextBattleRound()
-    {
-        bz.nextRoundTimer = 0.0f;
+        // the round count goes up once the new round's zone is here, its spawner known
         if( bz.incBattleCount )
         {
             bz.battleCount++;
             bz.incBattleCount = false;
         }
+    }
+    
+    public void nextBattleRound()
+    {
+        bz.nextRoundTimer = 0.0f;
         bz.timer = Time.time + bz.maxTimer + 5.0f;
         
         LoadLevel(Application.loadedLevelName, null);

@@ -147,7 +147,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void APlayerBeatenInAZoneLosesTheRoundAndTheNextRoundBegins()
+		public void APlayerBeatenInAZoneLosesTheRoundTheNextRoundBeginsAndBackToMainMenuLeadsToTheTitle()
 		{
 			PlayChoices(Game);
 			Do("click Arcade Mode", "frames 2");
@@ -157,11 +157,7 @@ namespace Program.Tests
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			var me = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack));
-			for (int i = 0; i < 50 && !me.IsDead(); i++)
-			{
-				me.ApplyDamage(foe, -1, (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)), 100000, 0, 0, foe.transform);	// its killing strike
-				Live(0.1f);
-			}
+			Beaten(me, foe);
 			for (int i = 0; i < 20 && !Drawn("Defeated!"); i++) Live(0.5f);
 			Assert.True(Drawn("Defeated!"));
 			Assert.True(Drawn("Next Round in: 14"));
@@ -170,6 +166,32 @@ namespace Program.Tests
 			Assert.True(Player && Player != me.gameObject && !Ks.IsDead(0));	// the zone again, the player standing
 			Assert.NotNull(GameObject.Find("battleZoneSpawner"));
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
+			Do("frames 2");
+			Assert.True(Drawn("Fight: 1 of 2 Round: 2 of 3"));	// the second round goes on
+
+			// beaten again: Space asks "Back to Main Menu?", Yes leads to the title, whose Play offers the game types
+			for (int i = 0; i < 20 && !(foe = Opponent()); i++) Do("wait 0.5");
+			EngineHost.Send(foe, "loadMesh", null);
+			Beaten((IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack)), foe);
+			Do("press Space", "frames 2");
+			Assert.True(Drawn("Back to Main Menu?"));
+			seen = EngineHost.LogCount;
+			Do("click Yes", "wait 1.5");
+			Assert.Equal("StartScreen", Application.loadedLevelName);
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Do("move 666 210", "click 666 210", "frames 2");
+			Assert.True(Drawn("Story Mode"));
+		}
+
+		void Beaten(IxleniaAttack me, GameObject foe)
+		{
+			for (int i = 0; i < 50 && !me.IsDead(); i++)
+			{
+				me.ApplyDamage(foe, -1, (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)), 100000, 0, 0, foe.transform);	// its killing strike
+				Live(0.1f);
+			}
 		}
 
 		[Fact]

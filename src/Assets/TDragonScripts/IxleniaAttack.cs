@@ -527,7 +527,7 @@ public class IxleniaAttack : MonoBehaviour {
 		{
 			if(ks.inBattleZone)
 			{
-				Destroy(ks);
+				Destroy(ks.gameObject);
 				if(ks.isDemoMode)
 					Application.LoadLevel("StartScreen_demo");
 				else 
