@@ -3569,6 +3569,7 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 			yield return new WaitForSeconds(1);
 		}
 		
+		yield return null;	// the level loads at the end of this frame: its objects, not the old ones
 		for (int i = 0; i < 5000; i++)
 		{
 			if ((UnityEngine.GameObject.Find("_stuff") == null) || (this.gameObject.active == false) ||
