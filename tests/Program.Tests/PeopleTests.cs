@@ -412,8 +412,11 @@ namespace Program.Tests
 			Assert.Null(Player.GetComponent(typeof(NetworkView)));	// the story's player is made local: its network parts are off
 			Assert.Null(Player.GetComponent(typeof(NetworkSyncStates)));
 			var lobby = (ConnectMasterServer)Place("MultiPlayObj", Vector3.zero, typeof(ConnectMasterServer)).GetComponent(typeof(ConnectMasterServer));
+			lobby.masterServerIP = "127.0.0.1";	// the setting, as a layout points it at this machine
 			lobby.playerPrefab = new[] { ((GameObject)Resources.Load("_netplayers/Teella", typeof(GameObject))).transform, ((GameObject)Resources.Load("_netplayers/Krei", typeof(GameObject))).transform };
 			Do("frames 2");
+			Assert.Equal("127.0.0.1", MasterServer.ipAddress);
+			Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 			Assert.Contains("Error: GSI Back End Unavailable", EngineHost.LogLines(0));
 			Do("press N", "frames 2");
 			Assert.True(Drawn("Cannot do NAT punchthrough, filtering NAT enabled hosts for client connections, local LAN games only."));

@@ -32,6 +32,7 @@ public class ConnectMasterServer : MonoBehaviour
 	private bool drawNetWin = false;
 	
 	public Transform[] playerPrefab;
+	public string masterServerIP = "203.0.113.10";
  
     void Start ()
     {
@@ -40,10 +41,10 @@ public class ConnectMasterServer : MonoBehaviour
 		GameObject player_Camera = GameObject.Find ("Player_Camera");
     	mo = (MouseOver3D) player_Camera.GetComponent(typeof(MouseOver3D));
     	
-        Network.natFacilitatorIP = "203.0.113.10";
+        Network.natFacilitatorIP = masterServerIP;
         Network.natFacilitatorPort = 50000;
         
-        MasterServer.ipAddress = "203.0.113.10";
+        MasterServer.ipAddress = masterServerIP;
         MasterServer.port = 12345;
     }
 
