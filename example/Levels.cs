@@ -126,6 +126,7 @@ namespace Example
 			ka.meleeFills = System.Array.ConvertAll(new[] { 0, 1, 2, 3 }, i => Tex("meleeFills" + i, 512, 64));	// the strike meter fills a quarter at a time (IxleniaAttack.cs:647)
 			ka.attackDistance = 2;
 			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).weaponMountName = "r_hand_mount";
+			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).aniIndex = KWASEngine.KE_ANIMATIONINDEX.KE_root;	// the animation it starts in (the field's own is KE_NONE)
 			var weapon = new GameObject("weapon");
 			weapon.transform.parent = go.transform;
 			weapon.AddComponent(typeof(MeshFilter));

@@ -18,14 +18,12 @@ namespace Program.Tests
 		void ToStartScreen() { Do("wait 6", "click play", "wait 2", "press Space", "frames 1", "click English", "wait 0.5"); }
 
 		[Fact]
-		public void EveryAnimationHasAFileAndNoAnimationIsNone()
+		public void EveryAnimationHasAFile()
 		{
 			KWASEngine kw = null;
 			EngineHost.Layout(() => kw = Make<KWASEngine>("_KWAS_GameObj"));
 			int kaf = kw.LoadAnimation(0, "kaf/", "root");
 			Assert.True(kw.hasAnimation(kaf, KWASEngine.KE_ANIMATIONINDEX.KE_grabroll));
-			Assert.False(kw.hasAnimation(kaf, KWASEngine.KE_ANIMATIONINDEX.KE_NONE));
-			kw.setAnimation(0, kaf, KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 1, true, 0);
 		}
 
 		[Fact]

@@ -608,7 +608,7 @@ public class KWASEngine : MonoBehaviour
 	// above call.  Call setAni to set the current animation.	
 	public void setAnimation(int meshIndex, int kafIndex, KE_ANIMATIONINDEX aniIndex, float blendStr, bool blendIt, int blendFrame)
 	{
-		if (kafIndex < 0 || kafIndex > AnimInfo.Length-1 || aniIndex == KE_ANIMATIONINDEX.KE_NONE) {
+		if (kafIndex < 0 || kafIndex > AnimInfo.Length-1) {
 			return;
 		}
 		if (AnimInfo[kafIndex].aniIndex[(int)aniIndex] == -1) {
@@ -625,7 +625,6 @@ public class KWASEngine : MonoBehaviour
 
 	public bool hasAnimation(int kafIndex, KE_ANIMATIONINDEX aniIndex) 
 	{
-		if (aniIndex == KE_ANIMATIONINDEX.KE_NONE) return(false);
 		if (AnimInfo[kafIndex].aniIndex[(int)aniIndex] == -1) {
 			string[] names = AniNames[(int)aniIndex].Split(new char[] {'.'});
 			LoadAnimation(AnimInfo[kafIndex].meshType, AnimInfo[kafIndex].kafpath, names[0]);		

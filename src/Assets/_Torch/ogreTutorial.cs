@@ -347,7 +347,7 @@ public partial class ogreTutorial : MonoBehaviour
 		{
 			return;
 		}
-		if (!rezInProgress && ka && ka.IsDead())
+		if (!rezInProgress && ka.IsDead())
 		{
 			StartCoroutine(rez());
 		}
