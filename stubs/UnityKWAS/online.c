@@ -24,11 +24,12 @@ API void khttpSetServerType(int serverType) {}
 API int khttpSetProxy(const char *server, int port) { return 0; }
 API void khttpClearProxy(void) {}
 
-/* ---- G11 Licence server: no KMF key is ever granted, and the key request gets no answer, so the models wait
- * (IxleniaSelect.hasKMFKey, GameSpyAccount.FixedUpdate, KWASAni.Start). Registration is always refused with
- * "regError|serialnum", which IxleniaSelect.FixedUpdate [KWASAssets_dev]:453-466 shows as "Serial Number is invalid"
- * in the registration window again. The refusal is the only reply there ever is; it is handed out once by
- * khttpHasData and read with khttpGetDataSize/khttpGetData. ---- */
+/* ---- G11 Licence server: no KMF key is ever granted, so the models wait (IxleniaSelect.hasKMFKey,
+ * GameSpyAccount.FixedUpdate, KWASAni.Start). The key request (IxleniaSelect.sendKeyRequest: khttpUIDSend, or
+ * khttpKMFSend once a UID is had, which never happens) and every registration are refused with "regError|serialnum",
+ * which IxleniaSelect.FixedUpdate [KWASAssets_dev]:453-466 shows as "Serial Number is invalid" in the registration
+ * window. The refusal is the only reply there ever is; each request's is handed out once by khttpHasData and read
+ * with khttpGetDataSize/khttpGetData. ---- */
 static const char refusal[] = "regError|serialnum";
 enum { REFUSAL_IDX = 1 };
 static int reply;	/* the refusal: 0 none, 1 waiting for khttpHasData, 2 handed out until khttpCleanUp */
@@ -36,12 +37,14 @@ static int reply;	/* the refusal: 0 none, 1 waiting for khttpHasData, 2 handed o
 API int khttpHasKMFKey(void) { return 0; }
 API int khttpHasRecievedKMFKey(void) { return 0; }
 API void khttpClearKMFKey(void) {}
-API void khttpKMFSend(const char *username, const char *passwd, const char *serialNum) {}
 API int khttpREGSend(const char *username, const char *passwd, const char *serialNum, const char *email)
 {
 	reply = 1;
 	return REFUSAL_IDX;
 }
+API void khttpKMFSend(const char *username, const char *passwd, const char *serialNum) { reply = 1; }
+API int khttpUIDSend(const char *username, const char *passwd, const char *serialNum, const char *levelname,
+	int gametype, int mapType, int modeType, const char *roomPass) { return khttpREGSend(0, 0, 0, 0); }
 
 /* ---- G11 Request polling: every request is complete; Think counts the unread refusal (the only work there is);
  * HasData gives it once, then -1; other indices have size -1, so GameSpy.getData returns "". ---- */
@@ -65,13 +68,11 @@ API void khttpGetImage(int index, void *imageData, int *outWidth, int *outHeight
 }
 
 /* ---- G11 Request starters: -1 = the request failed; callers skip (news, quests) or keep waiting for a reply
- * (login, lobby, mobs) until httpMaster's time-out drops the connection. ---- */
+ * (lobby, mobs) until httpMaster's time-out drops the connection. ---- */
 API int khttpGetNews(void) { return -1; }
 API int khttpGetQuest(const char *inPath) { return -1; }
 API int khttpGetVersion(void) { return -1; }
 API void khttpGetVersionInfo(int index, char *outStr) { put(outStr, 0, ""); }
-API int khttpUIDSend(const char *username, const char *passwd, const char *serialNum, const char *levelname,
-	int gametype, int mapType, int modeType, const char *roomPass) { return -1; }
 API int khttpWho(int uid, int instance_id) { return -1; }
 API int khttpZoneList(int uid, int instance_id, int gametype) { return -1; }
 API int khttpJoin(int uid, int instance_id, int join_id) { return -1; }
