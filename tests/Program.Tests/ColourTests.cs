@@ -37,7 +37,7 @@ namespace Program.Tests
 			s.Write(Be(data.Length)); s.Write(t); s.Write(Be((int)~c));
 		}
 
-		static readonly string[] ToStartScreen = { "wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5" };
+		void ToStartScreen() { Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5"); BehindTheLicence(Game); }
 
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()
@@ -160,7 +160,7 @@ namespace Program.Tests
 		public void ColoursChosenForANewIxleniaColourItsSkinMakeUpAndBodyPartThroughTheirMasks()
 		{
 			DorberaArt("newIxlenia/Dorbera");
-			Do(ToStartScreen);
+			ToStartScreen();
 			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
 			Do("frames 2", "move 640 730", "click 640 730", "click start", "wait 1.5");
 			GameObject model = Ks.getCurrentIxlenia(0);
@@ -176,7 +176,7 @@ namespace Program.Tests
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
 			DorberaArt("_selectIxlenia/Dorbera");
-			Do(ToStartScreen);
+			ToStartScreen();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
 			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");

@@ -39,7 +39,19 @@ namespace Program.Tests
 			return Output.ToString();
 		}
 
-		/// <summary>From the start into story mode, behind the licence key: the title screen (English), the select model the
+		/// <summary>Behind the licence: once the licence server's refusal of the key request has opened the registration
+		/// window, the state a successful registration leaves (the window closed, the title screen on).</summary>
+		protected static void BehindTheLicence(Host game)
+		{
+			FieldInfo register = typeof(IxleniaSelect).GetField("registerIxlenia", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int i = 0; i < 60 && !(bool)register.GetValue(Ks); i++) Assert.True(game.Execute("frames 1"));
+			Assert.True((bool)register.GetValue(Ks), "no refusal of the key request");
+			register.SetValue(Ks, false);
+			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).Enabled = true;
+			Assert.True(game.Execute("frames 2"));	// the window's layer goes a frame later; the title is drawn
+		}
+
+		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the
 		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
 		/// loaded as KWASAnimate does once the key has come.</summary>
 		protected GameObject IntoStory()
@@ -47,6 +59,7 @@ namespace Program.Tests
 			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Do("click English");
 			Do("wait 1.5");
+			BehindTheLicence(Game);
 			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			ks.spawnTemp(0, s.position, s.rotation);

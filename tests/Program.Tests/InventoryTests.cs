@@ -21,6 +21,7 @@ namespace Program.Tests
 			Run(game, "wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Run(game, "click English");
 			Run(game, "wait 1.5");
+			BehindTheLicence(game);
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
 			Run(game, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");

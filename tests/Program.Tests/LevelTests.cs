@@ -15,6 +15,7 @@ namespace Program.Tests
 				Assert.True(game.Execute(c), c);
 			if (Drawn("English")) game.Execute("click English");	// the first run asks for the language
 			game.Execute("wait 1.5");
+			BehindTheLicence(game);
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
 			if (game.Execute("frames 2") && Drawn("Name:")) game.Execute("click Yes");	// a character without a name is asked for one

@@ -18,6 +18,7 @@ namespace Program.Tests
 			Run(host, "wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Run(host, "click English");
 			Run(host, "wait 1.5");
+			BehindTheLicence(host);
 		}
 
 

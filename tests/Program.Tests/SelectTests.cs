@@ -1,6 +1,6 @@
 // IxleniaSelect, the game's manager on "_PlayerSelect", on the start screen: the character select, character creation,
-// the quit and registration windows, the language and level loading. Outside demo mode the select screen shows no
-// model (the KMF key never comes); tests of what the model enables begin behind that check.
+// the quit and registration windows, the language and level loading. Outside demo mode the licence server refuses the
+// key request, so the registration window opens over the title and no model is shown; other tests begin behind that.
 using System.Reflection;
 using Example;
 using UnityEngine;
@@ -14,7 +14,7 @@ namespace Program.Tests
 
 		static void Run(Host h, params string[] commands) { foreach (string c in commands) Assert.True(h.Execute(c), c); }
 
-		void ToStartScreen() { Do(ToStart); Do("click English", "wait 1.5"); }
+		void ToStartScreen() { Do(ToStart); Do("click English", "wait 1.5"); BehindTheLicence(Game); }
 
 		// The game quits and starts again in the same working folder, up to the start screen.
 		Host Restart()
@@ -24,6 +24,7 @@ namespace Program.Tests
 			again.Start();
 			Run(again, ToStart);
 			Run(again, "wait 1.5");
+			BehindTheLicence(again);
 			return again;
 		}
 
@@ -32,6 +33,7 @@ namespace Program.Tests
 		{
 			Ks.newGame();
 			Do("frames 2", "move 720 730", "click 720 730", "click start", "wait 1.5", "click 741 164", "click save", "wait 1.5");
+			BehindTheLicence(Game);
 		}
 
 		static void SetPrivate(string field, object value) { typeof(IxleniaSelect).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ks, value); }
@@ -48,6 +50,7 @@ namespace Program.Tests
 			Assert.True(Drawn("beastrealm") && Drawn("skin"));	// the colour window and the body parts
 			Do("click 741 164", "click save", "wait 1.5");
 			Assert.Equal("StartScreen", Application.loadedLevelName);
+			BehindTheLicence(Game);	// the start screen's manager asks for the key again
 			Assert.True(Drawn("2 / 2"));
 
 			Restart();
@@ -94,26 +97,29 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void RegistrationChecksTheSerialThenShowsTheLicenceServersRefusal()
+		public void TheRefusedKeyOpensTheRegistrationWindowWhichChecksTheSerialAndIsRefused()
 		{
-			ToStartScreen();
-			SetPrivate("registerIxlenia", true);	// as the licence server's "None" answer to a registration sets it
-			Do("frames 2");
-			Assert.True(Drawn("Register"));
+			Do(ToStart);
+			Assert.False(Drawn("Register"));	// the language first
+			Do("click English", "wait 1.5");
+			Assert.True(Drawn("Register") && !Drawn("title"));	// the licence server refused the key request
+			Assert.True(Until(() => Drawn("Serial Number is invalid"), 3));	// the refusal's text, blinking
 			Do("type player1", "click 400 296", "type secret", "click 680 296", "type secret", "click 570 364", "type player1@example.com",
 				"click 280 496", "type ABCDEF", "type 1234567", "click 530 496", "type GHIJKL", "type 1234", "type MNOPQR", "click Yes");
-			Assert.True(Drawn("Serial Number is invalid"));
-			Do("type 8");	// the check put the focus on the short group
+			Do("type 8");	// the game's check kept the window and put the focus on the short group
 			Assert.True(Drawn("12345678"));
 			Do("click Yes", "frames 2");	// sent; the refusal opens the window again with its text
-			Assert.True(Drawn("Register") && Drawn("Serial Number is invalid"));
+			Assert.True(Drawn("Register") && !Drawn("title"));
+			Assert.True(Until(() => Drawn("Serial Number is invalid"), 3));
 		}
 
 		[Fact]
 		public void TheChosenLanguageIsKeptForTheNextRun()
 		{
 			Do(ToStart);
-			Do("click Deutsch", "wait 1.5", "click quit", "frames 2");
+			Do("click Deutsch", "wait 1.5");
+			BehindTheLicence(Game);
+			Do("click quit", "frames 2");
 			Assert.True(Drawn("Möchten Sie beendigen?"));
 
 			Host again = Restart();

@@ -15,7 +15,7 @@ namespace Program.Tests
 		static object Call(object o, string m, params object[] a) { return o.GetType().GetMethod(m, Any).Invoke(o, a); }
 		static T Make<T>(string name) where T : Component { return (T)new GameObject(name).AddComponent(typeof(T)); }
 
-		void ToStartScreen() { Do("wait 6", "click play", "wait 2", "press Space", "frames 1", "click English", "wait 0.5"); }
+		void ToStartScreen() { Do("wait 6", "click play", "wait 2", "press Space", "frames 1", "click English", "wait 0.5"); BehindTheLicence(Game); }
 
 		[Fact]
 		public void EveryAnimationHasAFileAndNoAnimationIsNone()

@@ -33,6 +33,7 @@ namespace Program.Tests
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			Assert.True(Drawn("English"));
 			Do("click English", "wait 0.5");
+			BehindTheLicence(Game);
 			Assert.True(Drawn("newIxlenia"));
 			Assert.True(Drawn("title"));
 		}
