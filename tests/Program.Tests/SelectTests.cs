@@ -108,7 +108,7 @@ namespace Program.Tests
 				"click 280 496", "type ABCDEF", "type 1234567", "click 530 496", "type GHIJKL", "type 1234", "type MNOPQR", "click Yes");
 			Do("type 8");	// the game's check kept the window and put the focus on the short group
 			Assert.True(Drawn("12345678"));
-			Do("click Yes", "frames 2");	// sent; the refusal opens the window again with its text
+			Do("click Yes", "wait 0.5");	// sent; the refusal opens the window again with its text
 			Assert.True(Drawn("Register") && !Drawn("title"));
 			Assert.True(Until(() => Drawn("Serial Number is invalid"), 3));
 		}
