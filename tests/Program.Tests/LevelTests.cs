@@ -180,6 +180,7 @@ namespace Program.Tests
 			Do("click Yes", "wait 1.5");
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
+			BehindTheLicence(Game);
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
 			Do("move 666 210", "click 666 210", "frames 2");
