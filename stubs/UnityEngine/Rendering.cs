@@ -368,6 +368,38 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>The pixels as a PNG: 8-bit RGBA, filter 0, top row first.</summary>
+		public byte[] EncodeToPNG()
+		{
+			var z = new MemoryStream();
+			using (var d = new ZLibStream(z, CompressionLevel.Fastest, true))
+				for (int y = h - 1; y >= 0; y--)
+				{
+					d.WriteByte(0);
+					for (int x = 0; x < w; x++)
+					{
+						Color c = Pixels[y * w + x];
+						foreach (float v in new[] { c.r, c.g, c.b, c.a }) d.WriteByte((byte)Math.Round(Math.Min(Math.Max(v, 0f), 1f) * 255));
+					}
+				}
+			var png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			void Be(uint v) { png.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }, 0, 4); }
+			void Chunk(string kind, byte[] data)
+			{
+				byte[] t = new byte[4 + data.Length];
+				System.Text.Encoding.ASCII.GetBytes(kind, 0, 4, t, 0);
+				data.CopyTo(t, 4);
+				uint c = ~0u;
+				foreach (byte b in t) { c ^= b; for (int k = 0; k < 8; k++) c = (c >> 1) ^ (0xEDB88320u & (uint)-(int)(c & 1)); }
+				Be((uint)data.Length); png.Write(t, 0, t.Length); Be(~c);
+			}
+			Chunk("IHDR", new byte[] { (byte)(w >> 24), (byte)(w >> 16), (byte)(w >> 8), (byte)w, (byte)(h >> 24), (byte)(h >> 16), (byte)(h >> 8), (byte)h, 8, 6, 0, 0, 0 });
+			Chunk("IDAT", z.ToArray());
+			Chunk("IEND", new byte[0]);
+			return png.ToArray();
+		}
+
 		static Color[] DecodePng(byte[] d, out int width, out int height)
 		{
 			width = height = 0;

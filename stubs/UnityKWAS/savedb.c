@@ -701,7 +701,8 @@ int pickUp(int idx, const char *prefab, int qty, const float *clrs, int maxAttr,
 
 /* ---- G6 texture cache and network cache ---- */
 
-/* Encoded images keyed by name and surface. No C# code writes the cache, so it holds what the file holds. */
+/* Encoded images keyed by name and surface: a character's finished textures (PNG), written by
+ * ColourEngine.saveColourTexture when its colours are saved, and whatever else the file holds. */
 typedef struct { char *key; int surf, len; unsigned char *data; } Img;
 static char *cachename;
 static Img *cache; static int ncache;
@@ -751,17 +752,10 @@ void readTextureCache(const char *fname, int in_size, int surface, unsigned char
 	if (m && tdata) memcpy(tdata, m->data, in_size < m->len ? (in_size > 0 ? in_size : 0) : m->len);
 }
 
-/* deletes every surface of fname and rewrites the file */
-void delFromTextureCache(const char *fname)
+static void cachesave(void)
 {
-	int n = 0;
 	FILE *o;
-	for (int i = 0; i < ncache; i++)
-		if (!strcmp(cache[i].key, S(fname))) { free(cache[i].key); free(cache[i].data); }
-		else cache[n++] = cache[i];
-	if (n == ncache) return;
-	ncache = n;
-	if (!(o = fopen(cachename, "w"))) return;
+	if (!cachename || !(o = fopen(cachename, "w"))) return;
 	for (int i = 0; i < ncache; i++) {
 		fprintf(o, "%d", cache[i].surf);
 		put(o, cache[i].key);
@@ -770,6 +764,35 @@ void delFromTextureCache(const char *fname)
 		fputc('\n', o);
 	}
 	fclose(o);
+}
+
+/* deletes every surface of fname and rewrites the file */
+void delFromTextureCache(const char *fname)
+{
+	int n = 0;
+	for (int i = 0; i < ncache; i++)
+		if (!strcmp(cache[i].key, S(fname))) { free(cache[i].key); free(cache[i].data); }
+		else cache[n++] = cache[i];
+	if (n == ncache) return;
+	ncache = n;
+	cachesave();
+}
+
+/* stores in_size bytes of an encoded image as fname's surface (replacing the one it had) and rewrites the file */
+void saveTextureCache(const char *fname, int in_size, int surface, const unsigned char *tdata)
+{
+	Img *m = cached(fname, surface);
+	if (!tdata || in_size <= 0) return;
+	if (!m) {
+		cache = grow(cache, (ncache + 1) * sizeof(Img));
+		m = &cache[ncache++];
+		*m = (Img){ sdup(fname), surface, 0, NULL };
+	}
+	free(m->data);
+	m->data = malloc(in_size);
+	memcpy(m->data, tdata, in_size);
+	m->len = in_size;
+	cachesave();
 }
 
 /* The stand-in keeps no network cache (no function fills one), so there is nothing to erase. */

@@ -197,6 +197,11 @@ namespace Program.Tests
 			Columns(doll, Skin, "X.XX");
 			Do("click save", "frames 2");
 			Columns(player, Skin, "X.XX");
+			string[] cached = File.ReadAllText("textureCache.kdf").TrimEnd().Split('\t');	// the finished texture cached: surface, key, PNG
+			Assert.Equal(new[] { "0", "Dorbera" }, new[] { cached[0], cached[1].Split('_')[0] });
+			var saved = new Texture2D(1, 1);
+			Assert.True(saved.LoadImage(Convert.FromHexString(cached[2])));
+			Assert.Equal(new[] { Skin.r, 1, Skin.r, Skin.r }, Enumerable.Range(0, 4).Select(x => (float)Math.Round(saved.GetPixel(x, 0).r, 2)));
 
 			// saved: the next visit's doll has the colours
 			EngineHost.Send(vendor, "OnTriggerExit", player.collider);

@@ -29,6 +29,8 @@ public class ColourEngine : MonoBehaviour {
 	private static extern void readTextureCache(string fname, int in_size, int surface, System.IntPtr tdata);
 	[DllImport ("UnityKWAS")]
 	private static extern void delFromTextureCache(string fname);
+	[DllImport ("UnityKWAS")]
+	private static extern void saveTextureCache(string fname, int in_size, int surface, System.IntPtr tdata);
 
 	public TEXSIZE textureSize = TEXSIZE.SIZE_512;
 	public float controllerOffset = 0;
@@ -201,9 +203,13 @@ public class ColourEngine : MonoBehaviour {
 		colourMaterial(type-9);
 	}
 
-	//the texture cache has no writer: the cached copy of the surface is out of date and goes
+	//the finished texture (PNG) becomes the cached copy of the surface, read back by readCache
 	public void saveColourTexture(bool inSave, GameObject go, int surface, Texture2D tex) {
-		if(inSave && tex) delFromTextureCache(go == gameObject ? cacheKey() : cacheKey()+"_"+go.name);
+		if(!inSave || !tex) return;
+		byte[] data = tex.EncodeToPNG();
+		GCHandle pinnedArray = GCHandle.Alloc(data, GCHandleType.Pinned);
+		saveTextureCache(go == gameObject ? cacheKey() : cacheKey()+"_"+go.name, data.Length, surface, pinnedArray.AddrOfPinnedObject());
+		pinnedArray.Free();
 	}
 
 	private string cacheKey() {
