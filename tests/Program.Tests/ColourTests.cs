@@ -198,7 +198,7 @@ namespace Program.Tests
 			Do("click save", "frames 2");
 			Columns(player, Skin, "X.XX");
 			string[] cached = File.ReadAllText("textureCache.kdf").TrimEnd().Split('\t');	// the finished texture cached: surface, key, PNG
-			Assert.Equal(new[] { "0", "Dorbera" }, new[] { cached[0], cached[1].Split('_')[0] });
+			Assert.Equal(new[] { "0", "Dorbera_" + Ks.getDBID(0) }, new[] { cached[0], cached[1] });
 			var saved = new Texture2D(1, 1);
 			Assert.True(saved.LoadImage(Convert.FromHexString(cached[2])));
 			Assert.Equal(new[] { Skin.r, 1, Skin.r, Skin.r }, Enumerable.Range(0, 4).Select(x => (float)Math.Round(saved.GetPixel(x, 0).r, 2)));

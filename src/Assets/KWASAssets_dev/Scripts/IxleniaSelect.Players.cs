@@ -51,7 +51,9 @@ public partial class IxleniaSelect : MonoBehaviour {
 
 	public GameObject spawnSelected(int id, Vector3 inPos, Quaternion inRot)
 	{
-		return spawnTemp(id, inPos, inRot);
+		GameObject go = spawnTemp(id, inPos, inRot);
+		((ColourEngine)go.GetComponent(typeof(ColourEngine))).setDBID(ID);	// the character's textures are cached under its ID
+		return go;
 	}
 
 	public void setHasNewVideo(bool inBool)
