@@ -64,6 +64,8 @@ namespace Example
 			mo.foods = Icons(foods, ""); mo.foods_over = Icons(foods, "_over"); mo.foods_empty = Icons(foods, "_empty");
 			string[] spellIcons = System.Array.ConvertAll(System.Enum.GetNames(typeof(spells.KE_SPELLS)), n => n + "1");	// a spell's icon: its name and one letter (slots drops it)
 			mo.spells = Icons(spellIcons, ""); mo.spells_over = Icons(spellIcons, "_over"); mo.spells_empty = Icons(spellIcons, "_empty");
+			string[] strikes = { "strike0", "strike1", "strike2", "strike3" };	// the four strikes of the powers window
+			mo.strikes = Icons(strikes, ""); mo.strikes_over = Icons(strikes, "_over");
 		}
 		static Texture2D[] Icons(string[] names, string suffix) { return System.Array.ConvertAll(names, n => Tex(n + suffix, 64, 64)); }
 
@@ -80,10 +82,12 @@ namespace Example
 			bc.play = new[] { Tex("play0", 128, 128), Tex("play1", 128, 128) };
 		}
 
-		/// <summary>The prefab that Resources.Load asks for, as the project's assets would hold it; null for a blank placeholder.</summary>
+		/// <summary>The prefab that Resources.Load asks for, as the project's assets would hold it; null for a blank placeholder
+		/// and for a path with nothing at it (an empty name).</summary>
 		public static GameObject Prefab(string path)
 		{
 			string[] p = path.Split('/');
+			if (p[p.Length - 1].Length == 0) return null;
 			switch (p[0])
 			{
 				case "_selectIxlenia":
@@ -114,6 +118,7 @@ namespace Example
 		{
 			foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(CharacterController), typeof(NetworkView), typeof(NetworkInterpolatedTransform), typeof(NetworkSyncStates), typeof(AudioListener), typeof(KWASAnimate), typeof(SOLTANIASound), typeof(ColourEngine), typeof(IxleniaControls), typeof(IxleniaAttack), typeof(spells) })
 				Art(go.AddComponent(t));
+			go.renderer.sharedMaterial = Body();
 			((Behaviour)go.GetComponent(typeof(NetworkInterpolatedTransform))).enabled = false;	// enabled on remote peers only
 			var kc = (IxleniaControls)go.GetComponent(typeof(IxleniaControls));
 			kc.overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;	// no animation forced (the field's 0 is KE_root)

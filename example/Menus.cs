@@ -251,14 +251,22 @@ namespace Example
 			if (demo) ((Behaviour)cam.AddComponent(typeof(IxleniaCamera))).enabled = false;	// SpawnPlayerNum: the demo's character
 			Obj("NewIxleniaCamera", typeof(Camera));
 			Obj("ColorIxleniaCamera", typeof(Camera), typeof(ColourEngineGUI)).camera.enabled = false;
-			Obj("newIxlenia", typeof(newIxlenia));
+			var ni = new GameObject("newIxlenia").AddComponent<newIxlenia>();	// the six character buttons on the screen-wide select bar
+			ni.toons_select = Tex("toons_select", 1024, 128);
+			ni.ixleniaImages = System.Array.ConvertAll(new[] { "Dorbera", "Krei", "Cleria", "Teella", "Ogre", "TeellaLive" }, n => Tex(n + "Image", 128, 128));
+			Art(ni);
 		}
 
 		/// <summary>The prefabs of the menu scenes: "newIxlenia/NAME", a character to colour (child "Ixlenia"); null for others.</summary>
 		public static GameObject MenuPrefab(string path)
 		{
 			if (!path.StartsWith("newIxlenia/")) return null;
-			return EngineHost.Prefab(path.Substring(11), go => Obj("Ixlenia", typeof(ColourEngine)).transform.parent = go.transform);
+			return EngineHost.Prefab(path.Substring(11), go =>
+			{
+				GameObject ix = Obj("Ixlenia", typeof(MeshRenderer), typeof(ColourEngine));
+				ix.renderer.sharedMaterial = Body();
+				ix.transform.parent = go.transform;
+			});
 		}
 	}
 }

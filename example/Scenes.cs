@@ -79,9 +79,13 @@ namespace Example
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
 			ks.col_img = Tex("col_img", 32, 32);	// the colour swatch's mask: a swatch is 32x32
-			Color[] skin = new Color[128 * 128];	// the first realm's palette: one skin colour to choose
-			for (int i = 0; i < skin.Length; i++) skin[i] = new Color(0.6f, 0.4f, 0.3f, 1f);
-			ks.realm_skins[0].SetPixels(skin);
+			ks.realm_skins = new Texture2D[Realms.Length];	// a palette per realm: its colours in 32 px cells, 7 across and 10 down as the colour window lays them out
+			for (int r = 0; r < Realms.Length; r++)
+			{
+				Color[] skin = new Color[256 * 352];
+				for (int i = 0; i < skin.Length; i++) skin[i] = new Color(0.6f - 0.05f * (i / 256 / 32), 0.4f + 0.08f * (i % 256 / 32), 0.3f + 0.07f * r, 1f);
+				(ks.realm_skins[r] = Tex(Realms[r] + "_skins", 256, 352)).SetPixels(skin);
+			}
 			ks.realms = new Texture2D[Realms.Length];	// a picture per realm
 			for (int i = 0; i < ks.realms.Length; i++) ks.realms[i] = Tex(Realms[i], 128, 128);
 			ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the wizard's book: a marker per realm, the spell groups and its camera
@@ -103,7 +107,9 @@ namespace Example
 			GameObject cam = Obj("Player_Camera", typeof(Camera), typeof(AudioListener), typeof(IxleniaInput));
 			if (level) Art(cam.AddComponent(typeof(IxleniaCamera)));
 			foreach (System.Type t in new[] { typeof(MouseOver3D), typeof(worldMapGUI) }) Art(cam.AddComponent(t));
-			((MouseOver3D)cam.GetComponent(typeof(MouseOver3D))).close = Tex("close", 32, 32);	// the windows' close button
+			var mo = (MouseOver3D)cam.GetComponent(typeof(MouseOver3D));
+			mo.close = Tex("close", 32, 32);	// the windows' close button
+			mo.player_gui = Tex("player_gui", 1024, 128);	// the action bar: its area is the texture's (MouseOver3D.Windows.cs:72)
 			if (actionBar) Art(cam.AddComponent(typeof(slots)));
 			cam.tag = "MainCamera";
 			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(AudioSource), typeof(Inventory));
@@ -148,6 +154,15 @@ namespace Example
 			Object o = t == typeof(Texture2D) || t == typeof(Texture) ? Tex(name, 128, 128) : t == typeof(Material) ? new Material(Shader.Find("Diffuse")) : t == typeof(TextAsset) ? new TextAsset(name) : (Object)System.Activator.CreateInstance(t);
 			o.name = name;
 			return o;
+		}
+
+		/// <summary>A model's material: its texture, blank, is what the colour engine colours.</summary>
+		public static Material Body()
+		{
+			var m = new Material(Shader.Find("Diffuse"));
+			m.name = "body";
+			m.mainTexture = Tex("body", 64, 64);
+			return m;
 		}
 
 		public static Texture2D Tex(string name, int width, int height)

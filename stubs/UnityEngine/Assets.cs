@@ -100,6 +100,7 @@ namespace UnityEngine
 		{
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			Object o;
+			if (name.Length == 0) return null;	// a folder's path ("_netplayers/"): nothing is at it
 			if (type == typeof(GameObject))
 			{
 				GameObject prefab = EngineHost.PrefabLoader == null ? null : EngineHost.PrefabLoader(path);

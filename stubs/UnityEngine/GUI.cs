@@ -302,11 +302,11 @@ namespace UnityEngine
 	}
 
 	/// <summary>Plain automatic layout, the same in both OnGUI passes: a vertical group gives its controls its full width, a
-	/// horizontal one gives each control a width from its text (8 px a character + 8); height is 20 px a line (word-wrapped
-	/// text wraps at the width); Width/Height options override. Groups grow by their contents; FlexibleSpace adds nothing.</summary>
+	/// horizontal one gives each control a width from its text (8 px a character + 8); height is 17 px a line, the rows the
+	/// game counts (word-wrapped text wraps at the width); Width/Height options override. Groups grow by their contents; FlexibleSpace adds nothing.</summary>
 	public static class GUILayout
 	{
-		const float CharWidth = 8f, LineHeight = 20f;
+		const float CharWidth = 8f, LineHeight = 17f;
 
 		sealed class Group
 		{

@@ -112,9 +112,10 @@ namespace UnityEngine
 		}
 		public static void Disconnect() { peer = NetworkPeerType.Disconnected; }
 
-		public static ConnectionTesterStatus TestConnection() { return ConnectionTesterStatus.PrivateIPNoNATPunchthrough; }
+		/// <summary>Unity's connection tester is a server that cannot be reached from here: it answers Error.</summary>
+		public static ConnectionTesterStatus TestConnection() { return ConnectionTesterStatus.Error; }
 		public static ConnectionTesterStatus TestConnection(bool forceTest) { return TestConnection(); }
-		public static ConnectionTesterStatus TestConnectionNAT() { return ConnectionTesterStatus.PrivateIPNoNATPunchthrough; }
+		public static ConnectionTesterStatus TestConnectionNAT() { return ConnectionTesterStatus.Error; }
 		public static bool HavePublicAddress() { return false; }
 
 		/// <summary>Object.Instantiate, then OnNetworkInstantiate to the new object.</summary>

@@ -237,7 +237,7 @@ int updateAni(int meshType, int meshIndex, float inTime, int *frameNum, int *end
 		int old = frame(m);
 		if (m->timed && inTime > m->last) m->pos += (inTime - m->last) * FPS / 1000 * m->speed;
 		while (cyclic(m) && m->pos >= FRAMES) m->pos -= FRAMES;
-		clamp(m);
+		if (!cyclic(m)) clamp(m);	/* a loop wraps: only a held animation stops at its last frame */
 		changed = !m->timed || frame(m) != old;
 		m->timed = 1; m->last = inTime;
 		f = frame(m); n = FRAMES;
