@@ -385,7 +385,7 @@ namespace Program.Tests
 			InStory();
 			Do("press Escape", "frames 1", "click option", "frames 1", "click 512 500", "click controls", "frames 1");
 			Assert.True(Drawn("Click to rebind") && Drawn("Space"));
-			Do("click 400 403", "frames 2");	// the Jump row (rows of 17 px under the heading); a new window shows a frame later
+			Do("move Jump", "click Jump", "frames 2");	// the Jump row; a new window shows a frame later
 			Assert.True(Drawn("Press new key to rebind\nJump"));
 			Do("press W", "frames 1");
 			Assert.True(Drawn("Key already in use\nplease choose another."));

@@ -419,7 +419,7 @@ namespace Program.Tests
 			Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 			Assert.Contains("Error: GSI Back End Unavailable", EngineHost.LogLines(0));
 			Do("press N", "frames 2");
-			Assert.True(Drawn("Cannot do NAT punchthrough, filtering NAT enabled hosts for client connections, local LAN games only."));
+			Assert.True(Drawn("Problem determining NAT capabilities"));	// Unity's connection tester is not reached
 			Do("click Krei", "frames 2");
 			Assert.True(Drawn("Selected: Krei"));
 			Do("click Refresh available Servers", "frames 2");
