@@ -162,7 +162,7 @@ namespace Program.Tests
 			DorberaArt("newIxlenia/Dorbera");
 			ToStartScreen();
 			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
-			Do("frames 2", "move 640 730", "click 640 730", "click start", "wait 1.5");
+			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
 			GameObject model = Ks.getCurrentIxlenia(0);
 			Do("click 725 180", "wait 0.2");	// the skin (selected first): the palette's first colour
 			Columns(model, Skin, "X...");

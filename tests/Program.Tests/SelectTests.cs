@@ -32,7 +32,7 @@ namespace Program.Tests
 		void CreateKrei()
 		{
 			Ks.newGame();
-			Do("frames 2", "move 720 730", "click 720 730", "click start", "wait 1.5", "click 741 164", "click save", "wait 1.5");
+			Do("frames 2", "move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
 			BehindTheLicence(Game);
 		}
 
@@ -46,21 +46,33 @@ namespace Program.Tests
 			Ks.newGame();
 			Do("frames 2");
 			Assert.Equal("newIxlenia", Application.loadedLevelName);
-			Do("move 720 730", "click 720 730", "click start", "wait 1.5");
+			Do("move 320 730", "click 320 730", "click start", "wait 1.5");
 			Assert.True(Drawn("beastrealm") && Drawn("skin"));	// the colour window and the body parts
-			Do("click 741 164", "click save", "wait 1.5");
+			GameObject model = Ks.getCurrentIxlenia(0);
+			Color first = Ks.realm_skins[0].GetPixel(16, 16), second = Ks.realm_skins[0].GetPixel(48, 16);	// the palette's first two
+			Do("click 725 180", "wait 0.5");	// the skin takes the first colour
+			Texture firstTex = model.renderer.material.mainTexture;
+			Assert.True(Shows(model, first));
+			Do("click 757 180", "wait 0.5");	// then the second: a texture of its own
+			Assert.True(Shows(model, second) && model.renderer.material.mainTexture != firstTex);
+			Do("click save", "wait 1.5");
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			BehindTheLicence(Game);	// the start screen's manager asks for the key again
 			Assert.True(Drawn("2 / 2"));
 
-			Restart();
+			Host again = Restart();
 			Assert.True(Drawn("2 / 2"));
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			GameObject krei = Ks.spawnTemp(0, s.position, s.rotation);	// the model, as the key would show it
-			int n; int[] types; Vector4[] clrs;
-			((ColourEngine)krei.GetComponent(typeof(ColourEngine))).getSurfaceColours(out n, out types, out clrs);
+			Run(again, "wait 1");
 			Assert.Equal("Krei(Clone)", krei.name);
-			Assert.Equal(new Vector4(153, 102, 76.5f, 255), clrs[0]);	// the skin colour chosen
+			Assert.True(Shows(krei, second));	// the colour chosen, kept
+		}
+
+		static bool Shows(GameObject model, Color c)
+		{
+			Color t = ((Texture2D)model.renderer.material.mainTexture).GetPixel(0, 0);
+			return Mathf.Abs(t.r - c.r) < 0.01f && Mathf.Abs(t.g - c.g) < 0.01f && Mathf.Abs(t.b - c.b) < 0.01f;
 		}
 
 		[Fact]
