@@ -251,7 +251,7 @@ namespace Example
 			if (demo) ((Behaviour)cam.AddComponent(typeof(IxleniaCamera))).enabled = false;	// SpawnPlayerNum: the demo's character
 			Obj("NewIxleniaCamera", typeof(Camera));
 			Obj("ColorIxleniaCamera", typeof(Camera), typeof(ColourEngineGUI)).camera.enabled = false;
-			var ni = new GameObject("newIxlenia").AddComponent<newIxlenia>();	// the six character buttons on the screen-wide select bar
+			var ni = (newIxlenia)new GameObject("newIxlenia").AddComponent(typeof(newIxlenia));	// the six character buttons on the screen-wide select bar
 			ni.toons_select = Tex("toons_select", 1024, 128);
 			ni.ixleniaImages = System.Array.ConvertAll(new[] { "Dorbera", "Krei", "Cleria", "Teella", "Ogre", "TeellaLive" }, n => Tex(n + "Image", 128, 128));
 			Art(ni);

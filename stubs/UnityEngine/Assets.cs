@@ -134,17 +134,11 @@ namespace UnityEngine
 		public Object[] LoadAll() { return new List<Object>(loaded.Values).ToArray(); }
 	}
 
-	/// <summary>Never downloads: done at once, with an error, and placeholder contents.</summary>
+	/// <summary>Never downloads: its bundle holds placeholders.</summary>
 	public sealed class WWW
 	{
-		readonly string address;
 		AssetBundle bundle;
-		public WWW(string url) { address = url ?? ""; }
-		public bool isDone { get { return true; } }
-		public string error { get { return "Couldn't connect to host (" + address + ")"; } }
-		public Texture2D texture { get { return new Texture2D(8, 8) { name = LastPart }; } }
-		public AssetBundle assetBundle { get { return bundle ?? (bundle = new AssetBundle { name = LastPart }); } }
-		string LastPart { get { string s = address.Split('?')[0]; return s.Substring(s.LastIndexOf('/') + 1); } }
+		public AssetBundle assetBundle { get { return bundle ?? (bundle = new AssetBundle()); } }
 	}
 
 	public class TextAsset : Object
@@ -166,7 +160,7 @@ namespace UnityEngine
 		public static void DrawWireSphere(Vector3 center, float radius) { }
 	}
 
-	public enum TerrainLighting { Vertex = 0, Lightmap = 1, Pixel = 2 }
+	public enum TerrainLighting { Vertex = 0, Lightmap = 1 }
 
 	public sealed class TerrainData : Object
 	{

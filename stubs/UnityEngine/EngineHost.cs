@@ -565,7 +565,6 @@ namespace UnityEngine
 				if (!fixedPhase && Time.frameCount < co.resumeFrame) continue;
 				if (co.waitFor is WaitForSeconds && Time.time < co.resumeTime) continue;
 				if (co.waitFor is Coroutine && !((Coroutine)co.waitFor).done) continue;
-				if (co.waitFor is WWW && !((WWW)co.waitFor).isDone) continue;
 				Step(co);
 			}
 			coroutines.RemoveAll(co => co.done);

@@ -84,16 +84,15 @@ namespace UnityEngine
 		static string hitKind, hitId;
 		static Rect hitRect;
 		static string focus, nextName, dragSlider;
-		static int currentWindow = -1, hitWindow = -1, dragWindow = -1, layoutWindow = -1, script, hitScript;
-		static Vector2 dragAnchor;
+		static int currentWindow = -1, layoutWindow = -1, script, hitScript;
 
 		// ---- hooks of the frame loop ----
 		internal static void BeginFrame()
 		{
 			clickFrame = Input.down.Contains(KeyCode.Mouse0) || Input.up.Contains(KeyCode.Mouse0);
 			hasHit = claimed = typedUsed = false;
-			hitWindow = layoutWindow = -1;
-			if (!Input.held.Contains(KeyCode.Mouse0)) { dragSlider = null; dragWindow = -1; }
+			layoutWindow = -1;
+			if (!Input.held.Contains(KeyCode.Mouse0)) dragSlider = null;
 		}
 		internal static void BeginPass(int p)
 		{
@@ -117,7 +116,7 @@ namespace UnityEngine
 		internal static void ResetState()
 		{
 			screen = new GUIRecordEntry[0]; record = new List<GUIRecordEntry>();
-			pass = -1; groups.Clear(); focus = nextName = dragSlider = null; dragWindow = currentWindow = -1; Event.current = null;
+			pass = -1; groups.Clear(); focus = nextName = dragSlider = null; currentWindow = -1; Event.current = null;
 		}
 
 		// ---- groups and clipping ----
@@ -257,7 +256,7 @@ namespace UnityEngine
 
 		// ---- windows (for the game's window framework) ----
 		/// <summary>Draws a window at clientRect (screen space) and calls func inside it, as in a group (GUILayout starts below a
-		/// 20 px title bar); returns its rect, moved while dragged.</summary>
+		/// 20 px title bar); returns its rect.</summary>
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return Window(id, clientRect, func, text, defaultSkin.box); }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
 		{
@@ -266,7 +265,6 @@ namespace UnityEngine
 			groups.Clear();
 			bool hit; Rect s;
 			Draw("Window", clientRect, text, null, style, true, out hit, out s);
-			if (hit) hitWindow = id;
 			if (pass == 0 && hasHit && hitKind == "Window" && Same(hitRect, s)) layoutWindow = id;
 			PushGroup(clientRect, 0f, 0f);
 			GUILayout.PushArea(20f, clientRect.width, clientRect.height - 20f);
@@ -278,25 +276,13 @@ namespace UnityEngine
 				groups.Clear(); groups.AddRange(saved);
 				currentWindow = savedWindow;
 			}
-			if (pass == 1 && dragWindow == id) { clientRect.x = Input.mouseGUI.x - dragAnchor.x; clientRect.y = Input.mouseGUI.y - dragAnchor.y; }
 			return clientRect;
-		}
-		public static void DragWindow() { DragWindow(new Rect(0, 0, 10000, 10000)); }
-		/// <summary>Within a window function: a press of button 0 on the window's free area inside position starts dragging it.</summary>
-		public static void DragWindow(Rect position)
-		{
-			if (pass != 1 || currentWindow < 0 || hitWindow != currentWindow || !MouseDown0) return;
-			Rect s = ToScreen(position);
-			if (!s.Contains(Input.mouseGUI)) return;
-			Group w = groups[0];
-			dragWindow = currentWindow;
-			dragAnchor = new Vector2(Input.mouseGUI.x - w.x, Input.mouseGUI.y - w.y);
 		}
 	}
 
 	public sealed class GUILayoutOption
 	{
-		internal readonly int kind;             // 0 width, 1 height, 2 expand width
+		internal readonly int kind;             // 0 width, 1 height
 		internal readonly float value;
 		internal GUILayoutOption(int kind, float value) { this.kind = kind; this.value = value; }
 	}
@@ -323,7 +309,6 @@ namespace UnityEngine
 
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(0, width); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(1, height); }
-		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(2, expand ? 1f : 0f); }
 		static float Opt(GUILayoutOption[] options, int kind, float dflt)
 		{
 			if (options != null) foreach (GUILayoutOption o in options) if (o != null && o.kind == kind) return o.value;
@@ -345,9 +330,7 @@ namespace UnityEngine
 			float w = Opt(options, 0, -1f);
 			if (w < 0f)
 			{
-				bool expand = Opt(options, 2, 0f) > 0f;
 				if (!g.horizontal && g.fill) w = g.w;
-				else if (expand && g.w > g.cursor && g.horizontal) w = g.w - g.cursor;
 				else { w = 0f; foreach (string line in text.Split('\n')) w = Math.Max(w, line.Length * CharWidth + 8f); }
 			}
 			float h = Opt(options, 1, -1f);

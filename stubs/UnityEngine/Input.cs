@@ -63,7 +63,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 		public static bool anyKey { get { return !axesReset && held.Count > 0; } }
-		public static bool anyKeyDown { get { return !axesReset && down.Count > 0; } }
 		/// <summary>Bottom-left origin, as in Unity.</summary>
 		public static Vector3 mousePosition { get { return new Vector3(mouseGUI.x, Screen.height - mouseGUI.y, 0f); } }
 

@@ -44,7 +44,6 @@ namespace UnityEngine
 		bool writing;
 		public BitStream(bool isWriting) { writing = isWriting; }
 		public bool isWriting { get { return writing; } set { writing = value; next = 0; } }
-		public bool isReading { get { return !writing; } }
 		void Serial<T>(ref T value)
 		{
 			if (writing) values.Add(value);

@@ -10,11 +10,10 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RenderBeforeQueuesAttribute : Attribute
 	{
-		public int[] queues;
-		public RenderBeforeQueuesAttribute(params int[] queues) { this.queues = queues; }
+		public RenderBeforeQueuesAttribute(params int[] queues) { }
 	}
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3 }
 
 	public class Camera : Behaviour
 	{
@@ -278,7 +277,7 @@ namespace UnityEngine
 		public bool SetPass(int pass) { return true; }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 
 	public class Texture : Object
 	{
@@ -326,7 +325,7 @@ namespace UnityEngine
 		/// <summary>Nothing is uploaded.</summary>
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 		/// <summary>Keeps the pixels; the format becomes DXT1 or DXT5 as in Unity.</summary>
-		public void Compress(bool highQuality) { fmt = fmt == TextureFormat.RGB24 || fmt == TextureFormat.RGB565 ? TextureFormat.DXT1 : TextureFormat.DXT5; }
+		public void Compress(bool highQuality) { fmt = fmt == TextureFormat.RGB24 ? TextureFormat.DXT1 : TextureFormat.DXT5; }
 		void Resize(int width, int height) { w = Math.Max(width, 0); h = Math.Max(height, 0); pixels = null; }
 
 		/// <summary>A real atlas: the textures in a grid of equal cells (scaled down to fit maximumAtlasSize); returns their uv rects.</summary>

@@ -19,7 +19,6 @@ namespace UnityEngine
 		/// <summary>Whether a worker thread has read the time in the last 100 ms.</summary>
 		internal static bool WorkerRuns { get { return Environment.TickCount64 - workerRead < 100; } }
 		public static float deltaTime { get; private set; }
-		public static float fixedDeltaTime { get { return EngineHost.FixedStep; } set { EngineHost.FixedStep = value; } }
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeScale = 1f;
@@ -35,7 +34,7 @@ namespace UnityEngine
 		internal static void Reset() { workerRead = long.MinValue / 2; time = 0; deltaTime = 0; frameCount = 0; realtimeSinceStartup = 0; timeScale = 1f; }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor, LinuxPlayer }
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, OSXWebPlayer = 3, OSXDashboardPlayer = 4, LinuxPlayer = 13 }
 
 	public static class Application
 	{

@@ -143,7 +143,7 @@ namespace Program.Tests
 			Assert.Equal(tut.ring.transform.position, p.position);
 			EngineHost.Send(kombat, "loadMesh", null);
 			// the mana skribe (Shine, in the second row's second cell) dragged from the inventory onto the bar's key 5 and used
-			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 540 700", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "frames 2");
+			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 106 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "frames 2");
 			Assert.Equal(1, TeellaSmilies);
 			// the vampire drain, dragged from the powers window onto the bar's F1 (the window's drop), cast at Dorbera
 			ToBar(spells.KE_SPELLS.VAMPHEAL);

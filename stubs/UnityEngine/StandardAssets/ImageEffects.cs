@@ -16,7 +16,6 @@ public class NoiseEffect : MonoBehaviour
 
 public class ColorCorrectionEffect : MonoBehaviour
 {
-	public float rampOffsetR;
 	public float rampOffsetG;
 	public float rampOffsetB;
 }
