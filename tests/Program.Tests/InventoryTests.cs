@@ -200,12 +200,12 @@ namespace Program.Tests
 			IntoStory();
 			ClickOn(Lay("Angry", 3));	// a skribe: its buff raises the armour class
 			Do("press I", "frames 2");
-			Drag("416 224", "540 700");	// onto the bar's ninth button, key 5
+			Drag("416 224", "106 706");	// onto the bar's key 5
 			Do("move 800 400", "frames 1");
-			Assert.Equal(new Rect(522, 674, 64, 64), At("Angry"));
-			Assert.Equal(new Rect(522, 674, 64, 64), At("x3"));
+			Assert.Equal(new Rect(74, 674, 64, 64), At("Angry"));
+			Assert.Equal(new Rect(74, 674, 64, 64), At("x3"));
 			Do("press Alpha5", "frames 1");
-			Assert.Equal(new Rect(522, 674, 64, 64), At("x2"));
+			Assert.Equal(new Rect(74, 674, 64, 64), At("x2"));
 			Assert.Equal(new Rect(256, 70, 32, 32), At("Angry_over"));	// the buff's timer
 			Assert.True(Ks.getModAC(0) > 0);
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
