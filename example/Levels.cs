@@ -35,6 +35,7 @@ namespace Example
 			Obj("_QuestLog", typeof(QuestLog));
 			Obj("Quests", typeof(QuestManager));
 			Obj("mobs", typeof(mobs));
+			Quests(level);
 			GameObject ps = GameObject.Find("_PlayerSelect");
 			var spawn = new GameObject(ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint");
 			if (System.Array.IndexOf(BattleZones, level) < 0) return;

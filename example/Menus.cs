@@ -13,6 +13,7 @@ namespace Example
 			{
 				case "StartScreen_demo":
 					DemoMenu();
+					Obj("leaks", typeof(DetectLeaks));	// the demo's GUI: the leak overlay, kept from scene to scene
 					return true;
 				case "forest_tutorial":
 					ForestTutorial();
@@ -104,7 +105,9 @@ namespace Example
 				go.transform.position = boards[i].transform.position + Vector3.up;
 				riders[i] = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
 			}
-			var krei = (NPC_Quest)Obj("krei", typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));
+			var krei = (NPC_Quest)Npc("krei", new Vector3(14, 0, 0), typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));	// talked to in scene 2, act 3
+			krei.scene = 2;
+			krei.acts = new[] { 3 };
 			krei.enabled = false;
 			var t = (IxleniaDemoTutorial)new GameObject("demoQuest").AddComponent(typeof(IxleniaDemoTutorial));	// last: the skeleton has started
 			t.playerIndicatorObjs = arrows;

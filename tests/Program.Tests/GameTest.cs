@@ -17,7 +17,7 @@ namespace Program.Tests
 		readonly string oldDir = Directory.GetCurrentDirectory();
 		protected readonly string Dir = Path.Combine(Path.GetTempPath(), "ixlenia-test-" + Guid.NewGuid().ToString("N"));
 		protected readonly StringWriter Output = new StringWriter();
-		protected readonly Host Game;
+		protected Host Game;
 
 		protected GameTest()
 		{
@@ -87,6 +87,30 @@ namespace Program.Tests
 			for (int i = 0; i < spells.Length; i++)
 				set.Invoke(bar, new object[] { 0, 4 + i, mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
 			bar.loadSlots(0);
+		}
+
+		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>
+		protected void RunAgain()
+		{
+			Game.Execute("quit");
+			Game = new Host(Output);
+			Game.Start();
+		}
+
+		/// <summary>Walks the player as a player does: turns (Q/E) until he faces the place, then walks (W) until he is that near
+		/// (or is held where he is).</summary>
+		protected void WalkTo(Vector3 to, float near)
+		{
+			Transform p = Player.transform;
+			Func<Vector3> way = () => { Vector3 d = to - p.position; d.y = 0; return d; };
+			string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
+			Do("hold " + turn);
+			Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
+			Do("release " + turn, "hold W");
+			Vector3 last = p.position;
+			int still = 0;
+			Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5; }, 30);
+			Do("release W", "frames 5");
 		}
 
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>

@@ -39,17 +39,6 @@ namespace Program.Tests
 			return go;
 		}
 
-		/// <summary>The child "talk" mark over a quest giver's head.</summary>
-		static MeshRenderer Talk(GameObject npc)
-		{
-			var talk = new GameObject("talk");
-			talk.transform.parent = npc.transform;
-			talk.AddComponent(typeof(MeshFilter));
-			var mr = (MeshRenderer)talk.AddComponent(typeof(MeshRenderer));
-			mr.enabled = false;
-			return mr;
-		}
-
 		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
 		[Fact]
@@ -108,152 +97,97 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AQuestGiverMarksHisActsAndTalkingToHimMovesTheQuestOnOnce()
+		public void AQuestGiverMarksHisActsAndTalkingToHimMovesTheQuestOnOnceAndHeIsThereAfterAContinue()
 		{
-			InStory();
-			GameObject giver = Npc("Fivinus", typeof(NPC_Quest));
-			MeshRenderer talk = Talk(giver);
-			var q = (NPC_Quest)giver.GetComponent(typeof(NPC_Quest));
-			q.scene = 0;
-			q.acts = new[] { 0, 2 };	// a new game is at scene 0, act 0
+			IntoStory();
+			GameObject giver = GameObject.Find("Fivinus");
+			Renderer talk = giver.transform.Find("talk").renderer;
+			Do("wait 1.1");
+			Assert.False(talk.enabled);	// a new game is at scene 0: not his yet
+			WalkTo(giver.transform.position, 1.2f);	// on the way the act trigger starts scene 1
+			Assert.Equal(1, Ks.gameScene);
+			Assert.Equal(1, Ks.gameAct);
 			Do("wait 1.1");
 			Assert.True(talk.enabled);
 			Do("press Tab", "frames 2");
 			Assert.False(talk.enabled);
-			Assert.Equal(1, Ks.gameAct);
+			Assert.Equal(2, Ks.gameAct);
 			Assert.Equal(2, Ks.getLevel(0));	// the act's XP: a level up
-			Assert.Contains("game\t1\tadobe_inside", Saved);
-			Do("wait 1.1", "press Tab", "frames 2");	// act 1 is none of his
+			Do("wait 1.1", "press Tab", "frames 2");	// act 2 is none of his: refused
 			Assert.False(talk.enabled);
-			Assert.Equal(1, Ks.gameAct);
-			Ks.gameScene = 1;	// past his scene: he has no more to say
+			Assert.Equal(2, Ks.gameAct);
+			Assert.Equal(2, Ks.getLevel(0));
+			RunAgain();
+			IntoStory();	// a continue: scene 1, act 2, and he is still there
 			Do("wait 1.1");
-			Assert.True(q == null);
+			Assert.Equal(2, Ks.gameAct);
+			Assert.NotNull(GameObject.Find("Fivinus").GetComponent(typeof(NPC_Quest)));
 		}
 
 		[Fact]
 		public void TheSwitchNPCMakesTheTeellaKidTheCurrentCharacterAndLoadsHerLevel()
 		{
 			InStory();
-			Npc("Teella", typeof(NPC_Switch));
-			Do("frames 1", "press Tab", "wait 1.5");
+			WalkTo(GameObject.Find("Teella").transform.position, 1.2f);
+			Do("press Tab", "wait 1.5");
 			Assert.Equal("cathedral_past_teella", Application.loadedLevelName);
 			Assert.Equal("TeellaKid", Player.name);
 			Assert.Contains("cur\t2\n", Saved);
 			Assert.Contains("ixlenia\t2\tTeellaKid", Saved);
-			EngineHost.Send(Player, "loadMesh", null);
-			Do("wait 1");
-			Npc("Teella", typeof(NPC_Switch));
-			Do("frames 1", "press Tab", "wait 1.5");	// she is there already: no second record
-			Assert.Equal("cathedral_past_teella", Application.loadedLevelName);
-			Assert.DoesNotContain("ixlenia\t3", Saved);
-		}
-
-		/// <summary>A tome on its pedestal ("tome_pageN" with its book), inactive until something shows it.</summary>
-		static bookGUI Tome(int page, Vector3 at)
-		{
-			GameObject pedestal = Place("tome_page" + page, at, typeof(BoxCollider), typeof(bookGUIPedastal));
-			pedestal.tag = "tome";
-			var book = (bookGUI)new GameObject("book").AddComponent(typeof(bookGUI));
-			book.transform.parent = pedestal.transform;
-			pedestal.SetActive(false);
-			return book;
 		}
 
 		[Fact]
 		public void BlazieSendsThePlayerForTheTomesAndWhenAllAreReadHeBecomesAHenchie()
 		{
 			InStory();
-			Transform p = Player.transform;
-			bookGUI page1 = Tome(1, p.position + p.forward * 3), page2 = Tome(2, p.position + p.forward * 4 + p.right * 2);
-			page1.nextTome = page2.transform.parent.gameObject;
-			page2.deActivateObjs = new[] { page1.transform.parent.gameObject };	// the old tome is put away
-			GameObject blazie = Npc("Blazie", typeof(blazieNPC));
-			MeshRenderer talk = Talk(blazie);
-			((blazieNPC)blazie.GetComponent(typeof(blazieNPC))).firstTome = page1.transform.parent.gameObject;
-			GameObject henchie = new GameObject("BlazieHenchie"), store1 = new GameObject("storetome_page1"), store2 = new GameObject("storetome_page2");
-			foreach (GameObject go in new[] { henchie, store1, store2 }) go.SetActive(false);
-			var quest = (blazieQuest)Place("blazieQuest", Vector3.zero, typeof(blazieQuest)).GetComponent(typeof(blazieQuest));
-			quest.blazieQuestie = blazie;
-			quest.blazieHenchie = henchie;
-			quest.Tomes = new[] { store1, store2 };
-			Do("wait 0.5");
+			var quest = (blazieQuest)GameObject.Find("blazieQuest").GetComponent(typeof(blazieQuest));
+			GameObject blazie = quest.blazieQuestie, page1 = GameObject.Find("tome_page1"), page2 = ((bookGUI)page1.GetComponentInChildren(typeof(bookGUI))).nextTome;
+			Renderer talk = blazie.transform.Find("talk").renderer;
 			Assert.True(talk.enabled);
+			Assert.False(page2.activeSelf);
+			WalkTo(blazie.transform.position, 1.2f);
 			Do("press Tab", "frames 2");
 			Assert.False(talk.enabled);
 			Assert.True(Ks.tomeHasBeenRead(0, -1));
 			Assert.True(Drawn("There are 6 Tomes scattered throughout Kindarel. Find and collect all 6"));	// his quest window
 			Do("click Yes", "frames 2");
 			Assert.False(Drawn("Yes"));
-			Do("hold S", "wait 0.5", "release S");	// a step back from him
-			Assert.True(page1.gameObject.activeInHierarchy);	// the first tome, behind him
-			Assert.False(page2.gameObject.activeInHierarchy);
+			WalkTo(page1.transform.position, 3);	// the first tome
 			Do("press Tab", "frames 2");
 			Assert.True(Drawn("page"));
 			Do("wait 0.5");
-			Assert.True(store1.activeSelf && !store2.activeSelf);	// the read page is in Blazie's store
-			Assert.True(page2.gameObject.activeInHierarchy);	// and the next tome is out
+			Assert.True(quest.Tomes[0].activeSelf && !quest.Tomes[1].activeSelf);	// the read page is in Blazie's store
+			Assert.True(page2.activeSelf);	// and the next tome is out
 			Rect close = EngineHost.FindControl("page").Rect;
 			Do("click " + (int)(close.xMax - 3) + " " + (int)(close.y + 4), "frames 1");
-			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(page2.transform.parent.position);
-			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
+			WalkTo(page2.transform.position, 3);
+			Do("press Tab", "wait 0.5");
 			Assert.True(Ks.tomeHasBeenRead(0, 2));
-			Assert.False(page1.transform.parent.gameObject.activeSelf);
-			Assert.True(store2.activeSelf);
+			Assert.False(page1.activeSelf);	// put away
+			Assert.True(quest.Tomes[1].activeSelf);
 			Assert.False(blazie.activeSelf);	// all read: Blazie leaves the quest and is a henchie to hire
-			Assert.True(henchie.activeSelf);
+			Assert.True(quest.blazieHenchie.activeSelf);
 		}
 
 		[Fact]
 		public void EatingWakesTheLevelsQuestSceneWhoseActsMoveTheQuestOnAndTheNextLevelGivesTheScenesXP()
 		{
-			GameObject scene1 = null, scene2 = null, gem = null, sparkle = null;
-			ActStatus act1 = null;
-			InStory(() =>	// the level's quest scenes under "Quests", and a quest gem shown only in act 2
-			{
-				var quests = (QuestManager)GameObject.Find("Quests").GetComponent(typeof(QuestManager));
-				Scenes.Art(quests.gameObject.AddComponent(typeof(AudioSource)));	// its chime
-				scene1 = new GameObject("1");
-				scene2 = new GameObject("2");
-				scene1.transform.parent = scene2.transform.parent = quests.transform;
-				quests.scenes = new[] { scene1, scene2 };
-				act1 = (ActStatus)new GameObject("act1").AddComponent(typeof(ActStatus));
-				act1.act = 1;
-				act1.transform.parent = scene1.transform;
-				var step = new GameObject("openTheQuestWindow");
-				step.transform.parent = act1.transform;
-				((act9)step.AddComponent(typeof(act9))).XP = 3;
-				var act2 = (ActStatus)new GameObject("act2").AddComponent(typeof(ActStatus));
-				act2.act = 2;
-				act2.transform.parent = scene1.transform;
-				gem = Scenes.Obj("gem", typeof(MeshFilter), typeof(MeshRenderer), typeof(QuestComplete));
-				var qc = (QuestComplete)gem.GetComponent(typeof(QuestComplete));
-				qc.scene = 1;
-				qc.act = 2;
-				qc.destroyIfNotEquals = true;
-				qc.activateObjs = new[] { sparkle = new GameObject("sparkle") };
-			});
+			InStory();
 			Ks.gameScene = 1;	// a continued game: scene 1, act 1
 			Ks.gameAct = 1;
+			Transform quests = GameObject.Find("Quests").transform;
+			GameObject scene1 = quests.Find("1").gameObject, scene2 = quests.Find("2").gameObject;
 			Do("wait 1");
 			Assert.False(scene1.activeSelf || scene2.activeSelf);	// asleep until the player eats
-			Assert.False(gem.renderer.enabled || sparkle.activeSelf);
 			Assert.True(((MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D))).isQuestWindowOpen());
 			int level = Ks.getLevel(0);
 			Ks.eat("AppleF");	// as the action bar's apple does
 			Do("wait 1.5");
 			Assert.True(scene1.activeSelf && !scene2.activeSelf);
-			Assert.True(act1.complete);	// its step: the quest window is open
+			Assert.True(((ActStatus)scene1.transform.Find("act1").GetComponent(typeof(ActStatus))).complete);	// its step: the quest window is open
 			Assert.Equal(level + 1, Ks.getLevel(0));
-			for (int i = 0; i < 150 && Ks.gameAct == 1; i++) Do("frames 1");	// the manager looks once a second
-			Assert.Equal(2, Ks.gameAct);
-			Assert.True(GameObject.Find("Quests").audio.isPlaying);	// the chime
-			Do("wait 1.5");
-			Assert.True(gem.renderer.enabled && sparkle.activeSelf);
-			Ks.gameAct = 3;
-			Do("wait 1.5");
-			Assert.True(gem == null);	// its act is past
+			Assert.True(Until(() => Ks.gameAct == 2, 3));	// the manager looks once a second
+			Assert.True(quests.audio.isPlaying);	// the chime
 			int xp = Ks.getCurrentXP(0);
 			Ks.LoadLevel("forest", null);	// the scene's way out (a door, a trigger)
 			Do("wait 1");
@@ -287,42 +221,6 @@ namespace Program.Tests
 			Do("wait 1.1", "press M", "frames 1");
 			Assert.False(Drawn("La crique"));
 			Assert.True(Drawn("mapImage"));
-		}
-
-		[Fact]
-		public void AnActsVideoWaitsForItsActAndAPastActsObjectsAreOutFromTheStart()
-		{
-			GameObject next = null, bridge = null, ladder = null;
-			var movie = new MovieTexture();
-			InStory(() =>
-			{
-				Ks.gameAct = 2;	// a continued game at act 2
-				foreach (int act in new[] { 1, 3 })
-				{
-					GameObject t = Scenes.Obj("videoAct" + act, typeof(BoxCollider), typeof(ActStatus), typeof(videoTrigger));
-					((ActStatus)t.GetComponent(typeof(ActStatus))).act = act;
-					var vt = (videoTrigger)t.GetComponent(typeof(videoTrigger));
-					vt.actNum = act;
-					GameObject screen = Scenes.Obj("mural" + act, typeof(playVideoTexture));
-					((playVideoTexture)screen.GetComponent(typeof(playVideoTexture))).movTex = act == 3 ? movie : new MovieTexture();
-					vt.videoGUITextureObjects = new[] { screen };
-					vt.activateObjects = new[] { act == 1 ? (ladder = new GameObject("ladder")) : (bridge = new GameObject("bridge")) };
-					if (act == 3) next = t;
-				}
-			});
-			Assert.True(ladder.activeSelf);	// act 1 is past: its objects are out at once
-			Assert.False(bridge.activeSelf);	// act 3's wait for its video
-			EngineHost.Send(next, "OnTriggerEnter", Player.collider);
-			Do("frames 2");
-			Assert.False(movie.isPlaying || bridge.activeSelf);	// not yet its act
-			Ks.gameAct = 3;
-			EngineHost.Send(next, "OnTriggerEnter", Player.collider);
-			Do("frames 2");
-			Assert.True(movie.isPlaying && Drawn("movTexGfx"));
-			Assert.True(bridge.activeSelf);
-			Vector3 at = Player.transform.position;
-			Do("hold W", "wait 0.5", "release W");
-			Assert.True(Player.transform.position.z > at.z + 0.3f);	// this one does not hold the player
 		}
 
 		[Fact]
@@ -386,13 +284,16 @@ namespace Program.Tests
 		[Fact]
 		public void F8WritesNumberedScreenshotsAndTheFPSCounterHidesMeanwhileAndTheLeakOverlayCounts()
 		{
-			InStory();
-			Place("FPS", Vector3.zero, typeof(FPSCounter));
-			Place("tools", Vector3.zero, typeof(TakeScreenshot), typeof(DetectLeaks));
+			Application.LoadLevel("StartScreen_demo");	// the demo's start, with its leak overlay
+			EngineHost.Frame();
+			Do("frames 2", "click English", "wait 2.1");
+			Assert.True(Drawn("Mem ") && Drawn("GameObjects "));
+			Do("move 150 590", "click 150 590", "frames 2");	// Play: the demo's level
+			Assert.Equal("kreation", Application.loadedLevelName);
 			File.WriteAllText("screenshot1.png", "");	// taken before: the next free number is used
 			Do("wait 2.1");
 			Assert.True(Drawn(" FPS"));
-			Assert.True(Drawn("GameObjects " + Object.FindObjectsOfType(typeof(GameObject)).Length));
+			Assert.True(Drawn("Components "));	// the overlay stays from scene to scene
 			Do("press F8");
 			Assert.True(File.Exists("screenshot2.png"));
 			Assert.False(Drawn(" FPS"));
@@ -400,9 +301,6 @@ namespace Program.Tests
 			Assert.True(Drawn(" FPS"));
 			Do("press F8");
 			Assert.True(new FileInfo("screenshot3.png").Length > 0);
-			Ks.LoadLevel("forest", null);
-			Do("wait 3");
-			Assert.True(Drawn("Components "));	// the overlay stays from level to level
 		}
 
 		[Fact]

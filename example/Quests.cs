@@ -1,0 +1,157 @@
+// The people, quests, music, effects and tools of the levels: what the game's code offers a player in them, with the
+// inspector values their code reads (art stays a blank named placeholder).
+using System.IO;
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>Every level: its music (the level's mobs switch it to battle music in a fight) and the tools ("FPS", the
+		/// frame counter F8's screenshot hides); the first level holds the people and quests, "_AnimDev" the C# mesh loaders.</summary>
+		static void Quests(string level)
+		{
+			GameObject music = Obj("levelMusic", typeof(AudioSource), typeof(LevelMusicController));
+			((LevelMusicController)music.GetComponent(typeof(LevelMusicController))).restartDelay = 5;
+			((mobs)GameObject.Find("mobs").GetComponent(typeof(mobs))).levelMusicObj = music;
+			Obj("FPS", typeof(FPSCounter), typeof(TakeScreenshot));
+			if (level == "_AnimDev") AnimDev();
+			if (level != "adobe_inside") return;
+			People();
+			Glow();
+		}
+
+		/// <summary>West of the spawn point (the player starts facing north, +z), each apart: the act trigger that starts
+		/// scene 1 on the way to Fivinus, who gives its act 1 (a continued game is at scene 1 at least); Blazie, whose
+		/// first tome is out and whose quest makes him a henchie when both tomes are read; Ogre, a henchie for hire; Teella, who
+		/// switches the player to the Teella kid; a video
+		/// NPC; the game board; and "Quests", the quest manager's scenes (woken when the player eats): scene 1's act 1 (open
+		/// the quest window) and act 2, the trigger whose video holds the player until he opens his stats.</summary>
+		static void People()
+		{
+			var sat = (sceneActTrig)Trigger("sceneAct1", new Vector3(-6, 1, 0), new Vector3(1, 4, 4)).AddComponent(typeof(sceneActTrig));
+			sat.scene = sat.act = 1;
+			var fivinus = (NPC_Quest)Npc("Fivinus", new Vector3(-12, 0, 0), typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));
+			fivinus.scene = 1;
+			fivinus.acts = new[] { 1 };
+
+			GameObject blazie = Npc("Blazie", new Vector3(-12, 0, 12), typeof(blazieNPC)), page1 = Tome(1, new Vector3(-20, 1, 12)), page2 = Tome(2, new Vector3(-28, 1, 12));
+			((bookGUI)page1.GetComponentInChildren(typeof(bookGUI))).nextTome = page2;
+			((bookGUI)page2.GetComponentInChildren(typeof(bookGUI))).deActivateObjs = new[] { page1 };	// the old tome is put away
+			page2.SetActive(false);
+			((blazieNPC)blazie.GetComponent(typeof(blazieNPC))).firstTome = page1;
+			var bq = (blazieQuest)Obj("blazieQuest", typeof(blazieQuest)).GetComponent(typeof(blazieQuest));
+			bq.blazieQuestie = blazie;
+			bq.blazieHenchie = Henchie("BlazieHenchie", new Vector3(-12, 0, 12));
+			bq.blazieHenchie.SetActive(false);
+			bq.Tomes = new[] { new GameObject("storetome_page1"), new GameObject("storetome_page2") };	// Blazie's shelf: the pages read
+			foreach (GameObject t in bq.Tomes) t.SetActive(false);
+			Henchie("Ogre", new Vector3(-6, 0, 24));
+			Npc("Teella", new Vector3(-20, 0, 24), typeof(NPC_Switch));	// she makes the Teella kid the player's character
+
+			GameObject video = Npc("videoNPC", new Vector3(-4, 0, -14), typeof(playVideoTexture), typeof(NPC_PlayVideo));
+			var movie = new MovieTexture { name = "videoNPCMovie" };
+			((playVideoTexture)video.GetComponent(typeof(playVideoTexture))).movTex = movie;
+			((NPC_PlayVideo)video.GetComponent(typeof(NPC_PlayVideo))).theVideo = movie;
+
+			GameObject board = Obj("gameBoard", typeof(BoxCollider), typeof(GameBoard));
+			board.tag = "GameBoard";
+			board.transform.position = new Vector3(-20, 1, -20);
+
+			GameObject quests = GameObject.Find("Quests");
+			Art(quests.AddComponent(typeof(AudioSource)));	// the chime of an act done
+			GameObject scene1 = new GameObject("1"), scene2 = new GameObject("2");
+			scene1.transform.parent = scene2.transform.parent = quests.transform;
+			((QuestManager)quests.GetComponent(typeof(QuestManager))).scenes = new[] { scene1, scene2 };
+			var act1 = (ActStatus)new GameObject("act1").AddComponent(typeof(ActStatus));
+			act1.act = 1;
+			act1.transform.parent = scene1.transform;
+			((act9)Step("openTheQuestWindow", act1, typeof(act9))).XP = 3;
+			GameObject act2 = Trigger("act2", new Vector3(-12, 1, -8), new Vector3(2, 4, 2));
+			act2.transform.parent = scene1.transform;
+			((ActStatus)act2.AddComponent(typeof(ActStatus))).act = 2;
+			var vt = (videoTrigger)act2.AddComponent(typeof(videoTrigger));
+			vt.actNum = 2;
+			vt.stopPlayer = true;
+			GameObject mural = Obj("mural", typeof(playVideoTexture));
+			mural.transform.position = new Vector3(-12, 2, -10);
+			((playVideoTexture)mural.GetComponent(typeof(playVideoTexture))).movTex = new MovieTexture { name = "muralMovie" };
+			vt.videoGUITextureObjects = new[] { mural };
+			((act8)Step("openTheStats", (ActStatus)act2.GetComponent(typeof(ActStatus)), typeof(act8))).XP = 2;
+		}
+
+		static GameObject Trigger(string name, Vector3 at, Vector3 size)
+		{
+			var c = (BoxCollider)new GameObject(name).AddComponent(typeof(BoxCollider));
+			c.isTrigger = true;
+			c.size = size;
+			c.transform.position = at;
+			return c.gameObject;
+		}
+
+		/// <summary>A person the action key talks to (tag NPC, a collider), with the "talk" mark over the head, off.</summary>
+		static GameObject Npc(string name, Vector3 at, params System.Type[] components)
+		{
+			GameObject go = Obj(name, components);
+			go.AddComponent(typeof(BoxCollider));
+			go.tag = "NPC";
+			go.transform.position = at;
+			GameObject talk = Obj("talk", typeof(MeshFilter), typeof(MeshRenderer));
+			talk.renderer.enabled = false;
+			talk.transform.parent = go.transform;
+			talk.transform.localPosition = new Vector3(0, 2, 0);
+			return go;
+		}
+
+		/// <summary>A henchie to hire: the character he becomes and his portrait camera.</summary>
+		static GameObject Henchie(string name, Vector3 at)
+		{
+			GameObject go = Npc(name, at, typeof(NPC_Henchie));
+			((NPC_Henchie)go.GetComponent(typeof(NPC_Henchie))).hencie = Prefab("_henchies/" + name.Replace("Henchie", ""));
+			Obj("henchieCam", typeof(Camera)).transform.parent = go.transform;
+			return go;
+		}
+
+		/// <summary>A tome on its pedestal: the pedestal's name gives the page, its child the book.</summary>
+		static GameObject Tome(int page, Vector3 at)
+		{
+			GameObject go = Obj("tome_page" + page, typeof(BoxCollider), typeof(bookGUIPedastal));
+			go.tag = "tome";
+			go.transform.position = at;
+			Obj("book", typeof(bookGUI)).transform.parent = go.transform;
+			return go;
+		}
+
+		static Component Step(string name, ActStatus act, System.Type t)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = act.transform;
+			return go.AddComponent(t);
+		}
+
+		/// <summary>The first level's lights: a lamp whose light pulses and a bulb whose glow colour pulses.</summary>
+		static void Glow()
+		{
+			GameObject lamp = Obj("lamp", typeof(Light), typeof(LightGlowPulse));
+			lamp.transform.position = new Vector3(-3, 3, -3);
+			GameObject bulb = Obj("bulb", typeof(MeshFilter), typeof(MeshRenderer), typeof(VertexGlowPulse));
+			bulb.transform.position = new Vector3(-3, 3, 3);
+			bulb.renderer.sharedMaterial = new Material(Shader.Find("Particles/Additive")) { name = "bulbGlow" };
+			((VertexGlowPulse)bulb.GetComponent(typeof(VertexGlowPulse))).incrementSpeed = 0.05f;
+		}
+
+		/// <summary>"_AnimDev", the developers' level of the title's list: Teella's model loaded and animated by the C# readers
+		/// (IxleniaAnimate, KWASCSharp) from its files, blank ones written when the art is missing: a model of one bone and
+		/// its root animation of one still key.</summary>
+		static void AnimDev()
+		{
+			const string kmf = "Assets/kmf/ixlenias/teella/teella.kmf", kaf = "Assets/kmf/ixlenias/animations/female/root.kaf";
+			if (!File.Exists(kmf)) Write(kmf, w => { foreach (int i in new[] { 1, 1, 0, 1, 1, 1, 0, -1 }) w.Write(i); foreach (float f in new[] { 0f, 0, 0, 1, 0, 0, 0 }) w.Write(f); Name(w, "root"); for (int i = 0; i < 6; i++) w.Write(0); });
+			if (!File.Exists(kaf)) Write(kaf, w => { foreach (int i in new[] { 1, 1, 1, 1, 0, 0, 0, 0 }) w.Write(i); Name(w, "root"); foreach (short s in new short[] { 0, 0, 0, 32767 }) w.Write(s); Name(w, "root"); w.Write(0u); w.Write(1); w.Write(0.1f); w.Write(0); w.Write(0); w.Write(0); w.Write(false); w.Write(false); w.Write(false); });
+			Obj("teella", typeof(MeshFilter), typeof(MeshRenderer), typeof(IxleniaAnimate)).transform.position = new Vector3(-2, 0, 4);
+			Obj("teellaCSharp", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASCSharp)).transform.position = new Vector3(2, 0, 4);
+		}
+		static void Write(string path, System.Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
+		static void Name(BinaryWriter w, string s) { w.Write(s.Length); w.Write(s.ToCharArray()); }
+	}
+}
