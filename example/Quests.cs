@@ -35,7 +35,7 @@ namespace Example
 			fivinus.scene = 1;
 			fivinus.acts = new[] { 1 };
 
-			GameObject blazie = Npc("Blazie", new Vector3(-12, 0, 12), typeof(blazieNPC)), page1 = Tome(1, new Vector3(-20, 1, 12)), page2 = Tome(2, new Vector3(-28, 1, 12));
+			GameObject blazie = Npc("Blazie", new Vector3(-12, 0, 12), typeof(blazieNPC)), page1 = Tome(1, new Vector3(-20, 2, 12)), page2 = Tome(2, new Vector3(-28, 2, 12));
 			((bookGUI)page1.GetComponentInChildren(typeof(bookGUI))).nextTome = page2;
 			((bookGUI)page2.GetComponentInChildren(typeof(bookGUI))).deActivateObjs = new[] { page1 };	// the old tome is put away
 			page2.SetActive(false);
@@ -78,6 +78,8 @@ namespace Example
 			((playVideoTexture)mural.GetComponent(typeof(playVideoTexture))).movTex = new MovieTexture { name = "muralMovie" };
 			vt.videoGUITextureObjects = new[] { mural };
 			((act8)Step("openTheStats", (ActStatus)act2.GetComponent(typeof(ActStatus)), typeof(act8))).XP = 2;
+			scene1.SetActive(false);	// asleep until the manager wakes the scene
+			scene2.SetActive(false);
 		}
 
 		static GameObject Trigger(string name, Vector3 at, Vector3 size)

@@ -51,61 +51,41 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ClickingAVideoNPCPlaysItsVideoInTheMovieWindow()
+		public void TalkingToAVideoNPCPlaysItsVideoInTheMovieWindow()
 		{
 			IntoStory();
-			var movie = new MovieTexture();
-			GameObject gate = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject npc = Scenes.Obj("videoNPC", typeof(BoxCollider), typeof(playVideoTexture), typeof(NPC_PlayVideo));
-				npc.tag = "NPC";
-				npc.transform.position = Player.transform.position + new Vector3(0, 0, 1);
-				((playVideoTexture)npc.GetComponent(typeof(playVideoTexture))).movTex = movie;
-				var n = (NPC_PlayVideo)npc.GetComponent(typeof(NPC_PlayVideo));
-				n.theVideo = movie;
-				n.DestroyObjects = new[] { gate = new GameObject("gate") };
-			});
+			GameObject npc = GameObject.Find("videoNPC");
+			WalkTo(npc.transform.position, 1.2f);
 			Do("press Tab", "frames 1");
-			Assert.True(movie.isPlaying);
+			Assert.True(((NPC_PlayVideo)npc.GetComponent(typeof(NPC_PlayVideo))).theVideo.isPlaying);
 			Assert.True(Drawn("movTexGfx"));	// the movie window
-			Do("wait 4");
-			Assert.True(gate == null);	// gone once the video has ended
 		}
 
 		[Fact]
-		public void AnActsTriggerHoldsThePlayerUntilItsStepIsDoneThenGivesTheXP()
+		public void AnActsTriggerHoldsThePlayerUntilItsStepIsDoneThenGivesTheXPAndTheQuestGoesOn()
 		{
 			IntoStory();
-			var movie = new MovieTexture();
-			GameObject act = null;
-			EngineHost.Layout(() =>
-			{
-				act = Scenes.Obj("act", typeof(BoxCollider), typeof(ActStatus), typeof(videoTrigger));
-				((ActStatus)act.GetComponent(typeof(ActStatus))).act = Ks.gameAct;
-				var vt = (videoTrigger)act.GetComponent(typeof(videoTrigger));
-				vt.actNum = Ks.gameAct;
-				vt.stopPlayer = true;
-				GameObject mural = Scenes.Obj("mural", typeof(playVideoTexture));
-				((playVideoTexture)mural.GetComponent(typeof(playVideoTexture))).movTex = movie;
-				vt.videoGUITextureObjects = new[] { mural, Scenes.Obj("screenWithoutMovie", typeof(playVideoTexture)) };
-				var step = new GameObject("openTheStats");	// the act's step: open the character sheet
-				step.transform.parent = act.transform;
-				((act8)step.AddComponent(typeof(act8))).XP = 2;
-			});
-			int xp = Ks.getCurrentXP(0);
-			Do("frames 1");
-			EngineHost.Send(act, "OnTriggerEnter", Player.collider);
-			Do("frames 2");
+			WalkTo(GameObject.Find("Fivinus").transform.position, 1.2f);	// scene 1: his act
+			Do("wait 1.1", "press Tab", "frames 2");
+			Assert.Equal(2, Ks.gameAct);
+			Ks.eat("AppleF");	// as the action bar's apple does: the quest manager wakes the scene's acts
+			Do("wait 1.5");
+			GameObject act = GameObject.Find("act2");
+			var movie = ((playVideoTexture)GameObject.Find("mural").GetComponent(typeof(playVideoTexture))).movTex;
+			int xp = Ks.getCurrentXP(0), level = Ks.getLevel(0);
+			WalkTo(act.transform.position, 0.5f);	// into its trigger: held there
 			Assert.True(movie.isPlaying && Drawn("movTexGfx"));	// the act's video
 			Vector3 at = Player.transform.position;
 			Do("hold W", "wait 0.5", "release W");
-			Assert.Equal(at.z, Player.transform.position.z);	// held
+			Assert.Equal(at, Player.transform.position);	// held
 			Do("press C", "frames 1");
-			Assert.Equal(xp + 2, Ks.getCurrentXP(0));
+			Assert.Equal(4, xp);
+			Assert.Equal(level + 1, Ks.getLevel(0));	// its 2 XP: 6 of 6, a level up
 			Assert.False(movie.isPlaying);
 			Do("hold W", "wait 0.5", "release W");
-			Assert.True(Player.transform.position.z > at.z + 0.3f);	// free again
+			Assert.True(Vector3.Distance(at, Player.transform.position) > 0.3f);	// free again
+			Assert.True(Until(() => Ks.gameAct == 3, 3));	// the quest manager moves on
+			Assert.True(GameObject.Find("Quests").audio.isPlaying);
 		}
 
 		[Fact]

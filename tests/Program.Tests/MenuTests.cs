@@ -200,18 +200,10 @@ namespace Program.Tests
 		[Fact]
 		public void ATomeClickedShowsItsPageAndIsKeptAsRead()
 		{
-			IntoStory(); Do("wait 1");
-			Transform p = GameObject.FindWithTag("Player").transform;
-			GameObject tome = null;
-			EngineHost.Layout(() =>
-			{
-				tome = new GameObject("tome_page1");	// a pedestal: its name gives the page
-				tome.tag = "tome";
-				tome.transform.position = p.position + p.forward * 3f + Vector3.up;
-				tome.AddComponent(typeof(BoxCollider));
-				tome.AddComponent(typeof(bookGUIPedastal));
-				new GameObject("book").AddComponent(typeof(bookGUI)).transform.parent = tome.transform;
-			});
+			IntoStory();
+			GameObject tome = GameObject.Find("tome_page1");	// a pedestal: its name gives the page
+			WalkTo(tome.transform.position, 3);
+			Do("wait 1");	// the camera swings round behind him
 			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(tome.transform.position);
 			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
 			Do("move " + at, "wait 0.3", "click " + at, "frames 1");

@@ -114,36 +114,22 @@ namespace Program.Tests
 			next.Execute("quit");
 		}
 
-		/// <summary>A tome of the level two metres in front of the player: a pedestal named "..._page2" with its book.</summary>
-		static void Tome()
-		{
-			Transform p = Player.transform;
-			Place<bookGUIPedastal>("tome_page2", t =>
-			{
-				t.tag = "tome";
-				t.transform.position = p.position + p.forward * 2;
-				new GameObject("book").AddComponent(typeof(bookGUI)).transform.parent = t.transform;
-			});
-		}
-
 		[Fact]
 		public void ReadingATomePageGivesXPOnceAndLevelsUpAndIsRememberedNextRun()
 		{
-			ToStory(Game);
-			Tome();
-			Do("frames 2");
+			IntoStory();
+			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
 			Assert.Equal(1, Ks.getLevel(0));
 			Do("press Tab", "frames 2");
 			Assert.Equal(2, Ks.getLevel(0));	// 100 XP for a page read at level 1
-			Host next = StartAgain();
-			ToStory(next);
+			RunAgain();
+			IntoStory();
 			Assert.Equal(2, Ks.getLevel(0));
 			int xp = Ks.getCurrentXP(0);
-			Tome();
-			Run(next, "frames 2", "press Tab", "frames 2");
+			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
+			Do("press Tab", "frames 2");
 			Assert.Equal(xp, Ks.getCurrentXP(0));	// the page was read before: no XP again
 			Assert.Equal(2, Ks.getLevel(0));
-			next.Execute("quit");
 		}
 
 		[Fact]
@@ -317,10 +303,9 @@ namespace Program.Tests
 		[Fact]
 		public void TheGameBoardOffersTheGamesToPlayAloneSinceNoServerAnswers()
 		{
-			ToStory(Game);
-			Transform p = Player.transform;
-			Place<GameBoard>("gameBoard", b => { b.tag = "GameBoard"; b.transform.position = p.position + p.forward * 2; });
-			Do("frames 2", "press Tab", "frames 2");
+			IntoStory();
+			WalkTo(GameObject.FindWithTag("GameBoard").transform.position, 3);
+			Do("press Tab", "frames 2");
 			Assert.True(Drawn("Arcade Mode") && Drawn("Versus Mode"));	// the games to play here, alone
 			Do("click Cancel", "frames 2");
 			Assert.False(Drawn("Arcade Mode"));
