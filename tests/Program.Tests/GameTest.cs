@@ -72,6 +72,15 @@ namespace Program.Tests
 			return player;
 		}
 
+		/// <summary>The developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
+		protected void ToAnimDev()
+		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;
+			Do("frames 2", "click _AnimDev", "wait 2");
+			Assert.Equal("_AnimDev", Application.loadedLevelName);
+		}
+
 		protected static bool Drawn(string textOrTexture) { return EngineHost.FindControl(textOrTexture) != null; }
 
 		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }

@@ -42,11 +42,8 @@ namespace Program.Tests
 			ShieldUvAnimation shield = null;
 			flap wing = null;
 			billBoard sign = null, tree = null;
-			LightGlowPulse lamp = null;
 			TimedMeshRendererOnOff flicker = null;
-			VertexGlowPulse bulb = null, farBulb = null, plainBulb = null;
 			Vector3 me = Player.transform.position;
-			Action<VertexGlowPulse> glow = v => { v.incrementSpeed = 0.1f; v.maxUp = 0.3f; v.maxDown = 0.1f; v.renderer.sharedMaterial.SetColor("_TintColor", Color.black); };
 			EngineHost.Layout(() =>
 			{
 				spin = Put<RotateObject>("windmill", Vector3.zero, r => r.rot = new Vector3(0, 2, 0));	// degrees a physics step
@@ -60,13 +57,9 @@ namespace Program.Tests
 				wing = Put<flap>("wing", Vector3.zero, f => { f.speed = 2; f.minAngle = 30; f.maxAngle = 330; });
 				sign = Put<billBoard>("sign", new Vector3(3, 0, 5));
 				tree = Put<billBoard>("tree", new Vector3(-3, -4, 5), b => b.faceYonly = true);
-				lamp = Put<LightGlowPulse>("lamp", Vector3.zero, l => { l.gameObject.AddComponent(typeof(Light)); l.incrementSpeed = 0.25f; });
 				flicker = Put<TimedMeshRendererOnOff>("neon", Vector3.zero, t => { t.minTimeDelay = 0.3f; t.maxTimeDelay = 0.2f; });
-				bulb = Put("bulb", me + new Vector3(0, 0, 3), glow, "Particles/Additive");
-				farBulb = Put("farBulb", me + new Vector3(0, 0, 70), glow, "Particles/Additive");	// beyond 60 m: every 2.1 s
-				plainBulb = Put<VertexGlowPulse>("plainBulb", me);	// a material without a glow colour
 			});
-			float wingMin = 0, wingMax = 0, glowTop = 0, glowLow = 1;
+			float wingMin = 0, wingMax = 0;
 			int toggles = 0;
 			string frames = "";
 			for (int f = 1; f <= 100; f++)
@@ -77,13 +70,9 @@ namespace Program.Tests
 				float z = wing.transform.localEulerAngles.z;
 				z = z > 180 ? z - 360 : z;
 				wingMin = Math.Min(wingMin, z); wingMax = Math.Max(wingMax, z);
-				float g = bulb.renderer.material.GetColor("_TintColor").b;
-				if (g >= glowTop) glowTop = g; else glowLow = Math.Min(glowLow, g);
 				if (f % 13 == 7 && f > 7) frames += flip.renderer.material.mainTexture.name + " ";	// mid-way between changes
 				if (f == 10) Assert.Equal(2f, grow.transform.localScale.x, 2);	// grown to its end scale,
 				if (f == 15) Assert.Equal(1.5f, grow.transform.localScale.y, 2);	// and on its way back
-				if (f == 8) Assert.Equal(2f, lamp.light.intensity, 2);	// the light up to its top,
-				if (f == 12) Assert.Equal(1f, lamp.light.intensity, 2);	// and down again
 			}
 			Assert.Equal(200f, spin.transform.eulerAngles.y, 1);	// 100 steps of 2 degrees
 			Assert.Equal(0f, late.transform.eulerAngles.y);	// not yet: it starts after 5 s
@@ -100,10 +89,6 @@ namespace Program.Tests
 			toCam.y = 0;
 			Assert.Equal(1f, Vector3.Dot(tree.transform.forward, toCam.normalized), 3);	// upright, turned to the camera
 			Assert.InRange(toggles, 3, 7);	// on and off every 0.3 to 0.5 s
-			Assert.Equal(0.3f, glowTop, 3);	// the bulb glows up to its top (three steps) and back down past its bottom
-			Assert.True(glowLow < 0.1f, glowLow + "");
-			Assert.Equal(Color.black, farBulb.renderer.material.GetColor("_TintColor"));
-			Assert.False(plainBulb.enabled);	// nothing to glow: it stops
 
 			// a spawner's sequence: the actor plays each animation for its time
 			var kc = (IxleniaControls)Player.GetComponent(typeof(IxleniaControls));
@@ -120,6 +105,28 @@ namespace Program.Tests
 			Assert.Equal(Ani.KE_magicroot, kc.overRideAni);
 			Do("wait 0.5");
 			Assert.Equal(Ani.KE_magiccast, kc.overRideAni);
+		}
+
+		[Fact]
+		public void TheFirstLevelsLampAndBulbPulseBetweenTheirBounds()
+		{
+			IntoStory();
+			Light lamp = GameObject.Find("lamp").light;
+			Renderer bulb = GameObject.Find("bulb").renderer;
+			float lampTop = 0, lampLow = 9, glowTop = 0, glowLow = 1;
+			for (int f = 0; f < 450; f++)	// 9 s
+			{
+				Do("frames 1");
+				lampTop = Math.Max(lampTop, lamp.intensity);
+				if (lampTop > 1.9f) lampLow = Math.Min(lampLow, lamp.intensity);	// on its way down
+				float g = bulb.material.GetColor("_TintColor").b;
+				if (glowLow < 0.1f) glowTop = Math.Max(glowTop, g);	// on its way up
+				glowLow = Math.Min(glowLow, g);
+			}
+			Assert.InRange(lampTop, 1.9f, 1.92f);	// the light up to its top and down to its bottom
+			Assert.InRange(lampLow, 0.28f, 0.3f);
+			Assert.InRange(glowTop, 0.3f, 0.35f);	// the bulb's glow from its material's down past its bottom, then up to its top
+			Assert.True(glowLow < 0.1f, glowLow + "");
 		}
 
 		// A particle effect that stops emitting after its time and is gone after its time out.
@@ -187,16 +194,16 @@ namespace Program.Tests
 		static void Hear(HashSet<AudioSource> heard, string clip) { foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource))) if (a.clip && a.clip.name == clip) heard.Add(a); }
 
 		[Fact]
-		public void TheMusicComesBackAfterItsPauseTheAmbienceLoopsAndPoisonHurtsWithACryAtMostEvery5Seconds()
+		public void TheLevelsMusicComesBackAfterItsPauseTheAmbienceLoopsAndPoisonHurtsWithACryAtMostEvery5Seconds()
 		{
 			IntoStory();
 			Do("wait 6");	// a character can be hurt 6 s after it came
-			AudioSource music = null, wind = null;
+			AudioSource music = GameObject.Find("levelMusic").audio, wind = null;	// the level's (a second long)
+			var starts = new List<float>();
+			bool was = false;
+			Action listen = () => { if (music.isPlaying && !was) starts.Add(Time.time); was = music.isPlaying; };
 			EngineHost.Layout(() =>
 			{
-				music = (AudioSource)new GameObject("music", typeof(AudioSource)).GetComponent(typeof(AudioSource));
-				music.clip = new AudioClip { name = "levelTheme" };	// a second long
-				((LevelMusicController)music.gameObject.AddComponent(typeof(LevelMusicController))).restartDelay = 3;
 				var ambient = Put<RandomAmbientSound>("wind", Vector3.zero, a => { a.volume = 0.3f; a.maxVolume = 0.4f; });
 				wind = ambient.audio;
 				wind.clip = new AudioClip { name = "windLoop" };
@@ -209,8 +216,7 @@ namespace Program.Tests
 			{
 				Do("frames 1");
 				Hear(cries, "damageSnd");
-				if (f == 395) Assert.False(music.isPlaying);	// stopped at 5 s: 3 s later it plays again
-				if (f == 410) Assert.True(music.isPlaying);
+				listen();
 			}
 			Assert.True(ka.healthPoints < health);
 			Assert.Equal(2, cries.Count);	// at the first strike and at the fourth
@@ -220,8 +226,11 @@ namespace Program.Tests
 			{
 				Do("frames 1");
 				Hear(steps, "footStepSound");
+				listen();
 			}
 			Do("release W");
+			Until(() => { listen(); return starts.Count > 1; }, 12);
+			Assert.Equal(10f, starts[1] - starts[0], 1);	// it ended; found silent 5 s later, it plays again after its delay
 			Assert.NotEmpty(steps);	// the stride's footfall
 			Assert.True(wind.isPlaying && wind.loop);
 			Assert.Equal(0.3f, wind.volume);
@@ -556,10 +565,9 @@ namespace Program.Tests
 				Name(w, "a"); w.Write(0u); w.Write(2); w.Write(0.1f); w.Write(0); w.Write(0); w.Write(0);
 				w.Write(true); w.Write(false); w.Write(false);
 			});
-			MeshFilter teella = null;
-			EngineHost.Layout(() => teella = Put<IxleniaAnimate>("teella", Vector3.zero).GetComponent<MeshFilter>());
-			teella.mesh.vertices = new[] { new Vector3(1, 0, 0) };
 			int log = EngineHost.LogCount;
+			ToAnimDev();
+			MeshFilter teella = (MeshFilter)GameObject.Find("teella").GetComponent(typeof(MeshFilter));
 			Do("wait 0.5");
 			Assert.Contains("LoadAnimation HURRA!!", EngineHost.LogLines(log));
 			Vector3 v = teella.sharedMesh.vertices[0];

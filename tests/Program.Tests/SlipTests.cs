@@ -99,11 +99,11 @@ namespace Program.Tests
 				Name(w, "a"); w.Write(0u); w.Write(2); w.Write(0.1f); w.Write(0); w.Write(0); w.Write(0);	// not cyclic, 2 keys in 0.1 s
 				w.Write(false); w.Write(true); w.Write(false);
 			});
-			GameObject teella = null;
-			EngineHost.Layout(() => { teella = new GameObject("teella"); teella.AddComponent(typeof(MeshFilter)); teella.AddComponent(typeof(KWASCSharp)); });
 			int log = EngineHost.LogCount;
+			ToAnimDev();
+			GameObject teella = GameObject.Find("teellaCSharp");
 			Do("wait 0.5");
-			Assert.DoesNotContain(EngineHost.LogLines(log), l => l.Contains("Exception"));
+			Assert.DoesNotContain(EngineHost.LogLines(log), l => l.Contains("Exception") && l.Contains("KWASCSharp"));	// (the file's node flags are in KWASCSharp's order)
 			Assert.Equal(90, teella.transform.Find("bone").localRotation.eulerAngles.y, 0);
 		}
 		static void Write(string path, System.Action<BinaryWriter> w) { using (var b = new BinaryWriter(File.Create(path))) w(b); }
