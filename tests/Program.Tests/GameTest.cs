@@ -72,10 +72,11 @@ namespace Program.Tests
 			return player;
 		}
 
-		/// <summary>The developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
+		/// <summary>Behind the licence, the developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
 		protected void ToAnimDev()
 		{
 			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
 			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;
 			Do("frames 2", "click _AnimDev", "wait 2");
 			Assert.Equal("_AnimDev", Application.loadedLevelName);
