@@ -17,7 +17,7 @@ namespace Program.Tests
 		readonly string oldDir = Directory.GetCurrentDirectory();
 		protected readonly string Dir = Path.Combine(Path.GetTempPath(), "ixlenia-test-" + Guid.NewGuid().ToString("N"));
 		protected readonly StringWriter Output = new StringWriter();
-		protected readonly Host Game;
+		protected Host Game;
 
 		protected GameTest()
 		{
@@ -72,6 +72,16 @@ namespace Program.Tests
 			return player;
 		}
 
+		/// <summary>Behind the licence, the developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
+		protected void ToAnimDev()
+		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
+			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;
+			Do("frames 2", "click _AnimDev", "wait 2");
+			Assert.Equal("_AnimDev", Application.loadedLevelName);
+		}
+
 		protected static bool Drawn(string textOrTexture) { return EngineHost.FindControl(textOrTexture) != null; }
 
 		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
@@ -87,6 +97,30 @@ namespace Program.Tests
 			for (int i = 0; i < spells.Length; i++)
 				set.Invoke(bar, new object[] { 0, 4 + i, mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
 			bar.loadSlots(0);
+		}
+
+		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>
+		protected void RunAgain()
+		{
+			Game.Execute("quit");
+			Game = new Host(Output);
+			Game.Start();
+		}
+
+		/// <summary>Walks the player as a player does: turns (Q/E) until he faces the place, then walks (W) until he is that near
+		/// (or is held where he is).</summary>
+		protected void WalkTo(Vector3 to, float near)
+		{
+			Transform p = Player.transform;
+			Func<Vector3> way = () => { Vector3 d = to - p.position; d.y = 0; return d; };
+			string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
+			Do("hold " + turn);
+			Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
+			Do("release " + turn, "hold W");
+			Vector3 last = p.position;
+			int still = 0;
+			Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5; }, 30);
+			Do("release W", "frames 5");
 		}
 
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
