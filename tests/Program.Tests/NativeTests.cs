@@ -327,7 +327,7 @@ namespace Program.Tests
 			string[] worker = GameThreads().Except(before).ToArray();
 			Assert.NotEmpty(worker);
 			Do("quit");
-			Thread.Sleep(200);
+			for (int i = 0; i < 40 && GameThreads().Intersect(worker).Any(); i++) Thread.Sleep(50);	// it ends within its next turns
 			Assert.Empty(GameThreads().Intersect(worker));
 		}
 	}
