@@ -1,4 +1,4 @@
-// The menu scenes beside the start screen: character creation, the tutorial, the demo's menu, level and end screen, and
+// The menu scenes beside the start screen: character creation, the tutorials (Tutorials.cs), the demo's menu, level and end screen, and
 // the intro cut-scenes.
 using UnityEngine;
 
@@ -15,18 +15,11 @@ namespace Example
 					DemoMenu();
 					Obj("leaks", typeof(DetectLeaks));	// the demo's GUI: the leak overlay, kept from scene to scene
 					return true;
-				case "forest_tutorial":
-					ForestTutorial();
-					return true;
 				case "kreation":
 					PlayerSelect().isDemoMode = true;
 					Level(level);
 					DemoQuest();
 					DemoEnding();
-					return true;
-				case "cathedral_LOD":
-					Level(level);
-					CathedralIntro();
 					return true;
 				case "_end":
 					DemoSelect();
@@ -37,49 +30,8 @@ namespace Example
 					NewIxlenia(level.EndsWith("_demo"));
 					return true;
 				default:
-					return false;
+					return Tutorial(level);
 			}
-		}
-
-		/// <summary>The tutorial of the title screen: its own game manager (tutorial mode, the tutorial character), the level's
-		/// standard objects, and the Dorbera tutorial with its actors, rings and cut-scene cameras.</summary>
-		static void ForestTutorial()
-		{
-			IxleniaSelect ks = PlayerSelect();
-			ks.isTutorial = true;
-			ks.demoIxlenia = Prefab("_netplayers/Dorbera");
-			ks.gameObject.AddComponent(typeof(AudioSource));	// the tutorial's "step done" sound
-			Level("forest_tutorial");
-			GameObject cam = GameObject.Find("Player_Camera");
-			GameObject dorbera = Obj("dorbera", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			GameObject teellaActor = Obj("teellaActor", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			GameObject teella = (GameObject)Object.Instantiate(Prefab("_netplayers/Teella"));
-			teella.AddComponent(typeof(AIIxleniaShade));
-			teella.SetActive(false);
-			var aSeqTrig = (animSeqTrig)Obj("animSeqTrig", typeof(animSeqTrig)).GetComponent(typeof(animSeqTrig));
-			aSeqTrig.mainCamera = cam;
-			for (int i = 0; i < 9; i++) new GameObject("Camera" + i);	// the cut-scene's shots, in order
-			// the tutorial comes last: its Start finds the actors started
-			var t = (dorberaTutorial)new GameObject("tutorial").AddComponent(typeof(dorberaTutorial));
-			Art(t);
-			t.mainCamera = cam;
-			t.Slots = (slots)cam.GetComponent(typeof(slots));
-			t.levelMusic = Inactive("levelMusic", typeof(AudioSource));
-			t.dorbera = dorbera;
-			t.dorberaDests = Objs("dorberaDest", 2);
-			t.teellaActor = teellaActor;
-			t.teella = teella;
-			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));
-			t.teellaDests = Objs("teellaDest", 8);
-			t.rings = Objs("ring", 4);
-			foreach (GameObject ring in t.rings) ring.SetActive(false);
-			t.ivy = new GameObject("ivy");
-			t.wallOfFire = Inactive("wallOfFire");
-			t.foeSpell = Inactive("foeSpell");
-			t.henchie = Prefab("_henchies/Teella");
-			t.brutalMoveSnd = new AudioSource[3];
-			for (int i = 0; i < 3; i++) t.brutalMoveSnd[i] = (AudioSource)Inactive("brutalMove" + i, typeof(AudioSource)).GetComponent(typeof(AudioSource));
-			t.aSeqTrig = aSeqTrig;
 		}
 
 		/// <summary>The demo's quest (IxleniaDemoTutorial): the arrows that show the way, off; the brackets to take, the
