@@ -259,7 +259,7 @@ namespace Example
 		}
 
 		/// <summary>Teella Live's tutorial: Dorbera meets Teella by the academy, the seeker's lightning strikes five times
-		/// (the last on a ledge, where the player begins), Teella falls.</summary>
+		/// (the last on a ledge, where the lesson puts the player), Teella falls to the level's spawn point.</summary>
 		static void TeellaLiveTutorial()
 		{
 			GameObject cam = TutorialLevel("mainmenu", "Teella");
@@ -270,7 +270,7 @@ namespace Example
 			GameObject[] a = Actors(new[] { "dorbera", "teella", "teellaTrans", "teellaDead" }, anis).Select(k => k.gameObject).ToArray();
 			StopCameras(7);
 			var strike = new Vector3(0, 84, 0);	// the lightning's last strike, on a ledge
-			GameObject.Find(((IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect))).spawnPoint).transform.position = strike;
+			new GameObject("spawnPoint");	// where Teella's fall puts the player (the script finds it by name)
 			var ledge = (BoxCollider)new GameObject("ledge").AddComponent(typeof(BoxCollider));
 			ledge.transform.position = strike - Vector3.up * 0.5f;
 			ledge.size = new Vector3(40, 1, 40);
