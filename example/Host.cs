@@ -1,4 +1,4 @@
-// The start: does the engine's part. It lays out the first scene (the patcher), lays out each scene the game loads,
+// The start (with the argument "demo": the demo build): does the engine's part. It lays out the first scene (the patcher), lays out each scene the game loads,
 // runs the frames and reads commands, from standard input or from a test:
 //   wait S | frames N | click X Y | click NAME | move X Y | press KEY | hold KEY | release KEY | type TEXT | screen | quit
 using System;
@@ -19,16 +19,17 @@ namespace Example
 		public static void Main(string[] args)
 		{
 			var host = new Host(Console.Out);
-			host.Start();
+			host.Start(args.Length > 0 && args[0] == "demo");
 			string line;
 			while (!host.Ended && (line = Console.In.ReadLine()) != null) host.Execute(line);
 			if (!host.Ended) host.Execute("quit");
 		}
 
-		/// <summary>Starts the game at its first scene.</summary>
-		public void Start()
+		/// <summary>Starts the game, or its demo build, at its first scene.</summary>
+		public void Start(bool demo = false)
 		{
 			EngineHost.Reset();
+			Scenes.Demo = demo;
 			EngineHost.SceneLoader = Scenes.Load;
 			EngineHost.PrefabLoader = Scenes.Prefab;
 			Application.LoadLevel("patcher");

@@ -18,8 +18,10 @@ namespace Example
 				case "kreation":
 					PlayerSelect().isDemoMode = true;
 					Level(level);
-					DemoQuest();
-					DemoEnding();
+					DemoEnding(DemoQuest());
+					return true;
+				case DemoFlyThroughLevel:
+					DemoFlyThrough();
 					return true;
 				case "_end":
 					DemoSelect();
@@ -35,27 +37,29 @@ namespace Example
 		}
 
 		/// <summary>The demo's quest (IxleniaDemoTutorial): the arrows that show the way, off; the brackets to take, the
-		/// first in front of the spawn point; three boards, the first with the skeleton on it, the next two hidden, the
-		/// second with its rider; Krei's quest, off until the dartboard is done.</summary>
-		static void DemoQuest()
+		/// first in front of the spawn point; three riders (their bodies the quest watches: a rider knocked off falls as a
+		/// rag doll and his own body is hidden), the skeleton shown, the next two hidden; Krei's quest, off until the
+		/// dartboard is done.</summary>
+		static GameObject DemoQuest()
 		{
 			GameObject[] arrows = Objs("arrow", 7), brackets = new GameObject[6];
 			foreach (GameObject a in arrows) a.SetActive(false);
+			arrows[6].transform.position = DemoEndAt;	// the last: to where the demo ends
 			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), new Vector3(0, 2, 2 + 10 * i), Quaternion.identity);
-			var boards = new MeshRenderer[3];
-			for (int i = 0; i < boards.Length; i++)
+			var riders = new IxleniaAttack[3];
+			GameObject ragDoll = EngineHost.Prefab("ragDoll", r =>	// the body a knocked-off rider falls as
 			{
-				boards[i] = (MeshRenderer)Obj("board" + i, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer));
-				boards[i].transform.position = new Vector3(20, 0, 10 * i);
-				boards[i].enabled = i == 0;
-			}
-			var riders = new IxleniaAttack[2];
+				foreach (System.Type c in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(Rigidbody) }) r.AddComponent(c);
+				Obj("weapon", typeof(MeshFilter), typeof(MeshRenderer)).transform.parent = r.transform;
+			});
 			for (int i = 0; i < riders.Length; i++)
 			{
-				var go = new GameObject(i == 0 ? "skeleton" : "rider");
+				var go = new GameObject(i == 0 ? "skeleton" : "rider" + i);
 				Character(go);
-				go.transform.position = boards[i].transform.position + Vector3.up;
+				go.transform.position = new Vector3(20, 1, 10 * i);
 				riders[i] = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+				riders[i].ragDoll = ragDoll;
+				go.renderer.enabled = i == 0;	// the next two come when the quest calls them
 			}
 			var krei = (NPC_Quest)Npc("krei", new Vector3(14, 0, 0), typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));	// talked to in scene 2, act 3
 			krei.scene = 2;
@@ -65,16 +69,26 @@ namespace Example
 			t.playerIndicatorObjs = arrows;
 			t.watchObjs = brackets;
 			t.skeletonIxleniaAttack = riders[0];
-			t.watchMRs = boards;
-			t.watchKAs = riders;
+			t.watchMRs = System.Array.ConvertAll(riders, r => (MeshRenderer)r.renderer);	// a rider knocked off (IxleniaAttack.doRagDoll) is hidden
+			t.watchKAs = new[] { riders[0], riders[1] };
 			t.kreiQuest = krei;
+			return arrows[6];
 		}
 
-		/// <summary>The demo's ending cut-scene in its level, waiting to be switched on when the demo's story ends: smoke,
+		static readonly Vector3 DemoEndAt = new Vector3(-10, 0, 0);
+
+		/// <summary>The demo's ending cut-scene in its level, switched on by the trigger the quest's last arrow points to
+		/// (a videoTrigger of the last act, with no video) when the player comes there: smoke,
 		/// the end music, an eye camera, the player placed with the weapon drawn, this object's animation, a fade to black
 		/// along a camera path, then the end screen.</summary>
-		static void DemoEnding()
+		static void DemoEnding(GameObject indicator)
 		{
+			var trig = (videoTrigger)Obj("demoEndTrigger", typeof(BoxCollider), typeof(ActStatus), typeof(videoTrigger)).GetComponent(typeof(videoTrigger));
+			trig.collider.isTrigger = true;	// the quest's last act (scene 3 act 6): the player comes here and the end plays
+			trig.transform.position = DemoEndAt;
+			((BoxCollider)trig.collider).size = new Vector3(4, 4, 4);
+			trig.actNum = 6;
+			trig.videoGUITextureObjects = new GameObject[0];
 			GameObject go = Inactive("demoEnd", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni), typeof(DemoEnd));
 			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
 			ani.kmfPath = ani.kafPath = "demoEnd/";
@@ -93,6 +107,8 @@ namespace Example
 			end.smoke2 = Inactive("smoke2");
 			end.eyeSmoke = Inactive("eyeSmoke");
 			end.blackFader = Fader("blackFader");
+			end.destroyIndicator = indicator;
+			trig.activateObjects = new[] { go };
 		}
 
 		/// <summary>The forest's intro, the game's intro in "_logo" (IxleniaSelect.isIntro): the camera flies a path that
@@ -140,6 +156,36 @@ namespace Example
 			intro.gradientFill = new[] { Fader("gradientFill0"), Fader("gradientFill1") };
 		}
 
+		/// <summary>The demo's fly-through over its land; the scene's name is not in the code: this one is the example's.</summary>
+		public const string DemoFlyThroughLevel = "kreation_flyThrough";
+
+		/// <summary>The demo's intro, its "_logo": a camera flies a path, the title shows, the logo goes, then the fly-through.</summary>
+		static void DemoIntro()
+		{
+			var intro = (DemoLoadLevel)Obj("introCam", typeof(Camera), typeof(DemoLoadLevel)).GetComponent(typeof(DemoLoadLevel));
+			SplinePath(intro.gameObject, 4).stopIDX = 3;
+			intro.levelName = DemoFlyThroughLevel;
+			intro.activeAtIDX = 1;
+			intro.activeObjs = new[] { Inactive("title") };
+			intro.deActiveAtIDX = 2;
+			intro.deActiveObjs = new[] { new GameObject("logo") };
+		}
+
+		/// <summary>The fly-through: the demo's land with its game manager (in select mode: no player), the player's camera
+		/// flying a path, handed back at its fourth point, then the demo's menu.</summary>
+		static void DemoFlyThrough()
+		{
+			IxleniaSelect ks = PlayerSelect();
+			ks.isDemoMode = ks.isInSelectMode = true;
+			Level(DemoFlyThroughLevel);
+			GameObject cam = GameObject.Find("Player_Camera");
+			var fly = (DemoFlyTrough)new GameObject("flyThrough").AddComponent(typeof(DemoFlyTrough));
+			fly.fs = SplinePath(cam, 4);
+			fly.activateCam = (IxleniaCamera)cam.GetComponent(typeof(IxleniaCamera));
+			fly.fadeCam = (FadeoutLineOfSight)cam.GetComponent(typeof(FadeoutLineOfSight));
+			fly.triggerAtIndex = 3;
+		}
+
 		/// <summary>A full-screen GUITexture of the cut-scenes.</summary>
 		static GUITexture Fader(string name)
 		{
@@ -147,9 +193,11 @@ namespace Example
 		}
 
 		/// <summary>A camera path of that many points, one a second.</summary>
-		static FollowSpline SplinePath(string name, int points)
+		static FollowSpline SplinePath(string name, int points) { return SplinePath(new GameObject(name), points); }
+
+		static FollowSpline SplinePath(GameObject go, int points)
 		{
-			var fs = (FollowSpline)new GameObject(name).AddComponent(typeof(FollowSpline));
+			var fs = (FollowSpline)go.AddComponent(typeof(FollowSpline));
 			fs.Points = new Vector3[points];
 			fs.Rotations = new Quaternion[points];
 			for (int i = 0; i < points; i++) { fs.Points[i] = new Vector3(i * 10f, 5f, 0f); fs.Rotations[i] = Quaternion.identity; }
@@ -179,11 +227,12 @@ namespace Example
 			((Behaviour)PlayerCamera(false).AddComponent(typeof(IxleniaCamera))).enabled = false;
 		}
 
-		/// <summary>The demo's main menu: the demo's own game manager and the menu with its four buttons (play, quit,
-		/// options, home page) over two camera views.</summary>
+		/// <summary>The demo's main menu: the demo's own game manager, the graphics settings the options read, and the menu
+		/// with its four buttons (play, quit, options, home page) over two camera views.</summary>
 		static void DemoMenu()
 		{
 			DemoSelect();
+			Obj("_stuff", typeof(PerformanceTweak));	// the options' graphics page
 			var menu = (demoMainMenu)Obj("demoMenu", typeof(demoMainMenu)).GetComponent(typeof(demoMainMenu));
 			menu.buttonPos = new[] { new Vector2(96, 560), new Vector2(96, 640), new Vector2(800, 560), new Vector2(800, 640) };
 			menu.buttonDim = new[] { new Vector2(128, 64), new Vector2(128, 64), new Vector2(128, 64), new Vector2(128, 64) };

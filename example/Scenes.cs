@@ -7,6 +7,9 @@ namespace Example
 {
 	public static partial class Scenes
 	{
+		/// <summary>The demo build (the example's "demo" start): its "_logo" is the demo's intro.</summary>
+		public static bool Demo;
+
 		/// <summary>The first scene: the patcher, with GameSpy beside it.</summary>
 		public static void Patcher()
 		{
@@ -37,6 +40,7 @@ namespace Example
 					new GameObject("_aInit").AddComponent(typeof(_aInit));
 					break;
 				case "_logo":
+					if (Demo) { DemoIntro(); break; }
 					PlayerSelect().isIntro = true;
 					PlayerCamera(false);
 					ForestIntro();
