@@ -21,6 +21,15 @@ namespace Program.Tests
 
 		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
 
+		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen.</summary>
+		void ToDemoMenu()
+		{
+			Game.Start(true);
+			Do("wait 6", "click play");
+			WaitFor(() => Application.loadedLevelName == "StartScreen_demo", 20);
+			Do("frames 2", "click English", "wait 1");
+		}
+
 		/// <summary>Runs the game a second at a time until the condition holds, at most that many seconds.</summary>
 		void WaitFor(System.Func<bool> condition, int seconds) { for (int i = 0; i < seconds && !condition(); i++) Do("wait 1"); }
 
@@ -55,11 +64,14 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheDemoMenuPlaysTheDemoLevel()
+		public void TheDemoMenuPlaysTheDemoLevelAndShowsItsOptions()
 		{
-			Load("StartScreen_demo");
-			Do("frames 2", "click English", "wait 1");
+			ToDemoMenu();
 			Assert.True(Drawn("menuFrame"));
+			Do("move 850 590", "click 850 590", "frames 2");	// options: the graphics settings
+			int seen = EngineHost.LogCount;
+			Do("frames 5");
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			Do("move 150 590");
 			Assert.True(Drawn("playDemo"));	// the button under the mouse
 			Do("click 150 590", "frames 2");
@@ -70,9 +82,12 @@ namespace Program.Tests
 		[Fact]
 		public void TheDemosEndLeadsToTheEndScreenWhoseQuitOpensTheShop()
 		{
-			Load("StartScreen_demo");
-			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "wait 1");
-			foreach (GameObject go in EngineHost.AllObjects) if (go.name == "demoEnd") go.SetActive(true);	// the demo's story is over
+			ToDemoMenu();
+			Do("move 150 590", "click 150 590", "wait 1");
+			Ks.gameScene = 3; Ks.gameAct = 6;	// the quest's last step: its last arrow shows the way
+			Player.transform.rotation = Quaternion.Euler(0, -90, 0);
+			Do("hold W", "wait 4", "release W");	// to where the last arrow points
+			Assert.True(GameObject.Find("demoEnd"));	// the end plays
 			Do("wait 25");
 			Assert.Equal("_end", Application.loadedLevelName);
 			Assert.True(Drawn("backGround"));
@@ -87,8 +102,8 @@ namespace Program.Tests
 		[Fact]
 		public void TheDemosQuestTalksThenPointsToTheBracketsAndGoesOnWhenOneIsTaken()
 		{
-			Load("StartScreen_demo");
-			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "wait 1");
+			ToDemoMenu();
+			Do("move 150 590", "click 150 590", "wait 1");
 			Assert.Equal("kreation", Application.loadedLevelName);
 			for (int page = 0; page < 5; page++)
 			{
@@ -107,65 +122,23 @@ namespace Program.Tests
 			Assert.True(GameObject.Find("arrow1") && QuestWindow());	// on to the next three, with the next page
 		}
 
-		/// <summary>A camera path of that many points, 10 apart, one a second.</summary>
-		static FollowSpline Path(GameObject go, int points)
-		{
-			var fs = (FollowSpline)go.AddComponent(typeof(FollowSpline));
-			fs.Points = new Vector3[points];
-			fs.Rotations = new Quaternion[points];
-			for (int i = 0; i < points; i++) { fs.Points[i] = new Vector3(i * 10f, 5f, 0f); fs.Rotations[i] = Quaternion.identity; }
-			fs.Speeds = new float[0];
-			return fs;
-		}
-
 		[Fact]
-		public void TheDemosFlyThroughFliesItsPathThenOpensTheDemoMenu()
+		public void TheDemosStartShowsItsIntroThenFliesOverItsLandThenOpensTheDemoMenu()
 		{
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>	// the demo's attract mode: the player's camera flies over the demo level
-			{
-				load(level);
-				if (level != "kreation") return;
-				GameObject cam = GameObject.Find("Player_Camera");
-				var fly = (DemoFlyTrough)new GameObject("flyThrough").AddComponent(typeof(DemoFlyTrough));
-				fly.fs = Path(cam, 4);
-				fly.activateCam = (IxleniaCamera)cam.GetComponent(typeof(IxleniaCamera));
-				fly.fadeCam = (FadeoutLineOfSight)cam.GetComponent(typeof(FadeoutLineOfSight));
-				fly.triggerAtIndex = 3;
-			};
-			Load("kreation");
-			Do("wait 1.5");
-			Transform cam = GameObject.Find("Player_Camera").transform;
-			Assert.True(Mathf.Abs(cam.position.y - 5) < 0.01f && cam.position.x > 10 && cam.position.x < 20);	// on its path, not behind the player
-			Do("wait 2");
-			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
-			Assert.True(Drawn("menuFrame"));
-		}
-
-		[Fact]
-		public void TheDemosIntroShowsItsTitleOnTheWayThenOpensTheDemoMenu()
-		{
-			GameObject title = null, logo = null;
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>	// the demo's own intro: a camera flies a path, the title shows, the logo goes
-			{
-				if (level != "_logo") { load(level); return; }
-				var intro = (DemoLoadLevel)new GameObject("introCam", typeof(Camera)).AddComponent(typeof(DemoLoadLevel));
-				Path(intro.gameObject, 4).stopIDX = 3;
-				intro.levelName = "StartScreen_demo";
-				intro.activeAtIDX = 1;
-				intro.activeObjs = new[] { title = new GameObject("title") };
-				title.SetActive(false);
-				intro.deActiveAtIDX = 2;
-				intro.deActiveObjs = new[] { logo = new GameObject("logo") };
-			};
+			Game.Start(true);
 			Do("wait 6", "click play");
 			for (int i = 0; i < 200 && Application.loadedLevelName != "_logo"; i++) Do("frames 1");
-			Assert.False(title.activeSelf);
+			GameObject logo = GameObject.Find("logo");
+			Assert.False(GameObject.Find("title"));
 			Do("wait 1.5");
-			Assert.True(title.activeSelf && logo.activeSelf);
+			Assert.True(GameObject.Find("title") && logo.activeSelf);	// the title shows on the way
 			Do("wait 1");
 			Assert.False(logo.activeSelf);
+			WaitFor(() => Application.loadedLevelName == Example.Scenes.DemoFlyThroughLevel, 3);
+			Assert.Equal(Example.Scenes.DemoFlyThroughLevel, Application.loadedLevelName);
+			Do("wait 1.5");
+			Transform cam = GameObject.Find("Player_Camera").transform;
+			Assert.True(Mathf.Abs(cam.position.y - 5) < 0.01f && cam.position.x > 10 && cam.position.x < 20);	// on its path
 			Do("wait 2");
 			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
 			Assert.True(Drawn("menuFrame"));
