@@ -36,9 +36,9 @@ namespace Example
 		}
 
 		/// <summary>The title's tutorial: the Dorbera tutorial with its actors, rings and cut-scene cameras. Lesson 1: the
-		/// player, put where Dorbera stood (dorberaDests[1], on a ledge between the heights 122 and 132, where he is put back
-		/// until he has jumped), jumps, then walks into the ledge's trigger, which plays Dorbera's cut-scene and then removes
-		/// the wall of fire (animSeqTrig.offObj).</summary>
+		/// player, put where Dorbera stood (dorberaDests[1], on a ledge above the height 132: one who falls below it is put
+		/// back there), jumps, then walks into the ledge's trigger, which plays Dorbera's cut-scene and then removes the wall
+		/// of fire (animSeqTrig.offObj).</summary>
 		static void ForestTutorial()
 		{
 			GameObject cam = TutorialLevel("forest_tutorial", "Dorbera");
@@ -49,11 +49,11 @@ namespace Example
 			teella.SetActive(false);
 			GameObject wallOfFire = Inactive("wallOfFire");
 			var ground = (BoxCollider)new GameObject("ledge").AddComponent(typeof(BoxCollider));	// where lesson 1 is done
-			ground.transform.position = new Vector3(0, 126.5f, 4);
+			ground.transform.position = new Vector3(0, 132.5f, 4);
 			ground.size = new Vector3(20, 1, 20);
 			var aSeqTrig = (animSeqTrig)Obj("animSeqTrig", typeof(animSeqTrig), typeof(BoxCollider)).GetComponent(typeof(animSeqTrig));
 			aSeqTrig.collider.isTrigger = true;	// ahead on the ledge: Dorbera's cut-scene, then the wall of fire goes
-			aSeqTrig.transform.position = new Vector3(0, 128, 6);
+			aSeqTrig.transform.position = new Vector3(0, 134, 6);
 			((BoxCollider)aSeqTrig.collider).size = new Vector3(6, 2, 2);
 			aSeqTrig.mainCamera = cam;
 			aSeqTrig.trigCam = new GameObject("trigCam");
@@ -70,11 +70,12 @@ namespace Example
 			Art(t);
 			t.mainCamera = cam;
 			t.Slots = (slots)cam.GetComponent(typeof(slots));
+			t.Slots.flagSolid = EngineHost.Prefab("flagSolid", f => { });	// the flag that shows Ivy's place
 			t.levelMusic = Inactive("levelMusic", typeof(AudioSource));
 			t.dorbera = dorbera;
 			t.dorberaDests = Objs("dorberaDest", 2);
-			t.dorberaDests[0].transform.position = new Vector3(0, 127, -4);
-			t.dorberaDests[1].transform.position = new Vector3(0, 127, 0);	// on the ledge, where lesson 1 begins
+			t.dorberaDests[0].transform.position = new Vector3(0, 133.5f, -4);
+			t.dorberaDests[1].transform.position = new Vector3(0, 133.5f, 0);	// on the ledge, where lesson 1 begins
 			t.teellaActor = teellaActor;
 			t.teella = teella;
 			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));
