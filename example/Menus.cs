@@ -171,8 +171,8 @@ namespace Example
 			intro.deActiveObjs = new[] { new GameObject("logo") };
 		}
 
-		/// <summary>The fly-through: the demo's land with its game manager (in select mode: no player), the player's camera
-		/// flying a path, handed back at its fourth point, then the demo's menu.</summary>
+		/// <summary>The fly-through: the demo's land with its game manager (in select mode: no player, so the player's camera
+		/// script stays off and is not handed back), the player's camera flying a path, then at its fourth point the demo's menu.</summary>
 		static void DemoFlyThrough()
 		{
 			IxleniaSelect ks = PlayerSelect();
@@ -181,7 +181,6 @@ namespace Example
 			GameObject cam = GameObject.Find("Player_Camera");
 			var fly = (DemoFlyTrough)new GameObject("flyThrough").AddComponent(typeof(DemoFlyTrough));
 			fly.fs = SplinePath(cam, 4);
-			fly.activateCam = (IxleniaCamera)cam.GetComponent(typeof(IxleniaCamera));
 			fly.fadeCam = (FadeoutLineOfSight)cam.GetComponent(typeof(FadeoutLineOfSight));
 			fly.triggerAtIndex = 3;
 		}
