@@ -21,13 +21,21 @@ namespace Program.Tests
 
 		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
 
-		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen.</summary>
-		void ToDemoMenu()
+		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen; with a
+		/// character: the demo's character creation (newGame's demo branch, as the title's button calls it: Krei, the first
+		/// skin colour, Save), which returns to the demo's menu.</summary>
+		void ToDemoMenu(bool character = false)
 		{
 			Game.Start(true);
 			Do("wait 6", "click play");
 			WaitFor(() => Application.loadedLevelName == "StartScreen_demo", 20);
 			Do("frames 2", "click English", "wait 1");
+			if (!character) return;
+			Ks.newGame();
+			Do("frames 2");
+			Assert.Equal("newIxlenia_demo", Application.loadedLevelName);
+			Do("move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
+			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
 		}
 
 		/// <summary>Runs the game a second at a time until the condition holds, at most that many seconds.</summary>
@@ -89,7 +97,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheDemosEndLeadsToTheEndScreenWhoseQuitOpensTheShop()
 		{
-			ToDemoMenu();
+			ToDemoMenu(true);
 			Do("move 150 590", "click 150 590", "wait 1");
 			Ks.gameScene = 3; Ks.gameAct = 6;	// the quest's last step: its last arrow shows the way
 			Player.transform.rotation = Quaternion.Euler(0, -90, 0);
@@ -109,7 +117,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheDemosQuestTalksThenPointsToTheBracketsAndGoesOnWhenOneIsTaken()
 		{
-			ToDemoMenu();
+			ToDemoMenu(true);
 			Do("move 150 590", "click 150 590", "wait 1");
 			Assert.Equal("kreation", Application.loadedLevelName);
 			for (int page = 0; page < 5; page++)
