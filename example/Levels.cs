@@ -17,6 +17,7 @@ namespace Example
 				BattleChoose();
 				return;
 			}
+			if (Theatre(level)) return;
 			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(testPlayerChange)).GetComponent(typeof(loadingScreen));
 			ls.Enabled = true;	// the level's loading image, shown until the level runs
 			ls.loadLevel = true;
@@ -38,8 +39,10 @@ namespace Example
 			Quests(level);
 			GameObject ps = GameObject.Find("_PlayerSelect");
 			var spawn = new GameObject(ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint");
+			Fights(level, spawn);
 			if (System.Array.IndexOf(BattleZones, level) < 0) return;
-			Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic));
+			GameObject bzm = Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic));
+			bzm.audio.clip = ((battleZoneMusic)bzm.GetComponent(typeof(battleZoneMusic))).battleMusics[0];	// the zone's music from the start, restarted when it ends
 			spawn.transform.position = new Vector3(0, 10000, 0);
 			var floor = (BoxCollider)new GameObject("floor").AddComponent(typeof(BoxCollider));
 			floor.transform.position = spawn.transform.position + new Vector3(0, -1.5f, 0);
@@ -63,7 +66,7 @@ namespace Example
 			mo.skribes = Icons(skribes, ""); mo.skribes_over = Icons(skribes, "_over"); mo.skribes_empty = Icons(skribes, "_empty");
 			mo.potions = Icons(potions, ""); mo.potions_over = Icons(potions, "_over"); mo.potions_empty = Icons(potions, "_empty");
 			mo.foods = Icons(foods, ""); mo.foods_over = Icons(foods, "_over"); mo.foods_empty = Icons(foods, "_empty");
-			string[] spellIcons = System.Array.ConvertAll(System.Enum.GetNames(typeof(spells.KE_SPELLS)), n => n + "1");	// a spell's icon: its name and one letter (slots drops it)
+			string[] spellIcons = System.Array.ConvertAll(SpellNames, n => n + "F");	// a spell's icon: its prefab's name and one letter (slots drops it)
 			mo.spells = Icons(spellIcons, ""); mo.spells_over = Icons(spellIcons, "_over"); mo.spells_empty = Icons(spellIcons, "_empty");
 			string[] strikes = { "strike0", "strike1", "strike2", "strike3" };	// the four strikes of the powers window
 			mo.strikes = Icons(strikes, ""); mo.strikes_over = Icons(strikes, "_over");
@@ -76,7 +79,7 @@ namespace Example
 		{
 			PlayerCamera(false);
 			var bc = (battleChoose)Obj("battleChoose", typeof(battleChoose)).GetComponent(typeof(battleChoose));
-			bc.opponent = new[] { EngineHost.Prefab("Imp_Scout", Character), EngineHost.Prefab("Imp_Mage", Character) };
+			bc.opponent = Opponents();
 			bc.comrade = new[] { Prefab("_henchies/Krei"), Prefab("_henchies/Ogre") };
 			bc.battleZone = BattleZones;
 			bc.battleZoneLoadingScreen = new[] { Tex("battleZoneLoadingScreen", 512, 256) };
@@ -104,7 +107,7 @@ namespace Example
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); });
 				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers); a cast's ball flies
 					if (p[1].StartsWith("magicBall")) return EngineHost.Prefab(p[1], go => go.AddComponent(typeof(projectile)));
-					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; });
+					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; SpellFX(go); });
 				case "FX":
 					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { ((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true; go.AddComponent(typeof(fleeTheatre)); });
 					return null;
@@ -131,6 +134,7 @@ namespace Example
 			ka.attackRadius = 1.5f;
 			ka.meleeFills = System.Array.ConvertAll(new[] { 0, 1, 2, 3 }, i => Tex("meleeFills" + i, 512, 64));	// the strike meter fills a quarter at a time (IxleniaAttack.cs:647)
 			ka.attackDistance = 2;
+			CharacterSpells(go);
 			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).weaponMountName = "r_hand_mount";
 			((KWASAnimate)go.GetComponent(typeof(KWASAnimate))).aniIndex = KWASEngine.KE_ANIMATIONINDEX.KE_root;	// the animation it starts in (the field's own is KE_NONE)
 			var weapon = new GameObject("weapon");

@@ -15,13 +15,11 @@ namespace Program.Tests
 		static T Of<T>(Component c) where T : Component { return (T)c.GetComponent(typeof(T)); }
 		static T Of<T>(GameObject g) where T : Component { return (T)g.GetComponent(typeof(T)); }
 		static Vector3 Ahead(float m) { return Player.transform.position + Player.transform.forward * m; }
-		static readonly string[] SpellNames = Enum.GetNames(typeof(spells.KE_SPELLS));
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode (GameTest.IntoStory) with what a level and the character prefab hold for a fight: the action bar's spell
-		// icons, the balls a cast throws, the spell book's pages of spells (KaRa), the player's spells.
-		spells InStory(params GameObject[] spellObjs) { return InStory(null, null, spellObjs); }
-		spells InStory(Action<string> scene, Action<GameObject> player = null, params GameObject[] spellObjs)
+		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the spell book's pages of spells (KaRa) and the player's character as
+		// a test needs them.
+		spells InStory(string spawn = null, Action<GameObject> player = null)
 		{
 			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
 			Func<string, GameObject> prefab = EngineHost.PrefabLoader;
@@ -34,26 +32,21 @@ namespace Program.Tests
 			Action<string> load = EngineHost.SceneLoader;
 			EngineHost.SceneLoader = level =>
 			{
-				if (scene != null && level.StartsWith("BattleTheatre")) { scene(level); return; }
 				load(level);
-				if (scene != null) scene(level);
 				if (level == "StartScreen") Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
 				{
 					k.AddComponent(typeof(kaRaRealmGrp));
 					Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
 					GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
-					foreach (string n in new[] { "HEAL", "HOLD" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
-					Child("YORG", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
+					foreach (string n in new[] { "heal", "hold", "nospell" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
+					Child("yorg", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
 					Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
 				});
 			};
-			IntoStory();
-			var sp = Of<spells>(Player);
-			sp.spellObjs = new GameObject[SpellNames.Length - 1];
-			foreach (GameObject o in spellObjs) sp.spellObjs[Array.IndexOf(SpellNames, o.name)] = o;
+			IntoStory(spawn);
 			Mo.setHungerLevel(0, 1);	// fed: a hungry player loses health
 			Do("frames 2");
-			return sp;
+			return Of<spells>(Player);
 		}
 
 		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
@@ -63,12 +56,6 @@ namespace Program.Tests
 			go.transform.localPosition = local;
 			foreach (Type t in components) go.AddComponent(t);
 			return go;
-		}
-
-		// a spell's prefab: its effect on a child
-		static GameObject Spell(spells.KE_SPELLS s, Type effect, Action<GameObject> build = null)
-		{
-			return EngineHost.Prefab(s.ToString(), g => { GameObject fx = Child("fx", g.transform, Vector3.zero, effect); if (build != null) build(fx); });
 		}
 
 		// a monster, as a spawner makes them, ahead of the player
@@ -87,40 +74,49 @@ namespace Program.Tests
 			return foe;
 		}
 
-		// casts the spell on the slot key (after a mana potion) and waits for its effect
+		// casts the spell on the slot key (its mana back first, standing) and waits for its effect
 		GameObject Cast(string key, spells.KE_SPELLS spell)
 		{
-			Mo.setManaLevel(0, 100);
+			Rested();
 			Do("press " + key);
 			GameObject fx = null;
-			Assert.True(Until(() => (fx = GameObject.Find(spell + "(Clone)")) != null, 8), spell.ToString());
+			Assert.True(Until(() => (fx = GameObject.Find(Example.Scenes.SpellNames[(int)spell] + "(Clone)")) != null, 8), spell.ToString());
 			return fx;
 		}
+
+		// standing until the mana is full again
+		void Rested() { Assert.True(Until(() => Ks.getCurrentMana(0) >= Ks.getFullMana(0), 120, 5)); }
 
 		[Fact]
 		public void SpellsOnTheActionBarHoldPoisonAndDazzleTheFoeAheadWhileTheManaLasts()
 		{
-			InStory(Spell(HOLD, typeof(hold)), Spell(POSION, typeof(posionSpell)), Spell(DAZZLE, typeof(dazzleSpell)));
-			IxleniaAttack foe = Foe(3, 1000);
+			InStory();
 			ToBar(HOLD, POSION, DAZZLE);
+			Assert.True(Drawn("holdF") && Drawn("posionF") && Drawn("dazzleF"));	// on the bar
+			Rested();
+			float mana = Ks.getCurrentMana(0);
+			Do("press F1", "wait 4");	// no foe ahead: the spell's ball flies off and holds nobody
+			Assert.Null(GameObject.Find("hold(Clone)"));
+			Assert.True(Ks.getCurrentMana(0) >= mana);
+			IxleniaAttack foe = Foe(3, 1000);
 			Do("wait 6", "frames 1");
 			Of<IxleniaControls>(foe).setVertMove(1);	// it walks on, as its AI would have it
 			Func<bool> held = () => { float z = foe.transform.position.z; Do("frames 5"); return z == foe.transform.position.z; };
+			Rested();
 			Do("press F1");
 			Assert.True(Until(held, 8));	// the cast, then the spell flies to the foe and holds it
-			float mana = Ks.getCurrentMana(0);
+			mana = Ks.getCurrentMana(0);
 			int hp = foe.healthPoints;
 			Do("press F2", "wait 0.5");	// not mana enough for the poison yet
 			Assert.True(Ks.getCurrentMana(0) >= mana);
 			Assert.True(Until(() => !held(), 4));	// the hold is over
 			Assert.Equal(hp, foe.healthPoints);
-			Mo.setManaLevel(0, 100);	// a mana potion
-			Do("press F2");
+			Cast("F2", POSION);
 			Assert.True(Until(() => foe.healthPoints < hp, 8));	// poisoned
 			hp = foe.healthPoints;
 			Do("wait 2.1");
 			Assert.True(foe.healthPoints < hp);	// and again
-			Mo.setManaLevel(0, 100);
+			Rested();
 			Do("press F3");
 			Assert.True(Until(held, 8));	// dazzled
 		}
@@ -128,10 +124,7 @@ namespace Program.Tests
 		[Fact]
 		public void AreaSpellsHurtTheFoesStandingInThemButNotTheCaster()
 		{
-			InStory(Spell(spells.KE_SPELLS.RAINLIGHTENING, typeof(rainLightning), fx => Of<rainLightning>(fx).lightningPreFab = EngineHost.Prefab("bolt", null)),
-				Spell(spells.KE_SPELLS.WALLOFFIRE, typeof(wallOfFire)),
-				Spell(spells.KE_SPELLS.YORG, typeof(yorg), fx => Of<yorg>(fx).Yorger = Child("Yorger", fx.transform, Vector3.zero)),
-				Spell(spells.KE_SPELLS.SONICBOOM, typeof(sonicboom)));
+			InStory();
 			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.RAINLIGHTENING, spells.KE_SPELLS.WALLOFFIRE, spells.KE_SPELLS.YORG, spells.KE_SPELLS.SONICBOOM);
 			Do("wait 6");	// fighters take no hits in their first seconds
@@ -158,22 +151,10 @@ namespace Program.Tests
 			Assert.True(foe.healthPoints < before && me.healthPoints >= myHp);
 		}
 
-		// a strike that comes down along a spline (one point here: it is at its stop at once)
-		static GameObject Spline(GameObject fx, string child)
-		{
-			GameObject c = Child(child, fx.transform, Vector3.zero);
-			var fs = (FollowSpline)c.AddComponent(typeof(FollowSpline));
-			fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
-			fs.useLocalSpace = fs.stopAtPoint = true;
-			return c;
-		}
-
 		[Fact]
 		public void StrikesFromTheSkyHurtTheFoeAndTheVampireDrainHealsTheCaster()
 		{
-			InStory(Spell(spells.KE_SPELLS.HEAVENLYSTRIKE, typeof(airealstrike), fx => Of<airealstrike>(fx).strikeFX = Spline(fx, "strike")),
-				Spell(spells.KE_SPELLS.VALKYRIE, typeof(valkyrie), fx => { var v = Of<valkyrie>(fx); v.valkyrie_float = Spline(fx, "float"); v.valkyrie_strike = Child("strike", fx.transform, Vector3.zero); }),
-				Spell(spells.KE_SPELLS.VAMPHEAL, typeof(vampheal), fx => { var v = Of<vampheal>(fx); v.vamp1 = Spline(fx, "vamp1"); v.vamp3 = Child("vamp3", fx.transform, Vector3.zero); }));
+			InStory();
 			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
@@ -193,11 +174,9 @@ namespace Program.Tests
 		[Fact]
 		public void FriendlySpellsHealShieldAndRaiseTheCaster()
 		{
-			InStory(Spell(HEAL, typeof(healSpell)), Spell(spells.KE_SPELLS.SHIELD, typeof(shieldSpell)), Spell(spells.KE_SPELLS.REZ, typeof(rezSpell)));
+			InStory();
 			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(4);
 			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
-			Of<spells>(foe).spellObjs = new GameObject[SpellNames.Length - 1];
-			Of<spells>(foe).spellObjs[(int)spells.KE_SPELLS.ARROW] = EngineHost.Prefab("arrow", a => a.AddComponent(typeof(projectile)));
 			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
 			me.setHealth(-40);
@@ -226,13 +205,13 @@ namespace Program.Tests
 		[Fact]
 		public void TheSpellBookOpensAtItsFirstPageShowingOnlyTheSpellsThePlayerHas()
 		{
-			InStory(Spell(HEAL, typeof(healSpell)));
+			InStory();
 			Do("press K", "frames 2");
 			Assert.True(Drawn("kara_tooltip0"));
 			Transform book = GameObject.Find("KaRa(Clone)").transform;
 			Assert.True(book.Find("page0").gameObject.activeSelf && !book.Find("page1").gameObject.activeSelf);
-			Assert.True(book.Find("page0/HEAL").gameObject.activeSelf);
-			Assert.False(book.Find("page0/HOLD").gameObject.activeSelf);	// not the player's
+			Assert.True(book.Find("page0/heal").gameObject.activeSelf);
+			Assert.False(book.Find("page0/nospell").gameObject.activeSelf);	// not a spell of the player's
 		}
 
 		// a character of the scene animated by KWASAni, its mesh and animations loaded (behind the key)
@@ -251,18 +230,9 @@ namespace Program.Tests
 		[Fact]
 		public void ADeadPlayerPressesJumpAndIsRaisedAtTheShrine()
 		{
-			InStory();
-			GameObject castor = null, altar = null;
-			EngineHost.Layout(() =>
-			{
-				var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
-				shrine.castor = castor = Actor("priestess", new Vector3(20, 0, 20));
-				shrine.spawner = altar = new GameObject("altar");
-				altar.transform.position = new Vector3(20, 0, 22);
-				shrine.rezSpell = EngineHost.Prefab("rezFX", g => { g.AddComponent(typeof(rezSpell)); ((TimedDelete)g.AddComponent(typeof(TimedDelete))).timeOut = 2; });
-			});
-			Do("frames 1");
-			EngineHost.Send(castor, "init", null);
+			InStory("fightSpawn");
+			EngineHost.Send(GameObject.Find("priestess"), "init", null);	// the shrine's priestess, her model loaded (behind the key)
+			Vector3 altar = GameObject.Find("altar").transform.position;
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Do("wait 6");
 			me.setHealth(-1000);
@@ -271,7 +241,7 @@ namespace Program.Tests
 			Do("click Yes", "frames 2");
 			Assert.False(me.IsDead());
 			Vector3 at = Player.transform.position;
-			Assert.True(at.x == 20 && at.z == 22);	// at the shrine
+			Assert.True(at.x == altar.x && at.z == altar.z);	// at the shrine
 			Do("wait 2.5", "hold W", "wait 1", "release W");
 			Assert.True(Player.transform.position.z > at.z + 1);	// and free to walk once the spell is over
 		}
@@ -286,11 +256,11 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AStrikeBreaksThePotAndTheWallInReachButNotWhileBlockingAndTheBossFallsWithItsKey()
+		public void AStrikeBreaksThePotAndTheWallInReachButNotWhileBlocking()
 		{
 			InStory();
 			BreakableFX near = null, far = null;
-			GameObject brick = null, boss = null, dead = null, deathCam = null;
+			GameObject brick = null;
 			EngineHost.Layout(() =>
 			{
 				near = Pot(Ahead(1)); far = Pot(Ahead(4));
@@ -298,16 +268,6 @@ namespace Program.Tests
 				wall.transform.position = Ahead(1) + Player.transform.right;
 				wall.baseHealth = 1;
 				brick = Child("brick", wall.transform, Vector3.zero, typeof(BoxCollider), typeof(Rigidbody));
-				boss = new GameObject("boss");	// it falls once its keys are broken
-				boss.transform.position = Ahead(10);
-				boss.AddComponent(typeof(AudioSource));
-				var kb = (KaBoss)boss.AddComponent(typeof(KaBoss));
-				kb.theKeys = new[] { near.gameObject };
-				kb.eyes = Child("eyes", boss.transform, Vector3.up, typeof(MeshRenderer), typeof(Rigidbody));
-				kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
-				kb.deadVersion = dead = new GameObject("deadBoss"); dead.SetActive(false);
-				kb.DeathCam = deathCam = new GameObject("DeathCam"); deathCam.SetActive(false);
-				Of<Inventory>(GameObject.Find("InventoryCam")).AdultStuff = new[] { "bossArmour" };	// what bosses drop
 			});
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
@@ -317,28 +277,18 @@ namespace Program.Tests
 			Assert.True(Until(() => !near, 8));
 			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
 			Assert.True(far);	// out of reach
-			Assert.True(Until(() => deathCam.activeSelf, 3));
-			Assert.True(Until(() => !boss, 25));
-			Assert.True(dead.activeSelf && GameObject.Find("bossArmour(Clone)"));	// and leaves its loot
 		}
 
 		[Fact]
-		public void StrikesOnASpawnerGiveXPUntilItBreaks()
+		public void StrikesOnASpawnerGiveXPUntilItBreaksAndTheBossItKeepsFalls()
 		{
-			InStory();
-			AISpawner sp = null;
-			GameObject[] looks = null;
-			EngineHost.Layout(() =>
-			{
-				sp = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
-				sp.transform.position = Ahead(1);
-				sp.destroyOnly = sp.destroyWhenMT = true;	// a target only, gone once broken
-				sp.healthPoints = 10;	// times its level, 1 to 5
-				looks = new[] { Child("whole", sp.transform, Vector3.zero), Child("cracked", sp.transform, Vector3.zero), Child("broken", sp.transform, Vector3.zero) };
-				sp.destroyables = looks;
-			});
+			InStory("fightSpawn");
+			var sp = Of<AISpawner>(GameObject.Find("hive"));	// 1.5 m ahead
+			var boss = Of<KaBoss>(GameObject.Find("boss"));
+			GameObject dead = boss.deadVersion, deathCam = boss.DeathCam;
 			Do("wait 1.5");
-			Assert.True(looks[0].activeSelf && !looks[1].activeSelf);	// whole
+			Assert.True(sp.transform.Find("whole").gameObject.activeSelf && !sp.transform.Find("cracked").gameObject.activeSelf);	// whole
+			Assert.False(dead.activeSelf || deathCam.activeSelf);
 			int xp = Ks.getCurrentXP(0), hp = sp.healthPoints;
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
@@ -347,8 +297,9 @@ namespace Program.Tests
 			Assert.True(Ks.getCurrentXP(0) > xp);
 			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 3); }
 			Assert.False(sp);	// broken: gone
-			Until(() => false, 3);
-			Do("press F");	// after a stand, the weapon put away
+			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
+			Assert.True(Until(() => dead.activeSelf, 30));
+			Do("press F");	// the weapon put away
 			Assert.True(Until(() => !Of<IxleniaControls>(Player).IsWeaponMounted(), 8));
 		}
 
@@ -431,39 +382,13 @@ namespace Program.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("MouseLocked"));
 		}
 
-		// the level's mob spawner 12 m ahead of the spawn point, and the battle theatre the level loads beside it
-		static void MobLevel(string level)
-		{
-			if (level == "adobe_inside")
-			{
-				Of<mobs>(GameObject.Find("mobs")).battleTheatreName = "BattleTheatre_adobe";
-				Transform spawn = GameObject.Find(Ks.spawnPoint).transform;
-				var ais = (AISpawner)new GameObject("ogreSpawner").AddComponent(typeof(AISpawner));
-				ais.transform.position = spawn.position + new Vector3(0, 0, 12);
-				ais.transform.rotation = Quaternion.Euler(0, 180, 0);
-				ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
-				ais.spawnerQty = new[] { 1 };
-				Child("startPos", ais.transform, Vector3.zero);
-				Child("name", ais.transform, Vector3.zero, typeof(MouseOverObj));
-				return;
-			}
-			if (!level.StartsWith("BattleTheatre")) return;
-			GameObject t = new GameObject("BattleTheatre");
-			t.transform.position = new Vector3(0, 10000, 0);
-			((BoxCollider)Child("floor", t.transform, new Vector3(0, -1.5f, 0), typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
-			Child("spawnPoint", t.transform, Vector3.zero);
-			for (int i = 1; i <= 3; i++) Child("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8)).transform.rotation = Quaternion.Euler(0, 180, 0);
-			Child("fleeTrigs", t.transform, new Vector3(0, 0, -10), typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre)).collider.isTrigger = true;
-			Child("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
-		}
-
 		// a walk towards the spawner ahead, then the wait to be taken into its theatre; where the player left from
 		Vector3 IntoTheatre(float seconds)
 		{
 			Vector3 left = Player.transform.position;
 			Func<bool> inTheatre = () => { if (Player.transform.position.y > 9000) return true; left = Player.transform.position; return false; };
 			Do("wait 3", "hold W");
-			Until(inTheatre, 1.5f);
+			Until(inTheatre, 3);
 			Do("release W");
 			Assert.True(Until(inTheatre, seconds));
 			return left;
@@ -484,17 +409,18 @@ namespace Program.Tests
 		[Fact]
 		public void AMobSpawnerTakesThePlayerIntoTheBattleTheatreWhereItsMobsAttackUntilThePlayerFlees()
 		{
-			InStory(MobLevel);
+			InStory("fightSpawn");
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Transform spawner = GameObject.Find("ogreSpawner").transform;
 			Vector3 home = spawner.position;
 			Vector3 left = IntoTheatre(8);
 			Assert.True(spawner.position.y > 9000);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob comes and strikes
+			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
 			Assert.True(Vector3.Distance(GameObject.FindWithTag("Enemy").transform.position, Player.transform.position) < 3);
-			EngineHost.Send(GameObject.Find("fleeTrigs"), "OnTriggerEnter", Player.collider);
-			Do("frames 1");
+			Do("hold S");	// back out of the theatre
+			Assert.True(Until(() => Player.transform.position.y < 9000, 10));
+			Do("release S");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Equal(home, spawner.position);
 			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
@@ -503,28 +429,28 @@ namespace Program.Tests
 		[Fact]
 		public void WhenTheTheatresLastMobFallsAnExitAppearsThatTakesThePlayerBack()
 		{
-			InStory(level =>
-			{
-				MobLevel(level);
-				if (level != "adobe_inside") return;
-				AISpawner sp = Of<AISpawner>(GameObject.Find("ogreSpawner"));
-				sp.hasNoBody = sp.destroyWhenMT = true;	// a spawner with no body of its own: gone with its mobs
-			});
+			InStory("fightSpawn");
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Vector3 left = IntoTheatre(12);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length == 1 && me.healthPoints < hp, 25));	// its mob has come
+			Do("press F");	// the weapon drawn
+			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
 			Assert.Null(GameObject.Find("theatreExit"));
-			IxleniaAttack ogre = Of<IxleniaAttack>(GameObject.FindWithTag("Enemy"));
-			Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
-			Player.transform.LookAt(at);	// facing it, a killing strike once it can be hurt
-			Assert.True(Until(() => { ogre.ApplyDamage(Player, 0, me, 100000, 0, 0, Player.transform); return ogre.IsDead(); }, 10));
-			Assert.True(Until(() => GameObject.Find("theatreExit"), 10));
+			Assert.True(Fight(() =>	// struck down, each in turn, faced
+			{
+				GameObject ogre = Array.Find(GameObject.FindGameObjectsWithTag("Enemy"), e => !Of<IxleniaAttack>(e).IsDead());
+				if (!ogre) return GameObject.Find("theatreExit");
+				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
+				Player.transform.LookAt(at);
+				if (Vector3.Distance(at, Player.transform.position) > 1.8f) Do("hold W", "frames 5", "release W");
+				else Do("press Alpha1", "wait 1.2");
+				return false;
+			}, 90), "me " + me.healthPoints + " dead " + me.IsDead() + " foes " + string.Join(",", Array.ConvertAll(GameObject.FindGameObjectsWithTag("Enemy"), e => Of<IxleniaAttack>(e).healthPoints + "@" + Vector3.Distance(e.transform.position, Player.transform.position))));
 			Assert.True(Player.transform.position.y > 9000);
 			Assert.Null(GameObject.Find("ogreSpawner"));
-			Do("frames 1");
-			EngineHost.Send(GameObject.Find("theatreExit"), "OnTriggerEnter", Player.collider);
-			Do("frames 1");
+			Do("hold W");	// into the exit ahead
+			Assert.True(Until(() => Player.transform.position.y < 9000, 5));
+			Do("release W");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Null(GameObject.Find("theatreExit"));
 		}

@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -53,8 +52,8 @@ namespace Program.Tests
 
 		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the
 		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
-		/// loaded as KWASAnimate does once the key has come.</summary>
-		protected GameObject IntoStory()
+		/// loaded as KWASAnimate does once the key has come; at the named spawn point of the level when one is given.</summary>
+		protected GameObject IntoStory(string spawn = null)
 		{
 			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Do("click English");
@@ -63,6 +62,7 @@ namespace Program.Tests
 			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			ks.spawnTemp(0, s.position, s.rotation);
+			if (spawn != null) ks.spawnPoint = spawn;
 			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			GameObject player = null;
 			for (int i = 0; i < 60 && !(player = GameObject.FindWithTag("Player")); i++) Do("frames 1");
@@ -87,16 +87,18 @@ namespace Program.Tests
 		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		protected static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
 
-		/// <summary>The spells dragged from the powers window onto the action bar's slots F1, F2 … (the window's drop).</summary>
-		protected static void ToBar(params spells.KE_SPELLS[] spells)
+		/// <summary>The spells dragged from the powers window (opened from the HUD's icon) onto the action bar's F1, F2 …, as a player does.</summary>
+		protected void ToBar(params spells.KE_SPELLS[] spells)
 		{
-			GameObject cam = GameObject.Find("Player_Camera");
-			var bar = (slots)cam.GetComponent(typeof(slots));
-			var mo = (MouseOver3D)cam.GetComponent(typeof(MouseOver3D));
-			MethodInfo set = typeof(slots).GetMethod("setSlot", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(int), typeof(Texture2D), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(bool), typeof(IxleniaInput.KI_Keys) }, null);
+			Rect hud = EngineHost.FindControl("player_gui").Rect;
+			string powers = (hud.x + hud.width / 2 + 1) + " " + (hud.y + hud.height - 37);
+			Do("move " + powers, "click " + powers, "frames 1");
 			for (int i = 0; i < spells.Length; i++)
-				set.Invoke(bar, new object[] { 0, 4 + i, mo.spells[(int)spells[i]], -1, -1, -1, (int)spells[i], -1, false, IxleniaInput.KI_Keys.MAXKEYS });
-			bar.loadSlots(0);
+			{
+				Rect from = EngineHost.FindControl(Example.Scenes.SpellNames[(int)spells[i]] + "F").Rect, to = EngineHost.FindControl("F" + (i + 1)).Rect;
+				Do("move " + (from.x + 32) + " " + (from.y + 32), "hold Mouse0", "frames 1", "move " + (to.x + 29) + " " + (to.y + 32), "frames 1", "release Mouse0", "frames 1");
+			}
+			Do("move " + powers, "click " + powers, "move 512 300", "frames 1");
 		}
 
 		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>

@@ -1,0 +1,128 @@
+// The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
+// enemies in its first level (a mob spawner with its battle theatre, a path, a breakable hive that is the boss's key, the
+// boss, the resurrection shrine).
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>The spells' prefabs ("magic/name"), in spells.KE_SPELLS order. A spell's action bar icon is its prefab's name with
+		/// one letter added, which slots drops to load it ("arrowF", "airealstrikeF", "sonicblastF", "sonicboomF", "magic/rez").</summary>
+		public static readonly string[] SpellNames = { "arrow", "dragon", "heal", "hold", "pbomb", "sbomb", "shield", "hammer", "dazzle", "lightning", "posion", "rainlightening", "airealstrike", "rez", "walloffire", "holyspear", "axe", "yorg", "valkyrie", "vampheal", "sonicboom", "sonicblast", "sonicshield" };
+		static readonly System.Type[] SpellEffects = { typeof(projectile), typeof(projectile), typeof(healSpell), typeof(hold), typeof(projectile), typeof(projectile), typeof(shieldSpell), typeof(projectile), typeof(dazzleSpell), typeof(projectile), typeof(posionSpell), typeof(rainLightning), typeof(airealstrike), typeof(rezSpell), typeof(wallOfFire), typeof(projectile), typeof(projectile), typeof(yorg), typeof(valkyrie), typeof(vampheal), typeof(sonicboom), typeof(projectile), typeof(shieldSpell) };
+
+		/// <summary>A spell's prefab: a shot flies by its projectile; a cast's effect is on a child (hold times out its parent).</summary>
+		static void SpellFX(GameObject go)
+		{
+			int i = System.Array.IndexOf(SpellNames, go.name);
+			if (i < 0) return;
+			if (SpellEffects[i] == typeof(projectile)) { ((projectile)go.AddComponent(typeof(projectile))).isLightning = go.name == "lightning"; return; }
+			GameObject fx = FxChild("fx", go.transform, Vector3.zero);
+			Component c = fx.AddComponent(SpellEffects[i]);
+			if (c is rainLightning) ((rainLightning)c).lightningPreFab = EngineHost.Prefab("bolt", null);
+			if (c is yorg) ((yorg)c).Yorger = FxChild("Yorger", fx.transform, Vector3.zero);
+			if (c is airealstrike) ((airealstrike)c).strikeFX = FxSpline(fx, "strike");
+			if (c is valkyrie) { ((valkyrie)c).valkyrie_float = FxSpline(fx, "float"); ((valkyrie)c).valkyrie_strike = FxChild("strike", fx.transform, Vector3.zero); }
+			if (c is vampheal) { ((vampheal)c).vamp1 = FxSpline(fx, "vamp1"); ((vampheal)c).vamp3 = FxChild("vamp3", fx.transform, Vector3.zero); }
+			if (c is rezSpell) ((TimedDelete)go.AddComponent(typeof(TimedDelete))).timeOut = 2;	// the raised one moves again when it is gone
+		}
+
+		/// <summary>A strike that comes down along a spline (one point: it is at its stop at once).</summary>
+		static GameObject FxSpline(GameObject fx, string name)
+		{
+			var fs = (FollowSpline)FxChild(name, fx.transform, Vector3.zero).AddComponent(typeof(FollowSpline));
+			fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
+			fs.useLocalSpace = fs.stopAtPoint = true;
+			return fs.gameObject;
+		}
+
+		static GameObject FxChild(string name, Transform parent, Vector3 local, params System.Type[] components)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent;
+			go.transform.localPosition = local;
+			foreach (System.Type t in components) go.AddComponent(t);
+			return go;
+		}
+
+		/// <summary>A character's spells: the prefabs its spells component casts (the powers window lists the ones it has).</summary>
+		static void CharacterSpells(GameObject character)
+		{
+			((spells)character.GetComponent(typeof(spells))).spellObjs = System.Array.ConvertAll(SpellNames, n => (GameObject)Resources.Load("magic/" + n, typeof(GameObject)));
+		}
+
+		/// <summary>battleChoose's opponents: Arcade picks among the first 28 below level 10, then one of the six bosses
+		/// (index 28 to 33, named "…Boss", battleChoose.randomChoice).</summary>
+		static GameObject[] Opponents()
+		{
+			string[] names = { "Imp_Scout", "Imp_Mage", "Imp_Shaman", "Imp_King", "Skeleton", "SkeletonLord", "SkeletonBoneWarrior", "Champion", "Dorbera", "Teella", "Krei", "Ogre", "Cleria", "Imp_Warrior",
+				"Imp_Archer", "Imp_Brute", "Skeleton_Archer", "Skeleton_Mage", "Wolf", "Bear", "Spider", "Bat", "Shade", "Ghost", "Golem", "Troll", "Goblin", "Wraith",
+				"StoneBoss", "ShadowBoss", "ShadeBoss", "SkeletonBoss", "ImpBoss", "OgreBoss" };
+			return System.Array.ConvertAll(names, n => EngineHost.Prefab(n, Character));
+		}
+
+		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
+		public static readonly Vector3 FightsAt = new Vector3(40, 0, 0);
+
+		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level
+		/// loads beside it; a hive 1.5 m ahead of "fightSpawn" to strike down, the key of the boss beside it; the shrine that raises the
+		/// dead.</summary>
+		static void Fights(string level, GameObject spawn)
+		{
+			if (level != "adobe_inside") return;
+			if (spawn.name == "fightSpawn") spawn.transform.position = FightsAt;
+			var mb = (mobs)GameObject.Find("mobs").GetComponent(typeof(mobs));
+			mb.battleTheatreName = "BattleTheatre_adobe";
+			mb.levelGroups = new[] { new GameObject("mobGroup") };	// the spawners mobs chooses from, by the player's level
+			mb.levelRange = new[] { 0 };
+			var ais = (AISpawner)FxChild("ogreSpawner", mb.levelGroups[0].transform, FightsAt + new Vector3(0, 0, 14), typeof(SpawnerAnimation)).AddComponent(typeof(AISpawner));
+			ais.transform.rotation = Quaternion.Euler(0, 180, 0);
+			ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
+			ais.spawnerQty = new[] { 1 };
+			ais.hasNoBody = ais.destroyWhenMT = true;	// no body of its own: gone with its mobs
+			var sa = (SpawnerAnimation)ais.GetComponent(typeof(SpawnerAnimation));
+			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
+			FxChild("startPos", ais.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
+			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
+			hive.destroyOnly = hive.destroyWhenMT = true;	// a target only, gone once broken
+			hive.healthPoints = 10;	// times its level
+			hive.destroyables = new[] { FxChild("whole", hive.transform, Vector3.zero), FxChild("cracked", hive.transform, Vector3.zero), FxChild("broken", hive.transform, Vector3.zero) };
+			GameObject boss = Obj("boss", typeof(AudioSource));	// it falls once its key, the hive, is broken
+			boss.transform.position = FightsAt + new Vector3(-8, 0, 6);
+			var kb = (KaBoss)boss.AddComponent(typeof(KaBoss));
+			kb.theKeys = new[] { hive.gameObject };
+			kb.eyes = FxChild("eyes", boss.transform, Vector3.up, typeof(MeshRenderer), typeof(Rigidbody));
+			kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
+			(kb.deadVersion = FxChild("deadBoss", boss.transform.parent, boss.transform.position)).SetActive(false);
+			(kb.DeathCam = FxChild("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), typeof(Camera))).SetActive(false);
+			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
+			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
+			shrine.castor = FxChild("priestess", shrine.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			var ani = (KWASAni)shrine.castor.GetComponent(typeof(KWASAni));
+			ani.kmfPath = "kmf/"; ani.kmfFile = "priestess"; ani.kafPath = "kaf/";
+			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
+			shrine.spawner = FxChild("altar", shrine.transform, new Vector3(0, 0, 2));
+			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
+		}
+
+		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are
+		/// set, the way out, and its claws.</summary>
+		static bool Theatre(string level)
+		{
+			if (!level.StartsWith("BattleTheatre")) return false;
+			GameObject t = new GameObject("BattleTheatre");
+			t.transform.position = new Vector3(0, 10000, 0);
+			((BoxCollider)FxChild("floor", t.transform, new Vector3(0, -1.5f, 0), typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
+			FxChild("spawnPoint", t.transform, Vector3.zero);
+			for (int i = 1; i <= 3; i++) FxChild("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8)).transform.rotation = Quaternion.Euler(0, 180, 0);
+			var flee = (BoxCollider)FxChild("fleeTrigs", t.transform, new Vector3(0, 0, -10), typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre)).collider;
+			flee.isTrigger = true;
+			flee.size = new Vector3(60, 4, 1);	// across the theatre behind the player
+			FxChild("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
+			return true;
+		}
+	}
+}
