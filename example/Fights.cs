@@ -85,6 +85,7 @@ namespace Example
 			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
 			FxChild("startPos", ais.transform, Vector3.zero);
 			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			mb.levelGroups[0].SetActive(false);	// mobs turns it on once it has chosen its spawners and their numbers
 			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
 			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
 			hive.destroyOnly = hive.destroyWhenMT = true;	// a target only, gone once broken

@@ -411,6 +411,7 @@ namespace Program.Tests
 		{
 			InStory("fightSpawn");
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
+			Assert.True(Until(() => GameObject.Find("ogreSpawner"), 3));	// its group, once the level's mobs have chosen
 			Transform spawner = GameObject.Find("ogreSpawner").transform;
 			Vector3 home = spawner.position;
 			Vector3 left = IntoTheatre(8);
@@ -430,10 +431,10 @@ namespace Program.Tests
 		public void WhenTheTheatresLastMobFallsAnExitAppearsThatTakesThePlayerBack()
 		{
 			InStory("fightSpawn");
+			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Vector3 left = IntoTheatre(12);
 			int hp = me.healthPoints;
-			Do("press F");	// the weapon drawn
 			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
 			Assert.Null(GameObject.Find("theatreExit"));
 			Assert.True(Fight(() =>	// struck down, each in turn, faced
@@ -442,10 +443,9 @@ namespace Program.Tests
 				if (!ogre) return GameObject.Find("theatreExit");
 				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
 				Player.transform.LookAt(at);
-				if (Vector3.Distance(at, Player.transform.position) > 1.8f) Do("hold W", "frames 5", "release W");
-				else Do("press Alpha1", "wait 1.2");
+				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
 				return false;
-			}, 90), "me " + me.healthPoints + " dead " + me.IsDead() + " foes " + string.Join(",", Array.ConvertAll(GameObject.FindGameObjectsWithTag("Enemy"), e => Of<IxleniaAttack>(e).healthPoints + "@" + Vector3.Distance(e.transform.position, Player.transform.position))));
+			}, 60), "mana " + Ks.getCurrentMana(0) + "/" + Ks.getFullMana(0) + " foes " + string.Join(",", Array.ConvertAll(GameObject.FindGameObjectsWithTag("Enemy"), e => Of<IxleniaAttack>(e).healthPoints + "@" + Vector3.Distance(e.transform.position, Player.transform.position))));
 			Assert.True(Player.transform.position.y > 9000);
 			Assert.Null(GameObject.Find("ogreSpawner"));
 			Do("hold W");	// into the exit ahead

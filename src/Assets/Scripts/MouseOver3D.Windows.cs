@@ -41,6 +41,7 @@ public partial class MouseOver3D : MonoBehaviour {
         winRects[(int)KE_WINDS.ICONBAR] = new Rect(10f, 150f, 256f, 400f);
         winRects[(int)KE_WINDS.POPUP] = new Rect(Screen.width * 0.5f - 128f, Screen.height * 0.5f - 64f, 256f, 128f);
         winRects[(int)KE_WINDS.MOVIE] = new Rect(Screen.width * 0.5f - 203f, Screen.height * 0.5f - 220f, 406f, 440f);
+        winRects[(int)KE_WINDS.SLOTABLES] = new Rect(Screen.width * 0.5f - 300f, Screen.height * 0.5f - 270f, 600f, 520f);	// room for every icon slotableWin lists, 8 a row
 
         winFuncs = new FooCallbackType[MaxWins];
         winFuncs[(int)KE_WINDS.OPTIONS] = OptionWindow;
