@@ -25,7 +25,7 @@ namespace Example
 			if (c is airealstrike) ((airealstrike)c).strikeFX = FxSpline(fx, "strike");
 			if (c is valkyrie) { ((valkyrie)c).valkyrie_float = FxSpline(fx, "float"); ((valkyrie)c).valkyrie_strike = FxChild("strike", fx.transform, Vector3.zero); }
 			if (c is vampheal) { ((vampheal)c).vamp1 = FxSpline(fx, "vamp1"); ((vampheal)c).vamp3 = FxChild("vamp3", fx.transform, Vector3.zero); }
-			if (c is rezSpell) ((TimedDelete)go.AddComponent(typeof(TimedDelete))).timeOut = 2;	// the raised one moves again when it is gone
+			if (c is rezSpell || c is healSpell) ((TimedDelete)go.AddComponent(typeof(TimedDelete))).timeOut = c is rezSpell ? 2 : 5;	// gone when done: the raised one moves again, a new heal can be cast
 		}
 
 		/// <summary>A strike that comes down along a spline (one point: it is at its stop at once).</summary>

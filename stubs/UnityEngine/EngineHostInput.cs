@@ -43,7 +43,7 @@ namespace UnityEngine
 		static void ResetInput()
 		{
 			keyQueue.Clear(); typedQueue.Clear(); scrollQueue = 0f; hostMouse = Vector2.zero;
-			Input.held.Clear(); Input.mouseGUI = Vector2.zero;
+			Input.held.Clear(); Input.mouseGUI = Input.pressGUI = Vector2.zero;
 			EndInputFrame();
 			GUI.ResetState();
 		}
@@ -68,6 +68,7 @@ namespace UnityEngine
 			keyQueue.Clear();
 			Input.mouseDelta = new Vector2(hostMouse.x - Input.mouseGUI.x, hostMouse.y - Input.mouseGUI.y);
 			Input.mouseGUI = hostMouse;
+			if (Input.down.Contains(KeyCode.Mouse0)) Input.pressGUI = hostMouse;	// where button 0 went down: a button clicks only when it went down and up on it
 			Input.scroll = scrollQueue;
 			scrollQueue = 0f;
 		}

@@ -194,12 +194,13 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text, GUIStyle style) { return DoButton(position, text, null, style); }
 		public static bool Button(Rect position, Texture image, GUIStyle style) { return DoButton(position, "", image, style); }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton(position, Text(content), Image(content), style); }
-		/// <summary>True in the input pass of the frame in which mouse button 0 went up on it.</summary>
+		/// <summary>True in the input pass of the frame in which mouse button 0 went up on it, having gone down on it (as in Unity:
+		/// a drag that ends on a button is no click).</summary>
 		static bool DoButton(Rect r, string text, Texture image, GUIStyle style)
 		{
 			bool hit; Rect s;
 			Draw("Button", r, text, image, style, true, out hit, out s);
-			return hit && MouseUp0;
+			return hit && MouseUp0 && s.Contains(Input.pressGUI);
 		}
 		internal static bool DoToggle(Rect r, bool value, string text, GUIStyle style)
 		{

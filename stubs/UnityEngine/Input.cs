@@ -46,7 +46,7 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		/// <summary>Mouse position in GUI coordinates (top-left origin) and its movement since the last frame.</summary>
-		internal static Vector2 mouseGUI, mouseDelta;
+		internal static Vector2 mouseGUI, mouseDelta, pressGUI;
 		internal static float scroll;
 		/// <summary>Characters typed this frame ('\b' removes one); they go to the focused text field.</summary>
 		internal static string typed = "";

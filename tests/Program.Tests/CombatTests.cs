@@ -158,12 +158,15 @@ namespace Program.Tests
 			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
+			Rested();
 			int hp = foe.healthPoints;
 			Cast("F1", spells.KE_SPELLS.HEAVENLYSTRIKE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
+			Rested();
 			hp = foe.healthPoints;
 			Cast("F2", spells.KE_SPELLS.VALKYRIE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
+			Rested();
 			me.setHealth(-30);
 			int mine = me.healthPoints;
 			hp = foe.healthPoints;
@@ -179,11 +182,13 @@ namespace Program.Tests
 			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
 			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
+			Rested();
 			me.setHealth(-40);
 			int hp = me.healthPoints;
 			Cast("F1", HEAL);
 			Do("wait 2");
 			Assert.True(me.healthPoints > hp + 10);	// healed over time
+			Rested();
 			var shield = (shieldSpell)Cast("F2", spells.KE_SPELLS.SHIELD).GetComponentInChildren(typeof(shieldSpell));
 			float strength = shield.hitPoints;
 			hp = me.healthPoints;
@@ -193,10 +198,12 @@ namespace Program.Tests
 			Do("wait 1");
 			Assert.True(GameObject.Find("arrow(Clone)") == null);	// it hit
 			Assert.True(me.healthPoints >= hp && shield.hitPoints < strength);	// the shield took it
+			Rested();
 			me.setHealth(-1000);
 			Do("frames 2");
 			Assert.True(me.IsDead());
-			Cast("F3", spells.KE_SPELLS.REZ);	// the one spell a dead player casts
+			Do("press F3");	// the one spell a dead player casts
+			Assert.True(Until(() => GameObject.Find("rez(Clone)"), 8));
 			Do("frames 2");
 			Assert.False(me.IsDead());
 			Assert.Equal(me.getFullHealthPoints(), me.healthPoints);
