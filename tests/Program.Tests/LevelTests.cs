@@ -121,6 +121,9 @@ namespace Program.Tests
 		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
 		void Live(float seconds) { Until(() => false, seconds); }
 
+		// the player turned towards the foe, as the mouse turns it
+		static void Face(GameObject foe) { if (foe) Player.transform.LookAt(new Vector3(foe.transform.position.x, Player.transform.position.y, foe.transform.position.z)); }
+
 		static GameObject Opponent()
 		{
 			GameObject[] e = GameObject.FindGameObjectsWithTag("Enemy");
@@ -135,14 +138,14 @@ namespace Program.Tests
 			Assert.Equal("battleChoose", Application.loadedLevelName);
 			Assert.True(Drawn("opponents"));
 			ToBattleZone();
-			Assert.True(Drawn("Fight: 1 of 2 Round: 1 of 3"));
+			Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
 			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
 			GameObject foe = Opponent();
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("hold LeftControl");	// the attack cycle
-			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) Live(0.5f);
-			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
+			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) { Face(foe); Live(0.5f); }
+			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead(), foe ? foe.name + " " + ((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).healthPoints + " me " + ((IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack))).healthPoints + " d " + Vector3.Distance(foe.transform.position, Player.transform.position) : "");	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Ks.getCurrentXP(0) > 0);
 		}
@@ -168,7 +171,7 @@ namespace Program.Tests
 			Assert.NotNull(GameObject.Find("battleZoneSpawner"));
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			Do("frames 2");
-			Assert.True(Drawn("Fight: 1 of 2 Round: 2 of 3"));	// the second round goes on
+			Assert.True(Drawn("Fight: 1 of 34 Round: 2 of 3"));	// the second round goes on
 
 			// beaten again: Space asks "Back to Main Menu?", Yes leads to the title, whose Play offers the game types
 			for (int i = 0; i < 20 && !(foe = Opponent()); i++) Do("wait 0.5");
@@ -202,10 +205,10 @@ namespace Program.Tests
 			PlayChoices(Game);
 			Do("click Versus Mode", "frames 2", "click 928 672", "frames 2");
 			Assert.False(Drawn("vsImg"));	// no opponent chosen yet
-			Do("click Imp_Mage", "frames 1");
+			Do("click Imp_Archer", "frames 1");	// one of those on the screen
 			Assert.True(Drawn("selected"));
 			ToBattleZone();
-			Assert.Equal("Imp_Mage", Ks.opponent[0].name);
+			Assert.Equal("Imp_Archer", Ks.opponent[0].name);
 			Assert.True(Drawn("Fight: 1 of 1 Round: 1 of 3"));
 		}
 

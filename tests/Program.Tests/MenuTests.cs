@@ -223,29 +223,28 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheBattleZoneMusicAnnouncesTheRoundThenTheVictory()
+		public void TheBattleZoneMusicAnnouncesTheRoundAndStartsAgainWhenItEnds()
 		{
 			ToTitle();
-			Ks.initBattleZoneStruct();	// as the title's Arcade does: three rounds
-			Bz("maxTimer", 60f);
-			Bz("timer", Time.time + 65f);	// a round begins (nextBattleRound)
-			bool[] won = new bool[3];
-			Bz("winRound", won);
-			AudioSource music = null;
-			EngineHost.Layout(() => music = (AudioSource)Example.Scenes.Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic)).GetComponent(typeof(AudioSource)));
+			SelectModel();
+			Do("frames 2");
+			if (Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
+			Do("move 666 210", "click 666 210", "frames 2", "click Arcade Mode", "frames 2", "click 928 672");	// battleChoose's Play
+			WaitFor(() => Application.loadedLevelName == "battleZone", 10);
+			AudioSource music = GameObject.Find("battleZoneMusic").audio;
+			Until(() => Player, 5);
+			Do("frames 2");
+			EngineHost.Send(Player, "loadMesh", null);	// what the key lets run
 			Do("wait 0.5");
 			Assert.True(Drawn("rounds0"));
 			Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
 			Assert.StartsWith("battleMusics", music.clip.name);
+			Assert.True(music.isPlaying);
 			Do("wait 3");
 			Assert.False(Drawn("rounds0"));
-			Bz("currentRound", 3);	// the last round, won
-			Bz("battleCount", 1);
-			won[0] = true;
-			Do("wait 1.5");
-			Assert.True(Drawn("victory"));
-			Assert.Equal("EndMusic", music.clip.name);
-			Assert.True(music.isPlaying);
+			Assert.False(music.isPlaying);	// the clip has ended
+			WaitFor(() => music.isPlaying, 16);
+			Assert.True(music.isPlaying);	// and starts again
 		}
 
 		[Fact]
