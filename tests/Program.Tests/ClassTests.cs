@@ -10,15 +10,8 @@ namespace Program.Tests
 	{
 		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
 
-		/// <summary>The player's spells as the scene holds them: the spells' prefabs.</summary>
-		static spells Armed()
-		{
-			var sp = (spells)Player.GetComponent(typeof(spells));
-			sp.spellObjs = new GameObject[(int)spells.KE_SPELLS.MAXSPELLS];
-			sp.spellObjs[(int)spells.KE_SPELLS.ARROW] = EngineHost.Prefab("arrow", a => a.AddComponent(typeof(projectile)));
-			sp.spellObjs[(int)spells.KE_SPELLS.LIGHTNING] = EngineHost.Prefab("lightning", a => ((projectile)a.AddComponent(typeof(projectile))).isLightning = true);
-			return sp;
-		}
+		/// <summary>The player's spells, as the character holds them.</summary>
+		static spells Armed() { return (spells)Player.GetComponent(typeof(spells)); }
 
 		[Fact]
 		public void MOpensTheWorldMapWhereAnAreaBeenInTravelsToItsSpawnPoint()

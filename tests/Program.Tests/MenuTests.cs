@@ -215,13 +215,6 @@ namespace Program.Tests
 		}
 
 		/// <summary>Sets a field of the battle zone's state (its fields are internal to the game).</summary>
-		static void Bz(string field, object value)
-		{
-			object bz = Ks.bz;
-			bz.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(bz, value);
-			Ks.bz = (IxleniaSelect.battlezone_s)bz;
-		}
-
 		[Fact]
 		public void TheBattleZoneMusicAnnouncesTheRoundAndStartsAgainWhenItEnds()
 		{
