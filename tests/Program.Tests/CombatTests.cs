@@ -452,7 +452,7 @@ namespace Program.Tests
 				Player.transform.LookAt(at);
 				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
 				return false;
-			}, 60), "mana " + Ks.getCurrentMana(0) + "/" + Ks.getFullMana(0) + " foes " + string.Join(",", Array.ConvertAll(GameObject.FindGameObjectsWithTag("Enemy"), e => Of<IxleniaAttack>(e).healthPoints + "@" + Vector3.Distance(e.transform.position, Player.transform.position))));
+			}, 60));
 			Assert.True(Player.transform.position.y > 9000);
 			Assert.Null(GameObject.Find("ogreSpawner"));
 			Do("hold W");	// into the exit ahead

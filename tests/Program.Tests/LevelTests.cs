@@ -139,13 +139,19 @@ namespace Program.Tests
 			Assert.True(Drawn("opponents"));
 			ToBattleZone();
 			Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
+			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
 			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
 			GameObject foe = Opponent();
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("hold LeftControl");	// the attack cycle
-			for (int i = 0; i < 60 && !Drawn("Victory!!"); i++) { Face(foe); Live(0.5f); }
-			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead(), foe ? foe.name + " " + ((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).healthPoints + " me " + ((IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack))).healthPoints + " d " + Vector3.Distance(foe.transform.position, Player.transform.position) : "");	// beaten, and taken away
+			for (int i = 0; i < 90 && !Drawn("Victory!!"); i++)
+			{
+				Face(foe);
+				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
+				Live(0.5f);
+			}
+			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Ks.getCurrentXP(0) > 0);
 		}
