@@ -26,4 +26,6 @@ public class portkey : MonoBehaviour {
   public void useKey() {
     doPortKey();
   }
+
+  void doPickup() { useKey(); }	// the action key and the click on a "portkey" (MouseOver3D)
 }

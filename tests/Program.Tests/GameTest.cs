@@ -123,6 +123,31 @@ namespace Program.Tests
 			Do("release W", "frames 5");
 		}
 
+		/// <summary>In the level a move led to: its player, with the model loaded as KWASAnimate does once the key has come.</summary>
+		protected GameObject Arrive()
+		{
+			for (int i = 0; i < 100 && !Player; i++) Do("frames 1");
+			EngineHost.Send(Player, "loadMesh", null);
+			Do("frames 2");
+			return Player;
+		}
+
+		/// <summary>Walks the player (facing +z, as at a spawn point) with the movement keys as a player does: sideways (D, A) to x,
+		/// then ahead or back (W, S) to z; a move to another level ends the walk.</summary>
+		protected void WalkTo(float x, float z)
+		{
+			Walk("D", "A", () => Player.transform.position.x, x);
+			Walk("W", "S", () => Player.transform.position.z, z);
+		}
+		void Walk(string up, string down, Func<float> at, float to)
+		{
+			bool more = at() < to;
+			string level = Application.loadedLevelName;
+			Do("hold " + (more ? up : down));
+			Until(() => level != Application.loadedLevelName || !Player || (more ? at() >= to : at() <= to), 60);
+			Do("release " + (more ? up : down), "frames 1");
+		}
+
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
 		protected bool Until(Func<bool> done, float seconds, int frames = 1)
 		{

@@ -21,7 +21,7 @@ namespace Program.Tests
 			Assert.True(Layer(10, 150) > Layer(10, 502));	// the menu opens on top of it
 			Do("click 200 700", "frames 1");
 			Assert.True(Layer(10, 502) > Layer(10, 150));
-			Do("click 344 560", "frames 1");	// the dialog's close button
+			Do("click 392 521", "frames 1");	// the dialog's close button
 			Assert.Equal(-1, Layer(10, 502));
 			Assert.True(Layer(10, 150) > -1);
 		}

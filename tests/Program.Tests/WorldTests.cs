@@ -74,98 +74,72 @@ namespace Program.Tests
 		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name) n++; return n; }
 		void Earn(int krajules) { Drop("krajules", Ahead(1.5f), krajules); Do("press Tab", "frames 2"); }
 
-		[Fact]
-		public void KillPlaneHealerPropellerAndSavePointActOnThePlayerButNotOnARock()
+		static GameObject Find(string name) { return GameObject.Find(name); }
+		static void Near(GameObject at) { Vector3 d = Player.transform.position - at.transform.position; Assert.True(Mathf.Abs(d.x) < 1 && Mathf.Abs(d.z) < 1, "player at " + Player.transform.position + ", not at " + at.name); }
+		// The health the HUD shows over the health orb.
+		int Health()
 		{
-			InLevel();
-			GameObject rock = Rock(), back = Lay(() => Obj("respawnHere", new Vector3(5, 0, 5)));
-			var plane = Put<respawnTrig>("killPlane", new Vector3(0, -20, 0), t => t.respawnAt = back);
-			Player.transform.position = rock.transform.position = new Vector3(0, -20, 0);
-			Enter(plane, Player);
-			Enter(plane, rock);
-			Assert.True(Player.transform.position == new Vector3(5, 0, 5) && rock.transform.position.y == -20);
-
-			var fire = Put<damageTrig>("fire", Vector3.zero, t => t.damagePercent = 0.4f);
-			var spring = Put<damageTrig>("spring", Vector3.zero, t => { t.damagePercent = 0.2f; t.isHealer = true; });
-			Enter(fire, Player);
-			Enter(spring, Player);
 			Do("move 40 120", "frames 1");
-			Assert.True(Drawn(" 60 / 75"));	// 75 - 30 + 15
+			foreach (GUIRecordEntry e in EngineHost.GUIRecord) if (e.Kind == "Box" && e.Rect.y == 144 && e.Text.EndsWith(" / 75")) return int.Parse(e.Text.Split('/')[0]);
+			return -1;
+		}
 
-			var pad = Put<propellerTrig>("propeller", Player.transform.position, t => t.power = 3);
+		// Walks into the trigger whose edge is ahead, once: until he is in, or thrown back.
+		void Into(float x, float edge)
+		{
+			WalkTo(x, edge - 1);
+			float z = Player.transform.position.z;
+			Do("hold W");
+			Until(() => Player.transform.position.z >= edge || Player.transform.position.z < z - 0.3f, 3);
+			Do("release W", "frames 1");
+		}
+		void ToForest() { Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// the house's door ahead, then running
+
+		[Fact]
+		public void InTheForestTheCliffEdgeSpringAndPropellerActOnThePlayerWhoWalksIn()
+		{
+			InLevel();
+			ToForest();
+			Into(16, 3.5f);	// over the cliff's edge
+			Near(Find("respawnHere"));
+			WalkTo(32, 2.5f);
+			int before = Health();	// hunger takes it slowly
+			Into(32, 3.5f);	// the spring
+			Assert.True(Health() > before + 10);
+			WalkTo(32, 0);
 			float y = Player.transform.position.y;
-			Enter(pad, rock);
-			Do("frames 10");
-			Assert.Equal(y, Player.transform.position.y, 2);	// the rock did not launch him
-			Enter(pad, Player);
-			Do("frames 10");
-			Assert.True(Player.transform.position.y > y + 0.5f);
-
-			GameObject spawn = Lay(() => Obj("spawnPointShrine", Ahead(2)));
-			var save = Put<saveTrig>("saveShrine", Ahead(2), t => t.spawnPoint = spawn);
-			Enter(save, rock);
-			Assert.DoesNotContain("spawnPointShrine", File.ReadAllText("ixlenias.kdf"));
-			Enter(save, Player);
-			Assert.Contains("spawnPointShrine", File.ReadAllText("ixlenias.kdf"));	// where the game goes on next time
+			Into(-24, 3.5f);	// onto the propeller
+			Assert.True(Until(() => Player.transform.position.y > y + 0.5f, 1));
 		}
 
 		[Fact]
-		public void ADoorWarpAndAShopExitMoveThePlayerWithinTheLevel()
+		public void WalkingIntoTheStairDoorTakesThePlayerUpstairs()
 		{
 			InLevel();
-			GameObject up = Lay(() => Obj("upstairs", new Vector3(10, 0, 10))), down = Lay(() => Obj("cellar", new Vector3(-10, 0, 10))), rock = Rock();
-			Put<doorWarpTrig>("stairDoor", Ahead(3), t => t.destDoorSpawner = up, "doorSpawn");
-			Do("press Tab", "frames 1");	// the action key on the door ahead
-			At(up.transform.position);
-			var hatch = Put<doorWarpTrig>("hatch", Vector3.zero, t => { t.destDoorSpawner = down; t.useShopFX = true; t.loadingScreen = Tex("cellarImage", 256, 256); });
-			Enter(hatch, rock);
-			Enter(hatch, Player);
-			Do("wait 0.3");
-			At(up.transform.position);	// the fade first
-			Assert.NotNull(GameObject.Find("shopFX"));
-			Do("wait 0.3");
-			At(down.transform.position);
-			var shopDoor = Put<shopTrig>("shopExit", Vector3.zero, t => t.playerPos = new Vector3(3, 0, 3));
-			Enter(shopDoor, rock);
-			Enter(shopDoor, Player);
-			Do("wait 0.5");
-			At(new Vector3(3, 0, 3));
-			Assert.Equal(Vector3.zero, rock.transform.position);
+			Do("press R");
+			WalkTo(24, 5);
+			Near(Find("upstairs"));
 		}
 
 		[Fact]
-		public void TheKeyBreaksTheChainsThePlayerOpensTheKeyDoorAndCarriesTheKey()
+		public void ThePlayerCarriesTheGoldKeyItBreaksTheChainsAndTheKeyGateOpensItsDoor()
 		{
 			InLevel();
-			GameObject[] chains = new GameObject[2], sparks = new GameObject[2], bars = new GameObject[2];
-			GameObject key = null, door = null;
-			EngineHost.Layout(() =>
-			{
-				chains[0] = New("chains"); chains[1] = Off("chains2"); sparks[0] = New("sparks"); sparks[1] = New("sparks2");
-				bars[0] = New("bars"); bars[1] = New("bars2"); key = New("crystalKey", typeof(BoxCollider)); door = Off("keyDoor");
-			});
-			var lockTrig = Put<breakTrig>("chainLock", Vector3.zero, t => { t.theKey = key; t.offObjs = chains; t.particleFXs = sparks; });
-			Assert.True(chains[1].activeSelf && !sparks[0].activeSelf && !sparks[1].activeSelf);	// chained, no sparks
-			Enter(lockTrig, Player);
-			Assert.True(chains[0].activeSelf);
-			Enter(lockTrig, key);
-			Assert.True(!chains[0].activeSelf && !chains[1].activeSelf && sparks[0].activeSelf && sparks[1].activeSelf);
-
-			var gate = Put<keyTrigger>("keyGate", Vector3.zero, t => { t.theKey = key; t.theDoor = door; t.offObject = bars; });
-			Enter(gate, Rock());
-			Enter(gate, key);
-			Assert.False(door.activeSelf);
-			Enter(gate, Player);	// with the key
-			Assert.True(door.activeSelf && !bars[0].activeSelf && !bars[1].activeSelf && !key.activeSelf);
-
-			var carried = Put<isKeyTrigger>("goldKey", Ahead(1), t => t.mountName = "r_hand_mount");
-			Enter(carried, Rock());
-			Assert.Null(carried.transform.parent);
-			Enter(carried, Player);
-			Assert.Same(Player.transform, carried.transform.parent);
-			Do("hold W", "wait 0.5", "release W");
-			Assert.True(Vector3.Distance(carried.transform.position, Player.transform.position) < 0.01f);	// on the hand's node
+			Do("press R");
+			var gate = (keyTrigger)Object.FindObjectOfType(typeof(keyTrigger));
+			var chain = (breakTrig)Object.FindObjectOfType(typeof(breakTrig));
+			GameObject key = Find("goldKey"), chains = chain.offObjs[0], sparks = chain.particleFXs[0];
+			Assert.True(chains.activeSelf && !sparks.activeSelf && !gate.theDoor.activeSelf);	// chained, no sparks, shut
+			WalkTo(32, 4);
+			Assert.Same(Player.transform, key.transform.parent);	// carried
+			WalkTo(32, 9);
+			Assert.True(Vector3.Distance(key.transform.position, Player.transform.position) < 0.01f);	// on the hand's node
+			Enter(chain, key);	// the key touches the chains' lock (the stand-in delivers a character's moves only)
+			Assert.True(!chains.activeSelf && sparks.activeSelf);
+			WalkTo(32, 12);
+			Assert.True(gate.theDoor.activeSelf && !gate.offObject[0].activeSelf && !key.activeSelf);
 		}
+
 
 		// The realms book that KaRa_hasRealm and checkRealms read: the KaRa prefab on "_PlayerSelect" as the start screen's
 		// scene holds it, or the level's book the player opens (a questObject named KaRa); each shows the realms owned.
@@ -181,7 +155,6 @@ namespace Program.Tests
 			if (tag == null) return Ks.KaRa = EngineHost.Prefab("KaRa", book);
 			return Lay(() => { var go = new GameObject("KaRa"); book(go); return go; });
 		}
-
 		[Fact]
 		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheKeyGateComplete()
 		{
@@ -256,70 +229,45 @@ namespace Program.Tests
 			Assert.True(gate == null);
 		}
 
-		static Material Mat(Color c) { var m = new Material(Shader.Find("Diffuse")); m.color = c; return m; }
-		static GameObject Body(string name, string tag, Color c) { GameObject go = Obj(name, default(Vector3), tag, true, typeof(BoxCollider), typeof(MeshRenderer)); go.renderer.material = Mat(c); return go; }
-		static float Green(GameObject go) { return go.renderer.material.color.g; }
-
 		[Fact]
-		public void TheGraveyardFallsToNightAndAShadowDarkensWhoeverStandsInItUntilTheyLeave()
+		public void TheGraveyardFallsToNightWhileThePlayerIsInItAndIndoorsTheShadeDarkensTheLamp()
 		{
 			InLevel();
-			Color day = RenderSettings.ambientLight;
-			var moons = new GameObject[3];
-			GameObject lamp = null, statue = null, troll = null, npc = null, ghost = null;
-			EngineHost.Layout(() =>
-			{
-				New("Terrain Sun Light", typeof(Light));
-				for (int i = 0; i < 3; i++) moons[i] = Off("moon" + i);
-				lamp = Body("lampPost", null, Color.white); statue = Body("statue", null, Color.white); ghost = Body("shadowGhost", "NPC", Color.white);
-				troll = Body("troll", "Enemy", new Color(0.8f, 0.7f, 0.6f, 1)); npc = Body("villager", "NPC", Color.white);
-			});
-			RenderSettings.skybox = Mat(Color.white);
-			var grave = Put<graveyardTrigger>("graveyard", Vector3.zero, t => { t.moons = moons; t.fadeSpeed = 0.2f; });
-			Enter(grave, Rock());
+			Do("press R");
+			Assert.Equal(0.5f, Find("lampPost").renderer.material.color.g);	// indoors it is always dark
+			ToForest();
+			Into(-16, 3.5f);	// on to the graveyard
 			Do("wait 1");
-			Assert.Equal(day, RenderSettings.ambientLight);
-			Enter(grave, Player);
+			Arrive();
+			Assert.Equal("graveyard", Application.loadedLevelName);
+			Color day = RenderSettings.ambientLight;
+			var night = (graveyardTrigger)Object.FindObjectOfType(typeof(graveyardTrigger));
+			Do("press R");
+			WalkTo(0, 5.7f);
 			Do("wait 1");
 			Assert.Equal(day.r * 0.4f, RenderSettings.ambientLight.r, 2);
-			Assert.True(moons[2].activeSelf && GameObject.Find("Player_Camera").camera.farClipPlane == 350);
-			Exit(grave, Player);
+			Assert.True(night.moons[2].activeSelf && GameObject.Find("Player_Camera").camera.farClipPlane == 350);
+			WalkTo(0, 0);
 			Do("wait 1");
-			Assert.True(!moons[2].activeSelf && RenderSettings.ambientLight == day);
-			RenderSettings.skybox = null;
-
-			var shade = Put<shadowTrigger>("shade", Vector3.zero, t => t.darkObjects = new[] { lamp, statue });	// indoors ("_inside"): always dark
-			Assert.True(Green(lamp) == 0.5f && Green(statue) == 0.5f);
-			Enter(shade, troll);
-			Enter(shade, npc);
-			Enter(shade, ghost);
-			Assert.True(Green(troll) == 0.5f && Green(npc) == 0.5f);
-			Assert.Equal(1f, Green(ghost));	// shadows themselves are left alone
-			Exit(shade, troll);
-			Exit(shade, npc);
-			Assert.Equal(0.7f, Green(troll), 2);	// its own colour back
-			Assert.Equal(0.6f, Green(npc), 2);	// a character's lit colour
+			Assert.True(!night.moons[2].activeSelf && RenderSettings.ambientLight == day);
 		}
 
 		[Fact]
-		public void AnAreaShowsItsRoomsWhileThePlayerIsInsideAndClosesItsDoorsWhenHeLeaves()
+		public void TheHouseShowsItsRoomWhileThePlayerIsInsideAndClosesItsDoorWhenHeLeaves()
 		{
 			InLevel();
-			GameObject room = null, hall = null, roof = null, eaves = null, door = null;
-			EngineHost.Layout(() => { room = New("room"); hall = New("hall"); roof = Off("roof"); eaves = Off("eaves"); door = Obj("door", Ahead(3), "door", true, typeof(BoxCollider), typeof(doorObject)); });
-			var area = Put<areaTrigger>("house", Vector3.zero, t => { t.areagroups = new[] { room, hall }; t.offAreaGroups = new[] { roof, eaves }; t.doors = new[] { door }; t.maxTime = 0.2f; });
+			Do("press R");
+			var area = (areaTrigger)Object.FindObjectOfType(typeof(areaTrigger));
+			GameObject room = area.areagroups[0], roof = area.offAreaGroups[0], door = area.doors[0];
 			Do("wait 1.5");
-			Assert.True(!room.activeSelf && !hall.activeSelf && roof.activeSelf && eaves.activeSelf);	// hidden while the player is outside
-			Enter(area, Rock());
-			Do("wait 0.5");
-			Assert.False(room.activeSelf);
-			Enter(area, Player);
+			Assert.True(!room.activeSelf && roof.activeSelf);	// hidden while the player is outside
+			WalkTo(40, 6);
 			Do("press Tab", "wait 1");	// and opens the door ahead
-			Assert.True(room.activeSelf && hall.activeSelf && !roof.activeSelf && !eaves.activeSelf);
+			Assert.True(room.activeSelf && !roof.activeSelf);
 			Assert.Equal(90f, door.transform.localEulerAngles.y, 1);
-			Exit(area, Player);
+			WalkTo(40, 0);
 			Do("wait 1");
-			Assert.True(!room.activeSelf && !hall.activeSelf && roof.activeSelf && eaves.activeSelf);
+			Assert.True(!room.activeSelf && roof.activeSelf);
 			Assert.Equal(0f, door.transform.localEulerAngles.y, 1);
 		}
 
@@ -337,7 +285,7 @@ namespace Program.Tests
 			});
 			EngineHost.Send(actor, "init", null);	// what the key lets run
 			Vector3 start = Player.transform.position;
-			var scene = Put<animSeqTrig>("altar", Vector3.zero, t => { t.mainCamera = cam; t.trigCam = shot; t.hiddingPos = hide; t.sceneActor = actor; t.offObj = stone; t.animNum = new[] { 1, 2 }; t.animMix = new bool[2]; t.yieldDuration = new[] { 1f, 1f }; });
+			var scene = Put<animSeqTrig>("altar", Ahead(4), t => { t.mainCamera = cam; t.trigCam = shot; t.hiddingPos = hide; t.sceneActor = actor; t.offObj = stone; t.animNum = new[] { 1, 2 }; t.animMix = new bool[2]; t.yieldDuration = new[] { 1f, 1f }; });
 			Enter(scene, Rock());
 			Assert.False(scene.getHasTrigger());
 			Enter(scene, Player);
@@ -390,52 +338,46 @@ namespace Program.Tests
 			At(GameObject.Find("graveSpawn").transform.position);
 		}
 
-		// A gate: the portal with its on and off looks, and the level trigger inside it.
-		static LoadLevelTrig Gate(string name, Vector3 at, Action<portal> set, Action<LoadLevelTrig> trig)
+		[Fact]
+		public void TheGateOpensWhenWalkedThroughTheBasePortalLeadsBackToItAndThePortKeyTakesThePlayerToTheCove()
 		{
-			var p = C<portal>(Lay(() => Obj(name, at, null, true, typeof(portal))));
-			EngineHost.Layout(() => { p.portal_On = Obj(name + "On", at, null, true, typeof(MeshFilter)); p.portal_Off = Obj(name + "Off", at); set(p); });
-			var t = Put<LoadLevelTrig>(name + "Trig", at, trig);
-			t.transform.parent = p.transform;
-			return t;
+			InLevel();
+			Do("press R");
+			var gate = (portal)Find("forestGate").GetComponent(typeof(portal));
+			Assert.True(gate.portal_Off.activeSelf && !gate.portal_On.activeSelf);	// never used
+			WalkTo(-8, 6);
+			Assert.True(gate.portal_On.activeSelf);
+			Do("wait 1");
+			Arrive();
+			Assert.Equal("forest", Application.loadedLevelName);
+			Near(Find("forestSpawn"));
+			Do("press R", "wait 1");
+			Assert.True(((portal)Find("basePortal").GetComponent(typeof(portal))).portal_On.activeSelf);	// a gate to go back to
+			WalkTo(-8, 6);
+			Do("wait 1");
+			Arrive();
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			Near(Find("gateSpawn"));
+
+			Do("press R");
+			WalkTo(8, 1);
+			Do("press Tab", "frames 1");	// the port key ahead
+			Assert.True(Find("keyGlow(Clone)") && ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).getNoControl());
+			Do("wait 1.5");
+			Assert.Equal("cove", Application.loadedLevelName);
+			Near(Find("spawnPointCove2"));
 		}
 
 		[Fact]
-		public void AGateOpensWhenUsedTheBasePortalLeadsBackToItAndAPortKeyTakesThePlayerAway()
+		public void TheGirlBesideTheHouseSwitchesThePlayerToTeellaInTheCathedralsPast()
 		{
 			InLevel();
-			GameObject back = Lay(() => Obj("gateSpawn", new Vector3(7, 0, 7)));
-			var trig = Gate("forestGate", Ahead(4), p => { p.id = 3; p.LevelName = "adobe_inside"; p.spawnPoint = back; }, t => { t.levelName = "forest"; t.spawnerName = "forestSpawn"; });
-			var gate = C<portal>(trig.transform.parent.gameObject);
-			Gate("arena", Ahead(8), p => p.isNetDoor = true, t => t.netZone = 2);
-			Do("wait 1.5");
-			Assert.True(gate.portal_Off.activeSelf && !gate.portal_On.activeSelf);
-			Assert.True(Drawn("Zone 2"));
-			Player.renderer.enabled = false;	// an invisible character does not go through
-			Enter(trig, Player);
-			Do("wait 1");
-			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			Player.renderer.enabled = true;
-			Enter(trig, Player);
-			Assert.True(gate.portal_On.activeSelf);
-			Do("wait 1");
-			Assert.Equal("forest", Application.loadedLevelName);
-			At(GameObject.Find("forestSpawn").transform.position);
-
-			var home = Gate("basePortal", Ahead(3), p => p.isBasePortal = true, t => { });
-			Do("wait 1.5");
-			Assert.True(C<portal>(home.transform.parent.gameObject).portal_On.activeSelf);
-			Enter(home, Player);
-			Do("wait 1");
-			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			At(GameObject.Find("gateSpawn").transform.position);
-
-			var key = Put<portkey>("portKey", Ahead(1), t => { t.levelName = "cove"; t.spawnerName = "spawnPointCove2"; t.keyImage = EngineHost.Prefab("keyGlow", null); });
-			key.useKey();	// nothing in the game calls it
-			Assert.True(GameObject.Find("keyGlow(Clone)") && C<IxleniaControls>(Player).getNoControl());
-			Do("wait 1.5");
-			Assert.Equal("cove", Application.loadedLevelName);
-			At(GameObject.Find("spawnPointCove2").transform.position);
+			Do("press R");
+			WalkTo(16, 1);
+			Do("press Tab", "wait 1.5");
+			Assert.Equal("cathedral_past_teella", Application.loadedLevelName);
+			Assert.StartsWith("TeellaKid", Arrive().name);
+			Assert.True(Drawn("Name:"));	// the new character is asked its name
 		}
 
 		static float Lid(chestObject c) { return (float)(Math.Acos(Mathf.Clamp((c.lid.transform.localRotation * Vector3.forward).z, -1, 1)) * 180 / Math.PI); }

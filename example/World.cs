@@ -1,0 +1,187 @@
+// The story's levels where the game's own moves lead (Story Mode enters adobe_inside; its doors, triggers and portals lead
+// on): one of each move between levels and world trigger, with the inspector values their code reads, and the maps.
+// A level's spawn point is its start, facing +z; each object stands in its own lane (x = 0, ±8, ±16 …) a few metres
+// ahead, so a player who walks sideways along the spawn's line and then ahead meets that one only.
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>The world map's areas in worldMapGUI.KE_AREA's order: each area's level and the spawn point there.</summary>
+		public static readonly string[] AreaLevels = { "forest", "graveyard", "cove", "adobe_inside", "inn_inside", "cathedral_inside", "acadamy", "krystal_kavern", "kreation" };
+		public static readonly string[] AreaSpawns = { "forestSpawn", "graveSpawn", "spawnPointCove2", "adobeSpawn", "spawnPointInn2", "cathedralSpawn2", "acadamySpawn", "kavernSpawn", "kreationSpawn" };
+
+		/// <summary>The level's world objects, the world map's areas and the nav map (its camera and frame).</summary>
+		static void World(string level)
+		{
+			GameObject cam = GameObject.Find("Player_Camera");
+			var map = (worldMapGUI)cam.GetComponent(typeof(worldMapGUI));
+			int n = AreaLevels.Length;
+			map.mapSegs = new Texture2D[n]; map.mapSegsRects = new Rect[n]; map.mapSegsLoadScreens = new Texture2D[n];
+			map.mapSegsLevels = AreaLevels; map.mapSegsSpawnPoints = AreaSpawns;
+			for (int i = 0; i < n; i++)
+			{
+				string area = ((worldMapGUI.KE_AREA)i).ToString();
+				map.mapSegs[i] = Tex("seg_" + area, 64, 64);
+				map.mapSegsRects[i] = new Rect(64 + 100 * i, 300, 64, 64);
+				map.mapSegsLoadScreens[i] = Tex("load_" + area, 512, 256);
+			}
+			((mapTexture)cam.AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);
+			Obj("MapCamera", typeof(Camera));
+			switch (level)
+			{
+				case "adobe_inside": Adobe(); break;
+				case "forest": Forest(); break;
+				case "graveyard": Graveyard(); break;
+				case "inn_inside": ToLevel("toForest", 8, 5, "forest", "forestSpawn"); break;
+			}
+		}
+
+		/// <summary>The house Story Mode begins in.</summary>
+		static void Adobe()
+		{
+			At("adobeSpawn", 0, -4);
+			Door(0, 4);
+			portal gate = Portal("forestGate", -8, 6, "forest", "forestSpawn");
+			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", -8, 2);
+			var key = (portkey)At("portKey", 8, 3, "portkey", typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
+			key.levelName = "cove"; key.spawnerName = "spawnPointCove2"; key.keyImage = EngineHost.Prefab("keyGlow", null);
+			At("teella", 16, 2, "NPC", typeof(BoxCollider), typeof(NPC_Switch));
+			Trig<saveTrig>("saveShrine", -16, 5).spawnPoint = At("spawnPointShrine", -16, 3);
+			var warp = Trig<doorWarpTrig>("stairDoor", 24, 5, "doorSpawn");
+			warp.destDoorSpawner = At("upstairs", 24, 20);
+			GameObject lever = At("lever", -24, 4, "leaver", typeof(BoxCollider), typeof(AudioSource), typeof(leaver));
+			((Behaviour)Under(At("handle", -24, 4, null, typeof(RotateObject)), lever).GetComponent(typeof(RotateObject))).enabled = false;
+			GameObject portcullis = At("portcullis", -24, 10, null, typeof(AudioSource), typeof(TimedDelete));
+			var td = (TimedDelete)portcullis.GetComponent(typeof(TimedDelete));
+			td.enabled = false; td.paused = true; td.timeOut = 0.5f;
+			((leaver)lever.GetComponent(typeof(leaver))).Door = portcullis;
+			// the key and its locks: the gold key is carried off when walked into; the chains break when it touches their
+			// lock; the key gate opens its door and takes the bars and the key away when the player walks in
+			var goldKey = Trig<isKeyTrigger>("goldKey", 32, 4);
+			goldKey.mountName = "r_hand_mount";
+			var chain = Trig<breakTrig>("chainLock", 35, 8);
+			chain.theKey = goldKey.gameObject; chain.offObjs = new[] { At("chains", 35, 9) }; chain.particleFXs = new[] { At("sparks", 35, 9) };
+			var gate2 = Trig<keyTrigger>("keyGate", 32, 12);
+			gate2.theKey = goldKey.gameObject; gate2.theDoor = Off(At("keyDoor", 32, 14)); gate2.offObject = new[] { At("bars", 32, 13) };
+			// indoors it is always dark (shadowTrigger reads "_inside"): the lamp darkened, and whoever stands in the shade
+			Trig<shadowTrigger>("shade", -32, 6, null, 4).darkObjects = new[] { Lit("lampPost", -30, 8) };
+			// the rooms the area shows while the player is inside, the roof it hides, the door it closes when he leaves
+			var area = Trig<areaTrigger>("house", 40, 8, null, 4);
+			area.areagroups = new[] { At("room", 40, 8) }; area.offAreaGroups = new[] { Off(At("roof", 40, 8)) };
+			area.doors = new[] { At("houseDoor", 40, 11, "door", typeof(BoxCollider), typeof(doorObject)) };
+			area.maxTime = 0.2f;
+			Trig<shareTrigger>("sharedChest", -40, 5);
+		}
+
+		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, and the
+		/// outdoor triggers.</summary>
+		static void Forest()
+		{
+			At("forestSpawn", 0, 0);
+			Door(0, 4);
+			Portal("basePortal", -8, 6, "", "").isBasePortal = true;	// leads to the last gate used
+			ToLevel("toInn", 8, 5, "inn_inside", "spawnPointInn2");
+			ToLevel("toGraveyard", -16, 5, "graveyard", "graveSpawn");
+			Trig<respawnTrig>("cliffEdge", 16, 6, null, 4).respawnAt = At("respawnHere", 16, 1);
+			Trig<damageTrig>("fire", 24, 5).damagePercent = 0.4f;
+			var spring = Trig<damageTrig>("spring", 32, 5);
+			spring.damagePercent = 0.2f; spring.isHealer = true;
+			Trig<propellerTrig>("propeller", -24, 5).power = 3;
+			// the pool drains once the two boulders that block it are broken
+			var drain = Trig<drainTrig>("pool", -32, 8, null, 4);
+			drain.blockers = new[] { Boulder("boulder1", -33, 7), Boulder("boulder2", -31, 7) };
+			drain.emitters = new ParticleEmitter[2];
+			for (int i = 0; i < 2; i++) drain.emitters[i] = (ParticleEmitter)At("bubbles" + i, -32, 8, null, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)).GetComponent(typeof(ParticleEmitter));
+			drain.turnOnObjs = new[] { Off(At("spillway", -32, 12)) };
+			// the bridge comes when the two bones lying before it are picked up
+			var bridge = (keyDropObj)At("boneGate", 40, 10, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
+			bridge.theKeys = new[] { Item("bone", 40, 3), Item("bone", 40, 4) };
+			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(At("bridge", 40, 12)) }; bridge.particleFXs = new[] { At("glow", 40, 10) };
+			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
+			Art(wall);
+			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
+		}
+
+		/// <summary>The graveyard: night falls inside it; the way back to the forest.</summary>
+		static void Graveyard()
+		{
+			At("graveSpawn", 0, 0);
+			Obj("Terrain Sun Light", typeof(Light));
+			RenderSettings.skybox = new Material(Shader.Find("Skybox/Blended"));	// the graveyard's sky, which night blends
+			var night = Trig<graveyardTrigger>("graves", 0, 8, null, 4);
+			night.moons = new[] { Off(At("moon0", 0, 8)), Off(At("moon1", 0, 8)), Off(At("moon2", 0, 8)) };
+			night.fadeSpeed = 0.2f;
+			ToLevel("toForest", -8, 5, "forest", "forestSpawn");
+		}
+
+		/// <summary>A door of the house and the forest: the action key takes the player to the other level's spawn point.</summary>
+		static void Door(float x, float z)
+		{
+			var d = (doorObject)At("door", x, z, "door", typeof(BoxCollider), typeof(doorObject)).GetComponent(typeof(doorObject));
+			d.levelNames = new[] { "adobe_inside", "forest" };
+			d.spawnNames = new[] { "adobeSpawn", "forestSpawn" };
+			d.loadingScreenImage = new[] { Tex("adobeDoorImage", 512, 256), Tex("forestDoorImage", 512, 256) };
+		}
+
+		/// <summary>A portal with its on and off looks and the level trigger inside it.</summary>
+		static portal Portal(string name, float x, float z, string level, string spawn)
+		{
+			GameObject go = At(name, x, z, null, typeof(portal));
+			var p = (portal)go.GetComponent(typeof(portal));
+			p.portal_On = Under(At(name + "On", x, z, null, typeof(MeshFilter)), go);
+			p.portal_Off = Under(At(name + "Off", x, z), go);
+			Under(ToLevel(name + "Trig", x, z, level, spawn).gameObject, go);
+			return p;
+		}
+
+		/// <summary>A level trigger: walking in takes the player to the level's spawn point.</summary>
+		static LoadLevelTrig ToLevel(string name, float x, float z, string level, string spawn)
+		{
+			var t = Trig<LoadLevelTrig>(name, x, z);
+			t.levelName = level; t.spawnerName = spawn;
+			return t;
+		}
+
+		/// <summary>A trigger box (2 m, or that wide) standing on the ground.</summary>
+		static T Trig<T>(string name, float x, float z, string tag = null, float width = 2) where T : Component
+		{
+			GameObject go = At(name, x, z, tag, typeof(BoxCollider), typeof(T));
+			var box = (BoxCollider)go.GetComponent(typeof(BoxCollider));
+			box.isTrigger = true;
+			box.size = new Vector3(width, 2, width);
+			go.transform.position += Vector3.up;
+			return (T)go.GetComponent(typeof(T));
+		}
+
+		static GameObject At(string name, float x, float z, string tag = null, params System.Type[] components)
+		{
+			var go = new GameObject(name);
+			go.transform.position = new Vector3(x, 0, z);
+			if (tag != null) go.tag = tag;
+			foreach (System.Type t in components) go.AddComponent(t);
+			return go;
+		}
+		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
+		static GameObject Off(GameObject go) { go.SetActive(false); return go; }
+		static GameObject Lit(string name, float x, float z)
+		{
+			GameObject go = At(name, x, z, null, typeof(MeshRenderer));
+			go.renderer.material = new Material(Shader.Find("Diffuse"));
+			return go;
+		}
+		static GameObject Boulder(string name, float x, float z)
+		{
+			GameObject go = At(name, x, z, null, typeof(BoxCollider), typeof(BreakableFX));
+			((BreakableFX)go.GetComponent(typeof(BreakableFX))).solid = Under(At(name + "Solid", x, z, null, typeof(MeshFilter)), go);
+			return go;
+		}
+		static GameObject Item(string name, float x, float z)
+		{
+			var go = (GameObject)Object.Instantiate(Prefab("worldinventory/" + name));
+			go.transform.position = new Vector3(x, 1, z);
+			return go;
+		}
+	}
+}
