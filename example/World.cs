@@ -123,6 +123,7 @@ namespace Example
 			d.levelNames = new[] { "adobe_inside", "forest" };
 			d.spawnNames = new[] { "adobeSpawn", "forestSpawn" };
 			d.loadingScreenImage = new[] { Tex("adobeDoorImage", 512, 256), Tex("forestDoorImage", 512, 256) };
+			d.transform.position += Vector3.up;	// its middle at the player's height, where a click finds it
 		}
 
 		/// <summary>A portal with its on and off looks and the level trigger inside it.</summary>

@@ -24,20 +24,14 @@ namespace Program.Tests
 		public void MOpensTheWorldMapWhereAnAreaBeenInTravelsToItsSpawnPoint()
 		{
 			IntoStory();
-			var map = (worldMapGUI)Cam(typeof(worldMapGUI));	// the map's areas, as the scene's inspector holds them
-			map.mapSegs = new[] { Scenes.Tex("segForest", 64, 64), Scenes.Tex("segAdobe", 64, 64) };
-			map.mapSegsRects = new[] { new Rect(100, 100, 64, 64), new Rect(300, 100, 64, 64) };
-			map.mapSegsLevels = new[] { "forest", "adobe_inside" };
-			map.mapSegsSpawnPoints = new[] { "forestSpawn", "adobeSpawn2" };
-			map.mapSegsLoadScreens = new[] { Scenes.Tex("toForest", 512, 256), Scenes.Tex("toAdobe", 512, 256) };
 			Do("press M");
-			Assert.True(Drawn("mapImage") && Drawn("segAdobe"));
-			Assert.False(Drawn("segForest"));	// not been there yet
-			Do("click segAdobe", "click travel", "frames 1");
-			Assert.True(Drawn("toAdobe"));	// the area's loading screen
+			Assert.True(Drawn("mapImage") && Drawn("seg_ADOBE"));
+			Assert.False(Drawn("seg_FOREST"));	// not been there yet
+			Do("click seg_ADOBE", "click travel", "frames 1");
+			Assert.True(Drawn("load_ADOBE"));	// the area's loading screen
 			Do("wait 1");
 			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			Assert.Equal(GameObject.Find("adobeSpawn2").transform.position.x, Player.transform.position.x);
+			Assert.Equal(GameObject.Find("adobeSpawn").transform.position.z, Player.transform.position.z);
 		}
 
 		[Fact]

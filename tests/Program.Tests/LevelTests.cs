@@ -66,29 +66,24 @@ namespace Program.Tests
 		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
 		{
 			Story(Game);
-			EngineHost.Layout(() =>
-			{
-				var door = new GameObject("door");
-				door.tag = "door";
-				door.transform.position = new Vector3(0, 1, 3);
-				var d = (doorObject)door.AddComponent(typeof(doorObject));
-				d.levelNames = new[] { "adobe_inside", "forest" };
-				d.spawnNames = new[] { "adobeSpawn", "forestSpawn" };
-				d.loadingScreenImage = new Texture2D[2];
-			});
-			Do("press Tab", "wait 1");
-			AtSpawnPoint("forest", "forestSpawn");
-			GameObject trig = null;
-			EngineHost.Layout(() =>
-			{
-				trig = new GameObject("toInn");
-				var t = (LoadLevelTrig)trig.AddComponent(typeof(LoadLevelTrig));
-				t.levelName = "inn_inside";
-				t.spawnerName = "spawnPointInn2";
-			});
-			EngineHost.Send(trig, "OnTriggerEnter", Player.collider);
+			Do("frames 2", "press Tab");	// the door ahead
+			Assert.True(Until(() => Drawn("forestDoorImage"), 1));	// its loading image
 			Do("wait 1");
+			Arrive();
+			AtSpawnPoint("forest", "forestSpawn");
+			Do("press R");
+			WalkTo(8, 5);	// into the level trigger
+			Do("wait 1");
+			Arrive();
 			AtSpawnPoint("inn_inside", "spawnPointInn2");
+			Do("press R");
+			WalkTo(8, 5);	// and back
+			Do("wait 1");
+			Arrive();
+			AtSpawnPoint("forest", "forestSpawn");
+			Do("press Tab", "wait 1");
+			Arrive();
+			AtSpawnPoint("adobe_inside", "adobeSpawn");
 		}
 	
 		[Fact]

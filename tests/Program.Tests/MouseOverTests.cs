@@ -80,16 +80,27 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ClickingADoorWithinReachOpensIt()
+		public void ClickingADoorWithinReachLeadsThrough()
 		{
 			IntoStory(); Do("wait 1");
-			GameObject far = ClickOn("door", typeof(doorObject), 10f);	// out of reach: only looked at
+			GameObject door = GameObject.Find("door");	// the house's door to the forest
+			Do("press R");
+			WalkTo(0, -8);
+			Click(door);	// out of reach: only looked at
 			Do("wait 1");
-			Assert.Equal(0f, far.transform.localEulerAngles.y);
-			Object.Destroy(far);
-			GameObject door = ClickOn("door", typeof(doorObject));
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			WalkTo(0, 0);
+			Click(door);
 			Do("wait 1");
-			Assert.Equal(90f, door.transform.localEulerAngles.y, 1);
+			Assert.Equal("forest", Application.loadedLevelName);
+		}
+
+		// Clicks an object where it is seen on the screen.
+		void Click(GameObject go)
+		{
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
 		}
 
 		// What the click on each tag sends, and the game's receivers of that message.

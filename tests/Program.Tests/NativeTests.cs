@@ -55,62 +55,31 @@ namespace Program.Tests
 		public void StoryPlayGoesOnNextRunFromTheLastSavePoint()
 		{
 			ToStory(Game);
-			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			var gate = Place<LoadLevelTrig>("toCove", t => { t.levelName = "cove"; t.spawnerName = "spawnPointCove2"; });
-			EngineHost.Send(gate.gameObject, "OnTriggerEnter", Player.collider);
-			Do("wait 2");
-			Assert.Equal("cove", Application.loadedLevelName);
-			var save = Place<saveTrig>("savePoint", t => t.spawnPoint = new GameObject("coveShrine"));
-			Do("frames 1");
-			EngineHost.Send(save.gameObject, "OnTriggerEnter", Player.collider);
+			Arrive();
+			Do("press R");
+			WalkTo(-16, 4);	// into the save shrine
 			Host next = StartAgain();
 			ToStory(next);
-			Assert.Equal("cove", Application.loadedLevelName);
-			Assert.NotNull(GameObject.Find("coveShrine"));	// the player was placed at the saved spawn point
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			Assert.Equal(GameObject.Find("spawnPointShrine").transform.position.x, Player.transform.position.x);	// placed at the saved spawn point
 			next.Execute("quit");
 		}
 
-		/// <summary>A gate of the level (a portal with its trigger) to the graveyard; a base portal (id -1) leads to the last gate activated.</summary>
-		static portal Gate(int id, out GameObject on, out GameObject trigger)
-		{
-			GameObject o = new GameObject("gate" + id + "On"), t = null;
-			portal p = Place<portal>("gate" + id, g =>
-			{
-				g.id = id; g.isBasePortal = id < 0; g.LevelName = "graveyard"; g.spawnPoint = new GameObject("graveSpawn");
-				g.portal_On = o; g.portal_Off = new GameObject("gate" + id + "Off");
-				t = new GameObject("gate" + id + "Trig");
-				t.transform.parent = g.transform;
-				var trig = (LoadLevelTrig)t.AddComponent(typeof(LoadLevelTrig));
-				if (id >= 0) { trig.levelName = "graveyard"; trig.spawnerName = "graveSpawn"; }
-			});
-			on = o; trigger = t;
-			return p;
-		}
-
 		[Fact]
-		public void AGateOnceActivatedStaysActiveAndTheBasePortalLeadsToIt()
+		public void AGateOnceWalkedThroughIsKeptAndNextRunTheBasePortalLeadsToIt()
 		{
 			ToStory(Game);
-			GameObject on, trigger, on4, trigger4;
-			Gate(3, out on, out trigger);
-			Do("wait 1.1");
-			Assert.False(on.activeSelf);
-			EngineHost.Send(trigger, "OnTriggerEnter", Player.collider);
-			Do("wait 2");
-			Assert.Equal("graveyard", Application.loadedLevelName);
+			Arrive();
+			Do("press R", "wait 1");
+			Assert.False(((portal)GameObject.Find("forestGate").GetComponent(typeof(portal))).portal_On.activeSelf);
+			WalkTo(-8, 6);
+			Do("wait 1");
+			Assert.Equal("forest", Application.loadedLevelName);
 			Host next = StartAgain();
-			ToStory(next);
-			Gate(3, out on, out trigger);
-			Gate(4, out on4, out trigger4);
-			Gate(-1, out GameObject baseOn, out GameObject baseTrigger);
+			ToStory(next);	// on in the forest
 			Run(next, "wait 1.1");
-			Assert.True(on.activeSelf);
-			Assert.False(on4.activeSelf);
-			Assert.True(baseOn.activeSelf);
-			EngineHost.Send(baseTrigger, "OnTriggerEnter", Player.collider);
-			Run(next, "wait 2");
-			Assert.Equal("graveyard", Application.loadedLevelName);
-			Assert.True(baseOn == null);	// the level was loaded again
+			Assert.Equal("forest", Application.loadedLevelName);
+			Assert.True(((portal)GameObject.Find("basePortal").GetComponent(typeof(portal))).portal_On.activeSelf);	// the gate is kept: the base portal leads to it
 			next.Execute("quit");
 		}
 

@@ -423,6 +423,12 @@ namespace Program.Tests
 		{
 			InLevel();
 			Items();
+			GameObject handle = Find("handle"), portcullis = Find("portcullis");
+			Do("press R");
+			WalkTo(-24, 0);
+			Assert.False(C<RotateObject>(handle).enabled);
+			Do("press Tab", "wait 1");	// the lever ahead
+			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
 			var ctl = C<IxleniaControls>(Player);
 			var far = Put<furnObject>("bench", Ahead(3), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_bench, "furn");
 			Do("press Tab", "frames 1");
@@ -437,20 +443,6 @@ namespace Program.Tests
 			Object.Destroy(chair.gameObject);
 			ctl.clearOverRideAni();
 
-			GameObject handle = null, portcullis = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject lever = Obj("lever", Ahead(2), "leaver", true, typeof(BoxCollider), typeof(leaver));
-				C<RotateObject>(handle = Under(New("handle", typeof(RotateObject)), lever)).enabled = false;
-				var td = C<TimedDelete>(portcullis = Obj("portcullis", new Vector3(0, 0, 20), null, true, typeof(AudioSource), typeof(TimedDelete)));
-				td.enabled = false; td.paused = true; td.timeOut = 0.5f;
-				C<leaver>(lever).Door = portcullis;
-			});
-			Do("wait 1");
-			Assert.False(portcullis == null);
-			Do("press Tab", "wait 1");
-			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
-			Object.Destroy(handle.transform.parent.gameObject);
 
 			Earn(5);
 			Put<offeringBowl>("bowl", Ahead(2), t =>
@@ -541,12 +533,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheCompassNeedleFollowsThePlayersHeadingAndTheMinimapShowsUntilTurnedOff()
 		{
-			InLevel(level =>	// the level's minimap: its camera, and the frame on the player's camera
-			{
-				if (level != "adobe_inside") return;
-				((mapTexture)GameObject.Find("Player_Camera").AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);
-				New("MapCamera", typeof(Camera));
-			});
+			InLevel();
 			var needle = Put<compass>("needle", Vector3.zero);
 			Do("hold E", "wait 0.5", "release E", "frames 2");
 			Assert.True(Player.transform.eulerAngles.y > 10);
