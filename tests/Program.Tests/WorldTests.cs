@@ -113,6 +113,25 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void TheBonesBeforeTheForestsGateShowTheirNameAndPickedUpBringTheBridge()
+		{
+			InLevel();
+			ToForest();
+			var gate = (keyDropObj)Object.FindObjectOfType(typeof(keyDropObj));
+			GameObject bridge = gate.activateObjs[0];
+			WalkTo(40, -3);
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(Find("bone(Clone)").transform.position);
+			Do("move " + (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y), "wait 1");
+			Assert.True(Drawn("bone x1"));	// a bone's hover text
+			WalkTo(40, 0);
+			Do("press Tab", "wait 3");	// both picked up
+			Assert.Equal(2, Has("bone"));
+			Assert.True(bridge.activeSelf && gate.particleFXs[0].activeSelf);
+			Do("wait 3");
+			Assert.True(gate == null);
+		}
+
+		[Fact]
 		public void WalkingIntoTheStairDoorTakesThePlayerUpstairs()
 		{
 			InLevel();
