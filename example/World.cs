@@ -12,7 +12,7 @@ namespace Example
 		public static readonly string[] AreaLevels = { "forest", "graveyard", "cove", "adobe_inside", "inn_inside", "cathedral_inside", "acadamy", "krystal_kavern", "kreation" };
 		public static readonly string[] AreaSpawns = { "forestSpawn", "graveSpawn", "spawnPointCove2", "adobeSpawn", "spawnPointInn2", "cathedralSpawn2", "acadamySpawn", "kavernSpawn", "kreationSpawn" };
 
-		/// <summary>The level's world objects, the world map's areas and the nav map (its camera and frame).</summary>
+		/// <summary>The world map's areas; the level's world objects and the nav map (its camera and frame).</summary>
 		static void World(string level)
 		{
 			GameObject cam = GameObject.Find("Player_Camera");
@@ -27,22 +27,23 @@ namespace Example
 				map.mapSegsRects[i] = new Rect(64 + 100 * i, 300, 64, 64);
 				map.mapSegsLoadScreens[i] = Tex("load_" + area, 512, 256);
 			}
-			((mapTexture)cam.AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);
-			Obj("MapCamera", typeof(Camera));
 			switch (level)
 			{
 				case "adobe_inside": Adobe(); break;
 				case "forest": Forest(); break;
 				case "graveyard": Graveyard(); break;
 				case "inn_inside": ToLevel("toForest", 8, 5, "forest", "forestSpawn"); break;
+				default: return;
 			}
+			((mapTexture)cam.AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);	// the nav map (N) of these levels
+			Obj("MapCamera", typeof(Camera));
 		}
 
 		/// <summary>The house Story Mode begins in.</summary>
 		static void Adobe()
 		{
 			At("adobeSpawn", 0, -4);
-			Door(0, 4);
+			Door(0, 8);	// beyond the action key's reach (6.5 m) from the spawn point
 			portal gate = Portal("forestGate", -8, 6, "forest", "forestSpawn");
 			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", -8, 2);
 			var key = (portkey)At("portKey", 8, 3, "portkey", typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
@@ -80,7 +81,7 @@ namespace Example
 		static void Forest()
 		{
 			At("forestSpawn", 0, 0);
-			Door(0, 4);
+			Door(0, 8);	// beyond the action key's reach (6.5 m) from the spawn point
 			Portal("basePortal", -8, 6, "", "").isBasePortal = true;	// leads to the last gate used
 			ToLevel("toInn", 8, 5, "inn_inside", "spawnPointInn2");
 			ToLevel("toGraveyard", -16, 5, "graveyard", "graveSpawn");

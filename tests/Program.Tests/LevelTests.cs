@@ -66,7 +66,9 @@ namespace Program.Tests
 		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
 		{
 			Story(Game);
-			Do("frames 2", "press Tab");	// the door ahead
+			Do("frames 2", "press R");
+			WalkTo(0, 4);
+			Do("press Tab");	// the door ahead
 			Assert.True(Until(() => Drawn("forestDoorImage"), 1));	// its loading image
 			Do("wait 1");
 			Arrive();
@@ -81,6 +83,8 @@ namespace Program.Tests
 			Do("wait 1");
 			Arrive();
 			AtSpawnPoint("forest", "forestSpawn");
+			Do("press R");
+			WalkTo(0, 4);
 			Do("press Tab", "wait 1");
 			Arrive();
 			AtSpawnPoint("adobe_inside", "adobeSpawn");

@@ -85,11 +85,11 @@ namespace Program.Tests
 			IntoStory(); Do("wait 1");
 			GameObject door = GameObject.Find("door");	// the house's door to the forest
 			Do("press R");
-			WalkTo(0, -8);
+			WalkTo(0, -4);
 			Click(door);	// out of reach: only looked at
 			Do("wait 1");
 			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			WalkTo(0, 0);
+			WalkTo(0, 4);
 			Click(door);
 			Do("wait 1");
 			Assert.Equal("forest", Application.loadedLevelName);

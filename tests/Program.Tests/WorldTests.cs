@@ -93,7 +93,7 @@ namespace Program.Tests
 			Until(() => Player.transform.position.z >= edge || Player.transform.position.z < z - 0.3f, 3);
 			Do("release W", "frames 1");
 		}
-		void ToForest() { Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// the house's door ahead, then running
+		void ToForest() { Do("press R"); WalkTo(0, 4); Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// through the house's door, then running
 
 		[Fact]
 		public void InTheForestTheCliffEdgeSpringAndPropellerActOnThePlayerWhoWalksIn()
