@@ -57,6 +57,7 @@ namespace Program.Tests
 			ToStory(Game);
 			Arrive();
 			Do("press R");
+			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(-16, 4);	// into the save shrine
 			Host next = StartAgain();
 			ToStory(next);
@@ -72,6 +73,7 @@ namespace Program.Tests
 			Arrive();
 			Do("press R", "wait 1");
 			Assert.False(((portal)GameObject.Find("forestGate").GetComponent(typeof(portal))).portal_On.activeSelf);
+			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(-8, 6);
 			Do("wait 1");
 			Assert.Equal("forest", Application.loadedLevelName);

@@ -364,6 +364,7 @@ namespace Program.Tests
 			Do("press R");
 			var gate = (portal)Find("forestGate").GetComponent(typeof(portal));
 			Assert.True(gate.portal_Off.activeSelf && !gate.portal_On.activeSelf);	// never used
+			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(-8, 6);
 			Assert.True(gate.portal_On.activeSelf);
 			Do("wait 1");
@@ -379,6 +380,7 @@ namespace Program.Tests
 			Near(Find("gateSpawn"));
 
 			Do("press R");
+			WalkTo(-8, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(8, 1);
 			Do("press Tab", "frames 1");	// the port key ahead
 			Assert.True(Find("keyGlow(Clone)") && ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).getNoControl());
@@ -444,6 +446,7 @@ namespace Program.Tests
 			Items();
 			GameObject handle = Find("handle"), portcullis = Find("portcullis");
 			Do("press R");
+			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(-24, 0);
 			Assert.False(C<RotateObject>(handle).enabled);
 			Do("press Tab", "wait 1");	// the lever ahead
