@@ -44,8 +44,8 @@ namespace Example
 		{
 			At("adobeSpawn", 0, -4);
 			Door(0, 8);	// beyond the action key's reach (6.5 m) from the spawn point
-			portal gate = Portal("forestGate", -8, 6, "forest", "forestSpawn");
-			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", -8, 2);
+			portal gate = Portal("forestGate", 48, 6, "forest", "forestSpawn");
+			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", 48, 2);
 			var key = (portkey)At("portKey", 8, 3, "portkey", typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
 			key.levelName = "cove"; key.spawnerName = "spawnPointCove2"; key.keyImage = EngineHost.Prefab("keyGlow", null);
 			At("teella", 16, 2, "NPC", typeof(BoxCollider), typeof(NPC_Switch));

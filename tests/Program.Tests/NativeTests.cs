@@ -73,8 +73,7 @@ namespace Program.Tests
 			Arrive();
 			Do("press R", "wait 1");
 			Assert.False(((portal)GameObject.Find("forestGate").GetComponent(typeof(portal))).portal_On.activeSelf);
-			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
-			WalkTo(-8, 6);
+			WalkTo(48, 6);
 			Do("wait 1");
 			Assert.Equal("forest", Application.loadedLevelName);
 			Host next = StartAgain();

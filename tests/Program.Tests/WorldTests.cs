@@ -364,8 +364,7 @@ namespace Program.Tests
 			Do("press R");
 			var gate = (portal)Find("forestGate").GetComponent(typeof(portal));
 			Assert.True(gate.portal_Off.activeSelf && !gate.portal_On.activeSelf);	// never used
-			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
-			WalkTo(-8, 6);
+			WalkTo(48, 6);
 			Assert.True(gate.portal_On.activeSelf);
 			Do("wait 1");
 			Arrive();
@@ -380,7 +379,6 @@ namespace Program.Tests
 			Near(Find("gateSpawn"));
 
 			Do("press R");
-			WalkTo(-8, -4);	// behind the quest's trigger beside the spawn point
 			WalkTo(8, 1);
 			Do("press Tab", "frames 1");	// the port key ahead
 			Assert.True(Find("keyGlow(Clone)") && ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).getNoControl());
