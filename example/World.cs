@@ -48,7 +48,6 @@ namespace Example
 			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", 48, 2);
 			var key = (portkey)At("portKey", 8, 3, "portkey", typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
 			key.levelName = "cove"; key.spawnerName = "spawnPointCove2"; key.keyImage = EngineHost.Prefab("keyGlow", null);
-			At("teella", 16, 2, "NPC", typeof(BoxCollider), typeof(NPC_Switch));
 			Trig<saveTrig>("saveShrine", -16, 5).spawnPoint = At("spawnPointShrine", -16, 3);
 			var warp = Trig<doorWarpTrig>("stairDoor", 24, 5, "doorSpawn");
 			warp.destDoorSpawner = At("upstairs", 24, 20);

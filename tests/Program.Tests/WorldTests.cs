@@ -387,18 +387,6 @@ namespace Program.Tests
 			Near(Find("spawnPointCove2"));
 		}
 
-		[Fact]
-		public void TheGirlBesideTheHouseSwitchesThePlayerToTeellaInTheCathedralsPast()
-		{
-			InLevel();
-			Do("press R");
-			WalkTo(16, 1);
-			Do("press Tab", "wait 1.5");
-			Assert.Equal("cathedral_past_teella", Application.loadedLevelName);
-			Assert.StartsWith("TeellaKid", Arrive().name);
-			Assert.True(Drawn("Name:"));	// the new character is asked its name
-		}
-
 		static float Lid(chestObject c) { return (float)(Math.Acos(Mathf.Clamp((c.lid.transform.localRotation * Vector3.forward).z, -1, 1)) * 180 / Math.PI); }
 		static chestObject Chest(string[] items, int[] qty)
 		{
