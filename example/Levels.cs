@@ -42,6 +42,7 @@ namespace Example
 			string spawnName = ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint";
 			GameObject spawn = GameObject.Find(spawnName) ?? new GameObject(spawnName);	// the level's own, else one at its origin
 			Fights(level, spawn);
+			if (level == "adobe_inside") Shops();
 			if (System.Array.IndexOf(BattleZones, level) < 0) return;
 			GameObject bzm = Obj("battleZoneMusic", typeof(AudioSource), typeof(battleZoneMusic));
 			bzm.audio.clip = ((battleZoneMusic)bzm.GetComponent(typeof(battleZoneMusic))).battleMusics[0];	// the zone's music from the start, restarted when it ends
@@ -106,7 +107,7 @@ namespace Example
 				case "inventory":	// an item as the inventory window shows it: its model
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); });
 				case "worldinventory":	// an item lying in the world, picked up with a click or the action key
-					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); var moo = (MouseOverObj)go.GetComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; });
+					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); var moo = (MouseOverObj)go.GetComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; Dyeable(go); });
 				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers); a cast's ball flies
 					if (p[1].StartsWith("magicBall")) return EngineHost.Prefab(p[1], go => go.AddComponent(typeof(projectile)));
 					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; SpellFX(go); });

@@ -23,6 +23,9 @@ namespace Example
 				case DemoFlyThroughLevel:
 					DemoFlyThrough();
 					return true;
+				case ShopLevel:
+					Shop();
+					return true;
 				case "_end":
 					DemoSelect();
 					Art(new GameObject("_end").AddComponent(typeof(Demo_EndScreen)));

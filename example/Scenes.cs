@@ -119,6 +119,8 @@ namespace Example
 			GameObject inv = Obj("InventoryCam", typeof(Camera), typeof(AudioSource), typeof(Inventory));
 			inv.camera.orthographic = true;
 			inv.camera.orthographicSize = 0.875f;
+			var loot = (Inventory)inv.GetComponent(typeof(Inventory));	// what monsters, bosses and battle zones drop
+			loot.AdultStuff = new[] { "earCuffL1" }; loot.KidStuff = new[] { "krabbios" }; loot.SkribeDrops = new[] { "Angry" }; loot.FoodDrops = new[] { "apple" };
 			GameObject drag = Obj("InventoryDragCam", typeof(Camera), typeof(invDragNdrop));
 			drag.camera.orthographic = true;
 			drag.transform.position = new Vector3(0, -2000, 0);

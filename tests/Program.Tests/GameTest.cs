@@ -111,19 +111,22 @@ namespace Program.Tests
 		}
 
 		/// <summary>Walks the player as a player does: turns (Q/E) until he faces the place, then walks (W) until he is that near
-		/// (or is held where he is).</summary>
+		/// (or is held where he is, or passes it); again from where he stopped, while he is not that near.</summary>
 		protected void WalkTo(Vector3 to, float near)
 		{
 			Transform p = Player.transform;
 			Func<Vector3> way = () => { Vector3 d = to - p.position; d.y = 0; return d; };
-			string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
-			Do("hold " + turn);
-			Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
-			Do("release " + turn, "hold W");
-			Vector3 last = p.position;
-			int still = 0;
-			Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5; }, 30);
-			Do("release W", "frames 5");
+			for (int i = 0; i < 3 && way().magnitude >= near; i++)
+			{
+				string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
+				Do("hold " + turn);
+				Until(() => Vector3.Dot(p.forward, way().normalized) > 0.99f, 3);
+				Do("release " + turn, "hold W");
+				Vector3 last = p.position;
+				int still = 0;
+				Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5 || Vector3.Dot(p.forward, way()) < 0; }, 30);
+				Do("release W", "frames 5");
+			}
 		}
 
 		/// <summary>In the level a move led to: its player, with the model loaded as KWASAnimate does once the key has come.</summary>

@@ -388,41 +388,43 @@ namespace Program.Tests
 		}
 
 		static float Lid(chestObject c) { return (float)(Math.Acos(Mathf.Clamp((c.lid.transform.localRotation * Vector3.forward).z, -1, 1)) * 180 / Math.PI); }
-		static chestObject Chest(string[] items, int[] qty)
+
+		// To a thing of the level's shops (example/Shops.cs), as its lanes are walked: along the spawn's line to its x, then to it.
+		void Visit(string name) { Visit(GameObject.Find(name).transform.position); }
+		void Visit(Vector3 at)
 		{
-			GameObject go = Lay(() => Obj("chest", Ahead(2), "chest", true, typeof(BoxCollider)));
-			chestObject c = null;
-			EngineHost.Layout(() => { c = (chestObject)go.AddComponent(typeof(chestObject)); c.lid = Under(Obj("lid", Ahead(2)), go); c.prefabName = items; c.qty = qty; });
-			return c;
+			WalkTo(new Vector3(at.x, 0, -4), 0.3f);
+			WalkTo(at, 1.5f);
 		}
+		void Pile() { Visit(new Vector3(4, 0, -9)); Do("press Tab", "frames 2"); }
+		void Gold() { Visit("krajules(Clone)"); Do("press Tab", "frames 2"); }
 
 		[Fact]
 		public void AChestSpillsItsItemsOnceAndAPaidChestOpensOnlyForItsPrice()
 		{
 			InLevel();
-			Items();
-			chestObject chest = Chest(new[] { "hpotion", "apple" }, new[] { 2, 1 });
+			var chest = C<chestObject>(GameObject.Find("chest"));
+			Visit("chest");
 			Do("press Tab", "wait 1");
 			Assert.Equal(120f, Lid(chest), 1);
-			Assert.True(Count("hpotion(Clone)") == 2 && Count("apple(Clone)") == 1);
+			Assert.True(Count("hpotion(Clone)") == 4 && Count("apple(Clone)") == 2);	// the pile's and the chest's
 			Do("press Tab", "wait 1");	// closes it, and picks up what it spilled
 			Assert.Equal(0f, Lid(chest), 1);
 			Assert.True(Has("hpotion") == 2 && Has("apple") == 1);
 			Do("press Tab", "wait 1");
 			Assert.Equal(120f, Lid(chest), 1);
-			Assert.Equal(0, Count("hpotion(Clone)"));	// spilled once only
-			Object.Destroy(chest.gameObject);
-			Earn(60);
+			Assert.Equal(2, Count("hpotion(Clone)"));	// spilled once only
 
-			chestObject paid = Chest(null, null);
-			EngineHost.Layout(() => ((ayasChests)paid.gameObject.AddComponent(typeof(ayasChests))).items = new[] { Item("mpotion"), Item("spotion") });
-			Do("frames 1", "press Tab", "frames 2");
+			var paid = C<chestObject>(GameObject.Find("paidChest"));
+			Visit("paidChest");
+			Do("press Tab", "frames 2");
 			Assert.True(Drawn("100"));	// its price at level 1
 			Do("click Yes", "wait 1");
-			Assert.True(Lid(paid) < 1 && Inv.getKrajules(0) == 60);	// too poor
-			Earn(100);	// and the action key asks again
-			Do("click Yes", "wait 1");
-			Assert.True(Lid(paid) > 119 && Inv.getKrajules(0) == 60);
+			Assert.True(Lid(paid) < 1 && Inv.getKrajules(0) == 0);	// too poor
+			Gold();
+			Visit("paidChest");
+			Do("press Tab", "frames 2", "click Yes", "wait 1");
+			Assert.True(Lid(paid) > 119 && Inv.getKrajules(0) == 50);
 		}
 
 		[Fact]
@@ -478,35 +480,27 @@ namespace Program.Tests
 		public void AStandSellsItsWareForItsPriceAndTheBinBuysWhatIsDroppedIn()
 		{
 			InLevel();
-			Items();
-			Earn(10);
-			GameObject stand = null, stand2 = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject shop = Obj("shop", Ahead(2), null, true, typeof(displaySetupShop));
-				stand = Under(Obj("stand", Ahead(2), null, true, typeof(displayShop)), shop);
-				stand2 = Under(Obj("stand2", new Vector3(-20, 0, 0), null, true, typeof(displayShop)), shop);
-				var set = C<displaySetupShop>(shop);
-				set.stock = new[] { Item("mpotion"), Item("spotion") }; set.krajulesPerLevel = new[] { 30, 30 }; set.qtyPerLevel = new[] { 2, 2 };
-				set.zrot = new[] { 0f, 0f }; set.offSet = new[] { Vector3.up, Vector3.up };
-			});
-			Do("wait 1.5");
-			Assert.True(stand.transform.childCount == 1 && stand2.transform.childCount == 1);	// each stand shows a ware
+			Pile();
+			Visit("sellBin");
+			Do("press I", "frames 2");
+			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped
+			GameObject apple = GameObject.Find("apple(Clone)");
+			Enter(C<sellTrigger>(GameObject.Find("sellBin")), apple);	// it falls into the bin
+			Do("frames 2");
+			Assert.True(Inv.getKrajules(0) == 5 && Drawn("5"));	// paid, and the price rises over the bin, with no gold before
+
+			GameObject stand = GameObject.Find("stand");
+			Assert.Equal(1, stand.transform.childCount);	// the stand shows its ware
 			string ware = stand.transform.GetChild(0).name.Replace("(Clone)", "");
+			Visit("stand");
 			Do("press Tab", "frames 2");
 			Assert.True(Drawn("30"));	// its price at level 1
 			Do("click Yes", "frames 2");
 			Assert.Equal(0, Has(ware));	// too poor
-			Earn(50);	// and the action key asks again
-			Do("click Yes", "frames 2");
-			Assert.True(Has(ware) == 3 && Inv.getKrajules(0) == 30);	// 2 a level and one, for 30
-
-			var bin = Put<sellTrigger>("sellBin", Ahead(4), t => { t.stock = new[] { Item("juice"), Item("apple") }; t.sellPricePerLevel = new[] { 9, 5 }; t.numberFont = new Font(); });
-			GameObject apple = Drop("apple", Ahead(4), 2);
-			Enter(bin, Rock());
-			Enter(bin, apple);
-			Do("frames 2");
-			Assert.True(Inv.getKrajules(0) == 40 && Drawn("10"));	// the price rises over the bin
+			Gold();
+			Visit("stand");
+			Do("press Tab", "frames 2", "click Yes", "frames 2");
+			Assert.True(Has(ware) == 3 && Inv.getKrajules(0) == 125);	// 2 a level and one, for 30
 		}
 
 		[Fact]

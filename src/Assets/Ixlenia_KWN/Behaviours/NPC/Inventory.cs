@@ -4487,6 +4487,8 @@ public partial class Inventory : MonoBehaviour {
 			string itemName = "krajules";
 			pickUp(invGroups[id].idx, itemName, qty-hmcoins, (System.IntPtr)x, x, (System.IntPtr)x, (System.IntPtr)x);//don't add krajules or any colours its just a database stub.
 		}
+		else if(hmcoins != qty)	// no krajules row yet: the first gold is a new row
+			createInventory(id, pickUp(invGroups[id].idx, "krajules", qty-hmcoins, System.IntPtr.Zero, 0, System.IntPtr.Zero, System.IntPtr.Zero));
 	}
 	
 	public int getKaRaJewel(int id, string realmName)

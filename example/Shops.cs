@@ -1,0 +1,97 @@
+// The things of the story's first level that a player picks up, buys, sells, keeps and dyes: pick-ups, chests, the stand,
+// the sell bin, the shopkeeper and the shop he opens, the dye vendor, the closet (the loot tables are InventoryCam's).
+// They stand behind the spawn point (the player starts facing +z), each in its own lane, 8 m apart (the action key picks up
+// every item within 6.5 m): a player who walks sideways along the spawn's line (z = -4) to its x and then back (-z) meets
+// that one only; the second row stands between the first's lanes.
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>The shop scene the shopkeeper loads (the code does not name it: this one is the example's).</summary>
+		public const string ShopLevel = "potionShop";
+
+		/// <summary>The shop's own scene, loaded into the level by the shopkeeper: its root, the spawn point and the door out.</summary>
+		static void Shop()
+		{
+			GameObject root = new GameObject("_" + ShopLevel);
+			root.transform.position = new Vector3(500, 0, 500);
+			Put(ShopLevel + "_spawnPoint", 500, 500).transform.parent = root.transform;
+			Box("shopDoor", 500, 504, typeof(shopTrig)).transform.parent = root.transform;	// walked into, it takes the player back out
+		}
+
+		/// <summary>The first level's things (laid out after its standard objects, so that they start after the player is in).</summary>
+		static void Shops()
+		{
+			// first row (z = -9): the pile of things to pick up, the gold, the sell bin, the stand
+			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("shirt", 3.5f, -10, 1);
+			Lying("krajules", 12, -9, 150);
+			var bin = (sellTrigger)Box("sellBin", 20, -9, typeof(sellTrigger)).GetComponent(typeof(sellTrigger));
+			bin.stock = new[] { Prefab("worldinventory/apple"), Prefab("worldinventory/hpotion") };
+			bin.sellPricePerLevel = new[] { 5, 2 };
+			bin.numberFont = new Font();
+			GameObject shop = Put("shop", 28, -9, null, typeof(displaySetupShop));
+			Put("stand", 28, -9, null, typeof(displayShop)).transform.parent = shop.transform;
+			var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
+			set.stock = new[] { Prefab("worldinventory/mpotion") }; set.krajulesPerLevel = new[] { 30 }; set.qtyPerLevel = new[] { 2 };
+			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
+
+			// second row (z = -18): the dye vendor, a chest, a paid chest, the shopkeeper; the closet on the other side (x = -8)
+			((dyeVenderTrig)Box("dyeVender", 0, -18, typeof(dyeVenderTrig)).GetComponent(typeof(dyeVenderTrig))).paperDollSpawner = Put("paperDollSpawner", 0, -20);
+			Chest("chest", 8, -18, new[] { "hpotion", "apple" }, new[] { 2, 1 });
+			((ayasChests)Chest("paidChest", 16, -18, null, null).AddComponent(typeof(ayasChests))).items = new[] { Prefab("worldinventory/mpotion"), Prefab("worldinventory/spotion") };
+			var keeper = (NPC)Put("shopkeeper", 24, -18, "NPC", typeof(BoxCollider), typeof(NPC)).GetComponent(typeof(NPC));
+			keeper.isShopKeeper = true;
+			keeper.shopLevelName = ShopLevel;
+			Put("closet", -8, -18, "coh", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+		}
+
+		/// <summary>An item lying in the world (worldinventory/…), that many of it.</summary>
+		static void Lying(string item, float x, float z, int qty)
+		{
+			var go = (GameObject)Object.Instantiate(Prefab("worldinventory/" + item));
+			go.transform.position = new Vector3(x, 1, z);
+			((pickup)go.GetComponent(typeof(pickup))).qty = qty;
+		}
+
+		/// <summary>A chest (tag chest) with its lid, and what it spills once opened.</summary>
+		static GameObject Chest(string name, float x, float z, string[] items, int[] qty)
+		{
+			GameObject go = Put(name, x, z, "chest", typeof(BoxCollider), typeof(chestObject));
+			var c = (chestObject)go.GetComponent(typeof(chestObject));
+			(c.lid = Put("lid", x, z)).transform.parent = go.transform;
+			c.prefabName = items;
+			c.qty = qty;
+			return go;
+		}
+
+		/// <summary>An object standing on the ground at x, z, with its components (their art filled in).</summary>
+		static GameObject Put(string name, float x, float z, string tag = null, params System.Type[] components)
+		{
+			GameObject go = Obj(name, components);
+			go.transform.position = new Vector3(x, 0, z);
+			if (tag != null) go.tag = tag;
+			return go;
+		}
+
+		/// <summary>A trigger box, 2 m, standing on the ground, with its behaviour.</summary>
+		static GameObject Box(string name, float x, float z, System.Type behaviour)
+		{
+			GameObject go = Put(name, x, z, null, typeof(BoxCollider), behaviour);
+			var box = (BoxCollider)go.collider;
+			box.isTrigger = true;
+			box.size = new Vector3(2, 2, 2);
+			go.transform.position += Vector3.up;
+			return go;
+		}
+
+		/// <summary>A world item dyed through its mask (the shirt): its own texture and the mask (textures/inventory/masks/shirtMask).</summary>
+		static void Dyeable(GameObject go)
+		{
+			if (go.name != "shirt") return;
+			go.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Tex("shirt", 4, 4) };
+			((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Tex("shirtMask", 4, 4);
+		}
+	}
+}
