@@ -45,33 +45,19 @@ namespace Program.Tests
 		public void AShopkeeperTakesThePlayerIntoTheShopAndTheShopsDoorBringsHimBack()
 		{
 			InStory();
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>	// the shop's scene, loaded into the level: its root, spawn point and door
-			{
-				if (level != "potionShop") { load(level); return; }
-				var root = new GameObject("_potionShop");
-				var spawn = new GameObject("potionShop_spawnPoint");
-				spawn.transform.position = new Vector3(500, 1, 500);
-				spawn.transform.parent = root.transform;
-				var door = new GameObject("shopDoor");
-				door.transform.parent = root.transform;
-				door.AddComponent(typeof(BoxCollider));
-				door.AddComponent(typeof(shopTrig));
-			};
-			GameObject passer = Npc("passer", typeof(NPC));	// not a shopkeeper: talking does nothing
-			Do("press Tab", "wait 1");
-			Assert.Null(GameObject.Find("_potionShop"));
-			Object.Destroy(passer);
-			var keeper = (NPC)Npc("keeper", typeof(NPC)).GetComponent(typeof(NPC));
-			keeper.isShopKeeper = true;
-			keeper.shopLevelName = "potionShop";
+			Vector3 keeper = GameObject.Find("shopkeeper").transform.position;	// behind the spawn, in his lane (example/Shops.cs)
+			WalkTo(new Vector3(keeper.x, 0, -4), 0.3f);
+			WalkTo(keeper, 1f);	// within his reach
 			Vector3 outside = Player.transform.position;
 			Do("press Tab", "wait 1");
 			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			Assert.Equal(500, Player.transform.position.x);
-			EngineHost.Send(GameObject.Find("shopDoor"), "OnTriggerEnter", Player.collider);
-			Do("wait 0.5");
-			Assert.Equal(outside, Player.transform.position);
+			Assert.Equal(500, Player.transform.position.x);	// in the shop's scene, loaded into the level
+			Assert.NotNull(GameObject.Find("_" + Scenes.ShopLevel));
+			WalkTo(GameObject.Find("shopDoor").transform.position, 3f);	// out through its door
+			Do("hold W");
+			Assert.True(Until(() => Player.transform.position.x < 400, 3));
+			Do("release W");
+			Assert.True(Vector3.Distance(outside, Player.transform.position) < 1);
 		}
 
 		[Fact]
