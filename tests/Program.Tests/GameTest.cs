@@ -154,6 +154,17 @@ namespace Program.Tests
 			Do("release " + (more ? up : down), "frames 1");
 		}
 
+		/// <summary>To a thing of the first level's shops (example/Shops.cs), as their lanes are walked: along the spawn's line to
+		/// its x, then to it.</summary>
+		protected void Visit(string name) { Visit(GameObject.Find(name).transform.position); }
+		protected void Visit(Vector3 at)
+		{
+			WalkTo(new Vector3(at.x, 0, -4), 0.3f);
+			WalkTo(at, 1.5f);
+		}
+		/// <summary>The pile of things to pick up there, picked up with the action key.</summary>
+		protected void Pile() { Visit(new Vector3(4, 0, -9)); Do("press Tab", "frames 2"); }
+
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
 		protected bool Until(Func<bool> done, float seconds, int frames = 1)
 		{

@@ -74,36 +74,22 @@ namespace Program.Tests
 		public void TheInventoryOpensWithIAndShowsTheSavedItemsWhereTheyWereLeft()
 		{
 			IntoStory();
-			ClickOn(Lay("hpotion", 3));
-			ClickOn(Lay("apple", 2));
+			Pile();	// two stacks of potions, 3 and 2, apples …
 			Do("press I", "frames 2");
 			Drag("480 224", "480 352");	// the apples from the second cell two rows down
 			Do("press I", "frames 2", "quit");
 			var again = new Host(Output);
 			again.Start();
 			InLevel(again);
-			Assert.False(Drawn("x 3"));
+			Assert.False(Drawn("x 5"));
 			Run(again, "press I", "frames 2");
-			Assert.Equal(new Rect(384, 192, 64, 64), At("x 3"));
+			Assert.Equal(new Rect(384, 192, 64, 64), At("x 5"));	// one stack
 			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
 			Assert.Equal(new Rect(448, 320, 64, 64), At("x 2"));
 			Assert.Equal(new Vector3(96, 160, 10), Seen("apple"));
 			Run(again, "press I", "frames 2");
-			Assert.False(Drawn("x 3"));
+			Assert.False(Drawn("x 5"));
 			again.Execute("quit");
-		}
-
-		[Fact]
-		public void AnItemPickedUpInTheWorldIsInTheInventory()
-		{
-			IntoStory();
-			GameObject potion = Lay("hpotion", 3);
-			ClickOn(potion);
-			Assert.False(potion);
-			ClickOn(Lay("hpotion", 2));	// more of the same stack
-			Do("press I", "frames 2");
-			Assert.Equal(new Rect(384, 192, 64, 64), At("x 5"));
-			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
 		}
 
 		[Fact]
@@ -136,29 +122,21 @@ namespace Program.Tests
 		public void AStackMovesFromTheInventoryToTheClosetAndBack()
 		{
 			IntoStory();
-			ClickOn(Lay("hpotion", 3));
-			GameObject closet = null;
-			Transform p = Player.transform;
-			EngineHost.Layout(() =>
-			{
-				closet = new GameObject("closet", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
-				closet.tag = "coh";
-				closet.transform.position = p.position + p.forward * 2 + Vector3.up;
-			});
-			ClickOn(closet);
-			Do("press I", "frames 2");
+			Pile();
+			Visit("closet");
+			Do("press Tab", "frames 2", "press I", "frames 2");
 			WindowAside();	// the inventory, from over the closet
 			Do(ClickLeft, "frames 1");
 			Drag("66 224", "416 224");
-			Assert.Equal(new Rect(384, 192, 64, 64), At("x 3"));	// in the closet
+			Assert.Equal(new Rect(384, 192, 64, 64), At("x 5"));	// in the closet
 			Assert.Equal(new Vector3(32, 32, 11), Seen("hpotion"));
-			Assert.Contains("coh\t1\thpotion\t3\t", Saved);
+			Assert.Contains("coh\t1\thpotion\t5\t", Saved);
 			Assert.DoesNotContain("inv\t1\thpotion", Saved);
 			Do(ClickMiddle, "frames 1");
 			Drag("416 224", "130 300");
-			Assert.Equal(new Rect(34, 192, 64, 64), At("x 3"));	// back in the inventory
+			Assert.Equal(new Rect(34, 192, 64, 64), At("x 5"));	// back in the inventory
 			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
-			Assert.Contains("inv\t1\thpotion\t3\t", Saved);
+			Assert.Contains("inv\t1\thpotion\t5\t", Saved);
 			Assert.DoesNotContain("coh\t1\thpotion", Saved);
 		}
 
@@ -166,16 +144,15 @@ namespace Program.Tests
 		public void AStackDroppedOutsideTheWindowsLeavesTheChosenNumberInTheWorld()
 		{
 			IntoStory();
-			ClickOn(Lay("hpotion", 12));
+			Pile();
 			Do("press I", "frames 2");
 			Drag("416 224", "850 400");
 			Assert.True(Drawn("x 1"));	// the quantity window: how many?
-			Do("move 560 360", "frames 1", "hold Mouse0", "wait 1.3", "move 800 400", "release Mouse0");	// held on +, it counts by ten
-			Assert.True(Drawn("x 11"));
+			Do("click 560 360", "click 560 360", "click 560 360", "move 800 400");	// +
+			Assert.True(Drawn("x 4"));
 			Do("click Yes", "frames 1");
-			pickup dropped = (pickup)Object.FindObjectsOfType(typeof(pickup)).Single();
-			Assert.Equal("hpotion(Clone)", dropped.name);
-			Assert.Equal(11, dropped.qty);
+			pickup dropped = (pickup)Object.FindObjectsOfType(typeof(pickup)).Single(o => o.name == "hpotion(Clone)");
+			Assert.Equal(4, dropped.qty);
 			Assert.True((dropped.transform.position - Player.transform.position).magnitude < 2);
 			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));	// one left
 			Assert.Contains("inv\t1\thpotion\t1\t", Saved);
@@ -185,12 +162,12 @@ namespace Program.Tests
 		public void AnItemDroppedOnTheTrashCanIsThrownAway()
 		{
 			IntoStory();
-			ClickOn(Lay("apple", 1));
+			Pile();
 			Do("press I", "frames 2");
-			Drag("416 224", "512 532");
-			Do("click Yes", "frames 1");
+			Drag("480 224", "512 532");	// the apples
+			Do("click 560 360", "move 800 400", "click Yes", "frames 1");	// both (+)
 			Assert.Null(Seen("apple"));
-			Assert.Empty(Object.FindObjectsOfType(typeof(pickup)));
+			Assert.DoesNotContain(Object.FindObjectsOfType(typeof(pickup)), o => o.name == "apple(Clone)");
 			Assert.DoesNotContain("apple", Saved);
 		}
 
@@ -198,9 +175,9 @@ namespace Program.Tests
 		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
 		{
 			IntoStory();
-			ClickOn(Lay("Angry", 3));	// a skribe: its buff raises the armour class
+			Pile();	// with a skribe, Angry: its buff raises the armour class
 			Do("press I", "frames 2");
-			Drag("416 224", "106 706");	// onto the bar's key 5
+			Drag("608 224", "106 706");	// onto the bar's key 5
 			Do("move 800 400", "frames 1");
 			Assert.Equal(new Rect(74, 674, 64, 64), At("Angry"));
 			Assert.Equal(new Rect(74, 674, 64, 64), At("x3"));
@@ -219,6 +196,7 @@ namespace Program.Tests
 			GameObject fire = null;
 			EngineHost.Layout(() => ((damageTrig)(fire = new GameObject("fire", typeof(BoxCollider))).AddComponent(typeof(damageTrig))).damagePercent = 1);
 			pickup loot = null;
+			System.Func<pickup[]> near = () => Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - p.position).magnitude < 4).ToArray();	// not the level's own
 			for (int i = 0; i < 10 && !loot; i++)	// a monster leaves krajules or a potion, often both, now and then nothing
 			{
 				var foe = (GameObject)Object.Instantiate(Ks.LoadResource("_henchies", "Krei", typeof(GameObject)), p.position + p.forward * 2, p.rotation);
@@ -228,13 +206,13 @@ namespace Program.Tests
 				EngineHost.Send(fire, "OnTriggerEnter", foe.collider);	// it walks into the fire
 				Do("frames 2");
 				Assert.True(((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());
-				loot = (pickup)Object.FindObjectsOfType(typeof(pickup)).FirstOrDefault();
+				loot = near().FirstOrDefault();
 			}
-			string[] names = Object.FindObjectsOfType(typeof(pickup)).Select(o => o.name.Replace("(Clone)", "")).ToArray();
-			Assert.All(names, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion" }));
+			string[] names = near().Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			Assert.All(names, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));	// and the loot tables' skribe and armour
 			Assert.True((loot.transform.position - (p.position + p.forward * 2)).magnitude < 1.5f);	// where it fell
 			Do("press Tab", "frames 2", "press I", "frames 2");	// the action key picks up what lies near
-			Assert.Empty(Object.FindObjectsOfType(typeof(pickup)));
+			Assert.Empty(near());
 			Assert.All(names, n => Assert.NotNull(Seen(n)));
 		}
 

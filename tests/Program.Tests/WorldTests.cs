@@ -389,14 +389,6 @@ namespace Program.Tests
 
 		static float Lid(chestObject c) { return (float)(Math.Acos(Mathf.Clamp((c.lid.transform.localRotation * Vector3.forward).z, -1, 1)) * 180 / Math.PI); }
 
-		// To a thing of the level's shops (example/Shops.cs), as its lanes are walked: along the spawn's line to its x, then to it.
-		void Visit(string name) { Visit(GameObject.Find(name).transform.position); }
-		void Visit(Vector3 at)
-		{
-			WalkTo(new Vector3(at.x, 0, -4), 0.3f);
-			WalkTo(at, 1.5f);
-		}
-		void Pile() { Visit(new Vector3(4, 0, -9)); Do("press Tab", "frames 2"); }
 		void Gold() { Visit("krajules(Clone)"); Do("press Tab", "frames 2"); }
 
 		[Fact]
