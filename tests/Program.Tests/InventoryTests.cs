@@ -220,13 +220,14 @@ namespace Program.Tests
 		public void MoreOfAStackThatWasMovedGoesOnTheMovedStack()
 		{
 			IntoStory();
-			ClickOn(Lay("hpotion", 3));
+			Pile();
 			Do("press I", "frames 2");
-			Drag("416 224", "530 224");	// to the third cell
+			Drag("416 224", "480 288");	// a row down, to a free cell
 			Do("press I", "frames 2");
-			ClickOn(Lay("hpotion", 2));
+			Visit("chest");
+			Do("press Tab", "wait 1", "press Tab", "wait 1");	// opened, and what it spilled (two potions) picked up
 			Do("press I", "frames 2");
-			Assert.Equal(new Rect(512, 192, 64, 64), At("x 5"));
+			Assert.Equal(new Rect(448, 256, 64, 64), At("x 7"));
 		}
 
 		[Fact]

@@ -64,9 +64,9 @@ namespace Program.Tests
 		public void AHenchieForHireShowsHisPriceNoKeepsTheKrajulesAndYesHiresHimToFollow()
 		{
 			InStory();
-			EngineHost.Layout(() => ((pickup)((GameObject)Object.Instantiate(Resources.Load("worldinventory/krajules", typeof(GameObject)), Player.transform.position + Player.transform.forward * 2, Quaternion.identity)).GetComponent(typeof(pickup))).qty = 250);
-			Do("press Tab", "wait 0.5");	// krajules picked up
-			Assert.Equal(250, Inv.getKrajules(0));
+			Visit("krajules(Clone)");	// the level's gold
+			Do("press Tab", "wait 0.5");
+			Assert.Equal(150, Inv.getKrajules(0));
 			GameObject ogre = Npc("Ogre", typeof(NPC_Henchie));
 			new GameObject("henchieCam").AddComponent(typeof(Camera)).transform.parent = ogre.transform;
 			((NPC_Henchie)ogre.GetComponent(typeof(NPC_Henchie))).hencie = (GameObject)Resources.Load("_henchies/Ogre", typeof(GameObject));
@@ -76,7 +76,7 @@ namespace Program.Tests
 			Assert.False(Drawn("100x"));
 			Assert.Null(Ks.henchMan);
 			Do("press Tab", "frames 2", "click Yes", "wait 1");
-			Assert.Equal(150, Inv.getKrajules(0));
+			Assert.Equal(50, Inv.getKrajules(0));
 			GameObject hench = GameObject.FindGameObjectsWithTag("aiPlayer").Single();
 			Assert.Equal("Ogre(Clone)", hench.name);
 			Assert.True(Vector3.Distance(hench.transform.position, Player.transform.position) < 3);	// beside the player
