@@ -62,21 +62,10 @@ namespace Program.Tests
 
 		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
 
-		// a world item (worldinventory/shirt) of the given colour: its texture and one mask, whose file marks the left half
+		// a world item (worldinventory/shirt, the layout's dyeable item) of the given colour: its mask's file marks the left half
 		static GameObject Shirt(Color clr)
 		{
-			if (!File.Exists("textures/inventory/masks/shirtMask.png"))
-			{
-				Png("textures/inventory/masks/shirtMask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
-				Func<string, GameObject> scene = EngineHost.PrefabLoader;
-				EngineHost.PrefabLoader = path => path != "worldinventory/shirt" ? scene(path) : EngineHost.Prefab("shirt", go =>
-				{
-					go.AddComponent(typeof(BoxCollider));
-					go.AddComponent(typeof(pickup));
-					((MeshRenderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Scenes.Tex("shirt", 4, 4) };
-					((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Scenes.Tex("shirtMask", 4, 4);
-				});
-			}
+			if (!File.Exists("textures/inventory/masks/shirtMask.png")) Png("textures/inventory/masks/shirtMask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
 			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/shirt", typeof(GameObject)));
 			item.GetComponent<CE_SkinRemove>().clrs[0] = clr;
 			return item;
@@ -182,14 +171,9 @@ namespace Program.Tests
 			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
 			GameObject player = GameObject.FindWithTag("Player");
 			player.AddComponent(typeof(PackTexture));
-			GameObject vendor = null;
-			EngineHost.Layout(() =>
-			{
-				vendor = Scenes.Obj("dyeVender", typeof(BoxCollider), typeof(dyeVenderTrig));
-				vendor.GetComponent<dyeVenderTrig>().paperDollSpawner = new GameObject("paperDollSpawner");
-			});
-			Do("frames 2");
-			EngineHost.Send(vendor, "OnTriggerEnter", player.collider);
+			EngineHost.Send(player, "loadMesh", null);	// its mesh, as KWASAnimate loads it once the key has come (GameTest.IntoStory)
+			Vector3 vendor = GameObject.Find("dyeVender").transform.position;	// behind the spawn (example/Shops.cs)
+			WalkTo(vendor, 0.5f);	// into the vendor's booth
 			Do("wait 1.5", "click 725 180", "wait 0.2");	// the skin: the palette's first colour
 			GameObject doll = GameObject.Find("Dorbera(Clone)");	// the paper doll beside the player ("Dorbera")
 			Columns(doll, Skin, "X...");
@@ -204,8 +188,8 @@ namespace Program.Tests
 			Assert.Equal(new[] { Skin.r, 1, Skin.r, Skin.r }, Enumerable.Range(0, 4).Select(x => (float)Math.Round(saved.GetPixel(x, 0).r, 2)));
 
 			// saved: the next visit's doll has the colours
-			EngineHost.Send(vendor, "OnTriggerExit", player.collider);
-			EngineHost.Send(vendor, "OnTriggerEnter", player.collider);
+			WalkTo(vendor + new Vector3(0, 0, 5), 0.5f);
+			WalkTo(vendor, 0.5f);
 			Do("wait 0.2");
 			Columns(GameObject.Find("Dorbera(Clone)"), Skin, "X.XX");
 		}
