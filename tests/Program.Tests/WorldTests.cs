@@ -71,7 +71,9 @@ namespace Program.Tests
 			return Lay(() => { var go = (GameObject)Object.Instantiate(Item(item)); go.transform.position = at; C<pickup>(go).qty = qty; return go; });
 		}
 		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
-		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name) n++; return n; }
+		// the objects of that name about the player (not the first level's own things, further away)
+		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) n++; return n; }
+		static GameObject Near(string name) { foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) return g; return null; }
 		void Earn(int krajules) { Drop("krajules", Ahead(1.5f), krajules); Do("press Tab", "frames 2"); }
 
 		static GameObject Find(string name) { return GameObject.Find(name); }
@@ -399,13 +401,13 @@ namespace Program.Tests
 			Visit("chest");
 			Do("press Tab", "wait 1");
 			Assert.Equal(120f, Lid(chest), 1);
-			Assert.True(Count("hpotion(Clone)") == 4 && Count("apple(Clone)") == 2);	// the pile's and the chest's
+			Assert.True(Count("hpotion(Clone)") == 2 && Count("apple(Clone)") == 1);
 			Do("press Tab", "wait 1");	// closes it, and picks up what it spilled
 			Assert.Equal(0f, Lid(chest), 1);
 			Assert.True(Has("hpotion") == 2 && Has("apple") == 1);
 			Do("press Tab", "wait 1");
 			Assert.Equal(120f, Lid(chest), 1);
-			Assert.Equal(2, Count("hpotion(Clone)"));	// spilled once only
+			Assert.Equal(0, Count("hpotion(Clone)"));	// spilled once only
 
 			var paid = C<chestObject>(GameObject.Find("paidChest"));
 			Visit("paidChest");
@@ -460,12 +462,12 @@ namespace Program.Tests
 			Do("press Tab", "frames 2");
 			Assert.True(Drawn("x 5"));
 			close();	// nothing offered
-			Assert.True(!Drawn("x 5") && !GameObject.Find("apple(Clone)"));
+			Assert.True(!Drawn("x 5") && !Near("apple(Clone)"));
 			Do("press Tab", "frames 2", "move plus", "click plusOver", "move plus", "click plusOver", "frames 1");
 			Assert.True(Drawn("x 3") && Inv.getKrajules(0) == 3);
 			close();
 			Assert.True(Count("krajules(Clone)") == 1 && Count("apple(Clone)") == 2);
-			Assert.Equal(2, C<pickup>(GameObject.Find("apple(Clone)")).qty);	// each worth the krajules offered
+			Assert.Equal(2, C<pickup>(Near("apple(Clone)")).qty);	// each worth the krajules offered
 		}
 
 		[Fact]
@@ -512,8 +514,8 @@ namespace Program.Tests
 			Do("frames 1");
 			share = Put<shareTrigger>("sharedChest", Ahead(3));
 			Do("wait 1.5");
-			Assert.Equal(2, C<pickup>(GameObject.Find("hpotion(Clone)")).qty);
-			var kept = C<pickup>(GameObject.Find("mpotion(Clone)"));
+			Assert.Equal(2, C<pickup>(Near("hpotion(Clone)")).qty);
+			var kept = C<pickup>(Near("mpotion(Clone)"));
 			Assert.True(kept.attrTypes != null && kept.attrTypes[0] == 2 && kept.attrVal[0] == 3);	// still magic
 			Do("press Tab", "frames 2");
 			Assert.True(Has("hpotion") == 2 && Has("mpotion") == 1);
@@ -521,7 +523,7 @@ namespace Program.Tests
 			Do("frames 1");
 			Put<shareTrigger>("sharedChest", Ahead(3));
 			Do("wait 1.5");
-			Assert.True(GameObject.Find("hpotion(Clone)") == null && GameObject.Find("mpotion(Clone)") == null);	// taken out for good
+			Assert.True(Near("hpotion(Clone)") == null && Near("mpotion(Clone)") == null);	// taken out for good
 		}
 
 		[Fact]
