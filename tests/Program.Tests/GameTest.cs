@@ -120,7 +120,7 @@ namespace Program.Tests
 			{
 				string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
 				Do("hold " + turn);
-				Until(() => Vector3.Dot(p.forward, way().normalized) > 0.99f, 3);
+				Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
 				Do("release " + turn, "hold W");
 				Vector3 last = p.position;
 				int still = 0;

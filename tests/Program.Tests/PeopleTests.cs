@@ -67,10 +67,8 @@ namespace Program.Tests
 			Visit("krajules(Clone)");	// the level's gold
 			Do("press Tab", "wait 0.5");
 			Assert.Equal(150, Inv.getKrajules(0));
-			GameObject ogre = Npc("Ogre", typeof(NPC_Henchie));
-			new GameObject("henchieCam").AddComponent(typeof(Camera)).transform.parent = ogre.transform;
-			((NPC_Henchie)ogre.GetComponent(typeof(NPC_Henchie))).hencie = (GameObject)Resources.Load("_henchies/Ogre", typeof(GameObject));
-			Do("frames 1", "press Tab", "frames 2");
+			WalkTo(GameObject.Find("Ogre").transform.position, 1f);	// the level's henchie for hire
+			Do("press Tab", "frames 2");
 			Assert.True(Drawn("100x"));	// level 1: 100 krajules
 			Do("click No", "frames 2");
 			Assert.False(Drawn("100x"));
