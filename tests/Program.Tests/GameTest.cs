@@ -126,6 +126,7 @@ namespace Program.Tests
 				int still = 0;
 				Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5 || Vector3.Dot(p.forward, way()) < 0; }, 30);
 				Do("release W", "frames 5");
+				if (still > 5) return;	// held
 			}
 		}
 
