@@ -63,7 +63,7 @@ namespace Example
 		}
 
 		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
-		public static readonly Vector3 FightsAt = new Vector3(40, 0, 0);
+		public static readonly Vector3 FightsAt = new Vector3(100, 0, 0);
 
 		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level
 		/// loads beside it; a hive 1.5 m ahead of "fightSpawn" to strike down, the key of the boss beside it; the shrine that raises the
