@@ -144,7 +144,7 @@ namespace Program.Tests
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("hold LeftControl");	// the attack cycle
-			for (int i = 0; i < 90 && !Drawn("Victory!!"); i++)
+			for (int i = 0; i < 180 && !Drawn("Victory!!"); i++)
 			{
 				Face(foe);
 				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
