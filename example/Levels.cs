@@ -38,6 +38,7 @@ namespace Example
 			Obj("mobs", typeof(mobs));
 			Quests(level);
 			World(level);
+			Effects(level);
 			GameObject ps = GameObject.Find("_PlayerSelect");
 			string spawnName = ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint";
 			GameObject spawn = GameObject.Find(spawnName) ?? new GameObject(spawnName);	// the level's own, else one at its origin

@@ -82,6 +82,10 @@ namespace Example
 		{
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
+			ks.timeOfDay = 170;	// the story's day begins late in the afternoon: dusk (180) comes ten seconds into an outdoor level
+			var tt = (TextureTracker)go.GetComponent(typeof(TextureTracker));	// the toon shaders (Toonize) and the shaders they replace
+			tt.replaceShaders = new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse" };
+			tt.toonShader = Shader.Find("Toon/Basic"); tt.toonTransparentCutOutShader = Shader.Find("Toon/Cutout"); tt.toonTransparentShader = Shader.Find("Toon/Transparent"); tt.toonCube = new Cubemap();
 			ks.col_img = Tex("col_img", 32, 32);	// the colour swatch's mask: a swatch is 32x32
 			ks.realm_skins = new Texture2D[Realms.Length];	// a palette per realm: its colours in 32 px cells, 7 across and 10 down as the colour window lays them out
 			for (int r = 0; r < Realms.Length; r++)
