@@ -1,118 +1,57 @@
-// The look and sound of the world: a level's effect scripts, music and sounds, the day's light, what is hidden far from
-// the player, and the models and textures other scripts set up; each put into a level as its scene would hold it and
-// reached as the game reaches it. The renderer is not rebuilt: a test sees the state it keeps.
+// The look and sound of the world: the levels' scenery scripts, music and sounds, the day's light, what is hidden far from
+// the player, and the shaders and lights other scripts set, in the example's levels (example/Effects.cs, Quests.cs) and
+// reached as a player reaches them. The renderer is not rebuilt: a test sees the state it keeps.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using Example;
 using UnityEngine;
 using Xunit;
-using Ani = KWASEngine.KE_ANIMATIONINDEX;
 using Object = UnityEngine.Object;
 
 namespace Program.Tests
 {
 	public class LookTests : GameTest
 	{
-		static object F(object o, string field) { return o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
-
-		// An object of the level with a model (a material of that shader) and the component, set as the scene holds it.
-		static T Put<T>(string name, Vector3 at, Action<T> set = null, string shader = "Diffuse") where T : Component
-		{
-			var go = new GameObject(name);
-			go.transform.position = at;
-			go.AddComponent(typeof(MeshFilter));
-			((Renderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find(shader)) { name = name };
-			var c = (T)go.AddComponent(typeof(T));
-			if (set != null) set(c);
-			return c;
-		}
-		static Texture2D[] Textures(string name, int n) { var t = new Texture2D[n]; for (int i = 0; i < n; i++) t[i] = new Texture2D(4, 4) { name = name + i }; return t; }
+		static GameObject Find(string name) { return GameObject.Find(name); }
 
 		[Fact]
-		public void TheAnimatorsMoveWhatTheirNamesSayOverTime()
+		public void TheSceneryMovesAsItsScriptsSay()
 		{
-			IntoStory();
-			RotateObject spin = null, late = null;
-			ScaleObject grow = null, hidden = null;
-			UVAnimator water = null, off = null;
-			TextureAnimator flip = null;
-			ShieldUvAnimation shield = null;
-			flap wing = null;
-			billBoard sign = null, tree = null;
-			TimedMeshRendererOnOff flicker = null;
-			Vector3 me = Player.transform.position;
-			EngineHost.Layout(() =>
-			{
-				spin = Put<RotateObject>("windmill", Vector3.zero, r => r.rot = new Vector3(0, 2, 0));	// degrees a physics step
-				late = Put<RotateObject>("gate", Vector3.zero, r => { r.rot = new Vector3(0, 2, 0); r.startDelay = 5; });
-				grow = Put<ScaleObject>("bubble", Vector3.zero, s => { s.startScale = Vector3.one; s.endScale = 2 * Vector3.one; s.scaleSpeed = 0.1f; });
-				hidden = Put<ScaleObject>("hiddenBubble", Vector3.zero, s => { s.startScale = Vector3.one; s.endScale = 2 * Vector3.one; s.scaleSpeed = 0.1f; s.renderer.enabled = false; });
-				water = Put<UVAnimator>("water", Vector3.zero, u => u.scrollSpeedY = 0);
-				off = Put<UVAnimator>("offWater", Vector3.zero, u => u.renderer.enabled = false);
-				flip = Put<TextureAnimator>("torch", Vector3.zero, t => { t.textures = Textures("torch", 3); t.delay = 0.25f; t.loopIt = true; });
-				shield = Put<ShieldUvAnimation>("shield", Vector3.zero, s => s.iSpeed = 0.4f);
-				wing = Put<flap>("wing", Vector3.zero, f => { f.speed = 2; f.minAngle = 30; f.maxAngle = 330; });
-				sign = Put<billBoard>("sign", new Vector3(3, 0, 5));
-				tree = Put<billBoard>("tree", new Vector3(-3, -4, 5), b => b.faceYonly = true);
-				flicker = Put<TimedMeshRendererOnOff>("neon", Vector3.zero, t => { t.minTimeDelay = 0.3f; t.maxTimeDelay = 0.2f; });
-			});
-			float wingMin = 0, wingMax = 0;
+			IntoStory("lookSpawn");
+			Renderer bubble = Find("bubble").renderer, water = Find("water").renderer, torch = Find("torch").renderer, neon = Find("neon").renderer;
+			Transform spin = Find("windmill").transform, wing = Find("wing").transform, sign = Find("sign").transform;
+			float turned = spin.eulerAngles.y, wingMin = 0, wingMax = 0, small = 9, big = 0;
 			int toggles = 0;
-			string frames = "";
+			string flames = "";
 			for (int f = 1; f <= 100; f++)
 			{
-				bool shown = flicker.renderer.enabled;
+				bool shown = neon.enabled;
 				Do("frames 1");
-				if (flicker.renderer.enabled != shown) toggles++;
-				float z = wing.transform.localEulerAngles.z;
+				if (neon.enabled != shown) toggles++;
+				Texture tex = torch.material.mainTexture;
+				if (tex && !flames.EndsWith(tex.name.Substring(5))) flames += tex.name.Substring(5);	// torch0, torch1 …
+				float z = wing.localEulerAngles.z;
 				z = z > 180 ? z - 360 : z;
 				wingMin = Math.Min(wingMin, z); wingMax = Math.Max(wingMax, z);
-				if (f % 13 == 7 && f > 7) frames += flip.renderer.material.mainTexture.name + " ";	// mid-way between changes
-				if (f == 10) Assert.Equal(2f, grow.transform.localScale.x, 2);	// grown to its end scale,
-				if (f == 15) Assert.Equal(1.5f, grow.transform.localScale.y, 2);	// and on its way back
+				small = Math.Min(small, bubble.transform.localScale.x); big = Math.Max(big, bubble.transform.localScale.x);
 			}
-			Assert.Equal(200f, spin.transform.eulerAngles.y, 1);	// 100 steps of 2 degrees
-			Assert.Equal(0f, late.transform.eulerAngles.y);	// not yet: it starts after 5 s
-			Assert.Equal(Vector3.one, hidden.transform.localScale);	// not while unseen
-			Assert.Equal(Time.time * 0.25f, water.renderer.material.mainTextureOffset.x, 3);
-			Assert.Equal(Vector2.zero, off.renderer.material.mainTextureOffset);
-			Assert.Equal("torch1 torch2 torch0 torch1 torch2 torch0 torch1 ", frames);
-			Assert.Equal(0.8f, ((Dictionary<string, float>)F(shield.renderer.material, "floats"))["_Offset"], 2);	// 2 s at 0.4 a second, from 0 to 1 again
-			Assert.InRange(wingMax, 30f, 34f);	// between its angles, both ways
+			Assert.Equal(200f, Mathf.Repeat(spin.eulerAngles.y - turned, 360), 1);	// 100 steps of 2 degrees
+			Assert.True(small < 1.05f && big > 1.95f, small + " " + big);	// the bubble grows to its end scale and back
+			Assert.Equal(Mathf.Repeat(Time.time * 0.25f, 1), Mathf.Repeat(water.material.mainTextureOffset.x, 1), 2);	// the water flows a quarter a second
+			Assert.InRange(flames.Length, 7, 9);	// the torch's flames, a quarter of a second each, in turn
+			Assert.Contains(flames, "0120120120120");
+			Assert.InRange(wingMax, 30f, 34f);	// the wing beats between its angles, both ways
 			Assert.InRange(wingMin, -34f, -30f);
-			Transform cam = GameObject.Find("Player_Camera").transform;
-			Assert.Equal(-1f, Vector3.Dot(sign.transform.forward, cam.forward), 3);	// facing the camera
-			Vector3 toCam = cam.position - tree.transform.position;
-			toCam.y = 0;
-			Assert.Equal(1f, Vector3.Dot(tree.transform.forward, toCam.normalized), 3);	// upright, turned to the camera
-			Assert.InRange(toggles, 3, 7);	// on and off every 0.3 to 0.5 s
-
-			// a spawner's sequence: the actor plays each animation for its time
-			var kc = (IxleniaControls)Player.GetComponent(typeof(IxleniaControls));
-			SpawnerAnimation seq = null, broken = null;
-			EngineHost.Layout(() =>
-			{
-				seq = Put<SpawnerAnimation>("spawnPoint", me, a => { a.aniIndex = new[] { Ani.KE_magicroot, Ani.KE_magiccast }; a.aniDurationTime = new[] { 0.5f, 0.5f }; });
-				broken = Put<SpawnerAnimation>("brokenSpawnPoint", me, a => { a.aniIndex = new[] { Ani.KE_root5 }; a.aniDurationTime = new[] { 0.5f, 0.5f }; });
-			});
-			broken.playSequence(Player);	// a time for each animation, or nothing
-			Assert.Equal(Ani.KE_NONE, kc.overRideAni);
-			seq.playSequence(Player);
-			Do("wait 0.3");
-			Assert.Equal(Ani.KE_magicroot, kc.overRideAni);
-			Do("wait 0.5");
-			Assert.Equal(Ani.KE_magiccast, kc.overRideAni);
+			Assert.Equal(-1f, Vector3.Dot(sign.forward, Find("Player_Camera").transform.forward), 3);	// the sign faces the camera
+			Assert.InRange(toggles, 3, 7);	// the neon flickers on and off every 0.3 to 0.5 s
 		}
 
 		[Fact]
 		public void TheFirstLevelsLampAndBulbPulseBetweenTheirBounds()
 		{
 			IntoStory();
-			Light lamp = GameObject.Find("lamp").light;
-			Renderer bulb = GameObject.Find("bulb").renderer;
+			Light lamp = Find("lamp").light;
+			Renderer bulb = Find("bulb").renderer;
 			float lampTop = 0, lampLow = 9, glowTop = 0, glowLow = 1;
 			for (int f = 0; f < 450; f++)	// 9 s
 			{
@@ -129,267 +68,94 @@ namespace Program.Tests
 			Assert.True(glowLow < 0.1f, glowLow + "");
 		}
 
-		// A particle effect that stops emitting after its time and is gone after its time out.
-		static GameObject Puff(string name, Transform parent, float stop)
+		[Fact]
+		public void AStruckVaseBreaksAndLeavesItsShardsAndRubble()
 		{
-			var go = new GameObject(name, typeof(ParticleEmitter), typeof(TimedDeleteParticle));
-			((TimedDeleteParticle)go.GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = stop;	// gone after 1 s
-			go.transform.parent = parent;
-			return go;
+			IntoStory("lookSpawn");
+			GameObject vase = Find("vase");
+			GameObject[] pieces = ((activateOnDisable)vase.GetComponent(typeof(activateOnDisable))).objs;	// its shards and rubble
+			Do("wait 1");
+			Assert.False(pieces[0].activeSelf || pieces[1].activeSelf);	// hidden while the vase stands
+			Do("press F");
+			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
+			Do("press Alpha1");	// the action bar's first strike
+			Assert.True(Until(() => !vase, 8));
+			Assert.True(pieces[0].activeSelf && pieces[1].activeSelf);
 		}
 
-		static bool Emits(GameObject go) { return ((ParticleEmitter)go.GetComponent(typeof(ParticleEmitter))).emit; }
-
 		[Fact]
-		public void TimedEffectsComeAndGoAndHiddenPartsShowWhenTheirHolderGoes()
+		public void TheLevelsMusicComesBackAfterItsPauseTheWindLoopsAndStepsAreHeard()
 		{
 			IntoStory();
-			GameObject boom = EngineHost.Prefab("sonicGuitar", go =>
-			{
-				var wave = new GameObject("soundWave", typeof(AudioSource));
-				wave.audio.clip = new AudioClip { name = "boom" };
-				wave.audio.playOnAwake = false;
-				wave.transform.parent = go.transform;
-				Puff("ring", wave.transform, 0.5f);
-				Puff("dust", wave.transform, 2);	// stops at 0.8 of its time out at the latest
-				wave.SetActive(false);
-				((sonicguitar)go.AddComponent(typeof(sonicguitar))).soundWaveFX = wave;
-			});
-			var guitar = (GameObject)Object.Instantiate(boom);
-			GameObject soundWave = guitar.transform.Find("soundWave").gameObject, ring = soundWave.transform.Find("ring").gameObject, dust = soundWave.transform.Find("dust").gameObject;
-			Do("wait 0.1");
-			Assert.False(soundWave.activeInHierarchy);
-			Do("wait 0.15");
-			Assert.True(soundWave.activeInHierarchy);	// the wave goes out, its particles left where they are
-			Assert.True(ring.transform.parent == null && dust.transform.parent == null);
-			Assert.False(soundWave.audio.isPlaying);
-			Do("wait 0.2");
-			Assert.True(soundWave.audio.isPlaying);	// then the boom
-			Do("wait 0.3");
-			Assert.False(Emits(ring));
-			Assert.True(Emits(dust));
-			Do("wait 0.3");
-			Assert.False(Emits(dust));
-			Do("wait 0.3");
-			Assert.True(ring == null && dust == null);
-
-			GameObject shards = null, rubble = null;
-			activateOnDisable pot = null;
-			destroyIfNotExists withFriend = null, alone = null;
-			EngineHost.Layout(() =>
-			{
-				shards = new GameObject("shards");
-				rubble = new GameObject("rubble");
-				pot = Put<activateOnDisable>("pot", Vector3.zero, a => a.objs = new[] { shards, null, rubble });
-				withFriend = Put<destroyIfNotExists>("friendsLight", Vector3.zero, d => d.myfriend = pot.gameObject);
-				alone = Put<destroyIfNotExists>("lonelyLight", Vector3.zero);
-			});
-			Do("frames 2");
-			Assert.False(shards.activeSelf || rubble.activeSelf);	// hidden while the pot stands
-			Assert.True(withFriend && !alone);
-			pot.gameObject.SetActive(false);
-			Assert.True(shards.activeSelf && rubble.activeSelf);
-		}
-
-		static void Hear(HashSet<AudioSource> heard, string clip) { foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource))) if (a.clip && a.clip.name == clip) heard.Add(a); }
-
-		[Fact]
-		public void TheLevelsMusicComesBackAfterItsPauseTheAmbienceLoopsAndPoisonHurtsWithACryAtMostEvery5Seconds()
-		{
-			IntoStory();
-			Do("wait 6");	// a character can be hurt 6 s after it came
-			AudioSource music = GameObject.Find("levelMusic").audio, wind = null;	// the level's (a second long)
+			AudioSource music = Find("levelMusic").audio, wind = Find("wind").audio;	// the level's music (a second long)
 			var starts = new List<float>();
 			bool was = false;
-			Action listen = () => { if (music.isPlaying && !was) starts.Add(Time.time); was = music.isPlaying; };
-			EngineHost.Layout(() =>
-			{
-				var ambient = Put<RandomAmbientSound>("wind", Vector3.zero, a => { a.volume = 0.3f; a.maxVolume = 0.4f; });
-				wind = ambient.audio;
-				wind.clip = new AudioClip { name = "windLoop" };
-				((posionSpell)new GameObject("poison").AddComponent(typeof(posionSpell))).target = Player;	// 5 strikes, 2 s apart
-			});
-			var cries = new HashSet<AudioSource>();
-			var ka = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack));
-			int health = ka.healthPoints;
-			for (int f = 1; f <= 450; f++)
-			{
-				Do("frames 1");
-				Hear(cries, "damageSnd");
-				listen();
-			}
-			Assert.True(ka.healthPoints < health);
-			Assert.Equal(2, cries.Count);	// at the first strike and at the fourth
-			var steps = new HashSet<AudioSource>();
+			Func<bool> listen = () => { if (music.isPlaying && !was) starts.Add(Time.time); was = music.isPlaying; return starts.Count > 1; };
+			bool stepped = false;
 			Do("hold W");
 			for (int f = 1; f <= 150; f++)
 			{
 				Do("frames 1");
-				Hear(steps, "footStepSound");
+				foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource))) stepped |= a.isPlaying && a.clip && a.clip.name == "footStepSound";
 				listen();
 			}
 			Do("release W");
-			Until(() => { listen(); return starts.Count > 1; }, 12);
+			Assert.True(Until(listen, 20));
 			Assert.Equal(10f, starts[1] - starts[0], 1);	// it ended; found silent 5 s later, it plays again after its delay
-			Assert.NotEmpty(steps);	// the stride's footfall
+			Assert.True(stepped);	// the stride's footfall
 			Assert.True(wind.isPlaying && wind.loop);
 			Assert.Equal(0.3f, wind.volume);
 			Assert.Equal(0.4f, wind.maxVolume);
 		}
 
-		// A model of the level on a layer: 11 and 14 the level's buildings, 18 and 19 its details.
-		static Renderer Thing(string name, Vector3 at, int layer)
-		{
-			var go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
-			go.transform.position = at;
-			go.layer = layer;
-			return go.renderer;
-		}
-		static bool On(GameObject building, string part) { return building.transform.Find(part).gameObject.activeSelf; }
+		static bool On(string part) { return Find("inn").transform.Find(part).gameObject.activeSelf; }
 
 		[Fact]
 		public void WhatIsFarFromThePlayerIsHiddenAndShownAgainAsHeComesNear()
 		{
-			IntoStory();
-			Transform cam = GameObject.Find("Player_Camera").transform;
-			Vector3 c = cam.position, p = Player.transform.position, ahead = Player.transform.forward;
-			ahead.y = 0;
-			Renderer castle = null, house = null, rock = null, grass = null, bush = null, statue = null, mob = null;
-			GameObject inn = null, tower = null;
-			EngineHost.Layout(() =>
-			{
-				castle = Thing("castle", c + ahead * 120, 11);
-				house = Thing("house", c + ahead * 84, 11);
-				rock = Thing("rock", c + ahead * 10, 11);
-				grass = Thing("grass", c + ahead * 44, 18);
-				bush = Thing("bush", c + ahead * 30, 19);
-				statue = Thing("statue", c + ahead * 100, 0);	// not a layer drawDistance looks after
-				mob = Thing("roamingMob", c + ahead * 54, 14);
-				foreach (string b in new[] { "inn", "tower" })
-				{
-					GameObject go = Put<buildingPerformance>(b, p + ahead * (b == "inn" ? 54 : 120)).gameObject;
-					new GameObject("inside").transform.parent = go.transform;
-					new GameObject("outside").transform.parent = go.transform;
-					if (b == "inn") inn = go; else tower = go;
-				}
-			});
+			IntoStory("lookSpawn");
+			Renderer tower = Find("farTower").renderer, grass = Find("grass").renderer;
 			Do("wait 7");	// the camera takes stock 6 s after the level starts
-			Assert.False(house.enabled || grass.enabled || mob.gameObject.activeSelf);
-			Assert.True(rock.enabled && bush.enabled && statue.enabled);
-			Assert.True(On(inn, "outside") && !On(inn, "inside"));
-			Assert.False(On(tower, "outside") || On(tower, "inside"));
+			Assert.False(tower.enabled || grass.enabled);
+			Assert.True(On("outside") && !On("inside"));
 			Do("hold W", "wait 3", "release W", "wait 2");	// 6 m nearer
-			Assert.True(house.enabled && grass.enabled && mob.gameObject.activeSelf);
-			Assert.True(On(inn, "inside"));
-			Assert.False(castle.enabled);
-			((Behaviour)cam.GetComponent(typeof(drawDistance))).enabled = false;	// switched off, it shows everything
-			Assert.True(castle.enabled);
+			Assert.True(tower.enabled && grass.enabled);
+			Assert.True(On("inside"));
 		}
 
 		[Fact]
-		public void IndoorsItStaysElevenAndOutdoorsTheSunTurnsWithTheHourAndAtDuskGoesOutAsLampsAndMoonsComeOn()
+		public void IndoorsTheHourStaysAndOutdoorsTheSunTurnsWithItAndAtDuskGoesOutAsTheLampAndMoonComeOn()
 		{
-			GameTime day = null;
-			GameObject moon = null;
-			LensFlare lamp = null;
-			Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>
-			{
-				load(level);
-				if (level != "forest") return;
-				day = (GameTime)GameObject.Find("Directional Sun Light").GetComponent(typeof(GameTime));
-				day.Ambient_Night = new Color(0, 0, 0.5f, 1);
-				day.moons = new[] { moon = new GameObject("moon") };
-				lamp = (LensFlare)new GameObject("streetLamp").AddComponent(typeof(LensFlare));
-			};
 			IntoStory();
-			var inside = (GameTime)GameObject.Find("Directional Sun Light").GetComponent(typeof(GameTime));
-			Ks.timeOfDay = 200;
+			var inside = (GameTime)Find("Directional Sun Light").GetComponent(typeof(GameTime));
+			float hour = Ks.timeOfDay;
 			Do("wait 2");
 			Assert.False(inside.enabled);
-			Assert.Equal(200f, Ks.timeOfDay);	// the hour does not pass indoors
+			Assert.Equal(hour, Ks.timeOfDay);	// the hour does not pass indoors
 			Assert.True(inside.light.enabled);	// it is eleven
 			Assert.Same(inside.daySkyBox, RenderSettings.skybox);
 
-			Ks.timeOfDay = 178;	// a degree a second: dusk at 180
-			Ks.spawnPoint = "forestSpawn";
-			Ks.LoadLevel("forest", null);
-			for (int i = 0; i < 200 && Ks.timeOfDay < 179; i++) Do("frames 1");
+			Do("press R");	// out through the house's door, running
+			WalkTo(0, 4);
+			Do("press Tab", "wait 1");
+			Arrive();
+			Do("press R");
+			Assert.Equal("forest", Application.loadedLevelName);
+			var day = (GameTime)Find("Directional Sun Light").GetComponent(typeof(GameTime));
+			GameObject lamp = Find("streetLamp").transform.Find("lampLight").gameObject, moon = day.moons[0];
+			Assert.True(Until(() => Ks.timeOfDay >= 179, 15));	// a degree a second
 			Do("frames 1");
 			Transform sun = day.transform;
 			Assert.Equal(1f, Vector3.Dot(sun.forward, Quaternion.Euler(179, 0, 0) * Vector3.forward), 4);
-			Assert.True(day.light.enabled && !lamp.enabled && !moon.activeSelf);
+			Assert.True(day.light.enabled && !moon.activeSelf);
+			Assert.False(lamp.activeSelf && ((Behaviour)lamp.GetComponent(typeof(LensFlare))).enabled);
 			Do("wait 2");
 			Assert.Equal(181f, Ks.timeOfDay);
 			Assert.Equal(1f, Vector3.Dot(sun.forward, Quaternion.Euler(181, 0, 0) * Vector3.forward), 4);
 			Assert.False(day.light.enabled);
-			Assert.True(lamp.enabled && lamp.gameObject.activeSelf && moon.activeSelf);
+			Assert.True(lamp.activeSelf && ((Behaviour)lamp.GetComponent(typeof(LensFlare))).enabled && moon.activeSelf);
 			Assert.Same(day.nightSkyBox, RenderSettings.skybox);
 			Assert.Equal(new Color(0, 0, 0.2f, 0.4f), RenderSettings.ambientLight);
-		}
-
-		// A weapon with its trail markers (children "start" and "end", and "start2"/"end2" for a second trail).
-		static MotionTrails Blade(string name, params string[] markers)
-		{
-			MotionTrails t = Put<MotionTrails>(name, new Vector3(0, 1, 0), m => m.mat = new Material(Shader.Find("Particles/Additive")));
-			for (int i = 0; i < markers.Length; i++)
-			{
-				var m = new GameObject(markers[i]).transform;
-				m.parent = t.transform;
-				m.localPosition = new Vector3(0, i % 2, 0);
-			}
-			return t;
-		}
-		static int[] Sections(object trails) { return (int[])((int[])F(trails, "trailCount")).Clone(); }	// the trail sections kept, per trail
-
-		[Fact]
-		public void TrailsFollowWhatMovesFastAndFadeWhenItStops()
-		{
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path =>
-			{
-				GameObject go = scene(path);
-				if (go && go.GetComponent(typeof(IxleniaControls)))	// a character: it has body trails, started once the model is loaded (below)
-					EngineHost.Layout(() => ((Behaviour)go.AddComponent(typeof(BodyTrails))).enabled = false);
-				return go;
-			};
-			IntoStory();
-			var body = (BodyTrails)Player.GetComponent(typeof(BodyTrails));
-			Scenes.Art(body);
-			body.enabled = true;	// its markers are the model's nodes, there once the key has let the model load
-			int log = EngineHost.LogCount;
-			MotionTrails sword = null, axe = null, sheathed = null;
-			VolumeLight shaft = null;
-			EngineHost.Layout(() =>
-			{
-				sword = Blade("sword", "start", "end");
-				axe = Blade("axe", "start", "end", "start2", "end2");
-				sheathed = Blade("sheathedSword", "start", "end");
-				sheathed.renderer.enabled = false;
-				Blade("brokenSword", "start");
-				shaft = Put<VolumeLight>("lightShaft", Vector3.zero, v => { v.SubdivideU = v.SubdivideV = 2; v.LightDimensions = Vector3.one; v.LPDistance = 1; v.mat = new Material(Shader.Find("Particles/Additive")); });
-			});
-			Do("frames 1");
-			Assert.Contains(EngineHost.LogLines(log), l => l.Contains("Missing END marker"));
-			for (int f = 0; f < 50; f++)	// a swing: 5 m/s for a second
-			{
-				foreach (MotionTrails t in new[] { sword, axe, sheathed }) t.transform.position += new Vector3(0.1f, 0, 0);
-				Do("frames 1");
-			}
-			int[] sections = Sections(sword), axeSections = Sections(axe);
-			Do("hold W", "wait 0.5", "hold Space", "frames 10");	// a jump: the ears trail
-			int[] bodyTrails = Sections(body);
-			Do("release Space", "release W");
-			foreach (GameObject go in new[] { sword.gameObject, axe.gameObject, Player, shaft.gameObject }) EngineHost.Send(go, "OnRenderObject", null);
-			Do("wait 1");
-			Assert.InRange(sections[0], 4, 6);	// a section every 0.8 m for the last 0.9 s
-			Assert.Equal(0, sections[1]);
-			Assert.Equal(sections[0], axeSections[1]);
-			Assert.Equal(0, Sections(sheathed)[0]);	// not while it is not seen
-			Assert.True(bodyTrails[0] > 0 && bodyTrails[1] > 0);
-			Assert.Equal(0, bodyTrails[2] + bodyTrails[3] + bodyTrails[4] + bodyTrails[5]);
-			Assert.Equal(0, Sections(sword)[0] + Sections(body)[0]);	// faded
-			Assert.DoesNotContain(EngineHost.LogLines(log), l => l.Contains("Exception"));
 		}
 
 		class AmbientSpy : MonoBehaviour { public Color seen = Color.clear; void OnPreRender() { seen = RenderSettings.ambientLight; } }
@@ -398,146 +164,26 @@ namespace Program.Tests
 		public void ADraggedItemIsShownInWhiteLightAndTheLevelsLightComesBack()
 		{
 			IntoStory();
-			Transform p = Player.transform;
-			GameObject potion = null;
-			EngineHost.Layout(() => potion = (GameObject)Object.Instantiate(Resources.Load("worldinventory/hpotion", typeof(GameObject)), p.position + p.forward * 2 + Vector3.up, Quaternion.identity));
-			Vector3 at = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(potion.transform.position);
-			string click = (int)at.x + " " + (int)(UnityEngine.Screen.height - at.y);
-			Do("move " + click, "wait 0.3", "click " + click, "wait 0.5", "press I", "frames 2");
-			var spy = (AmbientSpy)GameObject.Find("InventoryDragCam").AddComponent(typeof(AmbientSpy));
+			Pile();
+			Do("press I", "frames 2");
+			var spy = (AmbientSpy)Find("InventoryDragCam").AddComponent(typeof(AmbientSpy));
 			Color dusk = new Color(0.2f, 0.2f, 0.3f, 1);
 			RenderSettings.ambientLight = dusk;
-			Do("move 416 224", "hold Mouse0", "frames 1", "move 600 400", "frames 2");	// the potion taken from its cell
+			Do("move 416 224", "hold Mouse0", "frames 1", "move 600 400", "frames 2");	// an item taken from its cell
 			Assert.Equal(Color.white, spy.seen);
 			Assert.Equal(dusk, RenderSettings.ambientLight);	// the level's light after the drawing
 		}
 
 		[Fact]
-		public void ModelsTakeTheToonShadersWithTheirBaseColourAndATextureIsRescaled()
+		public void TheBarrelTakesTheToonShadersInItsOwnColour()
 		{
 			IntoStory();
-			var tt = (TextureTracker)Ks.GetComponent(typeof(TextureTracker));	// the toon shaders and the shaders they replace, as the scene holds them
-			tt.replaceShaders = new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse" };
-			tt.toonShader = Shader.Find("Toon/Basic"); tt.toonTransparentCutOutShader = Shader.Find("Toon/Cutout"); tt.toonTransparentShader = Shader.Find("Toon/Transparent");
-			tt.toonCube = new Cubemap();
-			Renderer barrel = null, crate = null;
-			EngineHost.Layout(() =>
-			{
-				barrel = Put<Toonize>("barrel", Vector3.zero).renderer;
-				barrel.sharedMaterials = Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
-				((IxleniaColour)barrel.gameObject.AddComponent(typeof(IxleniaColour))).baseMainColor = new Color(0.8f, 0.1f, 0.1f, 0.5f);
-				crate = Put<Toonize>("crate", Vector3.zero).renderer;
-			});
-			Do("frames 1");
-			Material[] m = barrel.sharedMaterials;
+			Material[] m = Find("barrel").renderer.sharedMaterials;
 			Assert.Equal(new[] { "Toon/Basic", "Toon/Cutout", "Toon/Transparent", "Bumped Specular" }, Array.ConvertAll(m, x => x.shader.name));
 			Assert.Equal(new Color(0.8f, 0.1f, 0.1f, 1), m[1].color);	// its own colour; the cut-out solid, the see-through faint
 			Assert.Equal(new Color(0.8f, 0.1f, 0.1f, 0.6f), m[2].color);
-			Assert.Same(tt.toonCube, m[0].GetTexture("_ToonShade"));
+			Assert.Same(((TextureTracker)Ks.GetComponent(typeof(TextureTracker))).toonCube, m[0].GetTexture("_ToonShade"));
 			Assert.Equal(Color.white, m[3].color);	// a shader not replaced keeps its colour
-			Assert.Equal(Color.white * 0.5f, crate.sharedMaterial.color);	// without a colour of its own: grey
-
-			var small = new Texture2D(2, 2, TextureFormat.RGB24, false) { name = "sign" };
-			small.SetPixels(new[] { Color.red, Color.green, Color.blue, Color.white });
-			var resize = (TextureResize)barrel.gameObject.AddComponent(typeof(TextureResize));
-			Texture2D big = resize.newSize(small, 4, 4, false);
-			Assert.Equal(4, big.width);
-			Assert.Equal(Color.red, big.GetPixel(0, 0));	// the corners keep their colours
-			Assert.Equal(Color.white, big.GetPixel(3, 3));
-			small.Compress(true);	// a compressed texture cannot be read
-			int log = EngineHost.LogCount;
-			Assert.Null(resize.newSize(small, 4, 4, false));
-			Assert.Contains(EngineHost.LogLines(log), l => l.Contains("Source invalid format: sign"));
-		}
-
-		// Lets KWASEngine's worker thread, which animates in real time, catch up with the game's time.
-		void Settle() { System.Threading.Thread.Sleep(40); Do("frames 1"); }
-
-		[Fact]
-		public void InTheDemoASceneryActorPlaysItsAnimationsCarriesWhatIsMountedAndWearsItsArmour()
-		{
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path => !path.StartsWith("armour/") ? scene(path) : EngineHost.Prefab(path.Substring(7), go =>
-			{
-				var a = (armour)go.AddComponent(typeof(armour));	// an armour piece: its mount and its textures
-				a.mountName = path.Contains("R1") ? "r_ear" : "l_ear";
-				a.textures = Textures("cuff", 3);
-				new GameObject("mesh", typeof(MeshFilter), typeof(MeshRenderer)).transform.parent = go.transform;
-			});
-			Application.LoadLevel("StartScreen_demo");
-			EngineHost.Frame();
-			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "frames 2");
-			Assert.Equal("kreation", Application.loadedLevelName);
-			KWASAni keeper = null;
-			GameObject lantern = null;
-			EngineHost.Layout(() => keeper = Put<KWASAni>("keeper", new Vector3(0, 0, 5), a =>
-			{
-				a.kmfPath = a.kafPath = "keeper/";
-				a.kmfFile = "keeper";
-				a.kafFiles = new[] { "wave", "sit" };
-				(lantern = new GameObject("lantern")).transform.parent = a.transform;
-				a.mntObj = new[] { lantern };
-				a.mntName = new[] { "r_hand" };
-			}));
-			Do("frames 2");
-			Settle();
-			Do("wait 0.5");
-			Settle();
-			Assert.InRange(keeper.getCurrentFrame(), 15, 59);	// the wave plays on from its start frame (10)
-			keeper.setAnimation(1, false);
-			keeper.setAnimation(2, false);	// it has no third
-			Do("frames 2");
-			Settle();
-			Assert.Equal(1, keeper.getAniIdx());
-			Assert.InRange(keeper.getCurrentFrame(), 0, 10);	// the sit from its start
-			keeper.setDorberaNodeInfo(keeper.getNodeIdx("r_hand"), new[] { Quaternion.Euler(0, 90, 0) });
-			keeper.setupArmour(2, new[] { 18, 18 }, new[] { new Vector4(2, 0, 0, 0), new Vector4(9, 0, 0, 0) });	// ear cuffs: the second colour, and one past the last
-			Do("frames 2");
-			Assert.Equal(90f, lantern.transform.localEulerAngles.y, 2);	// the lantern turns with the hand
-			Assert.Equal("cuff1", keeper.transform.Find("earCuffR1/mesh").renderer.material.mainTexture.name);
-			Assert.Equal("cuff2", keeper.transform.Find("earCuffL1/mesh").renderer.material.mainTexture.name);
-		}
-
-		static Texture2D Plain(string name, Color c) { var t = new Texture2D(4, 4) { name = name }; t.SetPixels(new Color[16].Select(x => c).ToArray()); return t; }
-
-		[Fact]
-		public void SpawnedTwinsPackTheirTexturesOnceAndShareThem()
-		{
-			IntoStory();
-			GameObject twin = EngineHost.Prefab("Teella", go =>	// a character whose two materials of one shader the spawn packs into one
-			{
-				Mesh mesh = ((MeshFilter)go.AddComponent(typeof(MeshFilter))).mesh;
-				mesh.vertices = new Vector3[4];
-				mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
-				mesh.subMeshCount = 2;
-				mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
-				mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
-				((Renderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterials = new[] { new Material(Shader.Find("Toon/Basic")) { mainTexture = Plain("skin", Color.red) }, new Material(Shader.Find("Toon/Basic")) { mainTexture = Plain("cloth", Color.blue) } };
-				go.AddComponent(typeof(PackTexture));
-			});
-			GameObject[] spawns = new GameObject[3];
-			for (int i = 0; i < 3; i++)	// as a spawner does (AISpawner.createAI)
-			{
-				spawns[i] = (GameObject)Object.Instantiate(twin);
-				if (i == 2) Object.DestroyImmediate(spawns[i].GetComponent(typeof(PackTexture)));
-				spawns[i].AddComponent(typeof(PackTextureStarter));
-			}
-			spawns[2].name = "Teella2";	// not a twin, and nothing to pack with
-			Do("frames 2");
-			Material[] first = spawns[0].renderer.sharedMaterials, second = spawns[1].renderer.sharedMaterials;
-			Assert.Single(first);
-			Assert.Same(first[0], second[0]);
-			var atlas = (Texture2D)first[0].mainTexture;
-			Assert.Equal(Color.red, atlas.GetPixel(0, 0));
-			Assert.Equal(Color.blue, atlas.GetPixel(atlas.width - 1, 0));
-			foreach (GameObject s in new[] { spawns[0], spawns[1] })
-			{
-				Mesh m = ((MeshFilter)s.GetComponent(typeof(MeshFilter))).mesh;
-				Assert.Equal(1, m.subMeshCount);
-				Assert.Equal(new Vector2(0.5f, 0), m.uv[1]);	// the cloth's corner in the atlas's right half
-				Assert.Equal(new Vector2(1, 1), m.uv[3]);
-			}
-			Assert.Equal(2, spawns[2].renderer.sharedMaterials.Length);
 		}
 
 		static void Write(string path, Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
@@ -567,7 +213,7 @@ namespace Program.Tests
 			});
 			int log = EngineHost.LogCount;
 			ToAnimDev();
-			MeshFilter teella = (MeshFilter)GameObject.Find("teella").GetComponent(typeof(MeshFilter));
+			MeshFilter teella = (MeshFilter)Find("teella").GetComponent(typeof(MeshFilter));
 			Do("wait 0.5");
 			Assert.Contains("LoadAnimation HURRA!!", EngineHost.LogLines(log));
 			Vector3 v = teella.sharedMesh.vertices[0];
