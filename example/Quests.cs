@@ -25,8 +25,9 @@ namespace Example
 		/// scene 1 on the way to Fivinus, who gives its act 1 (a continued game is at scene 1 at least); Blazie, whose
 		/// first tome is out and whose quest makes him a henchie when both tomes are read; Ogre, a henchie for hire; Teella, who
 		/// switches the player to the Teella kid; a video
-		/// NPC; the game board; and "Quests", the quest manager's scenes (woken when the player eats): scene 1's act 1 (open
-		/// the quest window) and act 2, the trigger whose video holds the player until he opens his stats.</summary>
+		/// NPC; the game board; "Quests", the quest manager's scenes (woken when the player eats): scene 1's act 1 (open
+		/// the quest window) and act 2, the trigger whose video holds the player until he opens his stats; the quest log's
+		/// titles and tasks of those acts (English, French; the other languages English).</summary>
 		static void People()
 		{
 			var sat = (sceneActTrig)Trigger("sceneAct1", new Vector3(-6, 1, 0), new Vector3(1, 4, 4)).AddComponent(typeof(sceneActTrig));
@@ -80,6 +81,11 @@ namespace Example
 			((act8)Step("openTheStats", (ActStatus)act2.GetComponent(typeof(ActStatus)), typeof(act8))).XP = 2;
 			scene1.SetActive(false);	// asleep until the manager wakes the scene
 			scene2.SetActive(false);
+			var log = (QuestLog)GameObject.Find("_QuestLog").GetComponent(typeof(QuestLog));	// the world map's title and task of acts 1 and 2
+			log.questAreas = new[] { worldMapGUI.KE_AREA.ADOBE, worldMapGUI.KE_AREA.ADOBE };
+			foreach (System.Reflection.FieldInfo f in typeof(QuestLog).GetFields()) if (f.FieldType == typeof(string[])) f.SetValue(log, f.Name.StartsWith("questTitles") ? new[] { "Fivinus", "The mural" } : new[] { "Talk to Fivinus.", "Watch the mural, then open your stats." });
+			log.questTitles_french = new[] { "Fivinus", "La fresque" };
+			log.questDetails_french = new[] { "Parle a Fivinus.", "Regarde la fresque, puis ouvre tes stats." };
 		}
 
 		static GameObject Trigger(string name, Vector3 at, Vector3 size)

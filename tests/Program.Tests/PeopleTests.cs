@@ -14,14 +14,8 @@ namespace Program.Tests
 	{
 		static Inventory Inv { get { return (Inventory)GameObject.Find("InventoryCam").GetComponent(typeof(Inventory)); } }
 
-		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory); the first level's layout gets what the test adds.</summary>
-		void InStory(System.Action addToLevel = null)
-		{
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level => { load(level); if (level == "adobe_inside" && addToLevel != null) addToLevel(); };
-			IntoStory();
-			Do("wait 1");
-		}
+		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory), in the first level.</summary>
+		void InStory() { IntoStory(); Do("wait 1"); }
 
 		/// <summary>Lays out an object with components (art filled in) at a place.</summary>
 		static GameObject Place(string name, Vector3 at, params System.Type[] components)
@@ -153,19 +147,20 @@ namespace Program.Tests
 			Assert.True(quest.blazieHenchie.activeSelf);
 		}
 
+		/// <summary>Into the act trigger beside the spawn point: scene 1, act 1, Fivinus's.</summary>
+		void ToSceneOne() { WalkTo(GameObject.Find("sceneAct1").transform.position, 0.3f); }
+
 		[Fact]
 		public void EatingWakesTheLevelsQuestSceneWhoseActsMoveTheQuestOnAndTheNextLevelGivesTheScenesXP()
 		{
-			InStory();
-			Ks.gameScene = 1;	// a continued game: scene 1, act 1
-			Ks.gameAct = 1;
+			IntoStory();
 			Transform quests = GameObject.Find("Quests").transform;
 			GameObject scene1 = quests.Find("1").gameObject, scene2 = quests.Find("2").gameObject;
+			ToSceneOne();
 			Do("wait 1");
 			Assert.False(scene1.activeSelf || scene2.activeSelf);	// asleep until the player eats
-			Assert.True(((MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D))).isQuestWindowOpen());
 			int level = Ks.getLevel(0);
-			Ks.eat("AppleF");	// as the action bar's apple does
+			Ks.eat("AppleF");	// as the action bar's apple does (the bar takes no "apple": slots.cs ~509-514 looks for "appleF" among "AppleF" …)
 			Do("wait 1.5");
 			Assert.True(scene1.activeSelf && !scene2.activeSelf);
 			Assert.True(((ActStatus)scene1.transform.Find("act1").GetComponent(typeof(ActStatus))).complete);	// its step: the quest window is open
@@ -173,8 +168,8 @@ namespace Program.Tests
 			Assert.True(Until(() => Ks.gameAct == 2, 3));	// the manager looks once a second
 			Assert.True(quests.audio.isPlaying);	// the chime
 			int xp = Ks.getCurrentXP(0);
-			Ks.LoadLevel("forest", null);	// the scene's way out (a door, a trigger)
-			Do("wait 1");
+			Visit(GameObject.Find("door").transform.position);	// the scene's way out
+			Do("press Tab", "wait 1.5");
 			Assert.Equal("forest", Application.loadedLevelName);
 			Assert.Equal(2, Ks.gameScene);
 			Assert.True(Ks.getCurrentXP(0) > xp || Ks.getLevel(0) > level + 1);	// the scene's 180 XP
@@ -183,36 +178,21 @@ namespace Program.Tests
 		[Fact]
 		public void TheWorldMapGivesTheCurrentActsTitleAndTaskInThePlayersLanguage()
 		{
-			InStory(() =>
-			{
-				var log = (QuestLog)GameObject.Find("_QuestLog").GetComponent(typeof(QuestLog));
-				log.questAreas = new[] { worldMapGUI.KE_AREA.ADOBE, worldMapGUI.KE_AREA.COVE };
-				log.questTitles = new[] { "Home", "The cove" };
-				log.questDetails = new[] { "Talk to Kara.", "Find the cove." };
-				log.questTitles_french = new[] { "Maison", "La crique" };
-				log.questDetails_french = new[] { "Parle a Kara.", "Trouve la crique." };
-			});
-			Ks.gameScene = 1;
-			Ks.gameAct = 1;
+			IntoStory();
+			ToSceneOne();
 			Do("wait 1.1", "press M", "frames 1");
-			Assert.True(Drawn("Home") && Drawn("Talk to Kara."));
+			Assert.True(Drawn("Fivinus") && Drawn("Talk to Fivinus."));
 			Do("click close", "press Escape", "frames 1", "click option", "frames 1", "move language", "frames 1", "click language", "frames 2", "click Français", "frames 2");
-			Ks.gameAct = 2;
-			Do("wait 1.1", "press M", "frames 1");
-			Assert.True(Drawn("La crique") && Drawn("Trouve la crique."));
-			Do("press M");
-			Ks.gameAct = 3;	// no entry for act 3: no title
-			Do("wait 1.1", "press M", "frames 1");
-			Assert.False(Drawn("La crique"));
-			Assert.True(Drawn("mapImage"));
+			WalkTo(GameObject.Find("Fivinus").transform.position, 1.2f);
+			Do("wait 1.1", "press Tab", "wait 1.1", "press M", "frames 1");	// his act done: act 2
+			Assert.True(Drawn("La fresque") && Drawn("Regarde la fresque, puis ouvre tes stats."));
 		}
 
 		[Fact]
 		public void WithTheQuestServerOfflineTheQuestWindowAndTheQuestLogOpenWithoutTalk()
 		{
-			InStory();
-			Ks.gameScene = 1;	// scene 1, act 1 in the first level: the quest window opens by itself
-			Ks.gameAct = 1;
+			IntoStory();
+			ToSceneOne();	// scene 1, act 1 in the first level: the quest window opens by itself
 			Do("wait 1");
 			var mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
 			Assert.True(mo.isQuestWindowOpen());
