@@ -8,7 +8,8 @@ namespace Example
 	public static partial class Scenes
 	{
 		/// <summary>Every level: its music (the level's mobs switch it to battle music in a fight) and the tools ("FPS", the
-		/// frame counter F8's screenshot hides); the first level holds the people and quests, "_AnimDev" the C# mesh loaders.</summary>
+		/// frame counter F8's screenshot hides); the first level holds the people and quests, the cove its water, the forest
+		/// a camera intro, "_AnimDev" the C# mesh loaders.</summary>
 		static void Quests(string level)
 		{
 			GameObject music = Obj("levelMusic", typeof(AudioSource), typeof(LevelMusicController));
@@ -16,6 +17,8 @@ namespace Example
 			((mobs)GameObject.Find("mobs").GetComponent(typeof(mobs))).levelMusicObj = music;
 			Obj("FPS", typeof(FPSCounter), typeof(TakeScreenshot));
 			if (level == "_AnimDev") AnimDev();
+			if (level == "cove") Cove();
+			if (level == "forest") CameraIntro();
 			if (level != "adobe_inside") return;
 			People();
 			Glow();
@@ -86,6 +89,50 @@ namespace Example
 			foreach (System.Reflection.FieldInfo f in typeof(QuestLog).GetFields()) if (f.FieldType == typeof(string[])) f.SetValue(log, f.Name.StartsWith("questTitles") ? new[] { "Fivinus", "The mural" } : new[] { "Talk to Fivinus.", "Watch the mural, then open your stats." });
 			log.questTitles_french = new[] { "Fivinus", "La fresque" };
 			log.questDetails_french = new[] { "Parle a Fivinus.", "Regarde la fresque, puis ouvre tes stats." };
+		}
+
+		/// <summary>The cove, where the port key leads: its spawn point on a dock over the water (the player swims below its
+		/// surface, IxleniaControls); the water's two looks, the still one while he is in it (UnderwaterEffects).</summary>
+		static void Cove()
+		{
+			((BoxCollider)new GameObject("dock").AddComponent(typeof(BoxCollider))).size = new Vector3(4, 8, 4);	// its top at y = 4
+			new GameObject("spawnPointCove2").transform.position = new Vector3(0, 5, 0);
+			var ue = (UnderwaterEffects)GameObject.Find("Player_Camera").GetComponent(typeof(UnderwaterEffects));
+			(ue.waterSurface = new GameObject("waterSurface").transform).position = new Vector3(0, 3.5f, 0);
+			ue.simpleWater = new GameObject("simpleWater");
+			ue.complexWater = new GameObject("complexWater");
+		}
+
+		/// <summary>The forest's camera intro (CameraActorControl), east of its lanes: after its delay the camera flies its path;
+		/// at the second point the motion blur comes on, at the third the actor walks to the well.</summary>
+		static void CameraIntro()
+		{
+			var actor = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), new Vector3(64, 1, 5), Quaternion.identity);
+			GameObject cam = Obj("introCam", typeof(Camera), typeof(AudioSource), typeof(MotionBlur), typeof(FollowSpline), typeof(CameraActorControl));
+			var path = (FollowSpline)cam.GetComponent(typeof(FollowSpline));
+			path.Points = new[] { new Vector3(60, 5, 0), new Vector3(60, 5, 10), new Vector3(70, 5, 10), new Vector3(70, 5, 0) };
+			path.Rotations = new[] { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
+			var blur = (MotionBlur)cam.GetComponent(typeof(MotionBlur));
+			blur.enabled = false;
+			var intro = (CameraActorControl)cam.GetComponent(typeof(CameraActorControl));
+			intro.actors = new[] { actor };
+			intro.moveToIDX = new[] { 2 };
+			(intro.moveToTargets = new[] { new GameObject("well").transform })[0].position = new Vector3(64, 1, 15);
+			intro.cameraFXIDX = new[] { 1 };
+			intro.cameraFXIDXType = new Component[] { blur };
+			intro.cameraFXEnabled = new[] { true };
+		}
+
+		/// <summary>The title's Unity lobby ("Unity MultiPlayer"), off until its button: the master server on this machine and
+		/// the characters to play as, spawned on the network (PlayerNetworkInit).</summary>
+		public static GameObject Lobby()
+		{
+			GameObject go = Obj("MultiPlayObj", typeof(ConnectMasterServer));
+			var cms = (ConnectMasterServer)go.GetComponent(typeof(ConnectMasterServer));
+			cms.masterServerIP = "127.0.0.1";
+			cms.playerPrefab = System.Array.ConvertAll(new[] { "Teella", "Krei" }, n => EngineHost.Prefab(n, c => { Character(c); c.AddComponent(typeof(PlayerNetworkInit)); }).transform);
+			go.SetActive(false);
+			return go;
 		}
 
 		static GameObject Trigger(string name, Vector3 at, Vector3 size)

@@ -72,6 +72,7 @@ namespace Example
 			ls.Enabled = true;
 			ls.playerSelectCam = ks.gameObject;
 			ls.HTTPPlayObj = http;
+			ls.MultiPlayObj = Lobby();
 			PlayerCamera(true);
 		}
 

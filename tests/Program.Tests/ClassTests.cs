@@ -118,31 +118,18 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void WalkingOffTheDockAndDivingSwitchesTheWaterEffects()
+		public void WalkingOffTheCovesDockAndDivingSwitchesTheWaterEffects()
 		{
-			GameObject simple = null, complex = null;
-			UnderwaterEffects ue = null;
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>	// the first level, with a dock over deep water
-			{
-				load(level);
-				if (level != "adobe_inside") return;
-				var dock = new GameObject("dock");
-				((BoxCollider)dock.AddComponent(typeof(BoxCollider))).size = new Vector3(4, 8, 4);	// its top at y = 4
-				GameObject.Find(Ks.spawnPoint).transform.position = new Vector3(0, 5, 0);	// the spawn point on it
-				var surface = new GameObject("waterSurface");
-				surface.transform.position = new Vector3(0, 3.5f, 0);
-				ue = (UnderwaterEffects)GameObject.Find("Player_Camera").GetComponent(typeof(UnderwaterEffects));
-				ue.waterSurface = surface.transform;
-				ue.simpleWater = simple = new GameObject("simpleWater");
-				ue.complexWater = complex = new GameObject("complexWater");
-			};
 			IntoStory();
+			WalkTo(8, 1);
+			Do("press Tab", "wait 1.5");	// the port key: to the cove, onto its dock
+			Arrive();
+			var ue = (UnderwaterEffects)Cam(typeof(UnderwaterEffects));
 			Do("wait 0.5");
-			Assert.True(complex.activeSelf && !simple.activeSelf);
+			Assert.True(ue.complexWater.activeSelf && !ue.simpleWater.activeSelf);
 			Assert.NotEqual(ue.underWaterFog, RenderSettings.fogColor);
 			Do("hold W", "wait 1.5", "release W", "hold V", "wait 1", "release V");	// off the dock, and dive
-			Assert.True(simple.activeSelf && !complex.activeSelf);
+			Assert.True(ue.simpleWater.activeSelf && !ue.complexWater.activeSelf);
 			Assert.Equal(ue.underWaterFog, RenderSettings.fogColor);	// the look under water
 		}
 	}

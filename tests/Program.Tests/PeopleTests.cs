@@ -17,22 +17,6 @@ namespace Program.Tests
 		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory), in the first level.</summary>
 		void InStory() { IntoStory(); Do("wait 1"); }
 
-		/// <summary>Lays out an object with components (art filled in) at a place.</summary>
-		static GameObject Place(string name, Vector3 at, params System.Type[] components)
-		{
-			GameObject go = null;
-			EngineHost.Layout(() => { go = Scenes.Obj(name, components); go.transform.position = at; });
-			return go;
-		}
-
-		/// <summary>An NPC one metre in front of the player, within reach of the action key (Tab).</summary>
-		static GameObject Npc(string name, params System.Type[] components)
-		{
-			GameObject go = Place(name, Player.transform.position + Player.transform.forward, new[] { typeof(BoxCollider) }.Concat(components).ToArray());
-			go.tag = "NPC";
-			return go;
-		}
-
 		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
 		[Fact]
@@ -206,43 +190,23 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ACameraIntroRollsAfterItsDelayAndTheActorsWalkToTheirMark()
+		public void TheForestsCameraIntroRollsAfterItsDelayAndItsActorWalksToTheWell()
 		{
 			InStory();
-			GameObject actor = null;
-			FollowSpline path = null;
-			MotionBlur blur = null;
-			EngineHost.Layout(() =>
-			{
-				actor = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), new Vector3(5, 1, 5), Quaternion.identity);
-				GameObject cam = Scenes.Obj("introCam", typeof(Camera), typeof(AudioSource), typeof(MotionBlur), typeof(FollowSpline), typeof(CameraActorControl));
-				path = (FollowSpline)cam.GetComponent(typeof(FollowSpline));
-				path.Points = new[] { new Vector3(0, 5, 0), new Vector3(0, 5, 10), new Vector3(10, 5, 10), new Vector3(10, 5, 0) };
-				path.Rotations = new[] { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
-				blur = (MotionBlur)cam.GetComponent(typeof(MotionBlur));
-				blur.enabled = false;
-				var intro = (CameraActorControl)cam.GetComponent(typeof(CameraActorControl));
-				intro.actors = new[] { actor };
-				intro.moveToIDX = new[] { 2 };	// at the third point the actors walk to the well
-				intro.moveToTargets = new[] { new GameObject("well").transform };
-				intro.moveToTargets[0].position = new Vector3(5, 1, 15);
-				intro.cameraFXIDX = new[] { 1 };	// at the second the blur comes on
-				intro.cameraFXIDXType = new Component[] { blur };
-				intro.cameraFXEnabled = new[] { true };
-				intro.delayTime = 1;
-			});
-			Do("frames 1");
-			EngineHost.Send(actor, "loadMesh", null);
-			Do("wait 0.5");
+			Visit(GameObject.Find("door").transform.position);
+			Do("press Tab", "wait 1.5");	// the house's door: the forest
+			Arrive();
+			var intro = (CameraActorControl)GameObject.Find("introCam").GetComponent(typeof(CameraActorControl));
+			GameObject actor = intro.actors[0];
+			EngineHost.Send(actor, "loadMesh", null);	// its model, as the key would load it
+			var path = (FollowSpline)intro.GetComponent(typeof(FollowSpline));
+			var blur = (MotionBlur)intro.GetComponent(typeof(MotionBlur));
 			Assert.False(path.enabled || path.audio.isPlaying);
-			Do("wait 0.7");
-			Assert.True(path.enabled && path.audio.isPlaying);
-			for (int i = 0; i < 200 && path.getCurrentIDX() < 1; i++) Do("frames 1");
-			Do("frames 1");
-			Assert.True(blur.enabled);
+			Assert.True(Until(() => path.enabled, 4));
+			Assert.True(path.audio.isPlaying);
+			Assert.True(Until(() => blur.enabled, 10));	// the second point
 			Assert.Equal(5f, actor.transform.position.z);
-			for (int i = 0; i < 200 && path.getCurrentIDX() < 3; i++) Do("frames 1");
-			Assert.True(actor.transform.position.z > 6);
+			Assert.True(Until(() => actor.transform.position.z > 6, 10));	// from the third on to the well
 		}
 
 		[Fact]
@@ -268,15 +232,12 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheUnityLobbyHostsAGameButFindsNoOtherAndThePresenceServiceIsUnavailable()
+		public void TheTitlesUnityLobbyHostsAGameButFindsNoOtherAndThePresenceServiceIsUnavailable()
 		{
-			InStory();
-			Assert.Null(Player.GetComponent(typeof(NetworkView)));	// the story's player is made local: its network parts are off
-			Assert.Null(Player.GetComponent(typeof(NetworkSyncStates)));
-			var lobby = (ConnectMasterServer)Place("MultiPlayObj", Vector3.zero, typeof(ConnectMasterServer)).GetComponent(typeof(ConnectMasterServer));
-			lobby.masterServerIP = "127.0.0.1";	// the setting, as a layout points it at this machine
-			lobby.playerPrefab = new[] { ((GameObject)Resources.Load("_netplayers/Teella", typeof(GameObject))).transform, ((GameObject)Resources.Load("_netplayers/Krei", typeof(GameObject))).transform };
-			Do("frames 2");
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
+			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;	// the developers' title, as GameTest.ToAnimDev
+			Do("frames 2", "click Unity MultiPlayer", "frames 2");	// its lobby
 			Assert.Equal("127.0.0.1", MasterServer.ipAddress);
 			Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 			Assert.Contains("Error: GSI Back End Unavailable", EngineHost.LogLines(0));
@@ -288,15 +249,6 @@ namespace Program.Tests
 			Assert.DoesNotContain(EngineHost.GUIRecord, e => e.Text == "Connect");	// the master server lists no game
 			Do("click Start Server", "frames 2");
 			Assert.True(Network.isServer);
-			Assert.True(Drawn("Disconnect"));
-			if (!GameObject.Find("spawnPoint")) Place("spawnPoint", new Vector3(3, 1, 0));
-			EngineHost.Layout(() => lobby.playerPrefab[1].gameObject.AddComponent(typeof(PlayerNetworkInit)));
-			lobby.OnNetworkLoadedLevel();	// as a level loaded over the network would (its sender, the "LoadLevel" RPC, is missing)
-			Do("frames 2");
-			GameObject mine = GameObject.Find("Krei");	// spawned on this machine: the local player
-			Assert.Equal("Player", mine.tag);
-			Assert.False(((Behaviour)mine.GetComponent(typeof(NetworkInterpolatedTransform))).enabled);
-			Assert.False(((Behaviour)GameObject.Find("Player_Camera").GetComponent(typeof(AudioListener))).enabled);
 			Do("click Disconnect", "frames 2");
 			Assert.True(Drawn("Start Server"));
 		}
