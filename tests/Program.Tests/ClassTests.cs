@@ -78,19 +78,12 @@ namespace Program.Tests
 		[Fact]
 		public void AnArrowFliesToTheFoeAheadAndHurtsIt()
 		{
-			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block
-			IntoStory();
-			IxleniaAttack foe = null;
-			EngineHost.Layout(() =>
-			{
-				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), Player.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
-				go.tag = "Enemy";
-				foe = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
-				foe.IxleniaSelect_ID = -1;	// a monster
-			});
+			IntoStory("fightSpawn");
+			WalkTo(Example.Scenes.FightsAt.x, -6);	// back from the level's hive, still facing it
+			var hive = (AISpawner)GameObject.Find("hive").GetComponent(typeof(AISpawner));
 			spells sp = Armed();
-			Do("wait 6");	// fighters take no hits in their first seconds
-			int health = foe.healthPoints;
+			Do("wait 1");
+			int health = hive.healthPoints;
 			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// at the firing animation's trigger frame
 			Do("frames 1");
 			GameObject arrow = GameObject.Find("arrow(Clone)");
@@ -100,7 +93,7 @@ namespace Program.Tests
 			Assert.True(arrow.transform.position.z > z);	// it flies
 			Do("wait 1");
 			Assert.True(arrow == null);
-			Assert.True(foe.healthPoints < health);
+			Assert.True(hive.healthPoints < health);
 		}
 
 		[Fact]
