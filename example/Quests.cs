@@ -125,7 +125,7 @@ namespace Example
 
 		/// <summary>The title's Unity lobby ("Unity MultiPlayer"), off until its button: the master server on this machine and
 		/// the characters to play as, spawned on the network (PlayerNetworkInit).</summary>
-		public static GameObject Lobby()
+		static GameObject Lobby()
 		{
 			GameObject go = Obj("MultiPlayObj", typeof(ConnectMasterServer));
 			var cms = (ConnectMasterServer)go.GetComponent(typeof(ConnectMasterServer));
