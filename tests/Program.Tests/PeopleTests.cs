@@ -1,7 +1,7 @@
 // The people and quests of the levels (shopkeeper, henchie for hire, quest givers, the character switch, Blazie and
 // his tomes, the quest manager, quest log and quest gates, video triggers, the quest window with the quest server
 // offline), the online parts that end in their offline answers, and the tools (screenshots, the leak overlay, the
-// camera intro). Each begins in the first level behind the key, as story mode brings a player there.
+// forest's camera intro). Each begins behind the key: in the first level as story mode brings a player there, or at the title.
 using System.IO;
 using System.Linq;
 using Example;
