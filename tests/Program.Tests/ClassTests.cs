@@ -78,19 +78,12 @@ namespace Program.Tests
 		[Fact]
 		public void AnArrowFliesToTheFoeAheadAndHurtsIt()
 		{
-			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block
-			IntoStory();
-			IxleniaAttack foe = null;
-			EngineHost.Layout(() =>
-			{
-				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), Player.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
-				go.tag = "Enemy";
-				foe = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
-				foe.IxleniaSelect_ID = -1;	// a monster
-			});
+			IntoStory("fightSpawn");
+			WalkTo(Example.Scenes.FightsAt.x, -6);	// back from the level's hive, still facing it
+			var hive = (AISpawner)GameObject.Find("hive").GetComponent(typeof(AISpawner));
 			spells sp = Armed();
-			Do("wait 6");	// fighters take no hits in their first seconds
-			int health = foe.healthPoints;
+			Do("wait 1");
+			int health = hive.healthPoints;
 			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// at the firing animation's trigger frame
 			Do("frames 1");
 			GameObject arrow = GameObject.Find("arrow(Clone)");
@@ -100,7 +93,7 @@ namespace Program.Tests
 			Assert.True(arrow.transform.position.z > z);	// it flies
 			Do("wait 1");
 			Assert.True(arrow == null);
-			Assert.True(foe.healthPoints < health);
+			Assert.True(hive.healthPoints < health);
 		}
 
 		[Fact]
@@ -118,31 +111,18 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void WalkingOffTheDockAndDivingSwitchesTheWaterEffects()
+		public void WalkingOffTheCovesDockAndDivingSwitchesTheWaterEffects()
 		{
-			GameObject simple = null, complex = null;
-			UnderwaterEffects ue = null;
-			System.Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>	// the first level, with a dock over deep water
-			{
-				load(level);
-				if (level != "adobe_inside") return;
-				var dock = new GameObject("dock");
-				((BoxCollider)dock.AddComponent(typeof(BoxCollider))).size = new Vector3(4, 8, 4);	// its top at y = 4
-				GameObject.Find(Ks.spawnPoint).transform.position = new Vector3(0, 5, 0);	// the spawn point on it
-				var surface = new GameObject("waterSurface");
-				surface.transform.position = new Vector3(0, 3.5f, 0);
-				ue = (UnderwaterEffects)GameObject.Find("Player_Camera").GetComponent(typeof(UnderwaterEffects));
-				ue.waterSurface = surface.transform;
-				ue.simpleWater = simple = new GameObject("simpleWater");
-				ue.complexWater = complex = new GameObject("complexWater");
-			};
 			IntoStory();
+			WalkTo(8, 1);
+			Do("press Tab", "wait 1.5");	// the port key: to the cove, onto its dock
+			Arrive();
+			var ue = (UnderwaterEffects)Cam(typeof(UnderwaterEffects));
 			Do("wait 0.5");
-			Assert.True(complex.activeSelf && !simple.activeSelf);
+			Assert.True(ue.complexWater.activeSelf && !ue.simpleWater.activeSelf);
 			Assert.NotEqual(ue.underWaterFog, RenderSettings.fogColor);
 			Do("hold W", "wait 1.5", "release W", "hold V", "wait 1", "release V");	// off the dock, and dive
-			Assert.True(simple.activeSelf && !complex.activeSelf);
+			Assert.True(ue.simpleWater.activeSelf && !ue.complexWater.activeSelf);
 			Assert.Equal(ue.underWaterFog, RenderSettings.fogColor);	// the look under water
 		}
 	}
