@@ -48,7 +48,7 @@ namespace Example
 			GameObject[] arrows = Objs("arrow", 7), brackets = new GameObject[6];
 			foreach (GameObject a in arrows) a.SetActive(false);
 			arrows[6].transform.position = DemoEndAt;	// the last: to where the demo ends
-			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), new Vector3(0, 2, 2 + 10 * i), Quaternion.identity);
+			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), i < 4 ? new Vector3(0, 2, 2 + 10 * i) : new Vector3(20, 2, 10 * i - 31), Quaternion.identity);	// the last two just before the second and third riders
 			var riders = new IxleniaAttack[3];
 			GameObject ragDoll = EngineHost.Prefab("ragDoll", r =>	// the body a knocked-off rider falls as
 			{
@@ -57,13 +57,18 @@ namespace Example
 			});
 			for (int i = 0; i < riders.Length; i++)
 			{
-				var go = new GameObject(i == 0 ? "skeleton" : "rider" + i);
+				var go = new GameObject("rider" + i);
 				Character(go);
+				go.tag = "Enemy";	// the player's foes
 				go.transform.position = new Vector3(20, 1, 10 * i);
 				riders[i] = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
 				riders[i].ragDoll = ragDoll;
 				go.renderer.enabled = i == 0;	// the next two come when the quest calls them
 			}
+			var skeleton = new GameObject("skeleton");	// beside the first rider, whose fall knocks him off
+			Character(skeleton);
+			skeleton.tag = "Enemy";
+			skeleton.transform.position = new Vector3(22, 1, 0);
 			var krei = (NPC_Quest)Npc("krei", new Vector3(14, 0, 0), typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));	// talked to in scene 2, act 3
 			krei.scene = 2;
 			krei.acts = new[] { 3 };
@@ -71,9 +76,9 @@ namespace Example
 			var t = (IxleniaDemoTutorial)new GameObject("demoQuest").AddComponent(typeof(IxleniaDemoTutorial));	// last: the skeleton has started
 			t.playerIndicatorObjs = arrows;
 			t.watchObjs = brackets;
-			t.skeletonIxleniaAttack = riders[0];
-			t.watchMRs = System.Array.ConvertAll(riders, r => (MeshRenderer)r.renderer);	// a rider knocked off (IxleniaAttack.doRagDoll) is hidden
-			t.watchKAs = new[] { riders[0], riders[1] };
+			t.skeletonIxleniaAttack = (IxleniaAttack)skeleton.GetComponent(typeof(IxleniaAttack));
+			t.watchMRs = System.Array.ConvertAll(riders, r => (MeshRenderer)r.renderer);	// a rider knocked down (IxleniaAttack.doRagDoll) is hidden
+			t.watchKAs = new[] { t.skeletonIxleniaAttack, riders[1] };
 			t.kreiQuest = krei;
 			return arrows[6];
 		}

@@ -22,13 +22,13 @@ namespace Program.Tests
 		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
 
 		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen; with a
-		/// character: the demo's character creation (newGame's demo branch, as the title's button calls it: Krei, the first
-		/// skin colour, Save), which returns to the demo's menu.</summary>
+		/// character: the demo's character creation (newGame, as the full title's button calls it: no demo scene offers it;
+		/// Krei, the first skin colour, Save), which returns to the demo's menu.</summary>
 		void ToDemoMenu(bool character = false)
 		{
 			Game.Start(true);
 			Do("wait 6", "click play");
-			WaitFor(() => Application.loadedLevelName == "StartScreen_demo", 20);
+			Until(() => Application.loadedLevelName == "StartScreen_demo", 20);
 			Do("frames 2", "click English", "wait 1");
 			if (!character) return;
 			Ks.newGame();
@@ -37,9 +37,6 @@ namespace Program.Tests
 			Do("move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
 			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
 		}
-
-		/// <summary>Runs the game a second at a time until the condition holds, at most that many seconds.</summary>
-		void WaitFor(System.Func<bool> condition, int seconds) { for (int i = 0; i < seconds && !condition(); i++) Do("wait 1"); }
 
 		[Fact]
 		public void PlayOffersTheGameTypesAndCancelClosesThem()
@@ -79,29 +76,60 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheDemoMenuPlaysTheDemoLevelAndShowsItsOptions()
+		public void TheDemoMenuShowsItsOptions()
 		{
 			ToDemoMenu();
-			Assert.True(Drawn("menuFrame"));
 			Do("move 850 590", "click 850 590", "frames 2");	// options: the graphics settings
 			int seen = EngineHost.LogCount;
 			Do("frames 5");
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
-			Do("move 150 590");
-			Assert.True(Drawn("playDemo"));	// the button under the mouse
-			Do("click 150 590", "frames 2");
-			Assert.Equal("kreation", Application.loadedLevelName);
-			Assert.True(Ks.isDemoMode);
+		}
+
+		/// <summary>The quest's window, as webQuest sizes it (its page comes from the quest server, offline: it is empty).</summary>
+		static bool QuestWindow() { return System.Linq.Enumerable.Any(EngineHost.GUIRecord, e => e.Kind == "Box" && e.Rect.width == 420); }
+
+		/// <summary>Closes the quest's pages until none opens; takes a bracket (the action key) and reads on; strikes (the first
+		/// strike) until done, at a foe walked up to from the riders' side (+z) or at what is ahead.</summary>
+		void Read() { for (int i = 0; i < 8 && Until(QuestWindow, 1); i++) Do("click close", "wait 0.5"); }
+		void Take() { WalkTo(GameObject.Find("bracket(Clone)").transform.position, 1.2f); Do("press Tab", "wait 0.5"); Read(); }
+		void Strike(GameObject foe, System.Func<bool> done)
+		{
+			if (foe) { WalkTo(foe.transform.position + new Vector3(0, 0, 3), 0.5f); WalkTo(foe.transform.position, 1.8f); }
+			for (int i = 0; i < 8 && !done(); i++) Do("press Alpha1", "wait 1");
 		}
 
 		[Fact]
-		public void TheDemosEndLeadsToTheEndScreenWhoseQuitOpensTheShop()
+		public void TheDemosQuestIsPlayedToItsEndWhoseScreenOffersTheShop()
 		{
 			ToDemoMenu(true);
 			Do("move 150 590", "click 150 590", "wait 1");
-			Ks.gameScene = 3; Ks.gameAct = 6;	// the quest's last step: its last arrow shows the way
-			Player.transform.rotation = Quaternion.Euler(0, -90, 0);
-			Do("hold W", "wait 4", "release W");	// to where the last arrow points
+			Assert.Equal("kreation", Application.loadedLevelName);
+			Read();	// the talk, then the arrows to four brackets
+			for (int i = 0; i < 4; i++) Take();
+			ToBar();	// the powers window, opened and closed
+			Read();
+			Do("wait 2", "press F", "wait 2");	// on to the riders, the weapon drawn
+			GameObject rider = GameObject.Find("rider0");
+			Strike(rider, () => !rider.renderer.enabled);
+			Assert.False(rider.renderer.enabled);	// the skeleton's rider down, a rag doll
+			Assert.True(QuestWindow());	// and the quest goes on
+			Read();
+			foreach (string strike in new[] { "Alpha1", "Alpha2", "Alpha3", "Alpha4" }) Do("press " + strike, "wait 1.5");	// the four strikes
+			Read();
+			WalkTo(GameObject.Find("krei").transform.position, 1f);
+			Do("press Tab", "wait 1");	// Krei talked to
+			Read();
+			var skeleton = (IxleniaAttack)GameObject.Find("skeleton").GetComponent(typeof(IxleniaAttack));
+			Strike(skeleton.gameObject, skeleton.IsDead);
+			Read();
+			Take();	// before the second rider, who is fought there
+			Strike(null, ((IxleniaAttack)GameObject.Find("rider1").GetComponent(typeof(IxleniaAttack))).IsDead);
+			Read();
+			rider = GameObject.Find("rider2");
+			Take();	// before the last
+			Strike(null, () => !rider.renderer.enabled);
+			Read();
+			WalkTo(GameObject.Find("arrow6").transform.position, 1f);	// where the last arrow points
 			Assert.True(GameObject.Find("demoEnd"));	// the end plays
 			Do("wait 25");
 			Assert.Equal("_end", Application.loadedLevelName);
@@ -109,32 +137,6 @@ namespace Program.Tests
 			Do("click close");
 			Assert.True(Game.Ended);
 			Assert.Contains("http://www.demo-shop.example/node/83", EngineHost.OpenedURLs);
-		}
-
-		/// <summary>The quest's window, as webQuest sizes it (its page comes from the quest server, offline: it is empty).</summary>
-		static bool QuestWindow() { return System.Linq.Enumerable.Any(EngineHost.GUIRecord, e => e.Kind == "Box" && e.Rect.width == 420); }
-
-		[Fact]
-		public void TheDemosQuestTalksThenPointsToTheBracketsAndGoesOnWhenOneIsTaken()
-		{
-			ToDemoMenu(true);
-			Do("move 150 590", "click 150 590", "wait 1");
-			Assert.Equal("kreation", Application.loadedLevelName);
-			for (int page = 0; page < 5; page++)
-			{
-				Assert.True(QuestWindow());
-				Do("click close", "wait 0.5");	// the page read: the next one opens
-			}
-			GameObject arrow0 = GameObject.Find("arrow0"), bracket = GameObject.Find("bracket(Clone)");
-			Assert.True(arrow0 && QuestWindow());	// the arrow points to the first bracket
-			Do("click close", "wait 0.5");
-			Assert.False(QuestWindow());
-			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(bracket.transform.position);
-			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");	// taken
-			Assert.False(bracket);
-			Assert.False(arrow0.activeSelf);
-			Assert.True(GameObject.Find("arrow1") && QuestWindow());	// on to the next three, with the next page
 		}
 
 		[Fact]
@@ -149,7 +151,7 @@ namespace Program.Tests
 			Assert.True(GameObject.Find("title") && logo.activeSelf);	// the title shows on the way
 			Do("wait 1");
 			Assert.False(logo.activeSelf);
-			WaitFor(() => Application.loadedLevelName == Example.Scenes.DemoFlyThroughLevel, 3);
+			Until(() => Application.loadedLevelName == Example.Scenes.DemoFlyThroughLevel, 3);
 			Assert.Equal(Example.Scenes.DemoFlyThroughLevel, Application.loadedLevelName);
 			Do("wait 1.5");
 			Transform cam = GameObject.Find("Player_Camera").transform;
@@ -165,11 +167,11 @@ namespace Program.Tests
 			Do("wait 6", "click play", "wait 2");
 			Assert.Equal("_logo", Application.loadedLevelName);
 			var intro = (forest_Intro)GameObject.Find("forestIntro").GetComponent(typeof(forest_Intro));
-			WaitFor(() => intro.bookPages[0].enabled, 20);
+			Until(() => intro.bookPages[0].enabled, 20);
 			Assert.True(intro.bookPages[0].enabled);	// the first page
-			WaitFor(() => Drawn("burdenText"), 20);
+			Until(() => Drawn("burdenText"), 20);
 			Assert.True(EngineHost.FindControl("burdenText").Rect.width > 0);	// the fourth page's text
-			WaitFor(() => Application.loadedLevelName == "StartScreen", 10);
+			Until(() => Application.loadedLevelName == "StartScreen", 10);
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 		}
 
@@ -202,7 +204,6 @@ namespace Program.Tests
 			Assert.False(Drawn("page"));
 		}
 
-		/// <summary>Sets a field of the battle zone's state (its fields are internal to the game).</summary>
 		[Fact]
 		public void TheBattleZoneMusicAnnouncesTheRoundAndStartsAgainWhenItEnds()
 		{
@@ -211,7 +212,7 @@ namespace Program.Tests
 			Do("frames 2");
 			if (Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
 			Do("move 666 210", "click 666 210", "frames 2", "click Arcade Mode", "frames 2", "click 928 672");	// battleChoose's Play
-			WaitFor(() => Application.loadedLevelName == "battleZone", 10);
+			Until(() => Application.loadedLevelName == "battleZone", 10);
 			AudioSource music = GameObject.Find("battleZoneMusic").audio;
 			Until(() => Player, 5);
 			Do("frames 2");
@@ -224,7 +225,7 @@ namespace Program.Tests
 			Do("wait 3");
 			Assert.False(Drawn("rounds0"));
 			Assert.False(music.isPlaying);	// the clip has ended
-			WaitFor(() => music.isPlaying, 16);
+			Until(() => music.isPlaying, 16);
 			Assert.True(music.isPlaying);	// and starts again
 		}
 
