@@ -262,8 +262,8 @@ namespace Program.Tests
 			Assert.True(http && http.gameObject.activeSelf);	// kept through the load, its level's objects found
 			Assert.Equal(0, http.getMyUID());	// no login: no serial, since the licence server refuses registration
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
-			Do("press Return", "frames 2", "type hello", "frames 1");	// the chat window, its line typed into
-			Assert.True(Drawn("hello"));
+			Do("press Return", "frames 2", "type hello", "press Return", "frames 1");	// the chat window, a line typed and sent
+			Assert.Contains(EngineHost.GUIRecord, e => e.Kind == "Label" && e.Text != null && e.Text.EndsWith(": hello\n"));	// in its history
 		}
 
 		[Fact]
