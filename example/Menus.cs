@@ -40,15 +40,16 @@ namespace Example
 		}
 
 		/// <summary>The demo's quest (IxleniaDemoTutorial): the arrows that show the way, off; the brackets to take, the
-		/// first in front of the spawn point; three riders (their bodies the quest watches: a rider knocked off falls as a
-		/// rag doll and his own body is hidden), the skeleton shown, the next two hidden; Krei's quest, off until the
+		/// first in front of the spawn point, the last two before the second and third riders; three riders, the player's foes
+		/// (their bodies the quest watches: a rider struck down falls as a rag doll and his own body is hidden), the first
+		/// shown, the next two hidden; the skeleton beside the first, knocked off when it falls; Krei's quest, off until the
 		/// dartboard is done.</summary>
 		static GameObject DemoQuest()
 		{
 			GameObject[] arrows = Objs("arrow", 7), brackets = new GameObject[6];
 			foreach (GameObject a in arrows) a.SetActive(false);
 			arrows[6].transform.position = DemoEndAt;	// the last: to where the demo ends
-			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), i < 4 ? new Vector3(0, 2, 2 + 10 * i) : new Vector3(20, 2, 10 * i - 31), Quaternion.identity);	// the last two just before the second and third riders
+			for (int i = 0; i < brackets.Length; i++) brackets[i] = (GameObject)Object.Instantiate(Prefab("worldinventory/bracket"), i < 4 ? new Vector3(0, 2, 2 + 10 * i) : new Vector3(20, 2, 10 * i - 31), Quaternion.identity);
 			var riders = new IxleniaAttack[3];
 			GameObject ragDoll = EngineHost.Prefab("ragDoll", r =>	// the body a knocked-off rider falls as
 			{
@@ -65,7 +66,7 @@ namespace Example
 				riders[i].ragDoll = ragDoll;
 				go.renderer.enabled = i == 0;	// the next two come when the quest calls them
 			}
-			var skeleton = new GameObject("skeleton");	// beside the first rider, whose fall knocks him off
+			var skeleton = new GameObject("skeleton");
 			Character(skeleton);
 			skeleton.tag = "Enemy";
 			skeleton.transform.position = new Vector3(22, 1, 0);
