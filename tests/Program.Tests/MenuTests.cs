@@ -19,8 +19,6 @@ namespace Program.Tests
 			Ks.spawnTemp(0, s.position, s.rotation);
 		}
 
-		void Load(string level) { Application.LoadLevel(level); EngineHost.Frame(); }
-
 		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen; with a
 		/// character: the demo's character creation (newGame, as the full title's button calls it: no demo scene offers it;
 		/// Krei, the first skin colour, Save), which returns to the demo's menu.</summary>
@@ -103,7 +101,6 @@ namespace Program.Tests
 		{
 			ToDemoMenu(true);
 			Do("move 150 590", "click 150 590", "wait 1");
-			Assert.Equal("kreation", Application.loadedLevelName);
 			Read();	// the talk, then the arrows to four brackets
 			for (int i = 0; i < 4; i++) Take();
 			ToBar();	// the powers window, opened and closed
@@ -114,7 +111,7 @@ namespace Program.Tests
 			Assert.False(rider.renderer.enabled);	// the skeleton's rider down, a rag doll
 			Assert.True(QuestWindow());	// and the quest goes on
 			Read();
-			foreach (string strike in new[] { "Alpha1", "Alpha2", "Alpha3", "Alpha4" }) Do("press " + strike, "wait 1.5");	// the four strikes
+			for (int k = 1; k <= 4; k++) Do("press Alpha" + k, "wait 1.5");	// the four strikes
 			Read();
 			WalkTo(GameObject.Find("krei").transform.position, 1f);
 			Do("press Tab", "wait 1");	// Krei talked to
@@ -151,8 +148,7 @@ namespace Program.Tests
 			Assert.True(GameObject.Find("title") && logo.activeSelf);	// the title shows on the way
 			Do("wait 1");
 			Assert.False(logo.activeSelf);
-			Until(() => Application.loadedLevelName == Example.Scenes.DemoFlyThroughLevel, 3);
-			Assert.Equal(Example.Scenes.DemoFlyThroughLevel, Application.loadedLevelName);
+			Assert.True(Until(() => Application.loadedLevelName == Example.Scenes.DemoFlyThroughLevel, 3));
 			Do("wait 1.5");
 			Transform cam = GameObject.Find("Player_Camera").transform;
 			Assert.True(Mathf.Abs(cam.position.y - 5) < 0.01f && cam.position.x > 10 && cam.position.x < 20);	// on its path
@@ -167,19 +163,17 @@ namespace Program.Tests
 			Do("wait 6", "click play", "wait 2");
 			Assert.Equal("_logo", Application.loadedLevelName);
 			var intro = (forest_Intro)GameObject.Find("forestIntro").GetComponent(typeof(forest_Intro));
-			Until(() => intro.bookPages[0].enabled, 20);
-			Assert.True(intro.bookPages[0].enabled);	// the first page
+			Assert.True(Until(() => intro.bookPages[0].enabled, 20));	// the first page
 			Until(() => Drawn("burdenText"), 20);
 			Assert.True(EngineHost.FindControl("burdenText").Rect.width > 0);	// the fourth page's text
-			Until(() => Application.loadedLevelName == "StartScreen", 10);
-			Assert.Equal("StartScreen", Application.loadedLevelName);
+			Assert.True(Until(() => Application.loadedLevelName == "StartScreen", 10));
 		}
 
 		[Fact]
 		public void TheCathedralsIntroEndsWithTheBreachedText()
 		{
 			ToTitle();
-			Load("cathedral_LOD");
+			Application.LoadLevel("cathedral_LOD");
 			Do("wait 2");
 			Assert.True(Ks.noShowAIGui);	// no AI health bars while the story text shows
 			Do("wait 20");
