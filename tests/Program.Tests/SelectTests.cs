@@ -1,7 +1,6 @@
 // IxleniaSelect, the game's manager on "_PlayerSelect", on the start screen: the character select, character creation,
 // the quit and registration windows, the language and level loading. Outside demo mode the licence server refuses the
 // key request, so the registration window opens over the title and no model is shown; other tests begin behind that.
-using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -35,8 +34,6 @@ namespace Program.Tests
 			Do("frames 2", "move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
 			BehindTheLicence(Game);
 		}
-
-		static void SetPrivate(string field, object value) { typeof(IxleniaSelect).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ks, value); }
 
 		[Fact]
 		public void ANewIxleniaIsColouredSavedAndKeptForTheNextRun()
@@ -87,8 +84,9 @@ namespace Program.Tests
 			Do("click next");
 			Assert.True(Drawn("2 / 2"));
 			Do("click prev");
-			SetPrivate("deleteIxleniaAsked", true);	// the delete button, once the model is shown
-			Do("frames 2");
+			Transform sp = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, sp.position, sp.rotation);	// the model, as the key would show it
+			Do("frames 1", "click delete", "frames 2");
 			Assert.True(Drawn("Do you wish to delete this ixlenia?"));
 			Do("click Yes", "frames 1");	// the first deleted: the next one is chosen
 			Assert.True(Drawn("2 / 2"));
