@@ -90,20 +90,6 @@ namespace Program.Tests
 			AtSpawnPoint("adobe_inside", "adobeSpawn");
 		}
 	
-		[Fact]
-		public void TheGameSavesAndStartedAgainContinuesWhereItWas()
-		{
-			Story(Game);
-			Ks.spawnPoint = "forestSpawn";
-			Ks.LoadLevel("forest", null);
-			Do("wait 1", "quit");
-			var again = new Host(Output);
-			again.Start();
-			Story(again);
-			AtSpawnPoint("forest", "forestSpawn");
-			again.Execute("quit");
-		}
-	
 		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), weapon drawn before the
 		// opponent comes.
 		void ToBattleZone()

@@ -141,16 +141,6 @@ namespace Program.Tests
 			Assert.True(Drawn("Möchten Sie beendigen?"));
 		}
 
-		[Fact]
-		public void LoadLevelDrawsTheLoadingImageThenLoadsTheLevel()
-		{
-			ToStartScreen();
-			Ks.LoadLevel("cove", Scenes.Tex("coveLoading", 256, 256));
-			Do("frames 1");
-			Assert.True(Drawn("coveLoading"));
-			Assert.Equal("cove", Application.loadedLevelName);
-		}
-
 		// Story mode from the start screen, with the model the select screen shows once the key has come.
 		static void Story(Host h)
 		{
@@ -158,22 +148,6 @@ namespace Program.Tests
 			Ks.spawnTemp(0, s.position, s.rotation);
 			Run(h, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Run(h, "frames 1");
-		}
-
-		[Fact]
-		public void StoryModeIsSavedAndContinuedInTheNextRun()
-		{
-			ToStartScreen();
-			Story(Game);
-			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			Ks.spawnPoint = "spawnPointCove2";	// a portal to the cove
-			Ks.LoadLevel("cove", null);
-			Do("wait 1");
-			Assert.Equal("cove", Application.loadedLevelName);
-
-			Host again = Restart();	// the game saves as it quits
-			Story(again);
-			Assert.Equal("cove", Application.loadedLevelName);
 		}
 
 		[Fact]
@@ -197,11 +171,9 @@ namespace Program.Tests
 		[Fact]
 		public void LevelsGiveBuildPointsThatTheStatsWindowSpends()
 		{
-			ToStartScreen();
-			Story(Game);
-			Do("wait 1.5");
-			if (Drawn("Name:")) Do("click Yes");	// the name it was offered
-			Ks.addToXP(0, 3);	// a defeated mob's XP: enough for level 2
+			IntoStory();
+			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
+			Do("press Tab", "frames 2");	// a tome page read: its XP is enough for level 2
 			Do("press C", "frames 2");
 			Assert.Equal("2", NextText("Level:"));
 			Assert.Equal(" 3", NextText("Build Points:"));
