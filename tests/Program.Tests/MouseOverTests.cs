@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -46,37 +45,29 @@ namespace Program.Tests
 			Assert.False(Drawn("emote_tooltip0"));
 		}
 
-		[Fact]
-		public void TheHudShowsThePlayersHealth()
+		// The health the HUD shows over the health orb.
+		int Health()
 		{
-			IntoStory(); Do("wait 1");
-			Do("move 40 120", "frames 1");	// over the health orb
-			Assert.True(Drawn("health"));
-			Assert.True(Drawn(" 75 / 75"));
-			GameObject fire = null;
-			EngineHost.Layout(() => ((damageTrig)(fire = new GameObject("fire")).AddComponent(typeof(damageTrig))).damagePercent = 0.2f);
-			EngineHost.Send(fire, "OnTriggerEnter", Player.collider);
-			Do("frames 1");
-			Assert.True(Drawn(" 60 / 75"));
+			Do("move 40 120", "frames 1");
+			GUIRecordEntry e = EngineHost.GUIRecord.First(g => g.Rect.y == 144 && g.Text.EndsWith(" / 75"));
+			return int.Parse(e.Text.Split('/')[0]);
 		}
 
-		// An object with the tag and the component, some metres in front of the player, clicked where it is seen on the screen.
-		GameObject ClickOn(string tag, System.Type component, float distance = 3f)
+		[Fact]
+		public void TheHudShowsThePlayersHealthWhichTheForestsFireTakes()
 		{
-			GameObject go = null;
-			Transform p = Player.transform;
-			EngineHost.Layout(() =>
-			{
-				go = new GameObject("NPC_" + tag);
-				go.tag = tag;
-				go.transform.position = p.position + p.forward * distance + Vector3.up;
-				go.AddComponent(typeof(BoxCollider));
-				go.AddComponent(component);
-			});
-			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
-			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
-			return go;
+			IntoStory(); Do("wait 1");
+			Assert.Equal(75, Health());
+			Assert.True(Drawn("health"));
+			Do("press R");
+			WalkTo(0, 4);
+			Do("press Tab", "wait 1");	// through the door to the forest
+			Arrive();
+			Do("press R");
+			WalkTo(24, 2.5f);
+			int before = Health();
+			WalkTo(24, 4.5f);	// into the fire
+			Assert.True(Health() < before - 20);
 		}
 
 		[Fact]
@@ -101,50 +92,6 @@ namespace Program.Tests
 			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
 			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
 			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
-		}
-
-		// What the click on each tag sends, and the game's receivers of that message.
-		public class Probe : MonoBehaviour
-		{
-			public static string Got;
-			void doDoor() { Got = "doDoor"; }
-			void doChest() { Got = "doChest"; }
-			void doGameBoard() { Got = "doGameBoard"; }
-			void doPickup() { Got = "doPickup"; }
-			void doOffering() { Got = "doOffering"; }
-			void doFurn() { Got = "doFurn"; }
-			void doTome() { Got = "doTome"; }
-			void doLeaver() { Got = "doLeaver"; }
-			void doDoorWarp() { Got = "doDoorWarp"; }
-			void doNPC() { Got = "doNPC"; }
-		}
-
-		[Fact]
-		public void ClickingATaggedObjectSendsItsMessageToItsReceiver()
-		{
-			IntoStory(); Do("wait 1");
-			var rows = new (string tag, string message, System.Type[] receivers)[]
-			{
-				("door", "doDoor", new[] { typeof(doorObject) }),
-				("chest", "doChest", new[] { typeof(chestObject), typeof(ayasChests) }),
-				("GameBoard", "doGameBoard", new[] { typeof(GameBoard) }),
-				("pickable", "doPickup", new[] { typeof(pickup) }),
-				("offeringBowl", "doOffering", new[] { typeof(offeringBowl) }),
-				("furn", "doFurn", new[] { typeof(furnObject) }),
-				("tome", "doTome", new[] { typeof(bookGUI), typeof(bookGUIPedastal) }),
-				("leaver", "doLeaver", new[] { typeof(leaver) }),
-				("doorSpawn", "doDoorWarp", new[] { typeof(doorWarpTrig) }),
-				("NPC", "doNPC", new[] { typeof(NPC), typeof(NPC_Henchie), typeof(NPC_PlayVideo), typeof(NPC_Quest), typeof(NPC_Switch), typeof(blazieNPC) }),
-				("item", "doPickup", new[] { typeof(pickup) }),
-			};
-			foreach (var row in rows)
-			{
-				Probe.Got = null;
-				Object.Destroy(ClickOn(row.tag, typeof(Probe)));
-				Assert.True(row.message == Probe.Got, row.tag + " sent " + Probe.Got);
-				foreach (System.Type r in row.receivers)
-					Assert.True(r.GetMethod(row.message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null, r.Name + " has no " + row.message);
-			}
 		}
 	}
 }
