@@ -27,11 +27,19 @@ namespace Program.Tests
 			return again;
 		}
 
-		// New Ixlenia (the button waits for the model, so its method is called): Krei, the first skin colour, Save.
+		// New Ixlenia, whose button waits for the select model the key would show.
+		void NewIxlenia()
+		{
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Do("move newIxlenia", "frames 1", "click newIxlenia_over", "frames 2");
+		}
+
+		// New Ixlenia: Krei, the first skin colour, Save.
 		void CreateKrei()
 		{
-			Ks.newGame();
-			Do("frames 2", "move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
+			NewIxlenia();
+			Do("move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
 			BehindTheLicence(Game);
 		}
 
@@ -40,8 +48,7 @@ namespace Program.Tests
 		{
 			ToStartScreen();
 			Assert.True(Drawn("1 / 1"));
-			Ks.newGame();
-			Do("frames 2");
+			NewIxlenia();
 			Assert.Equal("newIxlenia", Application.loadedLevelName);
 			Do("move 320 730", "click 320 730", "click start", "wait 1.5");
 			Assert.True(Drawn("beastrealm") && Drawn("skin"));	// the colour window and the body parts
