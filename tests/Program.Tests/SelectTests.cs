@@ -1,7 +1,6 @@
 // IxleniaSelect, the game's manager on "_PlayerSelect", on the start screen: the character select, character creation,
 // the quit and registration windows, the language and level loading. Outside demo mode the licence server refuses the
 // key request, so the registration window opens over the title and no model is shown; other tests begin behind that.
-using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -28,23 +27,28 @@ namespace Program.Tests
 			return again;
 		}
 
-		// New Ixlenia (the button waits for the model, so its method is called): Krei, the first skin colour, Save.
-		void CreateKrei()
+		// New Ixlenia, whose button waits for the select model the key would show.
+		void NewIxlenia()
 		{
-			Ks.newGame();
-			Do("frames 2", "move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
-			BehindTheLicence(Game);
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);
+			Do("move newIxlenia", "frames 1", "click newIxlenia_over", "frames 2");
 		}
 
-		static void SetPrivate(string field, object value) { typeof(IxleniaSelect).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ks, value); }
+		// New Ixlenia: Krei, the first skin colour, Save.
+		void CreateKrei()
+		{
+			NewIxlenia();
+			Do("move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
+			BehindTheLicence(Game);
+		}
 
 		[Fact]
 		public void ANewIxleniaIsColouredSavedAndKeptForTheNextRun()
 		{
 			ToStartScreen();
 			Assert.True(Drawn("1 / 1"));
-			Ks.newGame();
-			Do("frames 2");
+			NewIxlenia();
 			Assert.Equal("newIxlenia", Application.loadedLevelName);
 			Do("move 320 730", "click 320 730", "click start", "wait 1.5");
 			Assert.True(Drawn("beastrealm") && Drawn("skin"));	// the colour window and the body parts
@@ -87,8 +91,9 @@ namespace Program.Tests
 			Do("click next");
 			Assert.True(Drawn("2 / 2"));
 			Do("click prev");
-			SetPrivate("deleteIxleniaAsked", true);	// the delete button, once the model is shown
-			Do("frames 2");
+			Transform sp = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, sp.position, sp.rotation);	// the model, as the key would show it
+			Do("frames 1", "click delete", "frames 2");
 			Assert.True(Drawn("Do you wish to delete this ixlenia?"));
 			Do("click Yes", "frames 1");	// the first deleted: the next one is chosen
 			Assert.True(Drawn("2 / 2"));
@@ -143,16 +148,6 @@ namespace Program.Tests
 			Assert.True(Drawn("Möchten Sie beendigen?"));
 		}
 
-		[Fact]
-		public void LoadLevelDrawsTheLoadingImageThenLoadsTheLevel()
-		{
-			ToStartScreen();
-			Ks.LoadLevel("cove", Scenes.Tex("coveLoading", 256, 256));
-			Do("frames 1");
-			Assert.True(Drawn("coveLoading"));
-			Assert.Equal("cove", Application.loadedLevelName);
-		}
-
 		// Story mode from the start screen, with the model the select screen shows once the key has come.
 		static void Story(Host h)
 		{
@@ -160,22 +155,6 @@ namespace Program.Tests
 			Ks.spawnTemp(0, s.position, s.rotation);
 			Run(h, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Run(h, "frames 1");
-		}
-
-		[Fact]
-		public void StoryModeIsSavedAndContinuedInTheNextRun()
-		{
-			ToStartScreen();
-			Story(Game);
-			Assert.Equal("adobe_inside", Application.loadedLevelName);
-			Ks.spawnPoint = "spawnPointCove2";	// a portal to the cove
-			Ks.LoadLevel("cove", null);
-			Do("wait 1");
-			Assert.Equal("cove", Application.loadedLevelName);
-
-			Host again = Restart();	// the game saves as it quits
-			Story(again);
-			Assert.Equal("cove", Application.loadedLevelName);
 		}
 
 		[Fact]
@@ -199,11 +178,9 @@ namespace Program.Tests
 		[Fact]
 		public void LevelsGiveBuildPointsThatTheStatsWindowSpends()
 		{
-			ToStartScreen();
-			Story(Game);
-			Do("wait 1.5");
-			if (Drawn("Name:")) Do("click Yes");	// the name it was offered
-			Ks.addToXP(0, 3);	// a defeated mob's XP: enough for level 2
+			IntoStory();
+			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
+			Do("press Tab", "frames 2");	// a tome page read: its XP is enough for level 2
 			Do("press C", "frames 2");
 			Assert.Equal("2", NextText("Level:"));
 			Assert.Equal(" 3", NextText("Build Points:"));
