@@ -57,10 +57,11 @@ namespace Example
 			var td = (TimedDelete)portcullis.GetComponent(typeof(TimedDelete));
 			td.enabled = false; td.paused = true; td.timeOut = 0.5f;
 			((leaver)lever.GetComponent(typeof(leaver))).Door = portcullis;
-			// the key and its locks: the gold key is carried off when walked into; the chains break when it touches their
-			// lock; the key gate opens its door and takes the bars and the key away when the player walks in
+			// the key and its locks: the gold key (a kinematic body) is carried off when walked into; the chains break when it
+			// touches their lock; the key gate opens its door and takes the bars and the key away when the player walks in
 			var goldKey = Trig<isKeyTrigger>("goldKey", 32, 4);
 			goldKey.mountName = "r_hand_mount";
+			((Rigidbody)goldKey.gameObject.AddComponent(typeof(Rigidbody))).isKinematic = true;
 			var chain = Trig<breakTrig>("chainLock", 35, 8);
 			chain.theKey = goldKey.gameObject; chain.offObjs = new[] { At("chains", 35, 9) }; chain.particleFXs = new[] { At("sparks", 35, 9) };
 			var gate2 = Trig<keyTrigger>("keyGate", 32, 12);

@@ -202,7 +202,7 @@ namespace UnityEngine
 		public float stepOffset = 0.3f;
 		CollisionFlags flags;
 		float fallSpeed;
-		List<Collider> inside = new List<Collider>();
+		readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (itself, a body it carries) touches
 
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
 		public CollisionFlags collisionFlags { get { return flags; } }
@@ -254,23 +254,29 @@ namespace UnityEngine
 
 		void Triggers()
 		{
-			Bounds me = bounds;
+			Triggers(this);
+			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider);	// a body it carries (a kinematic one) moves with it and touches triggers too
+		}
+		void Triggers(Collider mover)
+		{
+			Bounds me = mover.bounds;
 			var now = new List<Collider>();
 			foreach (Collider c in SceneQuery.Live<Collider>())
 			{
-				if (c == this || !c.enabled || !c.isTrigger || c.transform.IsChildOf(transform.root)) continue;
+				if (c == mover || !c.enabled || !c.isTrigger || c.transform.IsChildOf(transform.root)) continue;
 				Bounds b = c.bounds;
 				if (me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.y <= b.max.y && me.max.y >= b.min.y && me.min.z <= b.max.z && me.max.z >= b.min.z) now.Add(c);
 			}
-			List<Collider> was = inside;
-			inside = now;
-			foreach (Collider c in was) if (c && c.enabled && c.gameObject.activeInHierarchy && !now.Contains(c)) Touch(c, "OnTriggerExit");	// one switched off meanwhile sends nothing
-			foreach (Collider c in now) if (c && this) Touch(c, was.Contains(c) ? "OnTriggerStay" : "OnTriggerEnter");
+			List<Collider> was;
+			if (!inside.TryGetValue(mover, out was)) was = new List<Collider>();
+			inside[mover] = now;
+			foreach (Collider c in was) if (c && c.enabled && c.gameObject.activeInHierarchy && !now.Contains(c)) Touch(mover, c, "OnTriggerExit");	// one switched off meanwhile sends nothing
+			foreach (Collider c in now) if (c && mover) Touch(mover, c, was.Contains(c) ? "OnTriggerStay" : "OnTriggerEnter");
 		}
-		void Touch(Collider trigger, string message)
+		static void Touch(Collider mover, Collider trigger, string message)
 		{
-			EngineHost.Send(trigger.gameObject, message, this);
-			if (this && trigger) EngineHost.Send(gameObject, message, trigger);
+			EngineHost.Send(trigger.gameObject, message, mover);
+			if (mover && trigger) EngineHost.Send(mover.gameObject, message, trigger);
 		}
 
 		/// <summary>Moves at speed (its y ignored) with gravity that builds up while not grounded.</summary>

@@ -153,9 +153,7 @@ namespace Program.Tests
 			Assert.True(chains.activeSelf && !sparks.activeSelf && !gate.theDoor.activeSelf);	// chained, no sparks, shut
 			WalkTo(32, 4);
 			Assert.Same(Player.transform, key.transform.parent);	// carried
-			WalkTo(32, 9);
-			Assert.True(Vector3.Distance(key.transform.position, Player.transform.position) < 0.01f);	// on the hand's node
-			Enter(chain, key);	// the key touches the chains' lock (the stand-in delivers a character's moves only)
+			WalkTo(35, 6.5f);	// the key in his hand touches the chains' lock
 			Assert.True(!chains.activeSelf && sparks.activeSelf);
 			WalkTo(32, 12);
 			Assert.True(gate.theDoor.activeSelf && !gate.offObject[0].activeSelf && !key.activeSelf);
