@@ -86,7 +86,7 @@ namespace Example
 			ToLevel("toInn", 8, 5, "inn_inside", "spawnPointInn2");
 			ToLevel("toGraveyard", -16, 5, "graveyard", "graveSpawn");
 			Trig<respawnTrig>("cliffEdge", 16, 6, null, 4).respawnAt = At("respawnHere", 16, 1);
-			Trig<damageTrig>("fire", 24, 5).damagePercent = 0.4f;
+			Trig<damageTrig>("fire", 24, 5);	// a tenth of the health, its code's own
 			var spring = Trig<damageTrig>("spring", 32, 5);
 			spring.damagePercent = 0.2f; spring.isHealer = true;
 			Trig<propellerTrig>("propeller", -24, 5).power = 3;

@@ -95,19 +95,29 @@ namespace Program.Tests
 			Until(() => Player.transform.position.z >= edge || Player.transform.position.z < z - 0.3f, 3);
 			Do("release W", "frames 1");
 		}
+		// The change of the health the HUD shows in the frame the player walks into the area ahead (hunger and rest change it
+		// every few seconds; rest may add under one in that frame).
+		int Change(float x, float edge)
+		{
+			WalkTo(x, edge - 1);
+			int before = Health(), now = before;
+			Do("hold W");
+			Until(() => { before = now; now = Health(); return Player.transform.position.z >= edge; }, 3);
+			Do("release W", "frames 1");
+			return now - before;
+		}
 		void ToForest() { Do("press R"); WalkTo(0, 4); Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// through the house's door, then running
 
 		[Fact]
-		public void InTheForestTheCliffEdgeSpringAndPropellerActOnThePlayerWhoWalksIn()
+		public void InTheForestTheCliffEdgeFireSpringAndPropellerActOnThePlayerWhoWalksIn()
 		{
 			InLevel();
 			ToForest();
 			Into(16, 3.5f);	// over the cliff's edge
 			Near(Find("respawnHere"));
-			WalkTo(32, 2.5f);
-			int before = Health();	// hunger takes it slowly
-			Into(32, 3.5f);	// the spring
-			Assert.True(Health() > before + 10);
+			Assert.InRange(Change(24, 3.5f), -7, -6);	// the fire takes a tenth of the 75
+			WalkTo(24, 2);
+			Assert.InRange(Change(32, 3.5f), 15, 16);	// the spring gives a fifth
 			WalkTo(32, 0);
 			float y = Player.transform.position.y;
 			Into(-24, 3.5f);	// onto the propeller
