@@ -103,6 +103,16 @@ namespace Example
 			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
 			Art(wall);
 			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
+			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard
+			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
+			circle.levelName = "graveyard"; circle.spawnerName = "graveSpawn"; circle.levelMusic = GameObject.Find("levelMusic"); circle.restartMusicIn = 3;
+			circle.LOD_Summoner = EngineHost.Prefab("LOD_Summoner", g =>
+			{
+				g.AddComponent(typeof(AudioSource));
+				var lga = (LOD_GatewayActivate)Under(At("builder", 0, 0, null, typeof(AudioSource), typeof(LOD_GatewayActivate)), g).GetComponent(typeof(LOD_GatewayActivate));
+				lga.gateway = EngineHost.Prefab("LOD_gateway", gw => Under(ToLevel("gate", 0, 0, "", "").gameObject, gw));
+				lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
+			});
 		}
 
 		/// <summary>The graveyard: night falls inside it; the way back to the forest.</summary>

@@ -337,34 +337,25 @@ namespace Program.Tests
 		public void WithABoneTheDeadAreSummonedAndTheirGatewayLeadsToTheGraveyard()
 		{
 			InLevel();
-			Items();
-			GameObject music = Lay(() => New("levelMusic"));
-			GameObject gateway = EngineHost.Prefab("LOD_gateway", g => Under(New("gate", typeof(BoxCollider), typeof(LoadLevelTrig)), g));
-			GameObject summoner = EngineHost.Prefab("LOD_Summoner", g =>
-			{
-				g.AddComponent(typeof(AudioSource));
-				var lga = C<LOD_GatewayActivate>(Under(New("builder", typeof(AudioSource), typeof(LOD_GatewayActivate)), g));
-				lga.gateway = gateway; lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
-			});
+			ToForest();
+			GameObject music = Find("levelMusic");
 			int act = Ks.gameAct;
-			var summon = Put<LOD_SummonTrig>("summonCircle", Ahead(6), t => { t.levelName = "graveyard"; t.spawnerName = "graveSpawn"; t.LOD_Summoner = summoner; t.levelMusic = music; t.scene = Ks.gameScene; t.act = act; t.restartMusicIn = 3; });
-			Enter(summon, Player);
-			Do("frames 1");
+			WalkTo(48, 6);	// into the summoning circle
 			Assert.Null(GameObject.Find("LOD_Summoner(Clone)"));	// no bone
-			Drop("bone", Ahead(2));
-			Do("press Tab", "frames 1");
-			Assert.Equal(1, Has("bone"));
-			Enter(summon, Player);
-			Do("frames 1");
+			WalkTo(48, 0);
+			WalkTo(40, 0);
+			Do("press Tab", "wait 1");	// the bones ahead
+			WalkTo(48, 0);
+			WalkTo(48, 6);
 			Assert.True(GameObject.Find("LOD_Summoner(Clone)") && !music.activeSelf && Ks.gameAct == act + 1);
-			Do("wait 7");
-			Assert.True(music.activeSelf && !GameObject.Find("builder"));
-			var gate = (LoadLevelTrig)GameObject.Find("LOD_gateway(Clone)").GetComponentInChildren(typeof(LoadLevelTrig));
-			Do("frames 1");
-			Enter(gate, Player);
+			WalkTo(48, 2);
+			Do("wait 4");
+			Assert.True(music.activeSelf && GameObject.Find("LOD_gateway(Clone)"));
+			WalkTo(48, 6);	// through the gateway
 			Do("wait 1");
+			Arrive();
 			Assert.Equal("graveyard", Application.loadedLevelName);
-			At(GameObject.Find("graveSpawn").transform.position);
+			Near(Find("graveSpawn"));
 		}
 
 		[Fact]
