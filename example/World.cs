@@ -100,6 +100,13 @@ namespace Example
 			var bridge = (keyDropObj)At("boneGate", 40, 10, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
 			bridge.theKeys = new[] { Item("bone", 40, 3), Item("bone", 40, 4) };
 			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(At("bridge", 40, 12)) }; bridge.particleFXs = new[] { At("glow", 40, 10) };
+			// scene 2 of the story: walking to the pool gives its first act (its mark shows over the pool), which draining the pool
+			// completes; the bridge's gate completes the second
+			var step = Trig<sceneActTrig>("toThePool", -32, 3);
+			step.scene = drain.scene = 2; step.act = drain.act = 1;
+			(step.watchMR = (MeshRenderer)At("questMark", -32, 8, null, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer))).enabled = false;
+			var done = (QuestComplete)bridge.gameObject.AddComponent(typeof(QuestComplete));
+			done.scene = 2; done.act = 2;
 			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
 			Art(wall);
 			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);

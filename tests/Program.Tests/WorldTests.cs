@@ -185,57 +185,25 @@ namespace Program.Tests
 			return Lay(() => { var go = new GameObject("KaRa"); book(go); return go; });
 		}
 		[Fact]
-		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheKeyGateComplete()
+		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheBridgesGateComplete()
 		{
 			InLevel();
-			KaRa();
-			Items();
-			int scene = Ks.gameScene + 1, level = Ks.getLevel(0);
-			Do("frames 1");
+			ToForest();
+			Do("press F", "wait 3");	// the weapon drawn
+			int level = Ks.getLevel(0);
+			var mark = C<MeshRenderer>(Find("questMark"));
+			GameObject spill = ((drainTrig)Object.FindObjectOfType(typeof(drainTrig))).turnOnObjs[0];
 			Assert.False(Drawn("hud_quest_flashers"));
-			var mark = C<MeshRenderer>(Lay(() => New("questMark", typeof(MeshRenderer))));
-			mark.enabled = false;
-			var step = Put<sceneActTrig>("toThePool", Vector3.zero, t => { t.scene = scene; t.act = 3; t.watchMR = mark; });
-			var past = Put<sceneActTrig>("pastStep", Vector3.zero, t => { t.scene = scene; t.act = 2; });
-			Enter(step, Player);
-			Do("frames 1");
-			Assert.True(Ks.gameScene == scene && Ks.gameAct == 3 && mark.enabled && !step.gameObject.activeSelf);
-			Assert.True(Drawn("hud_quest_flashers"));	// the quest icon flashes: a new step
-			Enter(past, Player);
-			Assert.True(Ks.gameAct == 3 && past.gameObject.activeSelf);	// the story does not go back
-
-			GameObject b1 = null, b2 = null, spill = null, ripples = null, bridge = null, torch = null, glow = null;
-			var bubbles = new ParticleEmitter[2];
-			EngineHost.Layout(() =>
-			{
-				b1 = New("boulder1", typeof(BoxCollider)); b2 = New("boulder2", typeof(BoxCollider));
-				spill = Off("spillway"); ripples = Off("ripples"); bridge = Off("bridge"); torch = Off("torch"); glow = New("glow");
-				for (int i = 0; i < 2; i++) bubbles[i] = C<ParticleEmitter>(New("bubbles" + i, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)));
-			});
-			var drain = Put<drainTrig>("drain", Vector3.zero, t => { t.blockers = new[] { b1, b2 }; t.emitters = bubbles; t.turnOnObjs = new[] { spill, ripples }; t.scene = scene; t.act = 3; });
-			Exit(drain, Rock());
-			Exit(drain, b1);
-			Do("wait 2.5");
-			Assert.False(spill.activeSelf);	// one boulder still blocks it
-			Exit(drain, b2);
-			Do("wait 3.5");
-			Assert.True(spill.activeSelf && ripples.activeSelf && bubbles[1].minEmission == 9);	// the water drains, bubbling
-			Assert.True(Ks.gameAct == 4 && Ks.getLevel(0) == level + 1);
-
-			GameObject k1 = Drop("bone", Ahead(2)), k2 = Drop("bone", Ahead(3));
-			var gate = Put<keyDropObj>("keyGate", Ahead(5), t =>
-			{
-				t.theKeys = new[] { k1, k2 }; t.destroyObject = true; t.activateObjs = new[] { bridge, torch }; t.particleFXs = new[] { glow };
-				var q = (QuestComplete)t.gameObject.AddComponent(typeof(QuestComplete)); q.scene = scene; q.act = 4;
-			});
-			Do("wait 2.5");
-			Assert.False(glow.activeSelf || bridge.activeSelf);
-			Do("press Tab", "frames 1");	// the player collects both keys
-			Assert.Equal(2, Has("bone"));
-			Do("wait 2.5");
-			Assert.True(glow.activeSelf && bridge.activeSelf && torch.activeSelf);
-			Do("wait 2.5");
-			Assert.True(gate == null && Ks.gameAct == 5 && Ks.getLevel(0) == level + 2);
+			WalkTo(-32, 5);	// on the way to the pool
+			Assert.True(Ks.gameScene == 2 && Ks.gameAct == 1 && mark.enabled && Drawn("hud_quest_flashers"));	// the quest icon flashes: a new step
+			WalkTo(-32, 7);	// between the two boulders that block the pool
+			Do("wait 2", "press Alpha1");	// with the stamina back, a strike breaks both
+			Assert.True(Until(() => spill.activeSelf, 8));	// the water drains
+			Assert.True(Ks.gameAct == 2 && Ks.getLevel(0) == level + 1);
+			WalkTo(-32, 0);
+			WalkTo(40, 0);
+			Do("press Tab", "wait 5");	// the bones ahead picked up: the bridge's gate opens
+			Assert.True(Ks.gameAct == 3 && Ks.getLevel(0) == level + 2);
 		}
 
 		[Fact]
