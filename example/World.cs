@@ -110,6 +110,14 @@ namespace Example
 			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
 			Art(wall);
 			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
+			// the altar's cut scene: the player hides while an actor in his place bows and prays, seen from the scene's camera
+			var cut = Trig<animSeqTrig>("altar", -48, 5);
+			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = At("cutCam", -44, 1); cut.hiddingPos = At("hideHere", -48, 60); cut.offObj = At("altarStone", -48, 6);
+			cut.sceneActor = At("dorberaActor", -48, 40, null, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			var actor = (KWASAni)cut.sceneActor.GetComponent(typeof(KWASAni));
+			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
+			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
+			cut.trigCam.transform.position += 3 * Vector3.up;
 			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard
 			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
 			circle.levelName = "graveyard"; circle.spawnerName = "graveSpawn"; circle.levelMusic = GameObject.Find("levelMusic"); circle.restartMusicIn = 3;

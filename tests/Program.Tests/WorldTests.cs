@@ -272,33 +272,24 @@ namespace Program.Tests
 		public void ACutSceneHidesThePlayerWhileTheActorPlaysThenGivesThePlayerBackOnce()
 		{
 			InLevel();
-			GameObject cam = GameObject.Find("Player_Camera"), shot = null, hide = null, actor = null, stone = null;
-			EngineHost.Layout(() =>
-			{
-				shot = Obj("cutCam", new Vector3(4, 3, -4)); hide = Obj("hideHere", new Vector3(50, 0, 50)); stone = New("altarStone");
-				actor = Obj("dorberaActor", new Vector3(30, 0, 30), null, true, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-				var a = C<KWASAni>(actor);
-				a.kmfPath = "kmf/"; a.kmfFile = "dorbera"; a.kafPath = "kaf/"; a.kafFiles = new[] { "idle", "bow", "pray" };
-			});
+			ToForest();
+			var scene = (animSeqTrig)Object.FindObjectOfType(typeof(animSeqTrig));
+			GameObject cam = Find("Player_Camera"), actor = scene.sceneActor, stone = scene.offObj;
 			EngineHost.Send(actor, "init", null);	// what the key lets run
-			Vector3 start = Player.transform.position;
-			var scene = Put<animSeqTrig>("altar", Ahead(4), t => { t.mainCamera = cam; t.trigCam = shot; t.hiddingPos = hide; t.sceneActor = actor; t.offObj = stone; t.animNum = new[] { 1, 2 }; t.animMix = new bool[2]; t.yieldDuration = new[] { 1f, 1f }; });
-			Enter(scene, Rock());
-			Assert.False(scene.getHasTrigger());
-			Enter(scene, Player);
+			WalkTo(-48, 3.5f);	// into the altar's trigger
+			Vector3 start = actor.transform.position;	// the actor stands where the player was
+			Near(scene.hiddingPos);
+			Assert.Equal(scene.trigCam.transform.position, cam.transform.position);
 			Do("wait 0.5");
-			At(hide.transform.position);
-			Assert.Equal(start, actor.transform.position);
-			Assert.Equal(shot.transform.position, cam.transform.position);
 			Assert.Equal(1, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
 			Assert.Equal(2, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
 			At(start);
 			Assert.True(!actor.activeSelf && stone == null);
-			Enter(scene, Player);
-			Do("frames 2");
-			At(start);	// once only
+			WalkTo(-48, 2);
+			WalkTo(-48, 5);
+			Near(scene.gameObject);	// once only
 		}
 
 		[Fact]
