@@ -118,6 +118,14 @@ namespace Example
 			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
 			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
 			cut.trigCam.transform.position += 3 * Vector3.up;
+			// a jewel of the light realm to pick up, the wizard's book (KaRa) that takes the realm from the pack, and the realm's
+			// marker, which goes once the realm is the player's, and the gate it keeps
+			GameObject jewel = At("light", 56, 3, "karajule", typeof(BoxCollider), typeof(pickup), typeof(KaRaJules));
+			jewel.transform.position += Vector3.up;
+			var book = (GameObject)Object.Instantiate(((IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect))).KaRa);
+			book.name = "KaRa"; book.tag = "questObject"; book.transform.position = new Vector3(56, 1, 9);
+			var lightGate = (keyDropObj)At("lightGate", 56, 22, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
+			lightGate.theKeys = new[] { At("light", 56, 20, null, typeof(KaRaJules)) }; lightGate.destroyObject = true;
 			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard
 			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
 			circle.levelName = "graveyard"; circle.spawnerName = "graveSpawn"; circle.levelMusic = GameObject.Find("levelMusic"); circle.restartMusicIn = 3;

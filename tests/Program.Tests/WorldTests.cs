@@ -51,13 +51,10 @@ namespace Program.Tests
 			return go;
 		}
 		static GameObject New(string name, params Type[] components) { return Obj(name, default(Vector3), null, true, components); }
-		static GameObject Off(string name) { return Obj(name, default(Vector3), null, false); }
-		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
 		static GameObject Lay(Func<GameObject> build) { GameObject g = null; EngineHost.Layout(() => g = build()); return g; }
 
 		static GameObject Rock() { return Lay(() => New("rock", typeof(BoxCollider))); }
 		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
-		static void Exit(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerExit", who.collider); }
 
 		// The items Resources.Load finds under worldinventory/, as the project's prefabs hold them: a pick-up with a body.
 		static void Items()
@@ -170,20 +167,6 @@ namespace Program.Tests
 		}
 
 
-		// The realms book that KaRa_hasRealm and checkRealms read: the KaRa prefab on "_PlayerSelect" as the start screen's
-		// scene holds it, or the level's book the player opens (a questObject named KaRa); each shows the realms owned.
-		static GameObject KaRa(string tag = null)
-		{
-			Action<GameObject> book = k =>
-			{
-				if (tag != null) k.tag = tag;
-				((kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp))).realmObjs = new[] { Under(Off("light"), k) };
-				k.AddComponent(typeof(kaRaSpellGrps));
-				Under(New("KaRaCamera", typeof(Camera), typeof(FollowSpline)), k);
-			};
-			if (tag == null) return Ks.KaRa = EngineHost.Prefab("KaRa", book);
-			return Lay(() => { var go = new GameObject("KaRa"); book(go); return go; });
-		}
 		[Fact]
 		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheBridgesGateComplete()
 		{
@@ -207,23 +190,22 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkersGo()
+		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkerAndGateGo()
 		{
 			InLevel();
-			KaRa();
+			ToForest();
+			var gate = C<keyDropObj>(Find("lightGate"));
+			GameObject marker = gate.theKeys[0];
 			int act = Ks.gameAct;
-			var jewel = Put<KaRaJules>("light", Ahead(2), t => { t.scene = Ks.gameScene; t.act = act; t.gameObject.AddComponent(typeof(pickup)); }, "karajule");
-			var marker = Put<KaRaJules>("light", new Vector3(20, 0, 20));
-			Do("press Tab", "frames 1");
-			Assert.True(jewel == null && Ks.gameAct == act + 1);
+			WalkTo(56, 1);
+			Do("press Tab", "frames 1");	// the jewel ahead
+			Assert.Equal(act + 1, Ks.gameAct);
 			Do("wait 2");
-			Assert.False(marker == null);	// the realm is not yet the player's
-			KaRa("questObject").transform.position = Ahead(2);
-			Do("press Tab", "wait 2");	// the book takes the jewel's realm
-			Assert.True(marker == null);
-			var gate = Put<keyDropObj>("lightGate", new Vector3(20, 0, 20), t => t.theKeys = new[] { Obj("light") });
-			Do("wait 1");
-			Assert.True(gate == null);
+			Assert.True(marker);	// the realm is not yet the player's
+			WalkTo(56, 7);
+			Do("press Tab", "wait 2");	// the book ahead takes the jewel's realm
+			Assert.False(marker);
+			Assert.True(Until(() => !gate, 6));
 		}
 
 		[Fact]
