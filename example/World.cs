@@ -76,8 +76,8 @@ namespace Example
 			Trig<shareTrigger>("sharedChest", -40, 5);
 		}
 
-		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, and the
-		/// outdoor triggers.</summary>
+		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, the outdoor
+		/// triggers, scene 2 of the story, a cut scene, a realm's jewel and the summoning circle.</summary>
 		static void Forest()
 		{
 			At("forestSpawn", 0, 0);
@@ -112,12 +112,11 @@ namespace Example
 			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
 			// the altar's cut scene: the player hides while an actor in his place bows and prays, seen from the scene's camera
 			var cut = Trig<animSeqTrig>("altar", -48, 5);
-			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = At("cutCam", -44, 1); cut.hiddingPos = At("hideHere", -48, 60); cut.offObj = At("altarStone", -48, 6);
+			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = At("cutCam", -44, 1); cut.trigCam.transform.position += 3 * Vector3.up; cut.hiddingPos = At("hideHere", -48, 60); cut.offObj = At("altarStone", -48, 6);
 			cut.sceneActor = At("dorberaActor", -48, 40, null, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			var actor = (KWASAni)cut.sceneActor.GetComponent(typeof(KWASAni));
 			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
 			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
-			cut.trigCam.transform.position += 3 * Vector3.up;
 			// a jewel of the light realm to pick up, the wizard's book (KaRa) that takes the realm from the pack, and the realm's
 			// marker, which goes once the realm is the player's, and the gate it keeps
 			GameObject jewel = At("light", 56, 3, "karajule", typeof(BoxCollider), typeof(pickup), typeof(KaRaJules));

@@ -193,7 +193,8 @@ namespace UnityEngine
 
 	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
 	/// Nothing stops it sideways. Its moves send the trigger messages, to the trigger and to itself: OnTriggerEnter when its bounds
-	/// start to overlap a trigger collider's, OnTriggerStay while they go on, OnTriggerExit when they stop.</summary>
+	/// start to overlap a trigger collider's, OnTriggerStay while they go on, OnTriggerExit when they stop; so do the moves of a
+	/// body it carries (a child with a Rigidbody, as a kinematic body is in the engine).</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
@@ -255,7 +256,7 @@ namespace UnityEngine
 		void Triggers()
 		{
 			Triggers(this);
-			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider);	// a body it carries (a kinematic one) moves with it and touches triggers too
+			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider);
 		}
 		void Triggers(Collider mover)
 		{
