@@ -57,10 +57,11 @@ namespace Example
 			var td = (TimedDelete)portcullis.GetComponent(typeof(TimedDelete));
 			td.enabled = false; td.paused = true; td.timeOut = 0.5f;
 			((leaver)lever.GetComponent(typeof(leaver))).Door = portcullis;
-			// the key and its locks: the gold key is carried off when walked into; the chains break when it touches their
-			// lock; the key gate opens its door and takes the bars and the key away when the player walks in
+			// the key and its locks: the gold key (a kinematic body) is carried off when walked into; the chains break when it
+			// touches their lock; the key gate opens its door and takes the bars and the key away when the player walks in
 			var goldKey = Trig<isKeyTrigger>("goldKey", 32, 4);
 			goldKey.mountName = "r_hand_mount";
+			((Rigidbody)goldKey.gameObject.AddComponent(typeof(Rigidbody))).isKinematic = true;
 			var chain = Trig<breakTrig>("chainLock", 35, 8);
 			chain.theKey = goldKey.gameObject; chain.offObjs = new[] { At("chains", 35, 9) }; chain.particleFXs = new[] { At("sparks", 35, 9) };
 			var gate2 = Trig<keyTrigger>("keyGate", 32, 12);
@@ -75,8 +76,8 @@ namespace Example
 			Trig<shareTrigger>("sharedChest", -40, 5);
 		}
 
-		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, and the
-		/// outdoor triggers.</summary>
+		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, the outdoor
+		/// triggers, scene 2 of the story, a cut scene, a realm's jewel and the summoning circle.</summary>
 		static void Forest()
 		{
 			At("forestSpawn", 0, 0);
@@ -85,7 +86,7 @@ namespace Example
 			ToLevel("toInn", 8, 5, "inn_inside", "spawnPointInn2");
 			ToLevel("toGraveyard", -16, 5, "graveyard", "graveSpawn");
 			Trig<respawnTrig>("cliffEdge", 16, 6, null, 4).respawnAt = At("respawnHere", 16, 1);
-			Trig<damageTrig>("fire", 24, 5).damagePercent = 0.4f;
+			Trig<damageTrig>("fire", 24, 5);	// a tenth of the health, its code's own
 			var spring = Trig<damageTrig>("spring", 32, 5);
 			spring.damagePercent = 0.2f; spring.isHealer = true;
 			Trig<propellerTrig>("propeller", -24, 5).power = 3;
@@ -99,9 +100,41 @@ namespace Example
 			var bridge = (keyDropObj)At("boneGate", 40, 10, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
 			bridge.theKeys = new[] { Item("bone", 40, 3), Item("bone", 40, 4) };
 			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(At("bridge", 40, 12)) }; bridge.particleFXs = new[] { At("glow", 40, 10) };
+			// scene 2 of the story: walking to the pool gives its first act (its mark shows over the pool), which draining the pool
+			// completes; the bridge's gate completes the second
+			var step = Trig<sceneActTrig>("toThePool", -32, 3);
+			step.scene = drain.scene = 2; step.act = drain.act = 1;
+			(step.watchMR = (MeshRenderer)At("questMark", -32, 8, null, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer))).enabled = false;
+			var done = (QuestComplete)bridge.gameObject.AddComponent(typeof(QuestComplete));
+			done.scene = 2; done.act = 2;
 			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
 			Art(wall);
 			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
+			// the altar's cut scene: the player hides while an actor in his place bows and prays, seen from the scene's camera
+			var cut = Trig<animSeqTrig>("altar", -48, 5);
+			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = At("cutCam", -44, 1); cut.trigCam.transform.position += 3 * Vector3.up; cut.hiddingPos = At("hideHere", -48, 60); cut.offObj = At("altarStone", -48, 6);
+			cut.sceneActor = At("dorberaActor", -48, 40, null, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			var actor = (KWASAni)cut.sceneActor.GetComponent(typeof(KWASAni));
+			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
+			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
+			// a jewel of the light realm to pick up, the wizard's book (KaRa) that takes the realm from the pack, and the realm's
+			// marker, which goes once the realm is the player's, and the gate it keeps
+			GameObject jewel = At("light", 56, 3, "karajule", typeof(BoxCollider), typeof(pickup), typeof(KaRaJules));
+			jewel.transform.position += Vector3.up;
+			var book = (GameObject)Object.Instantiate(((IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect))).KaRa);
+			book.name = "KaRa"; book.tag = "questObject"; book.transform.position = new Vector3(56, 1, 9);
+			var lightGate = (keyDropObj)At("lightGate", 56, 22, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
+			lightGate.theKeys = new[] { At("light", 56, 20, null, typeof(KaRaJules)) }; lightGate.destroyObject = true;
+			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard
+			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
+			circle.levelName = "graveyard"; circle.spawnerName = "graveSpawn"; circle.levelMusic = GameObject.Find("levelMusic"); circle.restartMusicIn = 3;
+			circle.LOD_Summoner = EngineHost.Prefab("LOD_Summoner", g =>
+			{
+				g.AddComponent(typeof(AudioSource));
+				var lga = (LOD_GatewayActivate)Under(At("builder", 0, 0, null, typeof(AudioSource), typeof(LOD_GatewayActivate)), g).GetComponent(typeof(LOD_GatewayActivate));
+				lga.gateway = EngineHost.Prefab("LOD_gateway", gw => Under(ToLevel("gate", 0, 0, "", "").gameObject, gw));
+				lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
+			});
 		}
 
 		/// <summary>The graveyard: night falls inside it; the way back to the forest.</summary>

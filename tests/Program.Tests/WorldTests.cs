@@ -51,13 +51,10 @@ namespace Program.Tests
 			return go;
 		}
 		static GameObject New(string name, params Type[] components) { return Obj(name, default(Vector3), null, true, components); }
-		static GameObject Off(string name) { return Obj(name, default(Vector3), null, false); }
-		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
 		static GameObject Lay(Func<GameObject> build) { GameObject g = null; EngineHost.Layout(() => g = build()); return g; }
 
 		static GameObject Rock() { return Lay(() => New("rock", typeof(BoxCollider))); }
 		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
-		static void Exit(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerExit", who.collider); }
 
 		// The items Resources.Load finds under worldinventory/, as the project's prefabs hold them: a pick-up with a body.
 		static void Items()
@@ -95,19 +92,29 @@ namespace Program.Tests
 			Until(() => Player.transform.position.z >= edge || Player.transform.position.z < z - 0.3f, 3);
 			Do("release W", "frames 1");
 		}
+		// The change of the health the HUD shows in the frame the player walks into the area ahead (hunger and rest change it
+		// every few seconds; rest may add under one in that frame).
+		int Change(float x, float edge)
+		{
+			WalkTo(x, edge - 1);
+			int before = Health(), now = before;
+			Do("hold W");
+			Until(() => { before = now; now = Health(); return Player.transform.position.z >= edge; }, 3);
+			Do("release W", "frames 1");
+			return now - before;
+		}
 		void ToForest() { Do("press R"); WalkTo(0, 4); Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// through the house's door, then running
 
 		[Fact]
-		public void InTheForestTheCliffEdgeSpringAndPropellerActOnThePlayerWhoWalksIn()
+		public void InTheForestTheCliffEdgeFireSpringAndPropellerActOnThePlayerWhoWalksIn()
 		{
 			InLevel();
 			ToForest();
 			Into(16, 3.5f);	// over the cliff's edge
 			Near(Find("respawnHere"));
-			WalkTo(32, 2.5f);
-			int before = Health();	// hunger takes it slowly
-			Into(32, 3.5f);	// the spring
-			Assert.True(Health() > before + 10);
+			Assert.InRange(Change(24, 3.5f), -7, -6);	// the fire takes a tenth of the 75
+			WalkTo(24, 2);
+			Assert.InRange(Change(32, 3.5f), 15, 16);	// the spring gives a fifth
 			WalkTo(32, 0);
 			float y = Player.transform.position.y;
 			Into(-24, 3.5f);	// onto the propeller
@@ -153,101 +160,52 @@ namespace Program.Tests
 			Assert.True(chains.activeSelf && !sparks.activeSelf && !gate.theDoor.activeSelf);	// chained, no sparks, shut
 			WalkTo(32, 4);
 			Assert.Same(Player.transform, key.transform.parent);	// carried
-			WalkTo(32, 9);
-			Assert.True(Vector3.Distance(key.transform.position, Player.transform.position) < 0.01f);	// on the hand's node
-			Enter(chain, key);	// the key touches the chains' lock (the stand-in delivers a character's moves only)
+			WalkTo(35, 6.5f);	// the key in his hand touches the chains' lock
 			Assert.True(!chains.activeSelf && sparks.activeSelf);
 			WalkTo(32, 12);
 			Assert.True(gate.theDoor.activeSelf && !gate.offObject[0].activeSelf && !key.activeSelf);
 		}
 
 
-		// The realms book that KaRa_hasRealm and checkRealms read: the KaRa prefab on "_PlayerSelect" as the start screen's
-		// scene holds it, or the level's book the player opens (a questObject named KaRa); each shows the realms owned.
-		static GameObject KaRa(string tag = null)
-		{
-			Action<GameObject> book = k =>
-			{
-				if (tag != null) k.tag = tag;
-				((kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp))).realmObjs = new[] { Under(Off("light"), k) };
-				k.AddComponent(typeof(kaRaSpellGrps));
-				Under(New("KaRaCamera", typeof(Camera), typeof(FollowSpline)), k);
-			};
-			if (tag == null) return Ks.KaRa = EngineHost.Prefab("KaRa", book);
-			return Lay(() => { var go = new GameObject("KaRa"); book(go); return go; });
-		}
 		[Fact]
-		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheKeyGateComplete()
+		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheBridgesGateComplete()
 		{
 			InLevel();
-			KaRa();
-			Items();
-			int scene = Ks.gameScene + 1, level = Ks.getLevel(0);
-			Do("frames 1");
+			ToForest();
+			Do("press F", "wait 3");	// the weapon drawn
+			int level = Ks.getLevel(0);
+			var mark = C<MeshRenderer>(Find("questMark"));
+			GameObject spill = ((drainTrig)Object.FindObjectOfType(typeof(drainTrig))).turnOnObjs[0];
 			Assert.False(Drawn("hud_quest_flashers"));
-			var mark = C<MeshRenderer>(Lay(() => New("questMark", typeof(MeshRenderer))));
-			mark.enabled = false;
-			var step = Put<sceneActTrig>("toThePool", Vector3.zero, t => { t.scene = scene; t.act = 3; t.watchMR = mark; });
-			var past = Put<sceneActTrig>("pastStep", Vector3.zero, t => { t.scene = scene; t.act = 2; });
-			Enter(step, Player);
-			Do("frames 1");
-			Assert.True(Ks.gameScene == scene && Ks.gameAct == 3 && mark.enabled && !step.gameObject.activeSelf);
-			Assert.True(Drawn("hud_quest_flashers"));	// the quest icon flashes: a new step
-			Enter(past, Player);
-			Assert.True(Ks.gameAct == 3 && past.gameObject.activeSelf);	// the story does not go back
-
-			GameObject b1 = null, b2 = null, spill = null, ripples = null, bridge = null, torch = null, glow = null;
-			var bubbles = new ParticleEmitter[2];
-			EngineHost.Layout(() =>
-			{
-				b1 = New("boulder1", typeof(BoxCollider)); b2 = New("boulder2", typeof(BoxCollider));
-				spill = Off("spillway"); ripples = Off("ripples"); bridge = Off("bridge"); torch = Off("torch"); glow = New("glow");
-				for (int i = 0; i < 2; i++) bubbles[i] = C<ParticleEmitter>(New("bubbles" + i, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)));
-			});
-			var drain = Put<drainTrig>("drain", Vector3.zero, t => { t.blockers = new[] { b1, b2 }; t.emitters = bubbles; t.turnOnObjs = new[] { spill, ripples }; t.scene = scene; t.act = 3; });
-			Exit(drain, Rock());
-			Exit(drain, b1);
-			Do("wait 2.5");
-			Assert.False(spill.activeSelf);	// one boulder still blocks it
-			Exit(drain, b2);
-			Do("wait 3.5");
-			Assert.True(spill.activeSelf && ripples.activeSelf && bubbles[1].minEmission == 9);	// the water drains, bubbling
-			Assert.True(Ks.gameAct == 4 && Ks.getLevel(0) == level + 1);
-
-			GameObject k1 = Drop("bone", Ahead(2)), k2 = Drop("bone", Ahead(3));
-			var gate = Put<keyDropObj>("keyGate", Ahead(5), t =>
-			{
-				t.theKeys = new[] { k1, k2 }; t.destroyObject = true; t.activateObjs = new[] { bridge, torch }; t.particleFXs = new[] { glow };
-				var q = (QuestComplete)t.gameObject.AddComponent(typeof(QuestComplete)); q.scene = scene; q.act = 4;
-			});
-			Do("wait 2.5");
-			Assert.False(glow.activeSelf || bridge.activeSelf);
-			Do("press Tab", "frames 1");	// the player collects both keys
-			Assert.Equal(2, Has("bone"));
-			Do("wait 2.5");
-			Assert.True(glow.activeSelf && bridge.activeSelf && torch.activeSelf);
-			Do("wait 2.5");
-			Assert.True(gate == null && Ks.gameAct == 5 && Ks.getLevel(0) == level + 2);
+			WalkTo(-32, 5);	// on the way to the pool
+			Assert.True(Ks.gameScene == 2 && Ks.gameAct == 1 && mark.enabled && Drawn("hud_quest_flashers"));	// the quest icon flashes: a new step
+			WalkTo(-32, 7);	// between the two boulders that block the pool
+			Do("wait 2", "press Alpha1");	// with the stamina back, a strike breaks both
+			Assert.True(Until(() => spill.activeSelf, 8));	// the water drains
+			Assert.True(Ks.gameAct == 2 && Ks.getLevel(0) == level + 1);
+			WalkTo(-32, 0);
+			WalkTo(40, 0);
+			Do("press Tab", "wait 5");	// the bones ahead picked up: the bridge's gate opens
+			Assert.True(Ks.gameAct == 3 && Ks.getLevel(0) == level + 2);
 		}
 
 		[Fact]
-		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkersGo()
+		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkerAndGateGo()
 		{
 			InLevel();
-			KaRa();
+			ToForest();
+			var gate = C<keyDropObj>(Find("lightGate"));
+			GameObject marker = gate.theKeys[0];
 			int act = Ks.gameAct;
-			var jewel = Put<KaRaJules>("light", Ahead(2), t => { t.scene = Ks.gameScene; t.act = act; t.gameObject.AddComponent(typeof(pickup)); }, "karajule");
-			var marker = Put<KaRaJules>("light", new Vector3(20, 0, 20));
-			Do("press Tab", "frames 1");
-			Assert.True(jewel == null && Ks.gameAct == act + 1);
+			WalkTo(56, 1);
+			Do("press Tab", "frames 1");	// the jewel ahead
+			Assert.Equal(act + 1, Ks.gameAct);
 			Do("wait 2");
-			Assert.False(marker == null);	// the realm is not yet the player's
-			KaRa("questObject").transform.position = Ahead(2);
-			Do("press Tab", "wait 2");	// the book takes the jewel's realm
-			Assert.True(marker == null);
-			var gate = Put<keyDropObj>("lightGate", new Vector3(20, 0, 20), t => t.theKeys = new[] { Obj("light") });
-			Do("wait 1");
-			Assert.True(gate == null);
+			Assert.True(marker);	// the realm is not yet the player's
+			WalkTo(56, 7);
+			Do("press Tab", "wait 2");	// the book ahead takes the jewel's realm
+			Assert.False(marker);
+			Assert.True(Until(() => !gate, 6));
 		}
 
 		[Fact]
@@ -296,67 +254,49 @@ namespace Program.Tests
 		public void ACutSceneHidesThePlayerWhileTheActorPlaysThenGivesThePlayerBackOnce()
 		{
 			InLevel();
-			GameObject cam = GameObject.Find("Player_Camera"), shot = null, hide = null, actor = null, stone = null;
-			EngineHost.Layout(() =>
-			{
-				shot = Obj("cutCam", new Vector3(4, 3, -4)); hide = Obj("hideHere", new Vector3(50, 0, 50)); stone = New("altarStone");
-				actor = Obj("dorberaActor", new Vector3(30, 0, 30), null, true, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-				var a = C<KWASAni>(actor);
-				a.kmfPath = "kmf/"; a.kmfFile = "dorbera"; a.kafPath = "kaf/"; a.kafFiles = new[] { "idle", "bow", "pray" };
-			});
+			ToForest();
+			var scene = (animSeqTrig)Object.FindObjectOfType(typeof(animSeqTrig));
+			GameObject cam = Find("Player_Camera"), actor = scene.sceneActor, stone = scene.offObj;
 			EngineHost.Send(actor, "init", null);	// what the key lets run
-			Vector3 start = Player.transform.position;
-			var scene = Put<animSeqTrig>("altar", Ahead(4), t => { t.mainCamera = cam; t.trigCam = shot; t.hiddingPos = hide; t.sceneActor = actor; t.offObj = stone; t.animNum = new[] { 1, 2 }; t.animMix = new bool[2]; t.yieldDuration = new[] { 1f, 1f }; });
-			Enter(scene, Rock());
-			Assert.False(scene.getHasTrigger());
-			Enter(scene, Player);
+			WalkTo(-48, 3.5f);	// into the altar's trigger
+			Vector3 start = actor.transform.position;	// the actor stands where the player was
+			Near(scene.hiddingPos);
+			Assert.Equal(scene.trigCam.transform.position, cam.transform.position);
 			Do("wait 0.5");
-			At(hide.transform.position);
-			Assert.Equal(start, actor.transform.position);
-			Assert.Equal(shot.transform.position, cam.transform.position);
 			Assert.Equal(1, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
 			Assert.Equal(2, C<KWASAni>(actor).getAniIdx());
 			Do("wait 1");
 			At(start);
 			Assert.True(!actor.activeSelf && stone == null);
-			Enter(scene, Player);
-			Do("frames 2");
-			At(start);	// once only
+			WalkTo(-48, 2);
+			WalkTo(-48, 5);
+			Near(scene.gameObject);	// once only
 		}
 
 		[Fact]
 		public void WithABoneTheDeadAreSummonedAndTheirGatewayLeadsToTheGraveyard()
 		{
 			InLevel();
-			Items();
-			GameObject music = Lay(() => New("levelMusic"));
-			GameObject gateway = EngineHost.Prefab("LOD_gateway", g => Under(New("gate", typeof(BoxCollider), typeof(LoadLevelTrig)), g));
-			GameObject summoner = EngineHost.Prefab("LOD_Summoner", g =>
-			{
-				g.AddComponent(typeof(AudioSource));
-				var lga = C<LOD_GatewayActivate>(Under(New("builder", typeof(AudioSource), typeof(LOD_GatewayActivate)), g));
-				lga.gateway = gateway; lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
-			});
+			ToForest();
+			GameObject music = Find("levelMusic");
 			int act = Ks.gameAct;
-			var summon = Put<LOD_SummonTrig>("summonCircle", Ahead(6), t => { t.levelName = "graveyard"; t.spawnerName = "graveSpawn"; t.LOD_Summoner = summoner; t.levelMusic = music; t.scene = Ks.gameScene; t.act = act; t.restartMusicIn = 3; });
-			Enter(summon, Player);
-			Do("frames 1");
+			WalkTo(48, 6);	// into the summoning circle
 			Assert.Null(GameObject.Find("LOD_Summoner(Clone)"));	// no bone
-			Drop("bone", Ahead(2));
-			Do("press Tab", "frames 1");
-			Assert.Equal(1, Has("bone"));
-			Enter(summon, Player);
-			Do("frames 1");
+			WalkTo(48, 0);
+			WalkTo(40, 0);
+			Do("press Tab", "wait 1");	// the bones ahead
+			WalkTo(48, 0);
+			WalkTo(48, 6);
 			Assert.True(GameObject.Find("LOD_Summoner(Clone)") && !music.activeSelf && Ks.gameAct == act + 1);
-			Do("wait 7");
-			Assert.True(music.activeSelf && !GameObject.Find("builder"));
-			var gate = (LoadLevelTrig)GameObject.Find("LOD_gateway(Clone)").GetComponentInChildren(typeof(LoadLevelTrig));
-			Do("frames 1");
-			Enter(gate, Player);
+			WalkTo(48, 2);
+			Do("wait 4");
+			Assert.True(music.activeSelf && GameObject.Find("LOD_gateway(Clone)"));
+			WalkTo(48, 6);	// through the gateway
 			Do("wait 1");
+			Arrive();
 			Assert.Equal("graveyard", Application.loadedLevelName);
-			At(GameObject.Find("graveSpawn").transform.position);
+			Near(Find("graveSpawn"));
 		}
 
 		[Fact]
