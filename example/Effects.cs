@@ -46,6 +46,48 @@ namespace Example
 			var barrel = (Renderer)Look("barrel", new Vector3(-5, 0, 2), typeof(IxleniaColour), typeof(Toonize)).renderer;
 			barrel.sharedMaterials = System.Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
 			((IxleniaColour)barrel.GetComponent(typeof(IxleniaColour))).baseMainColor = new Color(0.8f, 0.1f, 0.1f, 0.5f);
+			// behind the corner, the backstage: walked into, it shows its stage, which sends out its two rockers
+			var backstage = (areaTrigger)Look("backstage", new Vector3(0, 1, -12), typeof(BoxCollider), typeof(areaTrigger));
+			((BoxCollider)backstage.collider).isTrigger = true;
+			((BoxCollider)backstage.collider).size = new Vector3(6, 2, 6);
+			var stage = (AISpawner)Look("stage", new Vector3(0, 0, -16), typeof(AISpawner));
+			stage.preSpawn = stage.hasNoBody = true;
+			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };
+			stage.spawnerQty = new[] { 2 };
+			Under(Look("startPos", new Vector3(0, 0, -16)), stage.gameObject);
+			backstage.areagroups = new[] { stage.gameObject };
+			stage.gameObject.SetActive(false);
+		}
+
+		/// <summary>A rocker: twins of one look (tagged "Player" in the prefab, so their spawn packs their two textures into one and
+		/// they share it), whose strike now and then brings out its guitar (rangeWeapon, when rangeWeapon2 is the "sonicboom"): its
+		/// sound wave goes out with a ring and dust that fade and go, then the boom.</summary>
+		static void Rocker(GameObject go)
+		{
+			Character(go);
+			go.tag = "Player";
+			go.AddComponent(typeof(PackTexture));
+			go.renderer.sharedMaterials = new[] { Skin("skin", Color.red), Skin("cloth", Color.blue) };
+			var ka = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+			ka.Str = ka.Dex = 1;	// a band, not fighters: its strikes hurt little
+			ka.rangeWeapon2 = EngineHost.Prefab("sonicboom", null);
+			ka.rangeNode = "r_hand_mount";
+			ka.rangeWeapon = EngineHost.Prefab("sonicGuitar", g =>
+			{
+				GameObject wave = FxChild("soundWave", g.transform, Vector3.zero, typeof(AudioSource));
+				wave.audio.clip = new AudioClip { name = "boom" };
+				wave.audio.playOnAwake = false;
+				((TimedDeleteParticle)FxChild("ring", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 0.5f;
+				((TimedDeleteParticle)FxChild("dust", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 2;	// past its time out: 0.8 of it
+				wave.SetActive(false);
+				((sonicguitar)g.AddComponent(typeof(sonicguitar))).soundWaveFX = wave;
+			});
+		}
+		static Material Skin(string name, Color c)
+		{
+			Texture2D t = Tex(name, 4, 4);
+			t.SetPixels(System.Array.ConvertAll(new Color[16], x => c));
+			return new Material(Shader.Find("Toon/Basic")) { name = name, mainTexture = t };
 		}
 
 		/// <summary>A thing of the looks' corner with its model (its material named after it) and components; the last one given back.</summary>

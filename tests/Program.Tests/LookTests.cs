@@ -186,6 +186,59 @@ namespace Program.Tests
 			Assert.Equal(Color.white, m[3].color);	// a shader not replaced keeps its colour
 		}
 
+		// Into the backstage behind the looks' corner, where the stage sends out its two rockers once it has seen the player
+		GameObject[] Rockers()
+		{
+			IntoStory("lookSpawn");
+			WalkTo(Example.Scenes.LooksAt + new Vector3(0, 0, -12), 1);
+			GameObject[] rockers = null;
+			Assert.True(Until(() => (rockers = GameObject.FindGameObjectsWithTag("Enemy")).Length == 2, 20));
+			foreach (GameObject r in rockers) EngineHost.Send(r, "loadMesh", null);	// their models, as the key would load them
+			Do("frames 2");
+			return rockers;
+		}
+
+		[Fact]
+		public void SpawnedTwinsPackTheirTexturesOnceAndShareThem()
+		{
+			GameObject[] twins = Rockers();
+			Material[] first = twins[0].renderer.sharedMaterials, second = twins[1].renderer.sharedMaterials;
+			Assert.Single(first);	// the skin and the cloth, of one shader, in one material
+			Assert.Same(first[0], second[0]);
+			var atlas = (Texture2D)first[0].mainTexture;
+			Assert.Equal(Color.red, atlas.GetPixel(0, 0));	// both textures in it, side by side
+			Assert.Equal(Color.blue, atlas.GetPixel(atlas.width - 1, 0));
+		}
+
+		static bool Emits(GameObject go) { return ((ParticleEmitter)go.GetComponent(typeof(ParticleEmitter))).emit; }
+
+		[Fact]
+		public void ARockersGuitarSendsOutItsSoundWaveWhoseParticlesFadeAndGo()
+		{
+			Rockers();
+			GameObject guitar = null;
+			Assert.True(Until(() => guitar = Find("sonicGuitar(Clone)"), 90));	// now and then, as he strikes
+			Renderer weapon = guitar.transform.parent.Find("weapon").renderer;
+			GameObject wave = guitar.transform.Find("soundWave").gameObject, ring = wave.transform.Find("ring").gameObject, dust = wave.transform.Find("dust").gameObject;
+			Assert.False(wave.activeInHierarchy);
+			Do("wait 0.25");
+			Assert.True(wave.activeInHierarchy);	// the wave goes out, its particles left where they are
+			Assert.True(ring.transform.parent == null && dust.transform.parent == null);
+			Assert.False(weapon.enabled);	// his own weapon put away while he plays
+			Assert.False(wave.audio.isPlaying);
+			Do("wait 0.2");
+			Assert.True(wave.audio.isPlaying);	// then the boom
+			Do("wait 0.4");
+			Assert.False(Emits(ring));
+			Assert.True(Emits(dust));
+			Do("wait 0.25");
+			Assert.False(Emits(dust));	// at 0.8 of its time out at the latest
+			Do("wait 0.2");
+			Assert.True(ring == null && dust == null);
+			Do("wait 1");
+			Assert.True(guitar == null && weapon.enabled);
+		}
+
 		static void Write(string path, Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
 		static void Name(BinaryWriter w, string s) { w.Write(s.Length); w.Write(s.ToCharArray()); }
 
