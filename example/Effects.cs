@@ -1,6 +1,7 @@
-// The looks of the story's levels: the first level's scenery that moves, flickers, sounds and breaks, what it hides far off
-// and its toon-shaded barrel, in a corner of their own ("lookSpawn", west of the other lanes, facing +z); the forest's night
-// lights (its moon and a street lamp, lit at dusk by the sun's GameTime).
+// The looks of the story's levels: the first level's scenery that moves, flickers, sounds and breaks, what it hides far off,
+// its toon-shaded barrel and a backstage behind, whose rocker twins share their packed textures and boom with their guitar,
+// in a corner of their own ("lookSpawn", west of the other lanes, facing +z); the forest's night lights (its moon and a street
+// lamp, lit at dusk by the sun's GameTime); the demo's scenery actor carrying a lantern.
 using UnityEngine;
 
 namespace Example
@@ -13,6 +14,7 @@ namespace Example
 		static void Effects(string level)
 		{
 			if (level == "forest") Night();
+			if (level == "kreation") LanternBearer();
 			if (level != "adobe_inside") return;
 			new GameObject("lookSpawn").transform.position = LooksAt;
 			((RotateObject)Look("windmill", new Vector3(-4, 0, 6), typeof(RotateObject))).rot = new Vector3(0, 2, 0);	// degrees a physics step
@@ -57,6 +59,18 @@ namespace Example
 			Under(Look("startPos", new Vector3(0, 0, -16)), stage.gameObject);
 			backstage.areagroups = new[] { stage.gameObject };
 			stage.gameObject.SetActive(false);
+		}
+
+		/// <summary>The demo's scenery actor, off the quest's ways: a figure the animation engine plays (the key is the demo's), a lantern
+		/// carried in its hand.</summary>
+		static void LanternBearer()
+		{
+			GameObject go = Obj("lanternBearer", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			go.transform.position = new Vector3(6, 0, -6);
+			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
+			ani.kmfPath = "kmf/"; ani.kmfFile = "lanternBearer"; ani.kafPath = "kaf/"; ani.kafFiles = new[] { "wave" };
+			ani.mntObj = new[] { FxChild("lantern", go.transform, new Vector3(0.3f, 1.2f, 0.4f), typeof(MeshFilter), typeof(MeshRenderer)) };
+			ani.mntName = new[] { "r_hand" };
 		}
 
 		/// <summary>A rocker: twins of one look (tagged "Player" in the prefab, so their spawn packs their two textures into one and

@@ -1,5 +1,5 @@
-// The look and sound of the world: the levels' scenery scripts, music and sounds, the day's light, what is hidden far from
-// the player, and the shaders and lights other scripts set, in the example's levels (example/Effects.cs, Quests.cs) and
+// The look and sound of the world: the levels' scenery scripts and actors, music and sounds, effects that come and go, the
+// day's light, what is hidden far from the player, and the shaders, textures and lights other scripts set, in the example's levels (example/Effects.cs, Quests.cs) and
 // reached as a player reaches them. The renderer is not rebuilt: a test sees the state it keeps.
 using System;
 using System.Collections.Generic;
@@ -237,6 +237,26 @@ namespace Program.Tests
 			Assert.True(ring == null && dust == null);
 			Do("wait 1");
 			Assert.True(guitar == null && weapon.enabled);
+		}
+
+		[Fact]
+		public void InTheDemoASceneryActorPlaysItsAnimationAndCarriesItsLanternInItsHand()
+		{
+			Game.Start(true);	// the demo, its menu, Play
+			Do("wait 6", "click play");
+			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
+			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "frames 2");
+			Assert.Equal("kreation", Application.loadedLevelName);
+			var bearer = (KWASAni)Find("lanternBearer").GetComponent(typeof(KWASAni));
+			Transform lantern = bearer.transform.Find("lantern");
+			int frame = bearer.getCurrentFrame();
+			Do("wait 0.5");
+			Assert.Equal(0, bearer.getAniIdx());	// its animation, played on
+			Assert.NotEqual(frame, bearer.getCurrentFrame());
+			var at = new Vector3[1];
+			bearer.getDorberaNodeInfo(bearer.getNodeIdx("r_hand"), at, new Quaternion[1]);
+			Assert.Equal(at[0], lantern.localPosition);	// the lantern where the hand is, not where it was laid
+			Assert.NotEqual(new Vector3(0.3f, 1.2f, 0.4f), lantern.localPosition);
 		}
 
 		static void Write(string path, Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
