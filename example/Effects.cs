@@ -49,14 +49,15 @@ namespace Example
 			barrel.sharedMaterials = System.Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
 			((IxleniaColour)barrel.GetComponent(typeof(IxleniaColour))).baseMainColor = new Color(0.8f, 0.1f, 0.1f, 0.5f);
 			// behind the corner, the backstage: walked into, it shows its stage, which sends out its two rockers
-			var backstage = (areaTrigger)Look("backstage", new Vector3(0, 1, -12), typeof(BoxCollider), typeof(areaTrigger));
+			var backstage = (areaTrigger)Obj("backstage", typeof(BoxCollider), typeof(areaTrigger)).GetComponent(typeof(areaTrigger));
+			backstage.transform.position = LooksAt + new Vector3(0, 1, -12);
 			((BoxCollider)backstage.collider).isTrigger = true;
 			((BoxCollider)backstage.collider).size = new Vector3(6, 2, 6);
 			var stage = (AISpawner)Look("stage", new Vector3(0, 0, -16), typeof(AISpawner));
 			stage.preSpawn = stage.hasNoBody = true;
 			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };
 			stage.spawnerQty = new[] { 2 };
-			Under(Look("startPos", new Vector3(0, 0, -16)), stage.gameObject);
+			FxChild("startPos", stage.transform, Vector3.zero);	// they come out facing the backstage
 			backstage.areagroups = new[] { stage.gameObject };
 			stage.gameObject.SetActive(false);
 		}
