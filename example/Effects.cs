@@ -52,7 +52,7 @@ namespace Example
 			var backstage = (areaTrigger)Obj("backstage", typeof(BoxCollider), typeof(areaTrigger)).GetComponent(typeof(areaTrigger));
 			backstage.transform.position = LooksAt + new Vector3(0, 1, -12);
 			((BoxCollider)backstage.collider).isTrigger = true;
-			((BoxCollider)backstage.collider).size = new Vector3(6, 2, 6);
+			((BoxCollider)backstage.collider).size = new Vector3(8, 2, 12);	// room enough that the rockers' blows do not knock the player out
 			var stage = (AISpawner)Look("stage", new Vector3(0, 0, -16), typeof(AISpawner));
 			stage.preSpawn = stage.hasNoBody = true;
 			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };

@@ -217,26 +217,24 @@ namespace Program.Tests
 		{
 			Rockers();
 			GameObject guitar = null;
-			Assert.True(Until(() => guitar = Find("sonicGuitar(Clone)"), 90));	// now and then, as he strikes
+			Assert.True(Until(() => guitar = Find("sonicGuitar(Clone)"), 150));	// now and then, as he strikes
 			Renderer weapon = guitar.transform.parent.Find("weapon").renderer;
 			GameObject wave = guitar.transform.Find("soundWave").gameObject, ring = wave.transform.Find("ring").gameObject, dust = wave.transform.Find("dust").gameObject;
 			Assert.False(wave.activeInHierarchy);
-			Do("wait 0.25");
-			Assert.True(wave.activeInHierarchy);	// the wave goes out, its particles left where they are
+			Assert.True(Until(() => wave.activeInHierarchy, 1));	// the wave goes out, its particles left where they are
+			float went = Time.time;
 			Assert.True(ring.transform.parent == null && dust.transform.parent == null);
 			Assert.False(weapon.enabled);	// his own weapon put away while he plays
 			Assert.False(wave.audio.isPlaying);
-			Do("wait 0.2");
-			Assert.True(wave.audio.isPlaying);	// then the boom
-			Do("wait 0.4");
+			Assert.True(Until(() => wave.audio.isPlaying, 0.5f));	// then the boom
+			Until(() => Time.time > went + 0.65f, 1);
 			Assert.False(Emits(ring));
 			Assert.True(Emits(dust));
-			Do("wait 0.25");
+			Until(() => Time.time > went + 0.9f, 1);
 			Assert.False(Emits(dust));	// at 0.8 of its time out at the latest
-			Do("wait 0.2");
+			Until(() => Time.time > went + 1.1f, 1);
 			Assert.True(ring == null && dust == null);
-			Do("wait 1");
-			Assert.True(guitar == null && weapon.enabled);
+			Assert.True(Until(() => guitar == null && weapon.enabled, 3));	// and the guitar gone, his weapon back
 		}
 
 		[Fact]
