@@ -1,6 +1,7 @@
-// The looks of the story's levels: the first level's scenery that moves, flickers, sounds and breaks, what it hides far off
-// and its toon-shaded barrel, in a corner of their own ("lookSpawn", west of the other lanes, facing +z); the forest's night
-// lights (its moon and a street lamp, lit at dusk by the sun's GameTime).
+// The looks of the story's levels: the first level's scenery that moves, flickers, sounds and breaks, what it hides far off,
+// its toon-shaded barrel and a backstage behind, whose rocker twins share their packed textures and boom with their guitar,
+// in a corner of their own ("lookSpawn", west of the other lanes, facing +z); the forest's night lights (its moon and a street
+// lamp, lit at dusk by the sun's GameTime); the demo's scenery actor carrying a lantern.
 using UnityEngine;
 
 namespace Example
@@ -13,6 +14,7 @@ namespace Example
 		static void Effects(string level)
 		{
 			if (level == "forest") Night();
+			if (level == "kreation") LanternBearer();
 			if (level != "adobe_inside") return;
 			new GameObject("lookSpawn").transform.position = LooksAt;
 			((RotateObject)Look("windmill", new Vector3(-4, 0, 6), typeof(RotateObject))).rot = new Vector3(0, 2, 0);	// degrees a physics step
@@ -46,6 +48,61 @@ namespace Example
 			var barrel = (Renderer)Look("barrel", new Vector3(-5, 0, 2), typeof(IxleniaColour), typeof(Toonize)).renderer;
 			barrel.sharedMaterials = System.Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
 			((IxleniaColour)barrel.GetComponent(typeof(IxleniaColour))).baseMainColor = new Color(0.8f, 0.1f, 0.1f, 0.5f);
+			// behind the corner, the backstage: walked into, it shows its stage, which sends out its two rockers
+			var backstage = (areaTrigger)Obj("backstage", typeof(BoxCollider), typeof(areaTrigger)).GetComponent(typeof(areaTrigger));
+			backstage.transform.position = LooksAt + new Vector3(0, 1, -12);
+			((BoxCollider)backstage.collider).isTrigger = true;
+			((BoxCollider)backstage.collider).size = new Vector3(8, 2, 12);	// room enough that the rockers' blows do not knock the player out
+			var stage = (AISpawner)Look("stage", new Vector3(0, 0, -16), typeof(AISpawner));
+			stage.preSpawn = stage.hasNoBody = true;
+			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };
+			stage.spawnerQty = new[] { 2 };
+			FxChild("startPos", stage.transform, Vector3.zero);	// they come out facing the backstage
+			backstage.areagroups = new[] { stage.gameObject };
+			stage.gameObject.SetActive(false);
+		}
+
+		/// <summary>The demo's scenery actor, off the quest's ways: a figure the animation engine plays (the key is the demo's), a lantern
+		/// carried in its hand.</summary>
+		static void LanternBearer()
+		{
+			GameObject go = Obj("lanternBearer", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			go.transform.position = new Vector3(6, 0, -6);
+			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
+			ani.kmfPath = "kmf/"; ani.kmfFile = "lanternBearer"; ani.kafPath = "kaf/"; ani.kafFiles = new[] { "wave" };
+			ani.mntObj = new[] { FxChild("lantern", go.transform, new Vector3(0.3f, 1.2f, 0.4f), typeof(MeshFilter), typeof(MeshRenderer)) };
+			ani.mntName = new[] { "r_hand" };
+		}
+
+		/// <summary>A rocker: twins of one look (tagged "Player" in the prefab, so their spawn packs their two textures into one and
+		/// they share it), whose strike now and then brings out its guitar (rangeWeapon, when rangeWeapon2 is the "sonicboom"): its
+		/// sound wave goes out with a ring and dust that fade and go, then the boom.</summary>
+		static void Rocker(GameObject go)
+		{
+			Character(go);
+			go.tag = "Player";
+			go.AddComponent(typeof(PackTexture));
+			go.renderer.sharedMaterials = new[] { Skin("skin", Color.red), Skin("cloth", Color.blue) };
+			var ka = (IxleniaAttack)go.GetComponent(typeof(IxleniaAttack));
+			ka.Str = ka.Dex = 1;	// a band, not fighters: its strikes hurt little
+			ka.rangeWeapon2 = EngineHost.Prefab("sonicboom", null);
+			ka.rangeNode = "r_hand_mount";
+			ka.rangeWeapon = EngineHost.Prefab("sonicGuitar", g =>
+			{
+				GameObject wave = FxChild("soundWave", g.transform, Vector3.zero, typeof(AudioSource));
+				wave.audio.clip = new AudioClip { name = "boom" };
+				wave.audio.playOnAwake = false;
+				((TimedDeleteParticle)FxChild("ring", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 0.5f;
+				((TimedDeleteParticle)FxChild("dust", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 2;	// past its time out: 0.8 of it
+				wave.SetActive(false);
+				((sonicguitar)g.AddComponent(typeof(sonicguitar))).soundWaveFX = wave;
+			});
+		}
+		static Material Skin(string name, Color c)
+		{
+			Texture2D t = Tex(name, 4, 4);
+			t.SetPixels(System.Array.ConvertAll(new Color[16], x => c));
+			return new Material(Shader.Find("Toon/Basic")) { name = name, mainTexture = t };
 		}
 
 		/// <summary>A thing of the looks' corner with its model (its material named after it) and components; the last one given back.</summary>

@@ -1,5 +1,5 @@
-// The look and sound of the world: the levels' scenery scripts, music and sounds, the day's light, what is hidden far from
-// the player, and the shaders and lights other scripts set, in the example's levels (example/Effects.cs, Quests.cs) and
+// The look and sound of the world: the levels' scenery scripts and actors, music and sounds, effects that come and go, the
+// day's light, what is hidden far from the player, and the shaders, textures and lights other scripts set, in the example's levels (example/Effects.cs, Quests.cs) and
 // reached as a player reaches them. The renderer is not rebuilt: a test sees the state it keeps.
 using System;
 using System.Collections.Generic;
@@ -184,6 +184,77 @@ namespace Program.Tests
 			Assert.Equal(new Color(0.8f, 0.1f, 0.1f, 0.6f), m[2].color);
 			Assert.Same(((TextureTracker)Ks.GetComponent(typeof(TextureTracker))).toonCube, m[0].GetTexture("_ToonShade"));
 			Assert.Equal(Color.white, m[3].color);	// a shader not replaced keeps its colour
+		}
+
+		// Into the backstage behind the looks' corner, where the stage sends out its two rockers once it has seen the player
+		GameObject[] Rockers()
+		{
+			IntoStory("lookSpawn");
+			WalkTo(Example.Scenes.LooksAt + new Vector3(0, 0, -12), 1);
+			GameObject[] rockers = null;
+			Assert.True(Until(() => (rockers = GameObject.FindGameObjectsWithTag("Enemy")).Length == 2, 20));
+			foreach (GameObject r in rockers) EngineHost.Send(r, "loadMesh", null);	// their models, as the key would load them
+			Do("frames 2");
+			return rockers;
+		}
+
+		[Fact]
+		public void SpawnedTwinsPackTheirTexturesOnceAndShareThem()
+		{
+			GameObject[] twins = Rockers();
+			Material[] first = twins[0].renderer.sharedMaterials, second = twins[1].renderer.sharedMaterials;
+			Assert.Single(first);	// the skin and the cloth, of one shader, in one material
+			Assert.Same(first[0], second[0]);
+			var atlas = (Texture2D)first[0].mainTexture;
+			Assert.Equal(Color.red, atlas.GetPixel(0, 0));	// both textures in it, side by side
+			Assert.Equal(Color.blue, atlas.GetPixel(atlas.width - 1, 0));
+		}
+
+		static bool Emits(GameObject go) { return ((ParticleEmitter)go.GetComponent(typeof(ParticleEmitter))).emit; }
+
+		[Fact]
+		public void ARockersGuitarSendsOutItsSoundWaveWhoseParticlesFadeAndGo()
+		{
+			Rockers();
+			GameObject guitar = null;
+			Assert.True(Until(() => guitar = Find("sonicGuitar(Clone)"), 150));	// now and then, as he strikes
+			Renderer weapon = guitar.transform.parent.Find("weapon").renderer;
+			GameObject wave = guitar.transform.Find("soundWave").gameObject, ring = wave.transform.Find("ring").gameObject, dust = wave.transform.Find("dust").gameObject;
+			Assert.False(wave.activeInHierarchy);
+			Assert.True(Until(() => wave.activeInHierarchy, 1));	// the wave goes out, its particles left where they are
+			float went = Time.time;
+			Assert.True(ring.transform.parent == null && dust.transform.parent == null);
+			Assert.False(weapon.enabled);	// his own weapon put away while he plays
+			Assert.False(wave.audio.isPlaying);
+			Assert.True(Until(() => wave.audio.isPlaying, 0.5f));	// then the boom
+			Until(() => Time.time > went + 0.65f, 1);
+			Assert.False(Emits(ring));
+			Assert.True(Emits(dust));
+			Until(() => Time.time > went + 0.9f, 1);
+			Assert.False(Emits(dust));	// at 0.8 of its time out at the latest
+			Until(() => Time.time > went + 1.1f, 1);
+			Assert.True(ring == null && dust == null);
+			Assert.True(Until(() => guitar == null && weapon.enabled, 3));	// and the guitar gone, his weapon back
+		}
+
+		[Fact]
+		public void InTheDemoASceneryActorPlaysItsAnimationAndCarriesItsLanternInItsHand()
+		{
+			Game.Start(true);	// the demo, its menu, Play
+			Do("wait 6", "click play");
+			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
+			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "frames 2");
+			Assert.Equal("kreation", Application.loadedLevelName);
+			var bearer = (KWASAni)Find("lanternBearer").GetComponent(typeof(KWASAni));
+			Transform lantern = bearer.transform.Find("lantern");
+			int frame = bearer.getCurrentFrame();
+			Do("wait 0.5");
+			Assert.Equal(0, bearer.getAniIdx());	// its animation, played on
+			Assert.NotEqual(frame, bearer.getCurrentFrame());
+			var at = new Vector3[1];
+			bearer.getDorberaNodeInfo(bearer.getNodeIdx("r_hand"), at, new Quaternion[1]);
+			Assert.Equal(at[0], lantern.localPosition);	// the lantern where the hand is, not where it was laid
+			Assert.NotEqual(new Vector3(0.3f, 1.2f, 0.4f), lantern.localPosition);
 		}
 
 		static void Write(string path, Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
