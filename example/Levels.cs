@@ -98,6 +98,7 @@ namespace Example
 			switch (p[0])
 			{
 				case "_selectIxlenia":
+					return EngineHost.Prefab(p[p.Length - 1], Doll);
 				case "_netplayers":
 				case "_henchies":
 					return EngineHost.Prefab(p[p.Length - 1], Character);
@@ -105,7 +106,9 @@ namespace Example
 					if (p[1].EndsWith("TeamFlag")) return EngineHost.Prefab(p[1], go => { var f = new GameObject("flag"); f.transform.parent = go.transform; f.AddComponent(typeof(MeshFilter)); f.AddComponent(typeof(MeshRenderer)); });
 					return null;
 				case "inventory":	// an item as the inventory window shows it: its model
-					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); });
+					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); if (IsPiece(go.name)) Looks(go); });
+				case "armour":	// a piece of armour as it mounts on a character
+					return Armour(p[p.Length - 1]);
 				case "worldinventory":	// an item lying in the world, picked up with a click or the action key
 					return EngineHost.Prefab(p[p.Length - 1], go => { go.tag = "item"; foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(AudioSource), typeof(MouseOverObj), typeof(pickup) }) go.AddComponent(t); var moo = (MouseOverObj)go.GetComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; Dyeable(go); });
 				case "magic":	// a spell's effect; on the action bar its icon's mouse-over text (slots.setupMouseOvers); a cast's ball flies

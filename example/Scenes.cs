@@ -81,6 +81,7 @@ namespace Example
 		static IxleniaSelect PlayerSelect()
 		{
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
+			go.transform.position = new Vector3(0, 1, -3);	// its camera is the paper doll's, which stands at the origin
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
 			ks.col_img = Tex("col_img", 32, 32);	// the colour swatch's mask: a swatch is 32x32
 			ks.realm_skins = new Texture2D[Realms.Length];	// a palette per realm: its colours in 32 px cells, 7 across and 10 down as the colour window lays them out

@@ -25,7 +25,7 @@ namespace Example
 		static void Shops()
 		{
 			// first row (z = -9): the pile of things to pick up, the gold, the sell bin, the stand
-			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("shirt", 3.5f, -10, 1);
+			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("dorbera_a0", 3.5f, -10, 1);
 			Lying("krajules", 12, -9, 150);
 			var bin = (sellTrigger)Box("sellBin", 20, -9, typeof(sellTrigger)).GetComponent(typeof(sellTrigger));
 			bin.stock = new[] { Prefab("worldinventory/apple"), Prefab("worldinventory/hpotion") };
@@ -86,12 +86,12 @@ namespace Example
 			return go;
 		}
 
-		/// <summary>A world item dyed through its mask (the shirt): its own texture and the mask (textures/inventory/masks/shirtMask).</summary>
+		/// <summary>A world item dyed through its mask (the clothes dorbera_a0): its own texture and the mask (textures/inventory/masks/dorbera_a0Mask).</summary>
 		static void Dyeable(GameObject go)
 		{
-			if (go.name != "shirt") return;
-			go.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Tex("shirt", 4, 4) };
-			((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Tex("shirtMask", 4, 4);
+			if (go.name != "dorbera_a0") return;
+			go.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Tex("dorbera_a0", 4, 4) };
+			((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Tex("dorbera_a0Mask", 4, 4);
 		}
 	}
 }

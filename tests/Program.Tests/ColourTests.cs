@@ -62,11 +62,11 @@ namespace Program.Tests
 
 		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
 
-		// a world item (worldinventory/shirt, the layout's dyeable item) of the given colour: its mask's file marks the left half
+		// a world item (worldinventory/dorbera_a0, the layout's dyeable clothes) of the given colour: its mask's file marks the left half
 		static GameObject Shirt(Color clr)
 		{
-			if (!File.Exists("textures/inventory/masks/shirtMask.png")) Png("textures/inventory/masks/shirtMask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
-			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/shirt", typeof(GameObject)));
+			if (!File.Exists("textures/inventory/masks/dorbera_a0Mask.png")) Png("textures/inventory/masks/dorbera_a0Mask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
+			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/dorbera_a0", typeof(GameObject)));
 			item.GetComponent<CE_SkinRemove>().clrs[0] = clr;
 			return item;
 		}
@@ -102,7 +102,7 @@ namespace Program.Tests
 			Do("wait 1.2");
 			Columns(red, Red, "XX..");	// spawned with their colours: coloured through the mask
 			Columns(green, Green, "XX..");
-			Assert.Equal("shirt", plain.renderer.material.mainTexture.name);	// no colour: its own texture
+			Assert.Equal("dorbera_a0", plain.renderer.material.mainTexture.name);	// no colour: its own texture
 			UnityEngine.Object.Destroy(plain);
 			EngineHost.Send(sender, "OnTriggerEnter", red.collider);
 			EngineHost.Send(receiver, "OnTriggerEnter", green.collider);

@@ -13,44 +13,6 @@ namespace Program.Tests
 	{
 		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
-		static void Run(Host game, params string[] commands) { foreach (string c in commands) Assert.True(game.Execute(c), c); }
-
-		// Story mode for a game started again, as IntoStory goes there.
-		static void InLevel(Host game)
-		{
-			Run(game, "wait 6", "click play", "wait 2", "press Space", "frames 2");
-			if (Drawn("English")) Run(game, "click English");
-			Run(game, "wait 1.5");
-			BehindTheLicence(game);
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Run(game, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !Player; i++) Run(game, "frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
-			Run(game, "frames 2");
-		}
-
-		// An item lying in front of the player, as a level or a drop leaves it.
-		GameObject Lay(string item, int qty)
-		{
-			GameObject go = null;
-			Transform p = Player.transform;
-			EngineHost.Layout(() =>
-			{
-				go = (GameObject)Object.Instantiate(Resources.Load("worldinventory/" + item, typeof(GameObject)), p.position + p.forward * 2 + Vector3.up, Quaternion.identity);
-				((pickup)go.GetComponent(typeof(pickup))).qty = qty;
-			});
-			return go;
-		}
-
-		// A click where the player's camera sees the object.
-		void ClickOn(GameObject go)
-		{
-			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(go.transform.position);
-			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Do("move " + at, "wait 0.3", "click " + at, "wait 0.5");
-		}
-
 		void Drag(string from, string to) { Do("move " + from, "hold Mouse0", "frames 1", "move " + to, "frames 1", "release Mouse0", "frames 1"); }
 
 		// The top window in the middle, dragged by its title bar to the left side; a click in a window gives it the focus.
@@ -77,44 +39,46 @@ namespace Program.Tests
 			Pile();	// two stacks of potions, 3 and 2, apples …
 			Do("press I", "frames 2");
 			Drag("480 224", "480 352");	// the apples from the second cell two rows down
-			Do("press I", "frames 2", "quit");
-			var again = new Host(Output);
-			again.Start();
-			InLevel(again);
+			Do("press I", "frames 2");
+			RunAgain();
+			IntoStory();
 			Assert.False(Drawn("x 5"));
-			Run(again, "press I", "frames 2");
+			Do("press I", "frames 2");
 			Assert.Equal(new Rect(384, 192, 64, 64), At("x 5"));	// one stack
 			Assert.Equal(new Vector3(32, 32, 10), Seen("hpotion"));
 			Assert.Equal(new Rect(448, 320, 64, 64), At("x 2"));
 			Assert.Equal(new Vector3(96, 160, 10), Seen("apple"));
-			Run(again, "press I", "frames 2");
+			Do("press I", "frames 2");
 			Assert.False(Drawn("x 5"));
-			again.Execute("quit");
 		}
 
 		[Fact]
-		public void AnArmourPieceDroppedOnThePaperDollIsWornAndAClickOnItTakesItOff()
+		public void AnArmourPieceDroppedOnThePaperDollIsMountedAndAClickOnItTakesItOff()
 		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
+			Ks.newGame();	// a character made in New Ixlenia (the button waits for the model behind the key): it has the ear cuffs' colour rows
+			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5", "click save", "wait 1.5");
+			RunAgain();
 			IntoStory();
 			Pile();	// with an ear cuff, in the third cell
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();	// the paper doll, from over the inventory
 			Do(ClickMiddle, "frames 1");
 			Drag("544 224", "160 300");
-			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn
+			Assert.Contains("inv\t2\tearCuffL1\t1\t1\t", Saved);	// worn: its texture in the left ear's row
+			Assert.Contains("surf\t2\t18\t1\t0\t0\t0\n", Saved);
 			Assert.Null(Seen("earCuffL1"));
-			// the worn piece on the doll, as the character's model holds it, where the paper doll's camera shows it
-			Ray ray = Ks.camera.ScreenPointToRay(new Vector3(160, UnityEngine.Screen.height - 300, 0));
-			EngineHost.Layout(() =>
-			{
-				var mount = new GameObject("earCuffL1");
-				mount.transform.parent = Ks.getPaperDoll(0).transform;
-				var mesh = new GameObject("mesh", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
-				mesh.transform.parent = mount.transform;
-				mesh.transform.position = ray.GetPoint(2);
-			});
-			Do("move 160 300", "frames 1", "click 160 300", "frames 1");
-			Assert.Contains("inv\t1\tearCuffL1\t1\t0\t", Saved);
+			GameObject doll = Ks.getPaperDoll(0);
+			Assert.NotNull(Player.transform.Find("earCuffL1"));	// mounted on the player and on the doll
+			Transform cuff = doll.transform.Find("earCuffL1/mesh");
+			EngineHost.Send(doll, "init", null);	// the doll's mesh, as KWASAni loads it once the key has come
+			Vector3 s = Ks.camera.WorldToScreenPoint(cuff.position);	// where the doll's camera shows it
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Do("move " + at, "frames 1", "click " + at, "frames 1");
+			Assert.Contains("inv\t2\tearCuffL1\t1\t0\t", Saved);
+			Assert.DoesNotContain("surf\t2\t18\t1\t", Saved);
+			Assert.False(cuff || Player.transform.Find("earCuffL1"));
 			Assert.NotNull(Seen("earCuffL1"));
 		}
 
@@ -234,13 +198,13 @@ namespace Program.Tests
 		public void ClothesDroppedOnAPaperDollWithoutTheirKindGoBackToTheirCell()
 		{
 			IntoStory();
-			ClickOn(Lay("dorbera_a0", 1));
+			Pile();	// with clothes, in the fifth cell
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();
 			Do(ClickMiddle, "frames 1");
-			Drag("416 224", "160 300");
-			Assert.Equal(new Vector3(32, 32, 10), Seen("dorbera_a0"));
-			Assert.Contains("inv\t1\tdorbera_a0\t1\t0\t", Saved);
+			Drag("416 288", "160 300");
+			Assert.Equal(new Vector3(32, 96, 10), Seen("dorbera_a0"));
+			Assert.Contains("inv\t1\tdorbera_a0\t1\t0\t4\t", Saved);
 		}
 	}
 }
