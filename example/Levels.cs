@@ -106,7 +106,7 @@ namespace Example
 					if (p[1].EndsWith("TeamFlag")) return EngineHost.Prefab(p[1], go => { var f = new GameObject("flag"); f.transform.parent = go.transform; f.AddComponent(typeof(MeshFilter)); f.AddComponent(typeof(MeshRenderer)); });
 					return null;
 				case "inventory":	// an item as the inventory window shows it: its model
-					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); if (IsPiece(go.name)) Looks(go); });
+					return EngineHost.Prefab(p[p.Length - 1], go => { go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer)); if (IsPiece(go.name)) Looks(go); Dyeable(go); });
 				case "armour":	// a piece of armour as it mounts on a character
 					return Armour(p[p.Length - 1]);
 				case "worldinventory":	// an item lying in the world, picked up with a click or the action key

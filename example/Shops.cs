@@ -24,7 +24,7 @@ namespace Example
 		/// <summary>The first level's things (laid out after its standard objects, so that they start after the player is in).</summary>
 		static void Shops()
 		{
-			// first row (z = -9): the pile of things to pick up, the gold, the sell bin, the stand
+			// first row (z = -9): the pile of things to pick up, the gold, the sell bin, the stand, the dye pads
 			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("dorbera_a0", 3.5f, -10, 1);
 			Lying("krajules", 12, -9, 150);
 			var bin = (sellTrigger)Box("sellBin", 20, -9, typeof(sellTrigger)).GetComponent(typeof(sellTrigger));
@@ -36,6 +36,14 @@ namespace Example
 			var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
 			set.stock = new[] { Prefab("worldinventory/mpotion") }; set.krajulesPerLevel = new[] { 30 }; set.qtyPerLevel = new[] { 2 };
 			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
+			// the dye pads (x = 36): clothes dropped on the receiver take the colours of those on the sender, and both go into the
+			// level's shared stash (World.cs's sharedChest); red and green clothes lie between them
+			var send = (dyeSenderTrigger)Box("dyeSender", 34.5f, -9, typeof(dyeSenderTrigger)).GetComponent(typeof(dyeSenderTrigger));
+			var take = (dyeRecieverTrigger)Box("dyeReciever", 37.5f, -9, typeof(dyeRecieverTrigger)).GetComponent(typeof(dyeRecieverTrigger));
+			send.dyeReciever = take.gameObject; take.dyeSender = send.gameObject;
+			send.shareTriggerObj = take.shareTriggerObj = GameObject.Find("sharedChest");
+			((CE_SkinRemove)Lying("dorbera_a0", 36, -9.5f, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.red;
+			((CE_SkinRemove)Lying("dorbera_a0", 36, -10, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.green;
 
 			// second row (z = -18): the dye vendor, a chest, a paid chest, the shopkeeper; the closet on the other side (x = -8)
 			((dyeVenderTrig)Box("dyeVender", 0, -18, typeof(dyeVenderTrig)).GetComponent(typeof(dyeVenderTrig))).paperDollSpawner = Put("paperDollSpawner", 0, -20);
@@ -48,11 +56,12 @@ namespace Example
 		}
 
 		/// <summary>An item lying in the world (worldinventory/…), that many of it.</summary>
-		static void Lying(string item, float x, float z, int qty)
+		static GameObject Lying(string item, float x, float z, int qty)
 		{
 			var go = (GameObject)Object.Instantiate(Prefab("worldinventory/" + item));
 			go.transform.position = new Vector3(x, 1, z);
 			((pickup)go.GetComponent(typeof(pickup))).qty = qty;
+			return go;
 		}
 
 		/// <summary>A chest (tag chest) with its lid, and what it spills once opened.</summary>
@@ -86,7 +95,8 @@ namespace Example
 			return go;
 		}
 
-		/// <summary>A world item dyed through its mask (the clothes dorbera_a0): its own texture and the mask (textures/inventory/masks/dorbera_a0Mask).</summary>
+		/// <summary>An item dyed through its mask (the clothes dorbera_a0, in the world and in the inventory): its own texture and the mask
+		/// (textures/inventory/masks/dorbera_a0Mask).</summary>
 		static void Dyeable(GameObject go)
 		{
 			if (go.name != "dorbera_a0") return;

@@ -62,15 +62,6 @@ namespace Program.Tests
 
 		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
 
-		// a world item (worldinventory/dorbera_a0, the layout's dyeable clothes) of the given colour: its mask's file marks the left half
-		static GameObject Shirt(Color clr)
-		{
-			if (!File.Exists("textures/inventory/masks/dorbera_a0Mask.png")) Png("textures/inventory/masks/dorbera_a0Mask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
-			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/dorbera_a0", typeof(GameObject)));
-			item.GetComponent<CE_SkinRemove>().clrs[0] = clr;
-			return item;
-		}
-
 		// the colour of each of a texture's four columns: X the given colour, . the blank texture (white)
 		static void Columns(GameObject model, Color clr, string cols)
 		{
@@ -82,40 +73,49 @@ namespace Program.Tests
 			}
 		}
 
-		[Fact]
-		public void DyePadsColourAnItemAndTheSharedStashKeepsItemsColours()
+		// the clothes (dorbera_a0) lying within 2 m of the place, of that colour
+		static GameObject Clothes(Vector3 at, Color clr)
 		{
-			Do("wait 6", "click play", "wait 2");
-			GameObject share = null, sender = null, receiver = null;
-			EngineHost.Layout(() =>
-			{
-				Scenes.Obj("_stuff", typeof(PerformanceTweak));
-				share = Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger));
-				sender = Scenes.Obj("dyeSender", typeof(BoxCollider), typeof(dyeSenderTrigger));
-				receiver = Scenes.Obj("dyeReciever", typeof(BoxCollider), typeof(dyeRecieverTrigger));
-				sender.GetComponent<dyeSenderTrigger>().dyeReciever = receiver;
-				sender.GetComponent<dyeSenderTrigger>().shareTriggerObj = share;
-				receiver.GetComponent<dyeRecieverTrigger>().dyeSender = sender;
-				receiver.GetComponent<dyeRecieverTrigger>().shareTriggerObj = share;
-			});
-			GameObject red = Shirt(Red), green = Shirt(Green), plain = Shirt(new Color());
-			Do("wait 1.2");
-			Columns(red, Red, "XX..");	// spawned with their colours: coloured through the mask
-			Columns(green, Green, "XX..");
-			Assert.Equal("dorbera_a0", plain.renderer.material.mainTexture.name);	// no colour: its own texture
-			UnityEngine.Object.Destroy(plain);
-			EngineHost.Send(sender, "OnTriggerEnter", red.collider);
-			EngineHost.Send(receiver, "OnTriggerEnter", green.collider);
-			Do("wait 0.2");
-			Columns(green, Red, "XX..");
+			return UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => c.clrs[0] == clr && (c.transform.position - at).magnitude < 2).gameObject;
+		}
 
-			// both went into the stash: laid out again, it holds them with their colours
-			UnityEngine.Object.Destroy(share); UnityEngine.Object.Destroy(red); UnityEngine.Object.Destroy(green);
-			EngineHost.Layout(() => Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger)));
+		// the clothes in the inventory's cell dropped where the player stands, onto the pad there (as they fall into it)
+		GameObject DropOn(string cell, GameObject pad)
+		{
+			Do("press I", "frames 2", "move " + cell, "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1");
+			if (Drawn("Yes")) Do("move 800 400", "click Yes", "frames 1");
+			Do("press I", "frames 2");
+			GameObject item = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => (c.transform.position - Player.transform.position).magnitude < 2).gameObject;
+			EngineHost.Send(pad, "OnTriggerEnter", item.collider);
+			return item;
+		}
+
+		[Fact]
+		public void DyePadsColourClothesAndTheSharedStashKeepsTheirColours()
+		{
+			Png("textures/inventory/masks/dorbera_a0Mask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));	// the clothes' mask marks the left half
+			IntoStory();
+			GameObject sender = GameObject.Find("dyeSender"), receiver = GameObject.Find("dyeReciever");
 			Do("wait 1.2");
-			CE_SkinRemove[] items = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().ToArray();
-			Assert.Equal(2, items.Length);
-			Columns(items.Single(i => i.clrs[0] == Red).gameObject, Red, "XX..");
+			Columns(Clothes(sender.transform.position, Red), Red, "XX..");	// laid out with their colours: coloured through the mask
+			Columns(Clothes(receiver.transform.position, Green), Green, "XX..");
+			Assert.Equal("dorbera_a0", Clothes(new Vector3(4, 1, -9), new Color()).renderer.material.mainTexture.name);	// the pile's, with none: its own texture
+			Visit("dyeSender");
+			Do("press Tab", "frames 2");	// both picked up: the red in the first cell, the green in the second
+			WalkTo(sender.transform.position, 0.3f);
+			DropOn("416 224", sender);
+			WalkTo(receiver.transform.position, 0.3f);
+			GameObject dyed = DropOn("480 224", receiver);
+			Do("wait 0.2");
+			Columns(dyed, Red, "XX..");
+
+			// both went into the stash: laid out again, it holds them with the colours they came in with
+			RunAgain();
+			IntoStory();
+			Do("wait 1.2");
+			Vector3 stash = GameObject.Find("sharedChest").transform.position;
+			Columns(Clothes(stash, Red), Red, "XX..");
+			Columns(Clothes(stash, Green), Green, "XX..");
 		}
 
 		// the character models' art as test data: a model's one material "body" with the masks of its skin (first column of
