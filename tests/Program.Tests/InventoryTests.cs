@@ -152,32 +152,60 @@ namespace Program.Tests
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
 		}
 
+		// The items lying within 3 m of the place, by name.
+		static string[] Lying(Vector3 at) { return Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - at).magnitude < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
+		static readonly string[] Armour = { "armBracerL", "armBracerR", "earCuffL1", "earCuffL2", "earCuffL3", "earCuffR1", "earCuffR2", "earCuffR3", "legBracerL", "legBracerR" };
+
 		[Fact]
-		public void AnEnemyKilledLeavesItemsToPickUp()
+		public void OgresStruckDownInTheTheatreLeaveItemsToPickUp()
 		{
-			IntoStory();
-			Transform p = Player.transform;
-			GameObject fire = null;
-			EngineHost.Layout(() => ((damageTrig)(fire = new GameObject("fire", typeof(BoxCollider))).AddComponent(typeof(damageTrig))).damagePercent = 1);
-			pickup loot = null;
-			System.Func<pickup[]> near = () => Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - p.position).magnitude < 4).ToArray();	// not the level's own
-			for (int i = 0; i < 10 && !loot; i++)	// a monster leaves krajules or a potion, often both, now and then nothing
+			IntoStory("fightSpawn");
+			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
+			Do("wait 3", "hold W");	// into the ogres' spawner ahead: its battle theatre
+			Assert.True(Until(() => Player.transform.position.y > 9000, 15));
+			Do("release W");
+			var fell = new System.Collections.Generic.List<Vector3>();
+			Assert.True(Until(() =>	// each struck down in turn, faced; where it fell
 			{
-				var foe = (GameObject)Object.Instantiate(Ks.LoadResource("_henchies", "Krei", typeof(GameObject)), p.position + p.forward * 2, p.rotation);
-				foe.tag = "Enemy";
-				((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IxleniaSelect_ID = -1;
-				Do("frames 1");
-				EngineHost.Send(fire, "OnTriggerEnter", foe.collider);	// it walks into the fire
-				Do("frames 2");
-				Assert.True(((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());
-				loot = near().FirstOrDefault();
-			}
-			string[] names = near().Select(o => o.name.Replace("(Clone)", "")).ToArray();
-			Assert.All(names, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));	// and the loot tables' skribe and armour
-			Assert.True((loot.transform.position - (p.position + p.forward * 2)).magnitude < 1.5f);	// where it fell
-			Do("press Tab", "frames 2", "press I", "frames 2");	// the action key picks up what lies near
-			Assert.Empty(near());
-			Assert.All(names, n => Assert.NotNull(Seen(n)));
+				foreach (GameObject e in GameObject.FindGameObjectsWithTag("Enemy"))
+				{
+					var ka = (IxleniaAttack)e.GetComponent(typeof(IxleniaAttack));
+					if (ka.IsDead()) { if (!fell.Any(f => (f - e.transform.position).magnitude < 0.1f)) fell.Add(e.transform.position); continue; }
+					EngineHost.Send(e, "loadMesh", null);	// its model, behind the key
+					Vector3 at = e.transform.position; at.y = Player.transform.position.y;
+					Player.transform.LookAt(at);
+					if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
+					return false;
+				}
+				return GameObject.Find("theatreExit");
+			}, 60));
+			string[] loot = fell.SelectMany(Lying).ToArray();	// krajules or a potion, often both, now and then nothing; the loot tables' skribe and armour
+			Assert.NotEmpty(loot);
+			Assert.All(loot, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));
+			Do("press Tab", "frames 2");	// the action key picks up what lies near
+			Assert.Empty(fell.SelectMany(Lying));
+			Assert.All(loot.Where(n => n != "krajules"), n => Assert.Contains("inv\t1\t" + n + "\t", Saved));
+		}
+
+		[Fact]
+		public void ABossThatFallsLeavesTheLootTablesArmourAndGold()
+		{
+			IntoStory("fightSpawn");
+			var boss = (KaBoss)GameObject.Find("boss").GetComponent(typeof(KaBoss));
+			GameObject hive = GameObject.Find("hive"), dead = boss.deadVersion;	// the boss's key, 1.5 m ahead
+			Vector3 eyes = boss.eyes.transform.position;
+			Do("wait 1.5", "press F");	// the weapon drawn
+			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));
+			for (int i = 0; i < 20 && hive; i++) { Do("press Alpha1"); Until(() => !hive, 3); }
+			Assert.True(Until(() => dead.activeSelf, 30));	// it fell
+			string[] loot = Lying(eyes);
+			Assert.Contains("krajules", loot);
+			Assert.True(loot.Count(n => n == "earCuffL1") >= 2);	// two or more of the tables' armour (InventoryCam's AdultStuff), and random pieces
+			Assert.All(loot, n => Assert.Contains(n, Armour.Concat(new[] { "krajules" })));
+			WalkTo(eyes, 2);
+			Do("press Tab", "frames 2");
+			Assert.Empty(Lying(eyes));
+			Assert.Contains("inv\t1\tearCuffL1\t", Saved);
 		}
 
 		[Fact]
