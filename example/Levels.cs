@@ -126,9 +126,10 @@ namespace Example
 		/// moves and fights by.</summary>
 		static void Character(GameObject go)
 		{
-			foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(CharacterController), typeof(NetworkView), typeof(NetworkInterpolatedTransform), typeof(NetworkSyncStates), typeof(AudioListener), typeof(KWASAnimate), typeof(SOLTANIASound), typeof(ColourEngine), typeof(IxleniaControls), typeof(IxleniaAttack), typeof(spells) })
+			foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(CharacterController), typeof(NetworkView), typeof(NetworkInterpolatedTransform), typeof(NetworkSyncStates), typeof(AudioListener), typeof(KWASAnimate), typeof(SOLTANIASound), typeof(ColourEngine), typeof(PackTexture), typeof(IxleniaControls), typeof(IxleniaAttack), typeof(spells) })
 				Art(go.AddComponent(t));
 			go.renderer.sharedMaterial = Body();
+			Masks(go);
 			((Behaviour)go.GetComponent(typeof(NetworkInterpolatedTransform))).enabled = false;	// enabled on remote peers only
 			var kc = (IxleniaControls)go.GetComponent(typeof(IxleniaControls));
 			kc.overRideAni = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;	// no animation forced (the field's 0 is KE_root)

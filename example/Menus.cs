@@ -271,6 +271,7 @@ namespace Example
 			{
 				GameObject ix = Obj("Ixlenia", typeof(MeshRenderer), typeof(ColourEngine));
 				ix.renderer.sharedMaterial = Body();
+				Masks(ix);
 				ix.transform.parent = go.transform;
 			});
 		}

@@ -95,13 +95,21 @@ namespace Example
 			return go;
 		}
 
-		/// <summary>An item dyed through its mask (the clothes dorbera_a0, in the world and in the inventory): its own texture and the mask
-		/// (textures/inventory/masks/dorbera_a0Mask).</summary>
+		/// <summary>An item dyed through its mask (the clothes dorbera_a0, in the world and in the inventory; a model's body part, its
+		/// "inventory/MODEL_body"): its own texture and the mask (textures/inventory/masks/dorbera_a0Mask, textures/MODEL/masks/MODEL_bodyMask).</summary>
 		static void Dyeable(GameObject go)
 		{
-			if (go.name != "dorbera_a0") return;
-			go.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Tex("dorbera_a0", 4, 4) };
-			((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Tex("dorbera_a0Mask", 4, 4);
+			if (go.name != "dorbera_a0" && !go.name.EndsWith("_body")) return;
+			go.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Tex(go.name, 4, 4) };
+			((CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove))).masks[0] = Tex(go.name + "Mask", 4, 4);
+		}
+
+		/// <summary>A model's colour masks (textures/MODEL/masks/…): its skin's and its make-up's (the eyes).</summary>
+		public static void Masks(GameObject model)
+		{
+			var ce = (ColourEngine)model.GetComponent(typeof(ColourEngine));
+			ce.skinMasks = new[] { Tex("skinMask", 4, 4) };
+			ce.faceMasks[0] = Tex("eyeMask", 4, 4);
 		}
 	}
 }

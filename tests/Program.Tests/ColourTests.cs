@@ -62,13 +62,13 @@ namespace Program.Tests
 
 		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
 
-		// the colour of each of a texture's four columns: X the given colour, . the blank texture (white)
-		static void Columns(GameObject model, Color clr, string cols)
+		// the colour of each quarter of a texture, across: X the given colour, . the blank texture (white)
+		static void Columns(GameObject model, Color clr, string cols) { Columns((Texture2D)model.renderer.material.mainTexture, clr, cols); }
+		static void Columns(Texture2D tex, Color clr, string cols)
 		{
-			var tex = (Texture2D)model.renderer.material.mainTexture;
 			for (int x = 0; x < 4; x++)
 			{
-				Color c = tex.GetPixel(x, 0), e = cols[x] == 'X' ? clr : Color.white;
+				Color c = tex.GetPixel(x * tex.width / 4, 0), e = cols[x] == 'X' ? clr : Color.white;
 				Assert.True(Mathf.Abs(c.r - e.r) < 0.01f && Mathf.Abs(c.g - e.g) < 0.01f && Mathf.Abs(c.b - e.b) < 0.01f, tex.name + " column " + x + ": " + c);
 			}
 		}
@@ -118,29 +118,13 @@ namespace Program.Tests
 			Columns(Clothes(stash, Green), Green, "XX..");
 		}
 
-		// the character models' art as test data: a model's one material "body" with the masks of its skin (first column of
-		// the texture) and eyes (second), and its body part (inventory/dorbera_body) whose mask marks the right half
-		static void DorberaArt(string model)
+		// the masks of the models' art as test data (example/Shops.cs names them): Dorbera's skin (the first quarter of its texture),
+		// make-up (the second) and body part (inventory/dorbera_body, the right half)
+		static void DorberaMasks()
 		{
 			Png("textures/dorbera/masks/skinMask.png", 4, 4, (x, y) => (byte)(x == 0 ? 255 : 0));
 			Png("textures/dorbera/masks/eyeMask.png", 4, 4, (x, y) => (byte)(x == 1 ? 255 : 0));
-			Png("textures/dorbera/masks/clothMask.png", 4, 4, (x, y) => (byte)(x >= 2 ? 255 : 0));
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path => path == model ? EngineHost.Prefab("Dorbera", go =>
-			{
-				GameObject ix = go;
-				if (model.StartsWith("newIxlenia/")) (ix = new GameObject("Ixlenia")).transform.parent = go.transform;
-				((MeshRenderer)ix.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "body", mainTexture = Scenes.Tex("body", 4, 4) };
-				var ce = (ColourEngine)ix.AddComponent(typeof(ColourEngine));
-				ce.skinMasks = new[] { Scenes.Tex("skinMask", 4, 4) };
-				ce.faceMasks[0] = Scenes.Tex("eyeMask", 4, 4);
-			}) : path == "inventory/dorbera_body" ? EngineHost.Prefab("dorbera_body", go =>
-			{
-				((MeshRenderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Scenes.Tex("bodyIcon", 4, 4) };
-				var part = (CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove));
-				part.masks[0] = Scenes.Tex("clothMask", 4, 4);
-				part.clrGrp = null;	// as Unity leaves it: skin_clr_s is not [Serializable]
-			}) : scene(path);
+			Png("textures/dorbera/masks/dorbera_bodyMask.png", 4, 4, (x, y) => (byte)(x >= 2 ? 255 : 0));
 		}
 
 		static readonly Color Skin = new Color(0.6f, 0.4f, 0.3f, 1);	// the first colour of the first realm's palette
@@ -148,7 +132,7 @@ namespace Program.Tests
 		[Fact]
 		public void ColoursChosenForANewIxleniaColourItsSkinMakeUpAndBodyPartThroughTheirMasks()
 		{
-			DorberaArt("newIxlenia/Dorbera");
+			DorberaMasks();
 			ToStartScreen();
 			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
 			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
@@ -164,13 +148,12 @@ namespace Program.Tests
 		[Fact]
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
-			DorberaArt("_selectIxlenia/Dorbera");
+			DorberaMasks();
 			ToStartScreen();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
 			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
 			GameObject player = GameObject.FindWithTag("Player");
-			player.AddComponent(typeof(PackTexture));
 			EngineHost.Send(player, "loadMesh", null);	// its mesh, as KWASAnimate loads it once the key has come (GameTest.IntoStory)
 			Vector3 vendor = GameObject.Find("dyeVender").transform.position;	// behind the spawn (example/Shops.cs)
 			WalkTo(vendor, 0.5f);	// into the vendor's booth
@@ -185,7 +168,7 @@ namespace Program.Tests
 			Assert.Equal(new[] { "0", "Dorbera_" + Ks.getDBID(0) }, new[] { cached[0], cached[1] });
 			var saved = new Texture2D(1, 1);
 			Assert.True(saved.LoadImage(Convert.FromHexString(cached[2])));
-			Assert.Equal(new[] { Skin.r, 1, Skin.r, Skin.r }, Enumerable.Range(0, 4).Select(x => (float)Math.Round(saved.GetPixel(x, 0).r, 2)));
+			Columns(saved, Skin, "X.XX");
 
 			// saved: the next visit's doll has the colours
 			WalkTo(vendor + new Vector3(0, 0, 5), 0.5f);
