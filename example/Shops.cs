@@ -105,7 +105,7 @@ namespace Example
 		}
 
 		/// <summary>A model's colour masks (textures/MODEL/masks/…): its skin's and its make-up's (the eyes).</summary>
-		public static void Masks(GameObject model)
+		static void Masks(GameObject model)
 		{
 			var ce = (ColourEngine)model.GetComponent(typeof(ColourEngine));
 			ce.skinMasks = new[] { Tex("skinMask", 4, 4) };
