@@ -82,6 +82,7 @@ namespace Example
 		static IxleniaSelect PlayerSelect()
 		{
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
+			go.transform.position = new Vector3(0, 1, -3);	// its camera is the paper doll's, which stands at the origin
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
 			ks.timeOfDay = 170;	// the story's day begins late in the afternoon: dusk (180) comes ten seconds into an outdoor level
 			var tt = (TextureTracker)go.GetComponent(typeof(TextureTracker));	// the toon shaders (Toonize) and the shaders they replace

@@ -62,85 +62,69 @@ namespace Program.Tests
 
 		static readonly Color Red = new Color(1, 0, 0, 1), Green = new Color(0, 1, 0, 1);
 
-		// a world item (worldinventory/shirt, the layout's dyeable item) of the given colour: its mask's file marks the left half
-		static GameObject Shirt(Color clr)
+		// the colour of each quarter of a texture, across: X the given colour, . the blank texture (white)
+		static void Columns(GameObject model, Color clr, string cols) { Columns((Texture2D)model.renderer.material.mainTexture, clr, cols); }
+		static void Columns(Texture2D tex, Color clr, string cols)
 		{
-			if (!File.Exists("textures/inventory/masks/shirtMask.png")) Png("textures/inventory/masks/shirtMask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));
-			var item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("worldinventory/shirt", typeof(GameObject)));
-			item.GetComponent<CE_SkinRemove>().clrs[0] = clr;
-			return item;
-		}
-
-		// the colour of each of a texture's four columns: X the given colour, . the blank texture (white)
-		static void Columns(GameObject model, Color clr, string cols)
-		{
-			var tex = (Texture2D)model.renderer.material.mainTexture;
 			for (int x = 0; x < 4; x++)
 			{
-				Color c = tex.GetPixel(x, 0), e = cols[x] == 'X' ? clr : Color.white;
+				Color c = tex.GetPixel(x * tex.width / 4, 0), e = cols[x] == 'X' ? clr : Color.white;
 				Assert.True(Mathf.Abs(c.r - e.r) < 0.01f && Mathf.Abs(c.g - e.g) < 0.01f && Mathf.Abs(c.b - e.b) < 0.01f, tex.name + " column " + x + ": " + c);
 			}
 		}
 
-		[Fact]
-		public void DyePadsColourAnItemAndTheSharedStashKeepsItemsColours()
+		// the clothes (dorbera_a0) lying within 2 m of the place, of that colour
+		static GameObject Clothes(Vector3 at, Color clr)
 		{
-			Do("wait 6", "click play", "wait 2");
-			GameObject share = null, sender = null, receiver = null;
-			EngineHost.Layout(() =>
-			{
-				Scenes.Obj("_stuff", typeof(PerformanceTweak));
-				share = Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger));
-				sender = Scenes.Obj("dyeSender", typeof(BoxCollider), typeof(dyeSenderTrigger));
-				receiver = Scenes.Obj("dyeReciever", typeof(BoxCollider), typeof(dyeRecieverTrigger));
-				sender.GetComponent<dyeSenderTrigger>().dyeReciever = receiver;
-				sender.GetComponent<dyeSenderTrigger>().shareTriggerObj = share;
-				receiver.GetComponent<dyeRecieverTrigger>().dyeSender = sender;
-				receiver.GetComponent<dyeRecieverTrigger>().shareTriggerObj = share;
-			});
-			GameObject red = Shirt(Red), green = Shirt(Green), plain = Shirt(new Color());
-			Do("wait 1.2");
-			Columns(red, Red, "XX..");	// spawned with their colours: coloured through the mask
-			Columns(green, Green, "XX..");
-			Assert.Equal("shirt", plain.renderer.material.mainTexture.name);	// no colour: its own texture
-			UnityEngine.Object.Destroy(plain);
-			EngineHost.Send(sender, "OnTriggerEnter", red.collider);
-			EngineHost.Send(receiver, "OnTriggerEnter", green.collider);
-			Do("wait 0.2");
-			Columns(green, Red, "XX..");
-
-			// both went into the stash: laid out again, it holds them with their colours
-			UnityEngine.Object.Destroy(share); UnityEngine.Object.Destroy(red); UnityEngine.Object.Destroy(green);
-			EngineHost.Layout(() => Scenes.Obj("shareTrigger", typeof(BoxCollider), typeof(shareTrigger)));
-			Do("wait 1.2");
-			CE_SkinRemove[] items = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().ToArray();
-			Assert.Equal(2, items.Length);
-			Columns(items.Single(i => i.clrs[0] == Red).gameObject, Red, "XX..");
+			return UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => c.clrs[0] == clr && (c.transform.position - at).magnitude < 2).gameObject;
 		}
 
-		// the character models' art as test data: a model's one material "body" with the masks of its skin (first column of
-		// the texture) and eyes (second), and its body part (inventory/dorbera_body) whose mask marks the right half
-		static void DorberaArt(string model)
+		// the clothes in the inventory's cell dropped where the player stands, onto the pad there (as they fall into it)
+		GameObject DropOn(string cell, GameObject pad)
+		{
+			Do("press I", "frames 2", "move " + cell, "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1");
+			if (Drawn("Yes")) Do("move 800 400", "click Yes", "frames 1");
+			Do("press I", "frames 2");
+			GameObject item = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => (c.transform.position - Player.transform.position).magnitude < 2).gameObject;
+			EngineHost.Send(pad, "OnTriggerEnter", item.collider);
+			return item;
+		}
+
+		[Fact]
+		public void DyePadsColourClothesAndTheSharedStashKeepsTheirColours()
+		{
+			Png("textures/inventory/masks/dorbera_a0Mask.png", 4, 4, (x, y) => (byte)(x < 2 ? 255 : 0));	// the clothes' mask marks the left half
+			IntoStory();
+			GameObject sender = GameObject.Find("dyeSender"), receiver = GameObject.Find("dyeReciever");
+			Do("wait 1.2");
+			Columns(Clothes(sender.transform.position, Red), Red, "XX..");	// laid out with their colours: coloured through the mask
+			Columns(Clothes(receiver.transform.position, Green), Green, "XX..");
+			Assert.Equal("dorbera_a0", Clothes(new Vector3(4, 1, -9), new Color()).renderer.material.mainTexture.name);	// the pile's, with none: its own texture
+			Visit("dyeSender");
+			Do("press Tab", "frames 2");	// both picked up: the red in the first cell, the green in the second
+			WalkTo(sender.transform.position, 0.3f);
+			DropOn("416 224", sender);
+			WalkTo(receiver.transform.position, 0.3f);
+			GameObject dyed = DropOn("480 224", receiver);
+			Do("wait 0.2");
+			Columns(dyed, Red, "XX..");
+
+			// both went into the stash: laid out again, it holds them with the colours they came in with
+			RunAgain();
+			IntoStory();
+			Do("wait 1.2");
+			Vector3 stash = GameObject.Find("sharedChest").transform.position;
+			Columns(Clothes(stash, Red), Red, "XX..");
+			Columns(Clothes(stash, Green), Green, "XX..");
+		}
+
+		// the masks of the models' art as test data (example/Shops.cs names them): Dorbera's skin (the first quarter of its texture),
+		// make-up (the second) and body part (inventory/dorbera_body, the right half)
+		static void DorberaMasks()
 		{
 			Png("textures/dorbera/masks/skinMask.png", 4, 4, (x, y) => (byte)(x == 0 ? 255 : 0));
 			Png("textures/dorbera/masks/eyeMask.png", 4, 4, (x, y) => (byte)(x == 1 ? 255 : 0));
-			Png("textures/dorbera/masks/clothMask.png", 4, 4, (x, y) => (byte)(x >= 2 ? 255 : 0));
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path => path == model ? EngineHost.Prefab("Dorbera", go =>
-			{
-				GameObject ix = go;
-				if (model.StartsWith("newIxlenia/")) (ix = new GameObject("Ixlenia")).transform.parent = go.transform;
-				((MeshRenderer)ix.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "body", mainTexture = Scenes.Tex("body", 4, 4) };
-				var ce = (ColourEngine)ix.AddComponent(typeof(ColourEngine));
-				ce.skinMasks = new[] { Scenes.Tex("skinMask", 4, 4) };
-				ce.faceMasks[0] = Scenes.Tex("eyeMask", 4, 4);
-			}) : path == "inventory/dorbera_body" ? EngineHost.Prefab("dorbera_body", go =>
-			{
-				((MeshRenderer)go.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = Scenes.Tex("bodyIcon", 4, 4) };
-				var part = (CE_SkinRemove)go.AddComponent(typeof(CE_SkinRemove));
-				part.masks[0] = Scenes.Tex("clothMask", 4, 4);
-				part.clrGrp = null;	// as Unity leaves it: skin_clr_s is not [Serializable]
-			}) : scene(path);
+			Png("textures/dorbera/masks/dorbera_bodyMask.png", 4, 4, (x, y) => (byte)(x >= 2 ? 255 : 0));
 		}
 
 		static readonly Color Skin = new Color(0.6f, 0.4f, 0.3f, 1);	// the first colour of the first realm's palette
@@ -148,7 +132,7 @@ namespace Program.Tests
 		[Fact]
 		public void ColoursChosenForANewIxleniaColourItsSkinMakeUpAndBodyPartThroughTheirMasks()
 		{
-			DorberaArt("newIxlenia/Dorbera");
+			DorberaMasks();
 			ToStartScreen();
 			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
 			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
@@ -164,13 +148,12 @@ namespace Program.Tests
 		[Fact]
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
-			DorberaArt("_selectIxlenia/Dorbera");
+			DorberaMasks();
 			ToStartScreen();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
 			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
 			GameObject player = GameObject.FindWithTag("Player");
-			player.AddComponent(typeof(PackTexture));
 			EngineHost.Send(player, "loadMesh", null);	// its mesh, as KWASAnimate loads it once the key has come (GameTest.IntoStory)
 			Vector3 vendor = GameObject.Find("dyeVender").transform.position;	// behind the spawn (example/Shops.cs)
 			WalkTo(vendor, 0.5f);	// into the vendor's booth
@@ -185,7 +168,7 @@ namespace Program.Tests
 			Assert.Equal(new[] { "0", "Dorbera_" + Ks.getDBID(0) }, new[] { cached[0], cached[1] });
 			var saved = new Texture2D(1, 1);
 			Assert.True(saved.LoadImage(Convert.FromHexString(cached[2])));
-			Assert.Equal(new[] { Skin.r, 1, Skin.r, Skin.r }, Enumerable.Range(0, 4).Select(x => (float)Math.Round(saved.GetPixel(x, 0).r, 2)));
+			Columns(saved, Skin, "X.XX");
 
 			// saved: the next visit's doll has the colours
 			WalkTo(vendor + new Vector3(0, 0, 5), 0.5f);
