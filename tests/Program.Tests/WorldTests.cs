@@ -190,7 +190,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkerAndGateGo()
+		public void AKaRaJewelPickedUpMovesTheQuestOnAndOnceItsRealmIsOwnedItsMarkerAndGateGoThenAndNextRun()
 		{
 			InLevel();
 			ToForest();
@@ -206,6 +206,10 @@ namespace Program.Tests
 			Do("press Tab", "wait 2");	// the book ahead takes the jewel's realm
 			Assert.False(marker);
 			Assert.True(Until(() => !gate, 6));
+			RunAgain();	// the realm is the character's next run: the forest's marker and gate are gone again
+			InLevel();
+			if (Application.loadedLevelName != "forest") ToForest();
+			Assert.True(Until(() => !Find("lightGate"), 6));
 		}
 
 		[Fact]
