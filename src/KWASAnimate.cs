@@ -25,7 +25,7 @@ public partial class KWASAnimate : MonoBehaviour
     public string[] mntNames;
 
     public KWASEngine.KE_ANIMATIONINDEX aniIndex = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
-    KWASEngine.KE_ANIMATIONINDEX lastAniIndex;
+    KWASEngine.KE_ANIMATIONINDEX lastAniIndex = KWASEngine.KE_ANIMATIONINDEX.KE_NONE;
     bool inited = false;
     int meshType = -1;
     int kafIndex=-1;
