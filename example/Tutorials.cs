@@ -44,8 +44,7 @@ namespace Example
 			GameObject cam = TutorialLevel("forest_tutorial", "Dorbera");
 			GameObject dorbera = Obj("dorbera", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			GameObject teellaActor = Obj("teellaActor", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			GameObject teella = (GameObject)Object.Instantiate(Prefab("_netplayers/Teella"));
-			teella.AddComponent(typeof(AIIxleniaShade));
+			GameObject teella = Foe("teella", "Teella", new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));	// the player's foe in the last rings
 			teella.SetActive(false);
 			GameObject wallOfFire = Inactive("wallOfFire");
 			var ground = (BoxCollider)new GameObject("ledge").AddComponent(typeof(BoxCollider));	// where lesson 1 is done
@@ -80,8 +79,8 @@ namespace Example
 			t.teella = teella;
 			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));
 			t.teellaDests = Objs("teellaDest", 8);
-			t.rings = Objs("ring", 4);
-			foreach (GameObject ring in t.rings) ring.SetActive(false);
+			t.rings = Objs("ring", 4);	// the lessons' places, nearer Teella each: the shots, the slide to her, her grab
+			for (int i = 0; i < 4; i++) { t.rings[i].transform.position = new Vector3(0, 0, new[] { 0, 20, 25, 29 }[i]); t.rings[i].SetActive(false); }
 			t.ivy = new GameObject("ivy");
 			t.wallOfFire = wallOfFire;
 			t.foeSpell = Inactive("foeSpell");

@@ -42,6 +42,48 @@ namespace Program.Tests
 			Assert.True(Drawn("tutorialPics0"));	// the first step's picture
 		}
 
+		/// <summary>A lesson's two hint pages, turned with their button (the bottom right).</summary>
+		void Hints() { Do("move 880 620", "click 880 620", "wait 1.1", "click 880 620", "frames 2"); }
+
+		[Fact]
+		public void TheTitlesTutorialIsPlayedThroughItsRingsAndTeellasFightToKreisTutorial()
+		{
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2");
+			BehindTheLicence(Game);
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			Ks.spawnTemp(0, s.position, s.rotation);	// the select model the key would show
+			Do("click Tutorial");
+			foreach (KWASAni actor in Object.FindObjectsOfType(typeof(KWASAni))) actor.SendMessage("init");
+			Do("wait 1");
+			EngineHost.Send(Player, "loadMesh", null);
+			Do("move 460 620", "click 460 620", "wait 10");	// the page's button; then the cut-scene
+			Hints();
+			// lesson 1: a jump on the ledge, then forward into its trigger: Dorbera's cut-scene, the wall of fire goes
+			Do("hold Space", "frames 40", "release Space", "hold W");
+			Assert.True(Until(() => Drawn("smilie"), 5));
+			Do("release W");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));
+			EngineHost.Send(GameObject.Find("teella"), "loadMesh", null);	// Teella, come down behind the wall of fire
+			Hints();
+			// ring 1: an arrow and the strike from the sky, from the powers window onto the bar
+			ToBar(spells.KE_SPELLS.ARROW, spells.KE_SPELLS.HEAVENLYSTRIKE);
+			Do("press F1", "wait 6", "press F2");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 8));
+			Hints();
+			// ring 2: the weapon drawn, a strike that slides to Teella; then again with the mouse locked (the shield up)
+			Do("press F", "wait 2", "press LeftControl");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 5));
+			Hints();
+			Do("press L", "frames 2", "press LeftControl");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics8"), 5));
+			Hints();
+			// ring 3: Teella's grab, broken with a jump; then her fight, to her fall, her run and the next tutorial
+			Assert.True(Until(() => Drawn("smilie"), 3));
+			Do("press Space");
+			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press LeftControl"); return Application.loadedLevelName == "krystal_kavern"; }, 30));
+			Assert.NotNull(GameObject.Find("tutorial").GetComponent(typeof(kreiTutorial)));
+		}
+
 		[Fact]
 		public void TheKreiTutorialShowsItsPageThenItsFirstLessonWhoseStepAdvances()
 		{
