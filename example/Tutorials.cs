@@ -189,6 +189,20 @@ namespace Example
 			t.skeletonFires = new[] { Inactive("skeletonFire") };
 			t.snds = Row("snd", 18, false);
 			t.ring = Inactive("ring");
+			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for the last fight
+			var mobs = (AISpawner)Obj("skeletonSpawner", typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
+			mobs.transform.position = new Vector3(0, 0, 8);	// the last fight's mobs, beside the ring: it is gone with them
+			mobs.transform.rotation = Quaternion.Euler(0, 180, 0);
+			mobs.spawnerTypes = new[] { Prefab("_netplayers/Teella") };
+			mobs.spawnerQty = new[] { 1 };
+			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;	// its one skeleton sent out at once (no battle theatre); gone with it
+			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
+			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
+			FxChild("startPos", mobs.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", mobs.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Skeletons";
+			mobs.gameObject.SetActive(false);
+			t.mobs = mobs.gameObject;
+			t.endSceneDests = Objs("endSceneDest", 4);	// the heroes gather at the last and go
 		}
 
 		/// <summary>The Ogre tutorial: Teella strikes the ogre's staff, Dorbera and Ivy come, Teella summons claws and a

@@ -85,21 +85,39 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheKreiTutorialShowsItsPageThenItsFirstLessonWhoseStepAdvances()
+		public void TheKreiTutorialIsPlayedThroughItsLessonsAndLastFightToTheOgreTutorial()
 		{
 			IntoTutorial("krystal_kavern");
 			KreiOgrePageThenHints();
 			Assert.True(GameObject.Find("ring").activeSelf);
 			GameObject skeleton = GameObject.Find("skeleton");
 			Assert.True(skeleton.activeSelf);	// the bones thrown have become a skeleton
-			// the step: a damage skribe from the action bar, the weapon drawn (on a step towards the skeleton: drawn after a
+			// lesson 1: a damage skribe from the action bar, the weapon drawn (on a step towards the skeleton: drawn after a
 			// long stand it is put away at once), a strike that hurts it
 			Vector3 at = skeleton.transform.position; at.y = Player.transform.position.y;
 			Player.transform.LookAt(at);
 			Do("press F3", "hold W", "frames 5", "release W", "press F");
 			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted(), 8));
 			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press Alpha1"); return Drawn("smilie"); }, 10));
-			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));	// the next lesson's hint page
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));
+			Hints();
+			// lesson 2: the life popup (the mouse on the HUD's portrait) and the sonic blast, from the powers window onto F1
+			ToBar(spells.KE_SPELLS.SONICBLAST);
+			Do("move 40 120", "press F1");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 8));
+			Hints();
+			// lesson 3: the mana skribe (Shine, the inventory's second row's second cell) onto the bar's key 5 and used
+			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 106 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "move 40 120");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 8));
+			Hints();
+			// lesson 4: mana and the blast again; then the last fight: the skeletons' spawner sends one out, slain with strikes
+			Do("press Alpha5", "frames 2", "press F1");
+			GameObject foe = null;
+			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 15));
+			EngineHost.Send(foe, "loadMesh", null);	// its model, as the key would load it
+			WalkTo(foe.transform.position, 2);
+			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press LeftControl"); return Application.loadedLevelName == "cathedral_LOD"; }, 40));
+			Assert.NotNull(GameObject.Find("tutorial").GetComponent(typeof(ogreTutorial)));	// the end scene, then the next tutorial
 		}
 
 		[Fact]
