@@ -77,7 +77,11 @@ namespace Program.Tests
 			GameObject player = TeellaLevel("mainmenu");
 			var tut = (teellaliveTutorial)GameObject.Find("tutorial").GetComponent(typeof(teellaliveTutorial));
 			Vector3 strike = tut.lightening[9].transform.position;	// the lightning's last strike, on a ledge
-			TeellaPageCutSceneAndHints(60);
+			// the cut-scene is 40 s of game time, but three of its waits are for an actor's animation frame (58 of 60, or a
+			// wrap below 10: teellaliveTutorial.cs:718-746) as the engine's animation worker samples it every 10 ms of real
+			// time; under load the worker is starved, the frames race ahead of it, and each window it misses costs the
+			// actor's whole loop (2 s, 4 s at half speed): 80 s with a worker that gets to sample every 0.4 s
+			TeellaPageCutSceneAndHints(150);
 			Assert.Equal(strike + Vector3.up, player.transform.position);	// at the lightning's last strike
 			Do("hold W", "wait 2", "release W", "frames 2");	// forward, out of the strike's reach
 			Assert.Equal(1, TeellaSmilies);
