@@ -147,6 +147,24 @@ namespace Example
 			}
 		}
 
+		/// <summary>A tutorial's last fight (inactive until the lessons are done): a spawner that sends its one mob out at once
+		/// (no battle theatre) and is gone with it.</summary>
+		static GameObject LastFight(string name, string text, Vector3 at)
+		{
+			var mobs = (AISpawner)Obj(name, typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
+			mobs.transform.position = at;
+			mobs.transform.rotation = Quaternion.Euler(0, 180, 0);
+			mobs.spawnerTypes = new[] { Prefab("_netplayers/Teella") };
+			mobs.spawnerQty = new[] { 1 };
+			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;
+			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
+			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
+			FxChild("startPos", mobs.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", mobs.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
+			mobs.gameObject.SetActive(false);
+			return mobs.gameObject;
+		}
+
 		/// <summary>That many objects in a row in front of the spawn point.</summary>
 		static GameObject[] Row(string name, int count, bool active = true)
 		{
@@ -190,18 +208,7 @@ namespace Example
 			t.snds = Row("snd", 18, false);
 			t.ring = Inactive("ring");
 			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for the last fight
-			var mobs = (AISpawner)Obj("skeletonSpawner", typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
-			mobs.transform.position = new Vector3(0, 0, 8);	// the last fight's mobs, beside the ring: it is gone with them
-			mobs.transform.rotation = Quaternion.Euler(0, 180, 0);
-			mobs.spawnerTypes = new[] { Prefab("_netplayers/Teella") };
-			mobs.spawnerQty = new[] { 1 };
-			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;	// its one skeleton sent out at once (no battle theatre); gone with it
-			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
-			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
-			FxChild("startPos", mobs.transform, Vector3.zero);
-			((MouseOverObj)FxChild("name", mobs.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Skeletons";
-			mobs.gameObject.SetActive(false);
-			t.mobs = mobs.gameObject;
+			t.mobs = LastFight("skeletonSpawner", "Skeletons", new Vector3(0, 0, 8));	// beside the ring
 			t.endSceneDests = Objs("endSceneDest", 4);	// the heroes gather at the last and go
 		}
 
@@ -222,8 +229,10 @@ namespace Example
 			t.teellaWeapon = Obj("teellaWeapon", typeof(MeshRenderer));
 			t.teellaWeapon.transform.parent = teella.transform;
 			t.teellaDests = Row("teellaDest", 7);
-			t.dorberaDests = Row("dorberaDest", 2);
-			t.ivyDests = Row("ivyDest", 2);
+			t.dorberaDests = Row("dorberaDest", 4);	// the last two: the end scene's walk
+			t.ivyDests = Row("ivyDest", 4);
+			t.ogreDests = Row("ogreDest", 2);
+			t.talehmaDests = Row("talehmaDest", 2);
 			t.foeDests = Row("foeDest", 2);
 			t.teellaHeadStart = new Vector3[3];	// her head turns to the ogre, then to Dorbera
 			t.teellaHeadDest = new[] { Vector3.zero, new Vector3(0, 30, 0), new Vector3(0, -30, 0) };
@@ -240,7 +249,9 @@ namespace Example
 			t.femaleSnd = Inactive("femaleSnd");
 			t.OgreSnd = Inactive("OgreSnd");
 			t.ClawSummonSnd = Inactive("ClawSummonSnd");
-			t.mobs = Inactive("mobs", typeof(AISpawner));	// its spawns are let loose after the lesson
+			t.mobs = LastFight("ogreSpawner", "Ogres", new Vector3(0, 0, 8));	// about from the start: put away after the intro, let loose with the knight after the lessons
+			t.mobs.SetActive(true);
+			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for it
 		}
 
 		static KWASAni[] Actors(string[] names, string[] anis) { return names.Select(n => Actor(n, Vector3.zero, anis)).ToArray(); }

@@ -121,14 +121,15 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheOgreTutorialShowsItsPageThenItsFirstLessonWhoseStepAdvances()
+		public void TheOgreTutorialIsPlayedThroughItsLessonsAndLastFightToTeellasTutorial()
 		{
 			IntoTutorial("cathedral_LOD");
 			KreiOgrePageThenHints();
 			Assert.True(GameObject.Find("ring0").activeSelf);
-			Assert.True(GameObject.Find("deathKnight").activeSelf);	// the knight in the ring
+			GameObject knight = GameObject.Find("deathKnight");
+			Assert.True(knight.activeSelf);	// the knight in the ring
 			Assert.True(((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted());	// the weapon drawn for the lesson
-			// the step: combos 1 and 2, each strike keyed again once the strike meter shows its second fill
+			// lesson 1: combos 1 and 2, each strike keyed again once the strike meter shows its second fill
 			bool smiled = false;
 			Assert.True(Until(() =>
 			{
@@ -137,6 +138,31 @@ namespace Program.Tests
 				return Drawn("fullScreenTutorialPics2");	// the next lesson's hint page
 			}, 15));
 			Assert.True(smiled);
+			Hints();
+			// lesson 2: a strike keyed again at the meter's full glow
+			Assert.True(Until(() => { if (!Drawn("meleeBG") || Drawn("meleeFills3")) Do("press Alpha1"); return Drawn("fullScreenTutorialPics4"); }, 20));
+			Hints();
+			// lesson 3: turned to face the knight (come to the player's side), then the block; lesson 4: blocking on the move
+			Do("hold E");
+			Assert.True(Until(() => Drawn("smilie"), 5));
+			Do("release E", "hold LeftShift", "frames 5", "release LeftShift");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 5));
+			Hints();
+			Do("hold LeftShift", "hold W", "frames 5", "release W", "release LeftShift", "wait 3");
+			// the last fight: the knight and an ogre from the spawner, slain with strikes (walked to, the weapon drawn again
+			// after a fall); then the end scene and the next tutorial
+			GameObject foe = null;
+			EngineHost.Send(knight, "loadMesh", null);	// the fighters' models, as the key would load them
+			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 15));
+			EngineHost.Send(foe, "loadMesh", null);
+			for (int i = 0; i < 90 && Application.loadedLevelName == "cathedral_LOD"; i++)
+			{
+				GameObject target = knight && !((IxleniaAttack)knight.GetComponent(typeof(IxleniaAttack))).IsDead() ? knight : foe;
+				if (target && i % 2 == 0) { WalkTo(target.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); }
+				Do("press LeftControl", "wait 1");
+			}
+			Assert.Equal("acadamy", Application.loadedLevelName);
+			Assert.NotNull(GameObject.Find("tutorial").GetComponent(typeof(teellaTutorial)));
 		}
 	}
 }
