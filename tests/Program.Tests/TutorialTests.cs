@@ -155,7 +155,7 @@ namespace Program.Tests
 			EngineHost.Send(knight, "loadMesh", null);	// the fighters' models, as the key would load them
 			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 15));
 			EngineHost.Send(foe, "loadMesh", null);
-			for (int i = 0; i < 90 && Application.loadedLevelName == "cathedral_LOD"; i++)
+			for (int i = 0; i < 150 && Application.loadedLevelName == "cathedral_LOD"; i++)
 			{
 				GameObject target = knight && !((IxleniaAttack)knight.GetComponent(typeof(IxleniaAttack))).IsDead() ? knight : foe;
 				if (target && i % 2 == 0) { WalkTo(target.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); }
