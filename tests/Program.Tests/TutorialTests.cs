@@ -56,7 +56,9 @@ namespace Program.Tests
 			foreach (KWASAni actor in Object.FindObjectsOfType(typeof(KWASAni))) actor.SendMessage("init");
 			Do("wait 1");
 			EngineHost.Send(Player, "loadMesh", null);
+			int seen = EngineHost.LogCount;
 			Do("move 460 620", "click 460 620", "wait 10");	// the page's button; then the cut-scene
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));	// the player standing through it
 			Hints();
 			// lesson 1: a jump on the ledge, then forward into its trigger: Dorbera's cut-scene, the wall of fire goes
 			Do("hold Space", "frames 40", "release Space", "hold W");
