@@ -44,8 +44,7 @@ namespace Example
 			GameObject cam = TutorialLevel("forest_tutorial", "Dorbera");
 			GameObject dorbera = Obj("dorbera", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			GameObject teellaActor = Obj("teellaActor", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			GameObject teella = (GameObject)Object.Instantiate(Prefab("_netplayers/Teella"));
-			teella.AddComponent(typeof(AIIxleniaShade));
+			GameObject teella = Foe("teella", "Teella", new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));	// the player's foe in the last rings
 			teella.SetActive(false);
 			GameObject wallOfFire = Inactive("wallOfFire");
 			var ground = (BoxCollider)new GameObject("ledge").AddComponent(typeof(BoxCollider));	// where lesson 1 is done
@@ -80,8 +79,8 @@ namespace Example
 			t.teella = teella;
 			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));
 			t.teellaDests = Objs("teellaDest", 8);
-			t.rings = Objs("ring", 4);
-			foreach (GameObject ring in t.rings) ring.SetActive(false);
+			t.rings = Objs("ring", 4);	// the lessons' places, nearer Teella each: the shots, the slide to her, her grab
+			for (int i = 0; i < 4; i++) { t.rings[i].transform.position = new Vector3(0, 0, new[] { 0, 20, 25, 29 }[i]); t.rings[i].SetActive(false); }
 			t.ivy = new GameObject("ivy");
 			t.wallOfFire = wallOfFire;
 			t.foeSpell = Inactive("foeSpell");
@@ -148,6 +147,24 @@ namespace Example
 			}
 		}
 
+		/// <summary>A tutorial's last fight (inactive until the lessons are done): a spawner that sends its one mob out at once
+		/// (no battle theatre) and is gone with it.</summary>
+		static GameObject LastFight(string name, string text, Vector3 at)
+		{
+			var mobs = (AISpawner)Obj(name, typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
+			mobs.transform.position = at;
+			mobs.transform.rotation = Quaternion.Euler(0, 180, 0);
+			mobs.spawnerTypes = new[] { Prefab("_netplayers/Teella") };
+			mobs.spawnerQty = new[] { 1 };
+			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;
+			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
+			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
+			FxChild("startPos", mobs.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", mobs.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
+			mobs.gameObject.SetActive(false);
+			return mobs.gameObject;
+		}
+
 		/// <summary>That many objects in a row in front of the spawn point.</summary>
 		static GameObject[] Row(string name, int count, bool active = true)
 		{
@@ -190,6 +207,9 @@ namespace Example
 			t.skeletonFires = new[] { Inactive("skeletonFire") };
 			t.snds = Row("snd", 18, false);
 			t.ring = Inactive("ring");
+			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for the last fight
+			t.mobs = LastFight("skeletonSpawner", "Skeletons", new Vector3(0, 0, 8));	// beside the ring
+			t.endSceneDests = Objs("endSceneDest", 4);	// the heroes gather at the last and go
 		}
 
 		/// <summary>The Ogre tutorial: Teella strikes the ogre's staff, Dorbera and Ivy come, Teella summons claws and a
@@ -209,8 +229,10 @@ namespace Example
 			t.teellaWeapon = Obj("teellaWeapon", typeof(MeshRenderer));
 			t.teellaWeapon.transform.parent = teella.transform;
 			t.teellaDests = Row("teellaDest", 7);
-			t.dorberaDests = Row("dorberaDest", 2);
-			t.ivyDests = Row("ivyDest", 2);
+			t.dorberaDests = Row("dorberaDest", 4);	// the last two: the end scene's walk
+			t.ivyDests = Row("ivyDest", 4);
+			t.ogreDests = Row("ogreDest", 2);
+			t.talehmaDests = Row("talehmaDest", 2);
 			t.foeDests = Row("foeDest", 2);
 			t.teellaHeadStart = new Vector3[3];	// her head turns to the ogre, then to Dorbera
 			t.teellaHeadDest = new[] { Vector3.zero, new Vector3(0, 30, 0), new Vector3(0, -30, 0) };
@@ -227,7 +249,9 @@ namespace Example
 			t.femaleSnd = Inactive("femaleSnd");
 			t.OgreSnd = Inactive("OgreSnd");
 			t.ClawSummonSnd = Inactive("ClawSummonSnd");
-			t.mobs = Inactive("mobs", typeof(AISpawner));	// its spawns are let loose after the lesson
+			t.mobs = LastFight("ogreSpawner", "Ogres", new Vector3(0, 0, 8));	// about from the start: put away after the intro, let loose with the knight after the lessons
+			t.mobs.SetActive(true);
+			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for it
 		}
 
 		static KWASAni[] Actors(string[] names, string[] anis) { return names.Select(n => Actor(n, Vector3.zero, anis)).ToArray(); }
