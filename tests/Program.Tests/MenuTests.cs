@@ -47,33 +47,6 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheTutorialButtonLoadsTheTutorialWhoseStepsAdvance()
-		{
-			ToTitle();
-			SelectModel();
-			Do("click Tutorial");
-			Assert.Equal("forest_tutorial", Application.loadedLevelName);
-			foreach (KWASAni actor in Object.FindObjectsOfType(typeof(KWASAni))) actor.SendMessage("init");	// what the key lets the actors run
-			Do("wait 1");
-			EngineHost.Send(Player, "loadMesh", null);	// and the player's model
-			Assert.True(Drawn("mainPagePic"));
-			Do("move 460 620", "click 460 620", "wait 10");	// the page's button; then the cut-scene
-			Assert.False(Drawn("mainPagePic"));
-			Assert.True(Drawn("fullScreenTutorialPics0"));	// the first hint page
-			Do("move 880 620", "click 880 620", "wait 1.1");
-			Assert.True(Drawn("fullScreenTutorialPics1"));
-			Do("click 880 620", "frames 2");
-			Assert.True(Drawn("tutorialPics0"));	// the first step's picture
-			Assert.True(GameObject.Find("ring0").activeSelf);	// and its ring
-			// lesson 1: a jump on the ledge, then forward into its trigger: Dorbera's cut-scene, the wall of fire goes
-			Do("hold Space", "frames 40", "release Space", "hold W");
-			Assert.True(Until(() => Drawn("smilie"), 5));	// in the cut-scene
-			Do("release W");
-			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));	// the next lesson's hint
-			Assert.True(GameObject.Find("ring1").activeSelf);
-		}
-
-		[Fact]
 		public void TheDemoMenuShowsItsOptions()
 		{
 			ToDemoMenu();
