@@ -152,6 +152,7 @@ namespace Program.Tests
 			}
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
+			Assert.True(Until(() => GameObject.Find("battleZoneMusic").audio.clip.name == "VictorMusic", 5));	// the zone's music for a round won
 			Assert.True(Ks.getCurrentXP(0) > 0);
 		}
 
