@@ -1,6 +1,6 @@
 // The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
-// enemies in its first level (a mob spawner with its battle theatre, a path, a breakable hive that is the boss's key, the
-// boss, the resurrection shrine).
+// enemies in its first level (a mob spawner with its battle theatre, a band that roams a path, a breakable hive that is the
+// boss's key, the boss, a fire, the resurrection shrine).
 using UnityEngine;
 
 namespace Example
@@ -64,10 +64,12 @@ namespace Example
 
 		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
 		public static readonly Vector3 FightsAt = new Vector3(100, 0, 0);
+		/// <summary>Where the band's spawner stands, out of the fights' reach (its ogre strikes at 17 m, it roams 14 m about).</summary>
+		public static readonly Vector3 BandAt = FightsAt + new Vector3(40, 0, 0);
 
 		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level
-		/// loads beside it; a hive 1.5 m ahead of "fightSpawn" to strike down, the key of the boss beside it; the shrine that raises the
-		/// dead.</summary>
+		/// loads beside it, and a band east of them whose ogre is out from the start and roams the path about it; a hive 1.5 m ahead of "fightSpawn" to strike down, the key of the boss beside it; a fire 4 m behind it; the shrine
+		/// that raises the dead.</summary>
 		static void Fights(string level, GameObject spawn)
 		{
 			if (level != "adobe_inside") return;
@@ -85,6 +87,17 @@ namespace Example
 			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
 			FxChild("startPos", ais.transform, Vector3.zero);
 			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			// a band out from the start (no body of its own), whose mob roams the path: four nodes, a ring about its spawner
+			var band = (AISpawner)FxChild("bandSpawner", mb.levelGroups[0].transform, BandAt).AddComponent(typeof(AISpawner));
+			band.spawnerTypes = ais.spawnerTypes;
+			band.spawnerQty = new[] { 1 };
+			band.preSpawn = band.useAIPaths = band.hasNoBody = band.destroyWhenMT = true;
+			FxChild("startPos", band.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", band.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Band";
+			var path = new GameObject("PathControl", typeof(AIPathControl));
+			var ring = new AIPathNode[4];
+			for (int i = 0; i < 4; i++) ring[i] = (AIPathNode)FxChild("pathNode" + i, path.transform, band.transform.position + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 11), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
+			for (int i = 0; i < 4; i++) ring[i].nodes = new[] { ring[(i + 1) % 4].gameObject, ring[(i + 3) % 4].gameObject };
 			mb.levelGroups[0].SetActive(false);	// mobs turns it on once it has chosen its spawners and their numbers
 			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
 			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
@@ -99,6 +112,10 @@ namespace Example
 			kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
 			(kb.deadVersion = FxChild("deadBoss", boss.transform.parent, boss.transform.position)).SetActive(false);
 			(kb.DeathCam = FxChild("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), typeof(Camera))).SetActive(false);
+			var fire = (BoxCollider)FxChild("fire", null, FightsAt + new Vector3(0, 1, -4), typeof(BoxCollider), typeof(damageTrig)).collider;	// behind the spawn point: it burns whoever steps in
+			fire.isTrigger = true;
+			fire.size = new Vector3(2, 2, 2);
+			((damageTrig)fire.GetComponent(typeof(damageTrig))).damagePercent = 0.4f;
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
 			shrine.castor = FxChild("priestess", shrine.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));

@@ -84,6 +84,12 @@ namespace Program.Tests
 			return fx;
 		}
 
+		// backwards into the fire behind the fights' spawn point (example/Fights.cs) and ahead out of it, that many times
+		void Burn(int times)
+		{
+			for (int i = 0; i < times && !Ks.IsDead(0); i++) { WalkTo(Player.transform.position.x, Example.Scenes.FightsAt.z - 4.5f); WalkTo(Player.transform.position.x, Example.Scenes.FightsAt.z - 1); }
+		}
+
 		// standing until the mana is full again
 		void Rested() { Assert.True(Until(() => Ks.getCurrentMana(0) >= Ks.getFullMana(0), 120, 5)); }
 
@@ -154,7 +160,7 @@ namespace Program.Tests
 		[Fact]
 		public void StrikesFromTheSkyHurtTheFoeAndTheVampireDrainHealsTheCaster()
 		{
-			InStory();
+			InStory("fightSpawn");
 			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
@@ -167,7 +173,7 @@ namespace Program.Tests
 			Cast("F2", spells.KE_SPELLS.VALKYRIE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
 			Rested();
-			me.setHealth(-30);
+			Burn(1);
 			int mine = me.healthPoints;
 			hp = foe.healthPoints;
 			Cast("F3", spells.KE_SPELLS.VAMPHEAL);
@@ -177,13 +183,13 @@ namespace Program.Tests
 		[Fact]
 		public void FriendlySpellsHealShieldAndRaiseTheCaster()
 		{
-			InStory();
+			InStory("fightSpawn");
 			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(4);
 			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
 			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
 			Rested();
-			me.setHealth(-40);
+			Burn(1);
 			int hp = me.healthPoints;
 			Cast("F1", HEAL);
 			Do("wait 2");
@@ -198,9 +204,7 @@ namespace Program.Tests
 			Do("wait 1");
 			Assert.True(GameObject.Find("arrow(Clone)") == null);	// it hit
 			Assert.True(me.healthPoints >= hp && shield.hitPoints < strength);	// the shield took it
-			Rested();
-			me.setHealth(-1000);
-			Do("frames 2");
+			Burn(3);
 			Assert.True(me.IsDead());
 			Do("press F3");	// the one spell a dead player casts
 			Assert.True(Until(() => GameObject.Find("rez(Clone)"), 8));
@@ -241,8 +245,8 @@ namespace Program.Tests
 			EngineHost.Send(GameObject.Find("priestess"), "init", null);	// the shrine's priestess, her model loaded (behind the key)
 			Vector3 altar = GameObject.Find("altar").transform.position;
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Do("wait 6");
-			me.setHealth(-1000);
+			Burn(3);
+			Assert.True(me.IsDead());
 			Do("wait 1", "press Space", "frames 2");
 			Assert.True(Drawn("Rez at Shrine?"));
 			Do("click Yes", "frames 2");
@@ -401,6 +405,9 @@ namespace Program.Tests
 			return left;
 		}
 
+		// the mobs in the battle theatre, high above the level (the band roams the level)
+		static GameObject[] TheatreMobs() { return Array.FindAll(GameObject.FindGameObjectsWithTag("Enemy"), e => e.transform.position.y > 9000); }
+
 		// mobs behind the key: their models loaded once they have started
 		readonly HashSet<GameObject> seen = new HashSet<GameObject>(), loaded = new HashSet<GameObject>();
 		bool Fight(Func<bool> done, float seconds)
@@ -424,14 +431,14 @@ namespace Program.Tests
 			Vector3 left = IntoTheatre(8);
 			Assert.True(spawner.position.y > 9000);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
-			Assert.True(Vector3.Distance(GameObject.FindWithTag("Enemy").transform.position, Player.transform.position) < 3);
+			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
+			Assert.True(Vector3.Distance(TheatreMobs()[0].transform.position, Player.transform.position) < 3);
 			Do("hold S");	// back out of the theatre
 			Assert.True(Until(() => Player.transform.position.y < 9000, 10));
 			Do("release S");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Equal(home, spawner.position);
-			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
+			Assert.Empty(TheatreMobs());
 		}
 
 		[Fact]
@@ -442,11 +449,11 @@ namespace Program.Tests
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Vector3 left = IntoTheatre(12);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
+			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
 			Assert.Null(GameObject.Find("theatreExit"));
 			Assert.True(Fight(() =>	// struck down, each in turn, faced
 			{
-				GameObject ogre = Array.Find(GameObject.FindGameObjectsWithTag("Enemy"), e => !Of<IxleniaAttack>(e).IsDead());
+				GameObject ogre = Array.Find(TheatreMobs(), e => !Of<IxleniaAttack>(e).IsDead());
 				if (!ogre) return GameObject.Find("theatreExit");
 				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
 				Player.transform.LookAt(at);
@@ -463,26 +470,12 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AMobOutOfReachFollowsThePathNodesToThePlayer()
+		public void TheBandsMobRoamsByThePathsNodes()
 		{
-			InStory();
-			Vector3 p = Player.transform.position;
-			GameObject mob = null;
-			EngineHost.Layout(() =>
-			{
-				var pc = new GameObject("PathControl");
-				pc.AddComponent(typeof(AIPathControl));
-				AIPathNode far = Of<AIPathNode>(Child("far", pc.transform, p + new Vector3(8, 0, 26), typeof(AIPathNode))), near = Of<AIPathNode>(Child("near", pc.transform, p + new Vector3(8, 0, 4), typeof(AIPathNode)));
-				far.nodes = new[] { near.gameObject }; near.nodes = new[] { far.gameObject };
-				mob = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Ogre", typeof(GameObject)), p + new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));
-				mob.tag = "Enemy";
-				mob.AddComponent(typeof(AIIxleniaShade)); mob.AddComponent(typeof(AIPaths));	// as a spawner makes its mobs
-			});
-			Do("frames 2");
-			EngineHost.Send(mob, "loadMesh", null);
-			Of<AIIxleniaShade>(mob).setTarget(Player.transform, true);
-			float x = 0;
-			Assert.True(Until(() => (x = Math.Max(x, mob.transform.position.x)) > 5, 10));	// round by the nodes to the player beyond its sight
+			InStory("fightSpawn");
+			Transform path = GameObject.Find("PathControl").transform;
+			Func<GameObject, bool> atNode = e => { foreach (Transform n in path) if (Vector3.Distance(n.position, e.transform.position) < 3) return true; return false; };
+			Assert.True(Fight(() => Array.Exists(GameObject.FindGameObjectsWithTag("Enemy"), e => atNode(e)), 40));	// out from its spawner, to a node of the ring
 		}
 
 		[Fact]
