@@ -92,12 +92,15 @@ namespace Example
 			}
 			ks.realms = new Texture2D[Realms.Length];	// a picture per realm
 			for (int i = 0; i < ks.realms.Length; i++) ks.realms[i] = Tex(Realms[i], 128, 128);
-			ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the wizard's book: a marker per realm, the spell groups and its camera
+			ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the wizard's book: a marker per realm, the spell groups (a page of spell icons a realm) and its camera
 			{
 				var grp = (kaRaRealmGrp)k.AddComponent(typeof(kaRaRealmGrp));
 				grp.realmObjs = new GameObject[Realms.Length];
 				for (int i = 0; i < grp.realmObjs.Length; i++) (grp.realmObjs[i] = new GameObject(Realms[i])).transform.parent = k.transform;
-				k.AddComponent(typeof(kaRaSpellGrps));
+				var pages = (kaRaSpellGrps)k.AddComponent(typeof(kaRaSpellGrps));
+				pages.spellGroups = new GameObject[Realms.Length];
+				for (int i = 0; i < Realms.Length; i++) (pages.spellGroups[i] = new GameObject("page" + i)).transform.parent = k.transform;
+				for (int i = 0; i < SpellNames.Length; i++) new GameObject(SpellNames[i], typeof(MouseOverObj)).transform.parent = pages.spellGroups[i % Realms.Length].transform;
 				var c = new GameObject("KaRaCamera", typeof(Camera), typeof(FollowSpline));
 				c.transform.parent = k.transform;
 			});

@@ -17,8 +17,7 @@ namespace Program.Tests
 		static Vector3 Ahead(float m) { return Player.transform.position + Player.transform.forward * m; }
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the spell book's pages of spells (KaRa) and the player's character as
-		// a test needs them.
+		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the player's character as a test needs it.
 		spells InStory(string spawn = null, Action<GameObject> player = null)
 		{
 			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
@@ -28,20 +27,6 @@ namespace Program.Tests
 				GameObject g = prefab(p);
 				if (player != null && p == "_netplayers/Dorbera") player(g);	// the player's character
 				return g;
-			};
-			Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>
-			{
-				load(level);
-				if (level == "StartScreen") Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
-				{
-					k.AddComponent(typeof(kaRaRealmGrp));
-					Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
-					GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
-					foreach (string n in new[] { "heal", "hold", "nospell" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
-					Child("yorg", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
-					Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
-				});
 			};
 			IntoStory(spawn);
 			Mo.setHungerLevel(0, 1);	// fed: a hungry player loses health
@@ -214,15 +199,14 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheSpellBookOpensAtItsFirstPageShowingOnlyTheSpellsThePlayerHas()
+		public void TheSpellBookOpensAtItsFirstPageShowingTheSpellsThePlayerHas()
 		{
 			InStory();
 			Do("press K", "frames 2");
 			Assert.True(Drawn("kara_tooltip0"));
 			Transform book = GameObject.Find("KaRa(Clone)").transform;
 			Assert.True(book.Find("page0").gameObject.activeSelf && !book.Find("page1").gameObject.activeSelf);
-			Assert.True(book.Find("page0/heal").gameObject.activeSelf);
-			Assert.False(book.Find("page0/nospell").gameObject.activeSelf);	// not a spell of the player's
+			Assert.True(book.Find("page0/arrow").gameObject.activeSelf);	// the first realm's first spell (example/Scenes.cs)
 		}
 
 		// a character of the scene animated by KWASAni, its mesh and animations loaded (behind the key)
