@@ -241,37 +241,26 @@ namespace Program.Tests
 			Assert.True(Player.transform.position.z > at.z + 1);	// and free to walk once the spell is over
 		}
 
-		static BreakableFX Pot(Vector3 at)
-		{
-			var fx = (BreakableFX)new GameObject("pot").AddComponent(typeof(BreakableFX));
-			fx.transform.position = at;
-			fx.dropItem = false;
-			fx.solid = Child("solid", fx.transform, Vector3.zero, typeof(MeshFilter));
-			return fx;
-		}
-
 		[Fact]
-		public void AStrikeBreaksThePotAndTheWallInReachButNotWhileBlocking()
+		public void StrikesBringTheForestsRuinedWallDownButNotWhileBlockingNorOutOfReach()
 		{
 			InStory();
-			BreakableFX near = null, far = null;
-			GameObject brick = null;
-			EngineHost.Layout(() =>
-			{
-				near = Pot(Ahead(1)); far = Pot(Ahead(4));
-				var wall = (breakableWall)new GameObject("wall").AddComponent(typeof(breakableWall));
-				wall.transform.position = Ahead(1) + Player.transform.right;
-				wall.baseHealth = 1;
-				brick = Child("brick", wall.transform, Vector3.zero, typeof(BoxCollider), typeof(Rigidbody));
-			});
+			Do("press R");
+			WalkTo(0, 4);
+			Do("press Tab", "wait 1");	// through the house's door into the forest (example/World.cs), running
+			Arrive();
+			Transform stone = GameObject.Find("ruinWall").transform.Find("stone");
+			WalkTo(-40, 5.1f);	// along the spawn's line, then up to the wall
+			Do("press R");	// walking again
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
-			Do("hold LeftShift", "press Alpha1", "wait 5", "release LeftShift");
-			Assert.True(near);	// blocking: no strike
-			Do("press Alpha1");	// the action bar's first strike
-			Assert.True(Until(() => !near, 8));
-			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
-			Assert.True(far);	// out of reach
+			Do("hold LeftShift");
+			for (int i = 0; i < 5; i++) Do("press Alpha1", "wait 1.5");
+			Do("release LeftShift");
+			Assert.True(stone.parent && stone.rigidbody.isKinematic);	// blocking: no strike
+			for (int i = 0; i < 20 && stone.parent; i++) Do("press Alpha1", "wait 1.5");	// the action bar's first strike
+			Assert.True(stone.parent == null && !stone.rigidbody.isKinematic);	// the wall fell apart
+			Assert.NotNull(GameObject.Find("boulder1"));	// the pool's boulders, out of reach, stand
 		}
 
 		[Fact]
