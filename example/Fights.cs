@@ -1,6 +1,6 @@
 // The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
 // enemies in its first level (a mob spawner with its battle theatre, a band that roams a path, a breakable hive that is the
-// boss's key, the boss, a fire, the resurrection shrine).
+// boss's key, the boss, a fire, the resurrection shrine); the inn's arena.
 using UnityEngine;
 
 namespace Example
@@ -72,6 +72,7 @@ namespace Example
 		/// that raises the dead.</summary>
 		static void Fights(string level, GameObject spawn)
 		{
+			if (level == "inn_inside") Arena();
 			if (level != "adobe_inside") return;
 			if (spawn.name == "fightSpawn") spawn.transform.position = FightsAt;
 			var mb = (mobs)GameObject.Find("mobs").GetComponent(typeof(mobs));
@@ -124,6 +125,22 @@ namespace Example
 			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
 			shrine.spawner = FxChild("altar", shrine.transform, new Vector3(0, 0, 2));
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
+		}
+
+		/// <summary>The inn's brawl: the scene's battle theatre trigger (AISpawner.cs:438 leaves a theatre to one in the scene), 10 m
+		/// ahead of the spawn point, which from the start hides the inn's scenery beyond its 6 m and keeps the cellar's spawner off;
+		/// the player who walks in and out again ends it.</summary>
+		static void Arena()
+		{
+			GameObject arena = At("arena", 0, 10), scenery = new GameObject("innScenery"), cellar = new GameObject("cellar");
+			var trig = (CapsuleCollider)Under(At("arenaTrig", 0, 10, null, typeof(CapsuleCollider)), arena).collider;
+			trig.radius = 6;
+			trig.isTrigger = true;
+			var bt = (battleTheatreTrig)trig.gameObject.AddComponent(typeof(battleTheatreTrig));
+			Under(At("table", 0, 12, null, typeof(MeshRenderer)), scenery);
+			Under(At("bar", 0, 30, null, typeof(MeshRenderer)), scenery);
+			Under(At("ratSpawner", 0, 40, null, typeof(AISpawner)), cellar);
+			bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { cellar };
 		}
 
 		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are

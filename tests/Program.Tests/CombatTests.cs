@@ -241,14 +241,20 @@ namespace Program.Tests
 			Assert.True(Player.transform.position.z > at.z + 1);	// and free to walk once the spell is over
 		}
 
-		[Fact]
-		public void StrikesBringTheForestsRuinedWallDownButNotWhileBlockingNorOutOfReach()
+		// from story mode through the house's door into the forest (example/World.cs), running
+		void ToForest()
 		{
 			InStory();
 			Do("press R");
 			WalkTo(0, 4);
-			Do("press Tab", "wait 1");	// through the house's door into the forest (example/World.cs), running
+			Do("press Tab", "wait 1");
 			Arrive();
+		}
+
+		[Fact]
+		public void StrikesBringTheForestsRuinedWallDownButNotWhileBlockingNorOutOfReach()
+		{
+			ToForest();
 			Transform stone = GameObject.Find("ruinWall").transform.Find("stone");
 			WalkTo(-40, 5.1f);	// along the spawn's line, then up to the wall
 			Do("press R");	// walking again
@@ -452,29 +458,18 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ABattleArenaHidesTheFarSceneryAndOtherSpawnersUntilThePlayerLeavesIt()
+		public void TheInnsArenaHidesTheFarSceneryAndTheCellarsSpawnerUntilThePlayerLeavesIt()
 		{
-			InStory();
-			GameObject arena = null, trig = null, near = null, far = null, other = null;
-			EngineHost.Layout(() =>
-			{
-				arena = new GameObject("arena");
-				arena.transform.position = Player.transform.position;
-				trig = Child("arenaTrig", arena.transform, Vector3.zero, typeof(CapsuleCollider));
-				((CapsuleCollider)trig.collider).radius = 10;
-				trig.collider.isTrigger = true;
-				var bt = (battleTheatreTrig)trig.AddComponent(typeof(battleTheatreTrig));
-				GameObject scenery = new GameObject("scenery"), spawners = new GameObject("spawners");
-				near = Child("tree", scenery.transform, arena.transform.position + new Vector3(0, 0, 5), typeof(MeshRenderer));
-				far = Child("hill", scenery.transform, arena.transform.position + new Vector3(0, 0, 30), typeof(MeshRenderer));
-				other = Child("wolfSpawner", spawners.transform, new Vector3(40, 0, 40), typeof(AISpawner));
-				bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { spawners };
-			});
-			Do("frames 2");
-			Assert.True(near.renderer.enabled && !far.renderer.enabled && !other.activeSelf);
-			EngineHost.Send(trig, "OnTriggerExit", Player.collider);
-			Do("frames 1");
-			Assert.True(far.renderer.enabled && other.activeSelf && !arena);
+			ToForest();
+			WalkTo(8, 5);	// into the inn
+			Arrive();
+			Assert.Equal("inn_inside", Application.loadedLevelName);
+			Renderer table = GameObject.Find("table").renderer, bar = GameObject.Find("bar").renderer;
+			GameObject rats = GameObject.Find("cellar").transform.Find("ratSpawner").gameObject;
+			Assert.True(table.enabled && !bar.enabled && !rats.activeSelf);	// within the arena's reach only
+			WalkTo(0, 6);
+			WalkTo(0, -1);	// into the arena and out again
+			Assert.True(bar.enabled && rats.activeSelf && !GameObject.Find("arena"));
 		}
 
 		[Fact]
