@@ -1,6 +1,6 @@
 // The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
 // enemies in its first level (a mob spawner with its battle theatre, a band that roams a path, a breakable hive that is the
-// boss's key, the boss, a fire, the resurrection shrine); the inn's arena.
+// boss's key, the boss, a fire, the resurrection shrine); the inn's arena; the developers' showcase fights.
 using UnityEngine;
 
 namespace Example
@@ -73,6 +73,7 @@ namespace Example
 		static void Fights(string level, GameObject spawn)
 		{
 			if (level == "inn_inside") Arena();
+			if (level == "tnv_past") { Stage(typeof(Epicbattle), new Vector3(-20, 0, 20)); Stage(typeof(Epicbattle2), new Vector3(20, 0, 20)); }
 			if (level != "adobe_inside") return;
 			if (spawn.name == "fightSpawn") spawn.transform.position = FightsAt;
 			var mb = (mobs)GameObject.Find("mobs").GetComponent(typeof(mobs));
@@ -119,10 +120,7 @@ namespace Example
 			((damageTrig)fire.GetComponent(typeof(damageTrig))).damagePercent = 0.4f;
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
-			shrine.castor = FxChild("priestess", shrine.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			var ani = (KWASAni)shrine.castor.GetComponent(typeof(KWASAni));
-			ani.kmfPath = "kmf/"; ani.kmfFile = "priestess"; ani.kafPath = "kaf/";
-			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
+			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);
 			shrine.spawner = FxChild("altar", shrine.transform, new Vector3(0, 0, 2));
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
 		}
@@ -141,6 +139,38 @@ namespace Example
 			Under(At("bar", 0, 30, null, typeof(MeshRenderer)), scenery);
 			Under(At("ratSpawner", 0, 40, null, typeof(AISpawner)), cellar);
 			bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { cellar };
+		}
+
+		/// <summary>A showcase fight of "tnv_past", the developers' level (the title's list, loadingScreen.cs:105): Dorbera and Teella on
+		/// their stage, her 10 m ahead, with their marks, shields and sparks; the show's camera and its free camera, and the cameras
+		/// Return goes through.</summary>
+		static void Stage(System.Type t, Vector3 at)
+		{
+			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero), teella = Actor("teella", stage.transform, new Vector3(0, 0, 10));
+			stage.transform.position = at;
+			System.Func<float, GameObject> mark = z => FxChild("dest", stage.transform, new Vector3(0, 0, z));
+			GameObject sparks = FxChild("sparks", stage.transform, Vector3.up);
+			sparks.SetActive(false);
+			Component f = stage.AddComponent(t);
+			GameObject show = FxChild("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
+			((Behaviour)show.GetComponent(typeof(FPSCam))).enabled = false;
+			var values = new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { mark(0), mark(2), mark(3), mark(4) } }, { "teellaDest", new[] { mark(10), mark(6), mark(12) } },
+				{ "dorberaShield", FxChild("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", FxChild("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
+				{ "mainCamera", show }, { "fpsCam", show.GetComponent(typeof(FPSCam)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
+			foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
+			if (t != typeof(Epicbattle2)) return;
+			FxChild("Camera0", stage.transform, new Vector3(5, 2, 5));
+			FxChild("Camera1", stage.transform, new Vector3(-5, 2, 5));
+		}
+
+		/// <summary>A character of a scene animated by KWASAni (its model and animations, loaded behind the key).</summary>
+		static GameObject Actor(string name, Transform parent, Vector3 local)
+		{
+			GameObject go = FxChild(name, parent, local, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
+			ani.kmfPath = "kmf/"; ani.kmfFile = name; ani.kafPath = "kaf/";
+			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
+			return go;
 		}
 
 		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are

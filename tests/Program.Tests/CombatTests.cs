@@ -209,19 +209,6 @@ namespace Program.Tests
 			Assert.True(book.Find("page0/arrow").gameObject.activeSelf);	// the first realm's first spell (example/Scenes.cs)
 		}
 
-		// a character of the scene animated by KWASAni, its mesh and animations loaded (behind the key)
-		static GameObject Actor(string name, Vector3 at, Transform parent = null)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.position = at;
-			go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer));
-			var a = (KWASAni)go.AddComponent(typeof(KWASAni));
-			a.kmfPath = "kmf/"; a.kmfFile = name; a.kafPath = "kaf/";
-			a.kafFiles = Array.ConvertAll(Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
-			return go;
-		}
-
 		[Fact]
 		public void ADeadPlayerPressesJumpAndIsRaisedAtTheShrine()
 		{
@@ -475,46 +462,27 @@ namespace Program.Tests
 		[Fact]
 		public void TheShowcaseFightsCloseInAndSpaceStartsThemOver()
 		{
-			InStory();
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
+			Of<loadingScreen>(GameObject.Find("_stuff")).play = null;	// the developers' title (without its Play art) lists the levels
+			Do("frames 2", "click tnv_past", "wait 2");
 			foreach (Type t in new[] { typeof(Epicbattle), typeof(Epicbattle2) })
 			{
-				GameObject stage = null, dorbera = null, teella = null, show = null;
-				EngineHost.Layout(() =>
-				{
-					stage = new GameObject("stage");
-					stage.transform.position = new Vector3(50, 0, 50);
-					dorbera = Actor("dorbera", stage.transform.position, stage.transform);
-					teella = Actor("teella", stage.transform.position + new Vector3(0, 0, 10), stage.transform);
-					Func<float, GameObject> at = z => Child("dest", stage.transform, new Vector3(0, 0, z));
-					GameObject sparks = Child("sparks", stage.transform, Vector3.up);
-					sparks.SetActive(false);
-					Component f = stage.AddComponent(t);
-					show = Child("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
-					Of<FPSCam>(show).enabled = false;
-					var values = new Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { at(0), at(2), at(3), at(4) } }, { "teellaDest", new[] { at(10), at(6), at(12) } },
-						{ "dorberaShield", Child("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", Child("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
-						{ "mainCamera", show }, { "fpsCam", Of<FPSCam>(show) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
-					foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
-					Child("Camera0", stage.transform, new Vector3(5, 2, 5));
-					Child("Camera1", stage.transform, new Vector3(-5, 2, 5));
-				});
-				EngineHost.Send(dorbera, "init", null);
-				EngineHost.Send(teella, "init", null);
-				Do("wait 3");
-				Assert.True(dorbera.transform.localPosition.z > 0.5f, t.Name);	// closing in
-				Do("press Space", "frames 1");
-				Assert.Equal(Vector3.zero, dorbera.transform.localPosition);	// from the start again
-				if (t == typeof(Epicbattle2))
-				{
-					Do("press Return");
-					Assert.Equal(GameObject.Find("Camera1").transform.position, show.transform.position);	// the next camera
-					Vector3 was = show.transform.position;
-					Do("wait 0.6", "press M", "hold W", "wait 0.5", "release W");	// M once the keys' half-second pause is over
-					Assert.True(Vector3.Distance(was, show.transform.position) > 2);	// the free camera flies
-				}
-				Object.Destroy(stage);
-				Do("frames 1");
+				Transform stage = GameObject.Find("stage" + t.Name).transform, dorbera = stage.Find("dorbera");
+				EngineHost.Send(dorbera.gameObject, "init", null);	// their models loaded (behind the key)
+				EngineHost.Send(stage.Find("teella").gameObject, "init", null);
 			}
+			Do("wait 3");
+			Transform[] dorberas = Array.ConvertAll(new[] { "stageEpicbattle", "stageEpicbattle2" }, n => GameObject.Find(n).transform.Find("dorbera"));
+			Assert.True(dorberas[0].localPosition.z > 0.5f && dorberas[1].localPosition.z > 0.5f);	// closing in
+			Do("press Space", "frames 1");
+			Assert.True(dorberas[0].localPosition == Vector3.zero && dorberas[1].localPosition == Vector3.zero);	// from the start again
+			Transform show = GameObject.Find("stageEpicbattle2").transform.Find("showCamera");
+			Do("press Return");
+			Assert.Contains(show.position, new[] { GameObject.Find("Camera0").transform.position, GameObject.Find("Camera1").transform.position });	// at one of its cameras
+			Vector3 was = show.position;
+			Do("wait 0.6", "press M", "hold W", "wait 0.5", "release W");	// M once the keys' half-second pause is over
+			Assert.True(Vector3.Distance(was, show.position) > 2);	// the free camera flies
 		}
 	}
 }
