@@ -428,7 +428,10 @@ namespace Program.Tests
 			}, 60));
 			Assert.True(Player.transform.position.y > 9000);
 			Assert.Null(GameObject.Find("ogreSpawner"));
-			Do("hold W");	// into the exit ahead
+			Vector3 exit = GameObject.Find("theatreExit").transform.position;
+			exit.y = Player.transform.position.y;
+			Player.transform.LookAt(exit);	// facing the exit
+			Do("hold W");	// into it
 			Assert.True(Until(() => Player.transform.position.y < 9000, 5));
 			Do("release W");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
