@@ -72,7 +72,15 @@ namespace Program.Tests
 		// backwards into the fire behind the fights' spawn point (example/Fights.cs) and ahead out of it, that many times
 		void Burn(int times)
 		{
-			for (int i = 0; i < times && !Ks.IsDead(0); i++) { WalkTo(Player.transform.position.x, Example.Scenes.FightsAt.z - 4.5f); WalkTo(Player.transform.position.x, Example.Scenes.FightsAt.z - 1); }
+			Transform p = Player.transform;
+			for (int i = 0; i < times && !Ks.IsDead(0); i++)
+			{
+				Do("hold S");
+				Until(() => p.position.z < Example.Scenes.FightsAt.z - 4.5f || Ks.IsDead(0), 10);
+				Do("release S", "hold W");
+				Until(() => p.position.z > Example.Scenes.FightsAt.z - 1 || Ks.IsDead(0), 10);
+				Do("release W");
+			}
 		}
 
 		// standing until the mana is full again
