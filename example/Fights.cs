@@ -64,7 +64,7 @@ namespace Example
 
 		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
 		public static readonly Vector3 FightsAt = new Vector3(100, 0, 0);
-		/// <summary>Where the band's spawner stands, out of the fights' reach (its ogre strikes at 17 m, it roams 14 m about).</summary>
+		/// <summary>Where the band's spawner stands, out of the fights' reach (its ogre strikes at 17 m, it roams 14 m about; the ring of the path, 11 m about it).</summary>
 		public static readonly Vector3 BandAt = FightsAt + new Vector3(40, 0, 0);
 
 		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level

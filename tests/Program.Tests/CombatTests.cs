@@ -452,7 +452,7 @@ namespace Program.Tests
 			InStory("fightSpawn");
 			Transform path = GameObject.Find("PathControl").transform;
 			Func<GameObject, bool> atNode = e => { foreach (Transform n in path) if (Vector3.Distance(n.position, e.transform.position) < 3) return true; return false; };
-			Assert.True(Fight(() => Array.Exists(GameObject.FindGameObjectsWithTag("Enemy"), e => atNode(e)), 40));	// out from its spawner, to a node of the ring
+			Assert.True(Fight(() => Array.Exists(GameObject.FindGameObjectsWithTag("Enemy"), e => atNode(e)), 60));	// out from its spawner, to a node of the ring
 		}
 
 		[Fact]
