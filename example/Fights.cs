@@ -1,6 +1,6 @@
 // The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
-// enemies in its first level (a mob spawner with its battle theatre, a path, a breakable hive that is the boss's key, the
-// boss, the resurrection shrine).
+// enemies in its first level (a mob spawner with its battle theatre, a band that roams a path, a breakable hive that is the
+// boss's key, the boss, a fire, the resurrection shrine); the inn's arena; the developers' showcase fights.
 using UnityEngine;
 
 namespace Example
@@ -64,12 +64,17 @@ namespace Example
 
 		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
 		public static readonly Vector3 FightsAt = new Vector3(100, 0, 0);
+		/// <summary>Where the band's spawner stands, out of the fights' reach (its ogre strikes at 17 m, it roams 14 m about; the ring of the path, 11 m about it).</summary>
+		public static readonly Vector3 BandAt = FightsAt + new Vector3(40, 0, 0);
 
 		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level
-		/// loads beside it; a hive 1.5 m ahead of "fightSpawn" to strike down, the key of the boss beside it; the shrine that raises the
-		/// dead.</summary>
+		/// loads beside it, and a band east of them whose ogre is out from the start and roams the path about it; a hive 1.5 m ahead
+		/// of "fightSpawn" to strike down, the key of the boss beside it; a fire 4 m behind it; the shrine that raises the dead. The
+		/// inn's arena and the developers' showcase fights.</summary>
 		static void Fights(string level, GameObject spawn)
 		{
+			if (level == "inn_inside") Arena();
+			if (level == "tnv_past") { Stage(typeof(Epicbattle), new Vector3(-20, 0, 20)); Stage(typeof(Epicbattle2), new Vector3(20, 0, 20)); }
 			if (level != "adobe_inside") return;
 			if (spawn.name == "fightSpawn") spawn.transform.position = FightsAt;
 			var mb = (mobs)GameObject.Find("mobs").GetComponent(typeof(mobs));
@@ -85,6 +90,17 @@ namespace Example
 			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
 			FxChild("startPos", ais.transform, Vector3.zero);
 			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			// a band out from the start (no body of its own), whose mob roams the path: four nodes, a ring about its spawner
+			var band = (AISpawner)FxChild("bandSpawner", mb.levelGroups[0].transform, BandAt).AddComponent(typeof(AISpawner));
+			band.spawnerTypes = ais.spawnerTypes;
+			band.spawnerQty = new[] { 1 };
+			band.preSpawn = band.useAIPaths = band.hasNoBody = band.destroyWhenMT = true;
+			FxChild("startPos", band.transform, Vector3.zero);
+			((MouseOverObj)FxChild("name", band.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Band";
+			var path = new GameObject("PathControl", typeof(AIPathControl));
+			var ring = new AIPathNode[4];
+			for (int i = 0; i < 4; i++) ring[i] = (AIPathNode)FxChild("pathNode" + i, path.transform, band.transform.position + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 11), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
+			for (int i = 0; i < 4; i++) ring[i].nodes = new[] { ring[(i + 1) % 4].gameObject, ring[(i + 3) % 4].gameObject };
 			mb.levelGroups[0].SetActive(false);	// mobs turns it on once it has chosen its spawners and their numbers
 			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
 			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
@@ -99,14 +115,63 @@ namespace Example
 			kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
 			(kb.deadVersion = FxChild("deadBoss", boss.transform.parent, boss.transform.position)).SetActive(false);
 			(kb.DeathCam = FxChild("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), typeof(Camera))).SetActive(false);
+			var fire = (BoxCollider)FxChild("fire", null, FightsAt + new Vector3(0, 1, -4), typeof(BoxCollider), typeof(damageTrig)).collider;	// behind the spawn point: it burns whoever steps in
+			fire.isTrigger = true;
+			fire.size = new Vector3(2, 2, 2);
+			((damageTrig)fire.GetComponent(typeof(damageTrig))).damagePercent = 0.4f;
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
-			shrine.castor = FxChild("priestess", shrine.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			var ani = (KWASAni)shrine.castor.GetComponent(typeof(KWASAni));
-			ani.kmfPath = "kmf/"; ani.kmfFile = "priestess"; ani.kafPath = "kaf/";
-			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
+			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);
 			shrine.spawner = FxChild("altar", shrine.transform, new Vector3(0, 0, 2));
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
+		}
+
+		/// <summary>The inn's brawl: the scene's battle theatre trigger (AISpawner.cs:438 leaves a theatre to one in the scene), 10 m
+		/// ahead of the spawn point, which from the start hides the inn's scenery beyond its 6 m and keeps the cellar's spawner off;
+		/// the player who walks in and out again ends it.</summary>
+		static void Arena()
+		{
+			GameObject arena = At("arena", 0, 10), scenery = new GameObject("innScenery"), cellar = new GameObject("cellar");
+			var trig = (CapsuleCollider)Under(At("arenaTrig", 0, 10, null, typeof(CapsuleCollider)), arena).collider;
+			trig.radius = 6;
+			trig.isTrigger = true;
+			var bt = (battleTheatreTrig)trig.gameObject.AddComponent(typeof(battleTheatreTrig));
+			Under(At("table", 0, 12, null, typeof(MeshRenderer)), scenery);
+			Under(At("bar", 0, 30, null, typeof(MeshRenderer)), scenery);
+			Under(At("ratSpawner", 0, 40, null, typeof(AISpawner)), cellar);
+			bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { cellar };
+		}
+
+		/// <summary>A showcase fight of "tnv_past", the developers' level (the title's list, loadingScreen.cs:105): Dorbera and Teella on
+		/// their stage, her 10 m ahead, with their marks, shields and sparks; the show's camera and its free camera, and the cameras
+		/// Return goes through.</summary>
+		static void Stage(System.Type t, Vector3 at)
+		{
+			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero), teella = Actor("teella", stage.transform, new Vector3(0, 0, 10));
+			stage.transform.position = at;
+			System.Func<float, GameObject> mark = z => FxChild("dest", stage.transform, new Vector3(0, 0, z));
+			GameObject sparks = FxChild("sparks", stage.transform, Vector3.up);
+			sparks.SetActive(false);
+			Component f = stage.AddComponent(t);
+			GameObject show = FxChild("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
+			((Behaviour)show.GetComponent(typeof(FPSCam))).enabled = false;
+			var values = new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { mark(0), mark(2), mark(3), mark(4) } }, { "teellaDest", new[] { mark(10), mark(6), mark(12) } },
+				{ "dorberaShield", FxChild("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", FxChild("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
+				{ "mainCamera", show }, { "fpsCam", show.GetComponent(typeof(FPSCam)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
+			foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
+			if (t != typeof(Epicbattle2)) return;
+			FxChild("Camera0", stage.transform, new Vector3(5, 2, 5));
+			FxChild("Camera1", stage.transform, new Vector3(-5, 2, 5));
+		}
+
+		/// <summary>A character of a scene animated by KWASAni (its model and animations, loaded behind the key).</summary>
+		static GameObject Actor(string name, Transform parent, Vector3 local)
+		{
+			GameObject go = FxChild(name, parent, local, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
+			ani.kmfPath = "kmf/"; ani.kmfFile = name; ani.kafPath = "kaf/";
+			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
+			return go;
 		}
 
 		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are

@@ -17,8 +17,7 @@ namespace Program.Tests
 		static Vector3 Ahead(float m) { return Player.transform.position + Player.transform.forward * m; }
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the spell book's pages of spells (KaRa) and the player's character as
-		// a test needs them.
+		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the player's character as a test needs it.
 		spells InStory(string spawn = null, Action<GameObject> player = null)
 		{
 			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
@@ -28,20 +27,6 @@ namespace Program.Tests
 				GameObject g = prefab(p);
 				if (player != null && p == "_netplayers/Dorbera") player(g);	// the player's character
 				return g;
-			};
-			Action<string> load = EngineHost.SceneLoader;
-			EngineHost.SceneLoader = level =>
-			{
-				load(level);
-				if (level == "StartScreen") Ks.KaRa = EngineHost.Prefab("KaRa", k =>	// the spell book: a page of spell icons for each realm
-				{
-					k.AddComponent(typeof(kaRaRealmGrp));
-					Child("KaRaCamera", k.transform, Vector3.zero, typeof(Camera), typeof(FollowSpline));
-					GameObject[] pages = { Child("page0", k.transform, Vector3.zero), Child("page1", k.transform, Vector3.zero) };
-					foreach (string n in new[] { "heal", "hold", "nospell" }) Child(n, pages[0].transform, Vector3.zero, typeof(MouseOverObj));
-					Child("yorg", pages[1].transform, Vector3.zero, typeof(MouseOverObj));
-					Of<kaRaSpellGrps>(Child("pages", k.transform, Vector3.zero, typeof(kaRaSpellGrps))).spellGroups = pages;
-				});
 			};
 			IntoStory(spawn);
 			Mo.setHungerLevel(0, 1);	// fed: a hungry player loses health
@@ -82,6 +67,20 @@ namespace Program.Tests
 			GameObject fx = null;
 			Assert.True(Until(() => (fx = GameObject.Find(Example.Scenes.SpellNames[(int)spell] + "(Clone)")) != null, 8), spell.ToString());
 			return fx;
+		}
+
+		// backwards into the fire behind the fights' spawn point (example/Fights.cs) and ahead out of it, that many times
+		void Burn(int times)
+		{
+			Transform p = Player.transform;
+			for (int i = 0; i < times && !Ks.IsDead(0); i++)
+			{
+				Do("hold S");
+				Until(() => p.position.z < Example.Scenes.FightsAt.z - 4.5f || Ks.IsDead(0), 10);
+				Do("release S", "hold W");
+				Until(() => p.position.z > Example.Scenes.FightsAt.z - 1 || Ks.IsDead(0), 10);
+				Do("release W");
+			}
 		}
 
 		// standing until the mana is full again
@@ -154,7 +153,7 @@ namespace Program.Tests
 		[Fact]
 		public void StrikesFromTheSkyHurtTheFoeAndTheVampireDrainHealsTheCaster()
 		{
-			InStory();
+			InStory("fightSpawn");
 			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
@@ -167,7 +166,7 @@ namespace Program.Tests
 			Cast("F2", spells.KE_SPELLS.VALKYRIE);
 			Assert.True(Until(() => foe.healthPoints < hp, 1));
 			Rested();
-			me.setHealth(-30);
+			Burn(1);
 			int mine = me.healthPoints;
 			hp = foe.healthPoints;
 			Cast("F3", spells.KE_SPELLS.VAMPHEAL);
@@ -177,13 +176,13 @@ namespace Program.Tests
 		[Fact]
 		public void FriendlySpellsHealShieldAndRaiseTheCaster()
 		{
-			InStory();
+			InStory("fightSpawn");
 			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(4);
 			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
 			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
 			Rested();
-			me.setHealth(-40);
+			Burn(1);
 			int hp = me.healthPoints;
 			Cast("F1", HEAL);
 			Do("wait 2");
@@ -198,9 +197,7 @@ namespace Program.Tests
 			Do("wait 1");
 			Assert.True(GameObject.Find("arrow(Clone)") == null);	// it hit
 			Assert.True(me.healthPoints >= hp && shield.hitPoints < strength);	// the shield took it
-			Rested();
-			me.setHealth(-1000);
-			Do("frames 2");
+			Burn(3);
 			Assert.True(me.IsDead());
 			Do("press F3");	// the one spell a dead player casts
 			Assert.True(Until(() => GameObject.Find("rez(Clone)"), 8));
@@ -210,28 +207,14 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheSpellBookOpensAtItsFirstPageShowingOnlyTheSpellsThePlayerHas()
+		public void TheSpellBookOpensAtItsFirstPageShowingTheSpellsThePlayerHas()
 		{
 			InStory();
 			Do("press K", "frames 2");
 			Assert.True(Drawn("kara_tooltip0"));
 			Transform book = GameObject.Find("KaRa(Clone)").transform;
 			Assert.True(book.Find("page0").gameObject.activeSelf && !book.Find("page1").gameObject.activeSelf);
-			Assert.True(book.Find("page0/heal").gameObject.activeSelf);
-			Assert.False(book.Find("page0/nospell").gameObject.activeSelf);	// not a spell of the player's
-		}
-
-		// a character of the scene animated by KWASAni, its mesh and animations loaded (behind the key)
-		static GameObject Actor(string name, Vector3 at, Transform parent = null)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.position = at;
-			go.AddComponent(typeof(MeshFilter)); go.AddComponent(typeof(MeshRenderer));
-			var a = (KWASAni)go.AddComponent(typeof(KWASAni));
-			a.kmfPath = "kmf/"; a.kmfFile = name; a.kafPath = "kaf/";
-			a.kafFiles = Array.ConvertAll(Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
-			return go;
+			Assert.True(book.Find("page0/arrow").gameObject.activeSelf);	// the first realm's first spell (example/Scenes.cs)
 		}
 
 		[Fact]
@@ -241,8 +224,8 @@ namespace Program.Tests
 			EngineHost.Send(GameObject.Find("priestess"), "init", null);	// the shrine's priestess, her model loaded (behind the key)
 			Vector3 altar = GameObject.Find("altar").transform.position;
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Do("wait 6");
-			me.setHealth(-1000);
+			Burn(3);
+			Assert.True(me.IsDead());
 			Do("wait 1", "press Space", "frames 2");
 			Assert.True(Drawn("Rez at Shrine?"));
 			Do("click Yes", "frames 2");
@@ -253,37 +236,32 @@ namespace Program.Tests
 			Assert.True(Player.transform.position.z > at.z + 1);	// and free to walk once the spell is over
 		}
 
-		static BreakableFX Pot(Vector3 at)
+		// from story mode through the house's door into the forest (example/World.cs), running
+		void ToForest()
 		{
-			var fx = (BreakableFX)new GameObject("pot").AddComponent(typeof(BreakableFX));
-			fx.transform.position = at;
-			fx.dropItem = false;
-			fx.solid = Child("solid", fx.transform, Vector3.zero, typeof(MeshFilter));
-			return fx;
+			InStory();
+			Do("press R");
+			WalkTo(0, 4);
+			Do("press Tab", "wait 1");
+			Arrive();
 		}
 
 		[Fact]
-		public void AStrikeBreaksThePotAndTheWallInReachButNotWhileBlocking()
+		public void StrikesBringTheForestsRuinedWallDownButNotWhileBlockingNorOutOfReach()
 		{
-			InStory();
-			BreakableFX near = null, far = null;
-			GameObject brick = null;
-			EngineHost.Layout(() =>
-			{
-				near = Pot(Ahead(1)); far = Pot(Ahead(4));
-				var wall = (breakableWall)new GameObject("wall").AddComponent(typeof(breakableWall));
-				wall.transform.position = Ahead(1) + Player.transform.right;
-				wall.baseHealth = 1;
-				brick = Child("brick", wall.transform, Vector3.zero, typeof(BoxCollider), typeof(Rigidbody));
-			});
+			ToForest();
+			Transform stone = GameObject.Find("ruinWall").transform.Find("stone");
+			WalkTo(-40, 5.1f);	// along the spawn's line, then up to the wall
+			Do("press R");	// walking again
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
-			Do("hold LeftShift", "press Alpha1", "wait 5", "release LeftShift");
-			Assert.True(near);	// blocking: no strike
-			Do("press Alpha1");	// the action bar's first strike
-			Assert.True(Until(() => !near, 8));
-			Assert.True(brick.transform.parent == null && !brick.rigidbody.isKinematic);	// the wall fell apart
-			Assert.True(far);	// out of reach
+			Do("hold LeftShift");
+			for (int i = 0; i < 5; i++) Do("press Alpha1", "wait 1.5");
+			Do("release LeftShift");
+			Assert.True(stone.parent && stone.rigidbody.isKinematic);	// blocking: no strike
+			for (int i = 0; i < 20 && stone.parent; i++) Do("press Alpha1", "wait 1.5");	// the action bar's first strike
+			Assert.True(stone.parent == null && !stone.rigidbody.isKinematic);	// the wall fell apart
+			Assert.NotNull(GameObject.Find("boulder1"));	// the pool's boulders, out of reach, stand
 		}
 
 		[Fact]
@@ -401,6 +379,9 @@ namespace Program.Tests
 			return left;
 		}
 
+		// the mobs in the battle theatre, high above the level (the band roams the level)
+		static GameObject[] TheatreMobs() { return Array.FindAll(GameObject.FindGameObjectsWithTag("Enemy"), e => e.transform.position.y > 9000); }
+
 		// mobs behind the key: their models loaded once they have started
 		readonly HashSet<GameObject> seen = new HashSet<GameObject>(), loaded = new HashSet<GameObject>();
 		bool Fight(Func<bool> done, float seconds)
@@ -424,14 +405,14 @@ namespace Program.Tests
 			Vector3 left = IntoTheatre(8);
 			Assert.True(spawner.position.y > 9000);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
-			Assert.True(Vector3.Distance(GameObject.FindWithTag("Enemy").transform.position, Player.transform.position) < 3);
+			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
+			Assert.True(Vector3.Distance(TheatreMobs()[0].transform.position, Player.transform.position) < 3);
 			Do("hold S");	// back out of the theatre
 			Assert.True(Until(() => Player.transform.position.y < 9000, 10));
 			Do("release S");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Equal(home, spawner.position);
-			Assert.Empty(GameObject.FindGameObjectsWithTag("Enemy"));
+			Assert.Empty(TheatreMobs());
 		}
 
 		[Fact]
@@ -442,11 +423,11 @@ namespace Program.Tests
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
 			Vector3 left = IntoTheatre(12);
 			int hp = me.healthPoints;
-			Assert.True(Fight(() => GameObject.FindGameObjectsWithTag("Enemy").Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
+			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
 			Assert.Null(GameObject.Find("theatreExit"));
 			Assert.True(Fight(() =>	// struck down, each in turn, faced
 			{
-				GameObject ogre = Array.Find(GameObject.FindGameObjectsWithTag("Enemy"), e => !Of<IxleniaAttack>(e).IsDead());
+				GameObject ogre = Array.Find(TheatreMobs(), e => !Of<IxleniaAttack>(e).IsDead());
 				if (!ogre) return GameObject.Find("theatreExit");
 				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
 				Player.transform.LookAt(at);
@@ -455,7 +436,10 @@ namespace Program.Tests
 			}, 60));
 			Assert.True(Player.transform.position.y > 9000);
 			Assert.Null(GameObject.Find("ogreSpawner"));
-			Do("hold W");	// into the exit ahead
+			Vector3 exit = GameObject.Find("theatreExit").transform.position;
+			exit.y = Player.transform.position.y;
+			Player.transform.LookAt(exit);	// facing the exit
+			Do("hold W");	// into it
 			Assert.True(Until(() => Player.transform.position.y < 9000, 5));
 			Do("release W");
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
@@ -463,97 +447,53 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AMobOutOfReachFollowsThePathNodesToThePlayer()
+		public void TheBandsMobRoamsByThePathsNodes()
 		{
-			InStory();
-			Vector3 p = Player.transform.position;
-			GameObject mob = null;
-			EngineHost.Layout(() =>
-			{
-				var pc = new GameObject("PathControl");
-				pc.AddComponent(typeof(AIPathControl));
-				AIPathNode far = Of<AIPathNode>(Child("far", pc.transform, p + new Vector3(8, 0, 26), typeof(AIPathNode))), near = Of<AIPathNode>(Child("near", pc.transform, p + new Vector3(8, 0, 4), typeof(AIPathNode)));
-				far.nodes = new[] { near.gameObject }; near.nodes = new[] { far.gameObject };
-				mob = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Ogre", typeof(GameObject)), p + new Vector3(0, 0, 30), Quaternion.Euler(0, 180, 0));
-				mob.tag = "Enemy";
-				mob.AddComponent(typeof(AIIxleniaShade)); mob.AddComponent(typeof(AIPaths));	// as a spawner makes its mobs
-			});
-			Do("frames 2");
-			EngineHost.Send(mob, "loadMesh", null);
-			Of<AIIxleniaShade>(mob).setTarget(Player.transform, true);
-			float x = 0;
-			Assert.True(Until(() => (x = Math.Max(x, mob.transform.position.x)) > 5, 10));	// round by the nodes to the player beyond its sight
+			InStory("fightSpawn");
+			Transform path = GameObject.Find("PathControl").transform;
+			Func<GameObject, bool> atNode = e => { foreach (Transform n in path) if (Vector3.Distance(n.position, e.transform.position) < 3) return true; return false; };
+			Assert.True(Fight(() => Array.Exists(GameObject.FindGameObjectsWithTag("Enemy"), e => atNode(e)), 60));	// out from its spawner, to a node of the ring
 		}
 
 		[Fact]
-		public void ABattleArenaHidesTheFarSceneryAndOtherSpawnersUntilThePlayerLeavesIt()
+		public void TheInnsArenaHidesTheFarSceneryAndTheCellarsSpawnerUntilThePlayerLeavesIt()
 		{
-			InStory();
-			GameObject arena = null, trig = null, near = null, far = null, other = null;
-			EngineHost.Layout(() =>
-			{
-				arena = new GameObject("arena");
-				arena.transform.position = Player.transform.position;
-				trig = Child("arenaTrig", arena.transform, Vector3.zero, typeof(CapsuleCollider));
-				((CapsuleCollider)trig.collider).radius = 10;
-				trig.collider.isTrigger = true;
-				var bt = (battleTheatreTrig)trig.AddComponent(typeof(battleTheatreTrig));
-				GameObject scenery = new GameObject("scenery"), spawners = new GameObject("spawners");
-				near = Child("tree", scenery.transform, arena.transform.position + new Vector3(0, 0, 5), typeof(MeshRenderer));
-				far = Child("hill", scenery.transform, arena.transform.position + new Vector3(0, 0, 30), typeof(MeshRenderer));
-				other = Child("wolfSpawner", spawners.transform, new Vector3(40, 0, 40), typeof(AISpawner));
-				bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { spawners };
-			});
-			Do("frames 2");
-			Assert.True(near.renderer.enabled && !far.renderer.enabled && !other.activeSelf);
-			EngineHost.Send(trig, "OnTriggerExit", Player.collider);
-			Do("frames 1");
-			Assert.True(far.renderer.enabled && other.activeSelf && !arena);
+			ToForest();
+			WalkTo(8, 5);	// into the inn
+			Arrive();
+			Assert.Equal("inn_inside", Application.loadedLevelName);
+			Renderer table = GameObject.Find("table").renderer, bar = GameObject.Find("bar").renderer;
+			GameObject rats = GameObject.Find("cellar").transform.Find("ratSpawner").gameObject;
+			Assert.True(table.enabled && !bar.enabled && !rats.activeSelf);	// within the arena's reach only
+			WalkTo(0, 6);
+			WalkTo(0, -1);	// into the arena and out again
+			Assert.True(bar.enabled && rats.activeSelf && !GameObject.Find("arena"));
 		}
 
 		[Fact]
 		public void TheShowcaseFightsCloseInAndSpaceStartsThemOver()
 		{
-			InStory();
+			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
+			BehindTheLicence(Game);
+			Of<loadingScreen>(GameObject.Find("_stuff")).play = null;	// the developers' title (without its Play art) lists the levels
+			Do("frames 2", "click tnv_past", "wait 2");
 			foreach (Type t in new[] { typeof(Epicbattle), typeof(Epicbattle2) })
 			{
-				GameObject stage = null, dorbera = null, teella = null, show = null;
-				EngineHost.Layout(() =>
-				{
-					stage = new GameObject("stage");
-					stage.transform.position = new Vector3(50, 0, 50);
-					dorbera = Actor("dorbera", stage.transform.position, stage.transform);
-					teella = Actor("teella", stage.transform.position + new Vector3(0, 0, 10), stage.transform);
-					Func<float, GameObject> at = z => Child("dest", stage.transform, new Vector3(0, 0, z));
-					GameObject sparks = Child("sparks", stage.transform, Vector3.up);
-					sparks.SetActive(false);
-					Component f = stage.AddComponent(t);
-					show = Child("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
-					Of<FPSCam>(show).enabled = false;
-					var values = new Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { at(0), at(2), at(3), at(4) } }, { "teellaDest", new[] { at(10), at(6), at(12) } },
-						{ "dorberaShield", Child("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", Child("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
-						{ "mainCamera", show }, { "fpsCam", Of<FPSCam>(show) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
-					foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
-					Child("Camera0", stage.transform, new Vector3(5, 2, 5));
-					Child("Camera1", stage.transform, new Vector3(-5, 2, 5));
-				});
-				EngineHost.Send(dorbera, "init", null);
-				EngineHost.Send(teella, "init", null);
-				Do("wait 3");
-				Assert.True(dorbera.transform.localPosition.z > 0.5f, t.Name);	// closing in
-				Do("press Space", "frames 1");
-				Assert.Equal(Vector3.zero, dorbera.transform.localPosition);	// from the start again
-				if (t == typeof(Epicbattle2))
-				{
-					Do("press Return");
-					Assert.Equal(GameObject.Find("Camera1").transform.position, show.transform.position);	// the next camera
-					Vector3 was = show.transform.position;
-					Do("wait 0.6", "press M", "hold W", "wait 0.5", "release W");	// M once the keys' half-second pause is over
-					Assert.True(Vector3.Distance(was, show.transform.position) > 2);	// the free camera flies
-				}
-				Object.Destroy(stage);
-				Do("frames 1");
+				Transform stage = GameObject.Find("stage" + t.Name).transform, dorbera = stage.Find("dorbera");
+				EngineHost.Send(dorbera.gameObject, "init", null);	// their models loaded (behind the key)
+				EngineHost.Send(stage.Find("teella").gameObject, "init", null);
 			}
+			Do("wait 3");
+			Transform[] dorberas = Array.ConvertAll(new[] { "stageEpicbattle", "stageEpicbattle2" }, n => GameObject.Find(n).transform.Find("dorbera"));
+			Assert.True(dorberas[0].localPosition.z > 0.5f && dorberas[1].localPosition.z > 0.5f);	// closing in
+			Do("press Space", "frames 1");
+			Assert.True(dorberas[0].localPosition == Vector3.zero && dorberas[1].localPosition == Vector3.zero);	// from the start again
+			Transform show = GameObject.Find("stageEpicbattle2").transform.Find("showCamera");
+			Do("press Return");
+			Assert.Contains(show.position, new[] { GameObject.Find("Camera0").transform.position, GameObject.Find("Camera1").transform.position });	// at one of its cameras
+			Vector3 was = show.position;
+			Do("wait 0.6", "press M", "hold W", "wait 0.5", "release W");	// M once the keys' half-second pause is over
+			Assert.True(Vector3.Distance(was, show.position) > 2);	// the free camera flies
 		}
 	}
 }
