@@ -3,6 +3,7 @@
 // breakables and the showcase fights. Each in the first level (story mode, behind the key), as its scene would hold it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -110,11 +111,15 @@ namespace Program.Tests
 			Assert.True(Ks.getCurrentMana(0) >= mana);
 			Assert.True(Until(() => !held(), 4));	// the hold is over
 			Assert.Equal(hp, foe.healthPoints);
+			var cries = new HashSet<AudioSource>();
+			Func<bool> hear = () => { foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource))) if (a.isPlaying && a.clip && a.clip.name == "damageSnd") cries.Add(a); return false; };
 			Cast("F2", POSION);
-			Assert.True(Until(() => foe.healthPoints < hp, 8));	// poisoned
+			Assert.True(Until(() => hear() || foe.healthPoints < hp, 8));	// poisoned
 			hp = foe.healthPoints;
-			Do("wait 2.1");
+			Until(hear, 2.1f);
 			Assert.True(foe.healthPoints < hp);	// and again
+			Until(hear, 7);
+			Assert.Equal(2, cries.Count);	// five strikes 2 s apart, a cry at the first and the fourth: at most one every 5 s
 			Rested();
 			Do("press F3");
 			Assert.True(Until(held, 8));	// dazzled
@@ -271,6 +276,7 @@ namespace Program.Tests
 			var sp = Of<AISpawner>(GameObject.Find("hive"));	// 1.5 m ahead
 			var boss = Of<KaBoss>(GameObject.Find("boss"));
 			GameObject dead = boss.deadVersion, deathCam = boss.DeathCam;
+			Vector3 eyes = boss.eyes.transform.position;
 			Do("wait 1.5");
 			Assert.True(sp.transform.Find("whole").gameObject.activeSelf && !sp.transform.Find("cracked").gameObject.activeSelf);	// whole
 			Assert.False(dead.activeSelf || deathCam.activeSelf);
@@ -284,6 +290,9 @@ namespace Program.Tests
 			Assert.False(sp);	// broken: gone
 			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
 			Assert.True(Until(() => dead.activeSelf, 30));
+			string[] loot = Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - eyes).magnitude < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			Assert.Contains("krajules", loot);	// its loot: gold, and two or more of the tables' armour (InventoryCam's AdultStuff)
+			Assert.True(loot.Count(n => n == "earCuffL1") >= 2);
 			Do("press F");	// the weapon put away
 			Assert.True(Until(() => !Of<IxleniaControls>(Player).IsWeaponMounted(), 8));
 		}

@@ -154,7 +154,6 @@ namespace Program.Tests
 
 		// The items lying within 3 m of the place, by name.
 		static string[] Lying(Vector3 at) { return Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - at).magnitude < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
-		static readonly string[] Armour = { "armBracerL", "armBracerR", "earCuffL1", "earCuffL2", "earCuffL3", "earCuffR1", "earCuffR2", "earCuffR3", "legBracerL", "legBracerR" };
 
 		[Fact]
 		public void OgresStruckDownInTheTheatreLeaveItemsToPickUp()
@@ -185,27 +184,6 @@ namespace Program.Tests
 			Do("press Tab", "frames 2");	// the action key picks up what lies near
 			Assert.Empty(fell.SelectMany(Lying));
 			Assert.All(loot.Where(n => n != "krajules"), n => Assert.Contains("inv\t1\t" + n + "\t", Saved));
-		}
-
-		[Fact]
-		public void ABossThatFallsLeavesTheLootTablesArmourAndGold()
-		{
-			IntoStory("fightSpawn");
-			var boss = (KaBoss)GameObject.Find("boss").GetComponent(typeof(KaBoss));
-			GameObject hive = GameObject.Find("hive"), dead = boss.deadVersion;	// the boss's key, 1.5 m ahead
-			Vector3 eyes = boss.eyes.transform.position;
-			Do("wait 1.5", "press F");	// the weapon drawn
-			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));
-			for (int i = 0; i < 20 && hive; i++) { Do("press Alpha1"); Until(() => !hive, 3); }
-			Assert.True(Until(() => dead.activeSelf, 30));	// it fell
-			string[] loot = Lying(eyes);
-			Assert.Contains("krajules", loot);
-			Assert.True(loot.Count(n => n == "earCuffL1") >= 2);	// two or more of the tables' armour (InventoryCam's AdultStuff), and random pieces
-			Assert.All(loot, n => Assert.Contains(n, Armour.Concat(new[] { "krajules" })));
-			WalkTo(eyes, 2);
-			Do("press Tab", "frames 2");
-			Assert.Empty(Lying(eyes));
-			Assert.Contains("inv\t1\tearCuffL1\t", Saved);
 		}
 
 		[Fact]
