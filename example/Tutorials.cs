@@ -320,6 +320,28 @@ namespace Example
 			foreach (GameObject l in t.lightening) { l.transform.position = strike; l.SetActive(false); }
 			t.teellaDests = Objs("teellaDest", 3);
 			t.dorberaDests = Objs("dorberaDest", 3);
+			SeekerChase(t);
+		}
+
+		/// <summary>Teella Live's last lesson (no level follows it): the portal gate the seeker comes through, the ledge at the
+		/// repellers' foot where the lesson puts the player (facing the seeker; one below the height 30 starts again), the
+		/// repeller ahead (jumped into: a propeller's thrust only lifts one off the ground) that throws the player past the
+		/// heights 65, 85 and 100, where the lesson is done: Teella falls, the last pages.</summary>
+		static void SeekerChase(teellaliveTutorial t)
+		{
+			var foot = new Vector3(100, 50, 0);	// away from the lightning's ledge
+			t.portalGate = Inactive("portalGate");
+			var ground = (BoxCollider)(t.firstRepeller = new GameObject("firstRepeller")).AddComponent(typeof(BoxCollider));
+			t.firstRepeller.transform.position = foot;
+			ground.center = -Vector3.up * 0.5f;
+			ground.size = new Vector3(30, 1, 30);
+			var repeller = (propellerTrig)Obj("repeller", typeof(BoxCollider), typeof(propellerTrig)).GetComponent(typeof(propellerTrig));
+			repeller.collider.isTrigger = true;
+			repeller.transform.position = foot + new Vector3(0, 2.6f, 4);	// above the ground: one jumps into it
+			((BoxCollider)repeller.collider).size = new Vector3(2, 1, 2);
+			repeller.power = 60;
+			t.seeker = new GameObject("seeker");
+			t.seeker.transform.position = foot + new Vector3(0, 1, 40);
 		}
 	}
 }

@@ -72,7 +72,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheTeellaLiveTutorialsFirstLessonIsDoneByMovingAndDodgingTheLightning()
+		public void TheTeellaLiveTutorialIsPlayedToItsEndByDodgingTheLightningAndOutflyingTheSeeker()
 		{
 			GameObject player = TeellaLevel("mainmenu");
 			var tut = (teellaliveTutorial)GameObject.Find("tutorial").GetComponent(typeof(teellaliveTutorial));
@@ -88,6 +88,27 @@ namespace Program.Tests
 			Until(() => TeellaSmilies >= 2, 4);
 			Assert.Equal(2, TeellaSmilies);	// the strike missed
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 20, 5));	// Teella falls; the next lesson's hint
+			Do("wait 1.1", "click 928 670", "wait 1.1");
+			Assert.True(Drawn("fullScreenTutorialPics3"));
+			Do("click 928 670", "frames 2");
+			Assert.False(Drawn("fullScreenTutorialPics3"));
+			// the seeker comes through the portal gate (the hint's shot); the player stands at the repellers' foot, facing it
+			Vector3 foot = tut.firstRepeller.transform.position + Vector3.up;
+			Assert.True(Until(() => (player.transform.position - foot).magnitude < 0.1f, 10, 5));
+			Assert.True(tut.portalGate.activeSelf);
+			Do("wait 1.5", "hold W", "wait 1", "hold Space", "frames 10", "release Space");	// into the repeller ahead, which throws the player up past the seeker
+			Assert.True(Until(() => player.transform.position.y > 100, 6));
+			Do("release W");
+			Assert.Equal(2, TeellaSmilies);	// past the heights 65 and 85
+			Assert.True(Until(() => Drawn("nameImages1"), 5));	// the end scene: Teella falls
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 10, 5));	// the last pages
+			Assert.Equal(tut.teella.transform.position + Vector3.up, player.transform.position);	// where Teella fell, on the ground
+			Do("wait 1.1", "click 928 670", "wait 1.1");
+			Assert.True(Drawn("fullScreenTutorialPics5"));
+			Do("click 928 670", "frames 2");
+			Assert.True(Drawn("tutorialPicsB2"));	// the tutorial's end, its last picture (grown, then in its corner): no level follows
+			Assert.True(Until(() => Drawn("tutorialPics2"), 5));
+			Assert.Equal("mainmenu", Application.loadedLevelName);
 		}
 	}
 }
