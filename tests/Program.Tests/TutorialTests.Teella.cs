@@ -42,17 +42,6 @@ namespace Program.Tests
 		{
 			GameObject player = TeellaLevel("acadamy");
 			Transform p = player.transform;
-			var sp = (spells)player.GetComponent(typeof(spells));	// the character's spells: the vampire drain
-			sp.spellObjs = new GameObject[(int)spells.KE_SPELLS.MAXSPELLS];
-			sp.spellObjs[(int)spells.KE_SPELLS.VAMPHEAL] = EngineHost.Prefab("VAMPHEAL", g =>
-			{
-				var v = (vampheal)Scenes.Obj("fx", typeof(vampheal)).GetComponent(typeof(vampheal));
-				v.transform.parent = g.transform;
-				var fs = (FollowSpline)(v.vamp1 = Scenes.Obj("vamp1", typeof(FollowSpline))).GetComponent(typeof(FollowSpline));
-				fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
-				fs.useLocalSpace = fs.stopAtPoint = true;
-				(v.vamp3 = new GameObject("vamp3")).transform.parent = v.vamp1.transform.parent = v.transform;
-			});
 			var tut = (teellaTutorial)GameObject.Find("tutorial").GetComponent(typeof(teellaTutorial));
 			GameObject kombat = tut.dorberaKombat;
 			TeellaPageCutSceneAndHints(40);
@@ -69,6 +58,12 @@ namespace Program.Tests
 			Until(() => TeellaSmilies >= 2, 5);
 			Assert.Equal(2, TeellaSmilies);
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 10, 5));	// the next lesson's hint
+			// lesson 2: mana again (its timer put out at the lesson's end) and the shield, from the powers window onto F1
+			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2");
+			Do("wait 2.5", "press Alpha5");
+			ToBar(spells.KE_SPELLS.SHIELD);
+			Do("press F1");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 10, 5));
 		}
 
 		[Fact]
