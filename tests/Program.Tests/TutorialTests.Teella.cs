@@ -49,8 +49,9 @@ namespace Program.Tests
 			Vector3 off = p.position - tut.ring.transform.position;
 			Assert.True(off.x == 0 && off.z == 0);	// in the ring
 			EngineHost.Send(kombat, "loadMesh", null);
-			// the mana skribe (Shine, in the second row's second cell) dragged from the inventory onto the bar's key 5 and used
-			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 106 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "frames 2");
+			// the mana skribe (Shine, in the second row's second cell) dragged from the inventory onto the bar's F5 (the stamina
+			// potion's; keys 5 and 6 keep the health and mana potions for lesson 3) and used
+			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 856 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press F5", "frames 2");
 			Assert.Equal(1, TeellaSmilies);
 			// the vampire drain, dragged from the powers window onto the bar's F1 (the window's drop), cast at Dorbera
 			ToBar(spells.KE_SPELLS.VAMPHEAL);
@@ -60,10 +61,13 @@ namespace Program.Tests
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 10, 5));	// the next lesson's hint
 			// lesson 2: mana again (its timer put out at the lesson's end) and the shield, from the powers window onto F1
 			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2");
-			Do("wait 2.5", "press Alpha5");
+			Do("wait 2.5", "press F5");
 			ToBar(spells.KE_SPELLS.SHIELD);
 			Do("press F1");
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 10, 5));
+			// lesson 3: the health and mana potions, on keys 5 and 6
+			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2", "press Alpha5", "frames 2", "press Alpha6", "frames 2");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 10, 5));
 		}
 
 		[Fact]
