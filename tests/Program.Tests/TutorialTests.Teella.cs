@@ -38,7 +38,7 @@ namespace Program.Tests
 		static int TeellaSmilies { get { return EngineHost.GUIRecord.Count(e => e.Texture == "smilie"); } }
 
 		[Fact]
-		public void TheTeellaTutorialsFirstRingLessonIsDoneWithManaAndTheVampireDrain()
+		public void TheTeellaTutorialsRingLessonsAreDoneWithManaTheVampireDrainTheShieldAndThePotions()
 		{
 			GameObject player = TeellaLevel("acadamy");
 			Transform p = player.transform;
@@ -59,12 +59,12 @@ namespace Program.Tests
 			Until(() => TeellaSmilies >= 2, 5);
 			Assert.Equal(2, TeellaSmilies);
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 10, 5));	// the next lesson's hint
-			// lesson 2: mana again (its timer put out at the lesson's end) and the shield, from the powers window onto F1
+			// lesson 2: the shield, from the powers window onto F1, and mana again (F5, taken once the lesson's end has put out
+			// the first one's timer)
 			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2");
-			Do("wait 2.5", "press F5");
 			ToBar(spells.KE_SPELLS.SHIELD);
 			Do("press F1");
-			Assert.True(Until(() => Drawn("fullScreenTutorialPics4"), 10, 5));
+			Assert.True(Until(() => { if (Time.frameCount % 10 == 0) Do("press F5"); return Drawn("fullScreenTutorialPics4"); }, 10));
 			// lesson 3: the health and mana potions, on keys 5 and 6
 			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2", "press Alpha5", "frames 2", "press Alpha6", "frames 2");
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 10, 5));
