@@ -38,21 +38,10 @@ namespace Program.Tests
 		static int TeellaSmilies { get { return EngineHost.GUIRecord.Count(e => e.Texture == "smilie"); } }
 
 		[Fact]
-		public void TheTeellaTutorialsFirstRingLessonIsDoneWithManaAndTheVampireDrain()
+		public void TheTeellaTutorialsRingLessonsAreDoneWithManaTheVampireDrainTheShieldAndThePotions()
 		{
 			GameObject player = TeellaLevel("acadamy");
 			Transform p = player.transform;
-			var sp = (spells)player.GetComponent(typeof(spells));	// the character's spells: the vampire drain
-			sp.spellObjs = new GameObject[(int)spells.KE_SPELLS.MAXSPELLS];
-			sp.spellObjs[(int)spells.KE_SPELLS.VAMPHEAL] = EngineHost.Prefab("VAMPHEAL", g =>
-			{
-				var v = (vampheal)Scenes.Obj("fx", typeof(vampheal)).GetComponent(typeof(vampheal));
-				v.transform.parent = g.transform;
-				var fs = (FollowSpline)(v.vamp1 = Scenes.Obj("vamp1", typeof(FollowSpline))).GetComponent(typeof(FollowSpline));
-				fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
-				fs.useLocalSpace = fs.stopAtPoint = true;
-				(v.vamp3 = new GameObject("vamp3")).transform.parent = v.vamp1.transform.parent = v.transform;
-			});
 			var tut = (teellaTutorial)GameObject.Find("tutorial").GetComponent(typeof(teellaTutorial));
 			GameObject kombat = tut.dorberaKombat;
 			TeellaPageCutSceneAndHints(40);
@@ -60,8 +49,9 @@ namespace Program.Tests
 			Vector3 off = p.position - tut.ring.transform.position;
 			Assert.True(off.x == 0 && off.z == 0);	// in the ring
 			EngineHost.Send(kombat, "loadMesh", null);
-			// the mana skribe (Shine, in the second row's second cell) dragged from the inventory onto the bar's key 5 and used
-			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 106 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha5", "frames 2");
+			// the mana skribe (Shine, in the second row's second cell) dragged from the inventory onto the bar's F5 (the stamina
+			// potion's; keys 5 and 6 keep the health and mana potions for lesson 3) and used
+			Do("press I", "frames 2", "move 480 288", "hold Mouse0", "frames 1", "move 856 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press F5", "frames 2");
 			Assert.Equal(1, TeellaSmilies);
 			// the vampire drain, dragged from the powers window onto the bar's F1 (the window's drop), cast at Dorbera
 			ToBar(spells.KE_SPELLS.VAMPHEAL);
@@ -69,6 +59,15 @@ namespace Program.Tests
 			Until(() => TeellaSmilies >= 2, 5);
 			Assert.Equal(2, TeellaSmilies);
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 10, 5));	// the next lesson's hint
+			// lesson 2: the shield, from the powers window onto F1, and mana again (F5, taken once the lesson's end has put out
+			// the first one's timer)
+			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2");
+			ToBar(spells.KE_SPELLS.SHIELD);
+			Do("press F1");
+			Assert.True(Until(() => { if (Time.frameCount % 10 == 0) Do("press F5"); return Drawn("fullScreenTutorialPics4"); }, 10));
+			// lesson 3: the health and mana potions, on keys 5 and 6
+			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2", "press Alpha5", "frames 2", "press Alpha6", "frames 2");
+			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 10, 5));
 		}
 
 		[Fact]
