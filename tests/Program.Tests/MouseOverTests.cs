@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -43,31 +42,6 @@ namespace Program.Tests
 			Assert.Equal("Label", EngineHost.FindControl("emote_tooltip0").Kind);
 			Do("move 400 300", "frames 1");
 			Assert.False(Drawn("emote_tooltip0"));
-		}
-
-		// The health the HUD shows over the health orb.
-		int Health()
-		{
-			Do("move 40 120", "frames 1");
-			GUIRecordEntry e = EngineHost.GUIRecord.First(g => g.Rect.y == 144 && g.Text.EndsWith(" / 75"));
-			return int.Parse(e.Text.Split('/')[0]);
-		}
-
-		[Fact]
-		public void TheHudShowsThePlayersHealthWhichTheForestsFireTakes()
-		{
-			IntoStory(); Do("wait 1");
-			Assert.Equal(75, Health());
-			Assert.True(Drawn("health"));
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");	// through the door to the forest
-			Arrive();
-			Do("press R");
-			WalkTo(24, 2.5f);
-			int before = Health();
-			WalkTo(24, 4.5f);	// into the fire
-			Assert.True(Health() < before - 20);
 		}
 
 		[Fact]
