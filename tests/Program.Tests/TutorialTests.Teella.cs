@@ -1,6 +1,6 @@
 // The Teella tutorials (teellaTutorial in "acadamy", the ending's ring lessons; teellaliveTutorial in "mainmenu", Teella
 // Live's), each in the level the previous tutorial's exit loads, behind the key. Each: the main page and its button, the
-// intro cut-scene, the hint pages, the first lesson.
+// intro cut-scene, the hint pages; Teella's through her three ring lessons, Teella Live's to its end (no level follows).
 using System.Linq;
 using Example;
 using UnityEngine;

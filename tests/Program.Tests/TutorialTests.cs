@@ -1,6 +1,6 @@
 // The tutorials (example/Tutorials.cs), each in the level the previous tutorial's exit loads. The job: the full-screen page
 // and its button, the intro cut-scene, each lesson's hint pages and steps done as a player does them, the last fight and
-// the exit to the next tutorial's level (Teella's two: to their first lesson, TutorialTests.Teella.cs).
+// the exit to the next tutorial's level (Teella's two: TutorialTests.Teella.cs).
 using System;
 using Example;
 using UnityEngine;
