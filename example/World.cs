@@ -37,6 +37,7 @@ namespace Example
 			}
 			((mapTexture)cam.AddComponent(typeof(mapTexture))).mapTex = Tex("mapTex", 256, 256);	// the nav map (N) of these levels
 			Obj("MapCamera", typeof(Camera));
+			Obj("CompassCamera", typeof(Camera)); Obj("compassNeedle", typeof(compass));	// the needle the compass camera shows under the map
 		}
 
 		/// <summary>The house Story Mode begins in.</summary>

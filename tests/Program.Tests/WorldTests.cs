@@ -474,7 +474,7 @@ namespace Program.Tests
 		public void TheCompassNeedleFollowsThePlayersHeadingAndTheMinimapShowsUntilTurnedOff()
 		{
 			InLevel();
-			var needle = Put<compass>("needle", Vector3.zero);
+			GameObject needle = Find("compassNeedle");
 			Do("hold E", "wait 0.5", "release E", "frames 2");
 			Assert.True(Player.transform.eulerAngles.y > 10);
 			Assert.Equal(Player.transform.eulerAngles.y, needle.transform.eulerAngles.y, 1);
