@@ -75,6 +75,14 @@ namespace Example
 			area.doors = new[] { At("houseDoor", 40, 11, "door", typeof(BoxCollider), typeof(doorObject)) };
 			area.maxTime = 0.2f;
 			Trig<shareTrigger>("sharedChest", -40, 5);
+			// a chair (sat on with the action key from within 1.5 m) facing the spawn point, and beyond it the offering bowl, which
+			// gives for each krajule offered a krajule and two apples, each worth the krajules offered
+			var chair = Trig<furnObject>("chair", 16, 4, "furn", 1);
+			chair.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_chair; chair.transform.rotation = Quaternion.Euler(0, 180, 0);
+			var bowl = Trig<offeringBowl>("bowl", 16, 12, "offeringBowl", 1);
+			bowl.prefab = new[] { Prefab("worldinventory/krajules"), Prefab("worldinventory/apple") }; bowl.qty = new[] { 1, 2 };
+			bowl.krajules = Tex("krajulesTex", 64, 64);
+			bowl.plusMinus = new[] { Tex("minus", 32, 32), Tex("minusOver", 32, 32), Tex("plus", 32, 32), Tex("plusOver", 32, 32) };
 		}
 
 		/// <summary>The forest, behind the house's door and gate: the way back, on to the inn and the graveyard, the outdoor

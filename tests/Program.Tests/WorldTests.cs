@@ -369,49 +369,44 @@ namespace Program.Tests
 		public void ThePlayerSitsOnAChairInReachPullsALeverAndOffersKrajulesInTheBowl()
 		{
 			InLevel();
-			Items();
-			GameObject handle = Find("handle"), portcullis = Find("portcullis");
 			Do("press R");
-			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
-			WalkTo(-24, 0);
-			Assert.False(C<RotateObject>(handle).enabled);
-			Do("press Tab", "wait 1");	// the lever ahead
-			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
+			Gold();
 			var ctl = C<IxleniaControls>(Player);
-			var far = Put<furnObject>("bench", Ahead(3), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_bench, "furn");
+			GameObject chair = Find("chair");
+			WalkTo(new Vector3(16, 0, -4), 0.3f);
+			WalkTo(new Vector3(16, 0, 0), 0.3f);
 			Do("press Tab", "frames 1");
 			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// out of reach
-			Object.Destroy(far.gameObject);
-			var chair = Put<furnObject>("chair", Ahead(1), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_chair, "furn");
-			chair.transform.rotation = Quaternion.Euler(0, 180, 0);
+			WalkTo(new Vector3(16, 0, 3), 0.3f);
 			Do("press Tab", "frames 1");
 			Assert.NotEqual(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// seated
 			At(chair.transform.position);
 			Assert.Equal(180f, Player.transform.eulerAngles.y, 1);	// facing as the chair does
-			Object.Destroy(chair.gameObject);
-			ctl.clearOverRideAni();
+			Do("press Space", "frames 2");
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// up again
 
-
-			Earn(5);
-			Put<offeringBowl>("bowl", Ahead(2), t =>
-			{
-				t.prefab = new[] { Item("krajules"), Item("apple") }; t.qty = new[] { 1, 2 };
-				t.krajules = Tex("krajulesTex", 64, 64);
-				t.plusMinus = new[] { Tex("minus", 32, 32), Tex("minusOver", 32, 32), Tex("plus", 32, 32), Tex("plusOver", 32, 32) };
-			}, "offeringBowl");
+			WalkTo(new Vector3(16, 0, 9), 0.3f);
 			Action close = () =>	// the window's close button
 			{
 				foreach (GUIRecordEntry e in EngineHost.GUIRecord) if (e.Texture == "close" && e.Rect.y < 300) { Do("click " + (int)(e.Rect.x + 8) + " " + (int)(e.Rect.y + 8), "wait 0.5"); return; }
 			};
 			Do("press Tab", "frames 2");
-			Assert.True(Drawn("x 5"));
+			Assert.True(Drawn("x 150"));
 			close();	// nothing offered
-			Assert.True(!Drawn("x 5") && !Near("apple(Clone)"));
+			Assert.True(!Drawn("x 150") && !Near("apple(Clone)"));
 			Do("press Tab", "frames 2", "move plus", "click plusOver", "move plus", "click plusOver", "frames 1");
-			Assert.True(Drawn("x 3") && Inv.getKrajules(0) == 3);
+			Assert.True(Drawn("x 148") && Inv.getKrajules(0) == 148);
 			close();
 			Assert.True(Count("krajules(Clone)") == 1 && Count("apple(Clone)") == 2);
 			Assert.Equal(2, C<pickup>(Near("apple(Clone)")).qty);	// each worth the krajules offered
+
+			GameObject handle = Find("handle"), portcullis = Find("portcullis");
+			WalkTo(new Vector3(16, 0, -4), 0.3f);
+			WalkTo(new Vector3(-24, 0, -4), 0.3f);
+			WalkTo(new Vector3(-24, 0, 0), 0.3f);
+			Assert.False(C<RotateObject>(handle).enabled);
+			Do("press Tab", "wait 1");	// the lever ahead
+			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
 		}
 
 		[Fact]
