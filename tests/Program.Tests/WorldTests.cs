@@ -440,29 +440,32 @@ namespace Program.Tests
 		public void TheSharedChestKeepsWhatIsDroppedInForTheNextVisit()
 		{
 			InLevel();
-			Items();
-			var share = Put<shareTrigger>("sharedChest", Ahead(3));
-			GameObject potion = Drop("hpotion", new Vector3(0, 0, -10), 2), magic = Drop("mpotion", new Vector3(0, 0, -10));
-			C<pickup>(magic).attrTypes = new[] { 2 };
-			C<pickup>(magic).attrVal = new[] { 3 };
-			Do("wait 1.5");
-			Enter(share, Rock());
-			Enter(share, potion);
-			Enter(share, magic);
-			foreach (Object o in new Object[] { share.gameObject, potion, magic }) Object.Destroy(o);	// the player leaves
-			Do("frames 1");
-			share = Put<shareTrigger>("sharedChest", Ahead(3));
-			Do("wait 1.5");
-			Assert.Equal(2, C<pickup>(Near("hpotion(Clone)")).qty);
-			var kept = C<pickup>(Near("mpotion(Clone)"));
-			Assert.True(kept.attrTypes != null && kept.attrTypes[0] == 2 && kept.attrVal[0] == 3);	// still magic
+			Do("press R");
+			Pile();
+			Visit("sharedChest");
+			Do("wait 1.5");	// it opens its store a second after it starts
+			Do("press I", "frames 2");
+			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped
+			Assert.Equal(1, Has("apple"));
+			Enter(C<shareTrigger>(Find("sharedChest")), Find("apple(Clone)"));	// it falls into the chest
+			Action away = () =>	// through the house's door to the forest and back
+			{
+				WalkTo(new Vector3(Player.transform.position.x, 0, -4), 0.3f);
+				WalkTo(new Vector3(0, 0, -4), 0.3f);
+				WalkTo(new Vector3(0, 0, 4), 0.3f);
+				Do("press Tab", "wait 1"); Arrive();
+				WalkTo(new Vector3(0, 0, 4), 0.3f);
+				Do("press Tab", "wait 1"); Arrive();
+				Assert.Equal("adobe_inside", Application.loadedLevelName);
+				Visit("sharedChest");
+				Do("wait 1.5");
+			};
+			away();
+			Assert.Equal(1, C<pickup>(Near("apple(Clone)")).qty);	// kept
 			Do("press Tab", "frames 2");
-			Assert.True(Has("hpotion") == 2 && Has("mpotion") == 1);
-			Object.Destroy(share.gameObject);
-			Do("frames 1");
-			Put<shareTrigger>("sharedChest", Ahead(3));
-			Do("wait 1.5");
-			Assert.True(Near("hpotion(Clone)") == null && Near("mpotion(Clone)") == null);	// taken out for good
+			Assert.Equal(2, Has("apple"));
+			away();
+			Assert.Null(Near("apple(Clone)"));	// taken out for good
 		}
 
 		[Fact]
