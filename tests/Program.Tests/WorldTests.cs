@@ -1,77 +1,32 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
-using static Example.Scenes;
 
 namespace Program.Tests
 {
-	// The world's triggers and objects: each put into the first level as the level's scene would hold it (a trigger box
-	// with its inspector values) and reached as the game reaches it: the player entering, the action key (Tab), time passing.
+	// The world's triggers and objects, as the example's levels hold them (example/World.cs, Shops.cs), reached as the game
+	// reaches them: the player walking in, the action key (Tab), time passing.
 	public class WorldTests : GameTest
 	{
 		static Inventory Inv { get { return C<Inventory>(GameObject.Find("InventoryCam")); } }
-		static Vector3 Ahead(float metres) { return Player.transform.position + Player.transform.forward * metres; }
 		static T C<T>(GameObject go) where T : Component { return (T)go.GetComponent(typeof(T)); }
 
-		// Story mode from the start, behind the key: the first level (with what scene adds to it) and the player at its spawn.
-		void InLevel(Action<string> scene = null)
+		// Story mode from the start, behind the key: the first level and the player at its spawn.
+		void InLevel()
 		{
-			Action<string> load = EngineHost.SceneLoader;
-			if (scene != null) EngineHost.SceneLoader = level => { load(level); scene(level); };
 			IntoStory();
 			Do("wait 1");
 		}
 
 		static void At(Vector3 p) { Vector3 d = Player.transform.position - p; Assert.True(Mathf.Abs(d.x) < 0.01f && Mathf.Abs(d.z) < 0.01f, "player at " + Player.transform.position); }
 
-		// A trigger of the level as its scene file holds it: Awake/OnEnable after the values are set, Start in the next frame.
-		static T Put<T>(string name, Vector3 at, Action<T> set = null, string tag = null) where T : Component
-		{
-			T c = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject go = Obj(name, at, tag);
-				((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true;
-				c = (T)go.AddComponent(typeof(T));
-				if (set != null) set(c);
-			});
-			EngineHost.Frame();	// Start runs before the first physics step
-			return c;
-		}
-
-		static GameObject Obj(string name, Vector3 at = default(Vector3), string tag = null, bool active = true, params Type[] components)
-		{
-			var go = new GameObject(name);
-			go.transform.position = at;
-			if (tag != null) go.tag = tag;
-			foreach (Type t in components) go.AddComponent(t);
-			go.SetActive(active);
-			return go;
-		}
-		static GameObject New(string name, params Type[] components) { return Obj(name, default(Vector3), null, true, components); }
-		static GameObject Lay(Func<GameObject> build) { GameObject g = null; EngineHost.Layout(() => g = build()); return g; }
-
-		static GameObject Rock() { return Lay(() => New("rock", typeof(BoxCollider))); }
 		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
 
-		// The items Resources.Load finds under worldinventory/, as the project's prefabs hold them: a pick-up with a body.
-		static void Items()
-		{
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path => !path.StartsWith("worldinventory/") ? scene(path) : Item(path.Substring(15));
-		}
-		static GameObject Item(string name) { return EngineHost.Prefab(name, go => { go.tag = "item"; foreach (Type t in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(pickup) }) go.AddComponent(t); }); }
-		static GameObject Drop(string item, Vector3 at, int qty = 1)
-		{
-			return Lay(() => { var go = (GameObject)Object.Instantiate(Item(item)); go.transform.position = at; C<pickup>(go).qty = qty; return go; });
-		}
 		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
 		// the objects of that name about the player (not the first level's own things, further away)
 		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) n++; return n; }
 		static GameObject Near(string name) { foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) return g; return null; }
-		void Earn(int krajules) { Drop("krajules", Ahead(1.5f), krajules); Do("press Tab", "frames 2"); }
 
 		static GameObject Find(string name) { return GameObject.Find(name); }
 		static void Near(GameObject at) { Vector3 d = Player.transform.position - at.transform.position; Assert.True(Mathf.Abs(d.x) < 1 && Mathf.Abs(d.z) < 1, "player at " + Player.transform.position + ", not at " + at.name); }
