@@ -42,20 +42,18 @@ namespace Program.Tests
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()
 		{
-			Do("wait 6", "click play", "wait 2");	// the logo scene: the game's manager is up
-			Png("textures/_logo/lm180.png", 2, 2, (x, y) => 128);
-			Png("textures/_logo/lmnight.png", 2, 2, (x, y) => 64);
-			Ks.timeOfDay = 183;	// dusk; a degree a second
-			Terrain terrain = null;
-			EngineHost.Layout(() =>
-			{
-				terrain = (Terrain)Scenes.Obj("Terrain", typeof(Terrain)).GetComponent(typeof(Terrain));
-				Scenes.Obj("Directional Sun Light", typeof(Light), typeof(GameTime)).GetComponent<GameTime>().Sun = GameObject.Find("Directional Sun Light");
-			});
+			foreach (string lm in new[] { "180", "night" }) Png("textures/forest/lm" + lm + ".png", 2, 2, (x, y) => (byte)(lm == "night" ? 64 : 128));
+			IntoStory();
+			Do("press R");	// out through the house's door to the forest, whose terrain the hour lights
+			WalkTo(0, 4);
+			Do("press Tab", "wait 1");
+			Arrive();
+			Terrain terrain = (Terrain)GameObject.Find("Terrain").GetComponent(typeof(Terrain));
+			Assert.True(Until(() => Ks.timeOfDay >= 181, 20));	// dusk; a degree a second
 			Do("wait 0.5");
 			Assert.Equal("lm180_RemoveMe", terrain.terrainData.lightmap.name);
 			Assert.Equal(128 / 255f, terrain.terrainData.lightmap.GetPixel(0, 0).r, 2);
-			Do("wait 1.5");
+			Do("wait 4");
 			Assert.Equal("lmnight_RemoveMe", terrain.terrainData.lightmap.name);
 			Assert.Equal(64 / 255f, terrain.terrainData.lightmap.GetPixel(0, 0).r, 2);
 		}
