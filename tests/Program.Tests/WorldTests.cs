@@ -1,77 +1,32 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
-using static Example.Scenes;
 
 namespace Program.Tests
 {
-	// The world's triggers and objects: each put into the first level as the level's scene would hold it (a trigger box
-	// with its inspector values) and reached as the game reaches it: the player entering, the action key (Tab), time passing.
+	// The world's triggers and objects, as the example's levels hold them (example/World.cs, Shops.cs), reached as the game
+	// reaches them: the player walking in, the action key (Tab), time passing.
 	public class WorldTests : GameTest
 	{
 		static Inventory Inv { get { return C<Inventory>(GameObject.Find("InventoryCam")); } }
-		static Vector3 Ahead(float metres) { return Player.transform.position + Player.transform.forward * metres; }
 		static T C<T>(GameObject go) where T : Component { return (T)go.GetComponent(typeof(T)); }
 
-		// Story mode from the start, behind the key: the first level (with what scene adds to it) and the player at its spawn.
-		void InLevel(Action<string> scene = null)
+		// Story mode from the start, behind the key: the first level and the player at its spawn.
+		void InLevel()
 		{
-			Action<string> load = EngineHost.SceneLoader;
-			if (scene != null) EngineHost.SceneLoader = level => { load(level); scene(level); };
 			IntoStory();
 			Do("wait 1");
 		}
 
 		static void At(Vector3 p) { Vector3 d = Player.transform.position - p; Assert.True(Mathf.Abs(d.x) < 0.01f && Mathf.Abs(d.z) < 0.01f, "player at " + Player.transform.position); }
 
-		// A trigger of the level as its scene file holds it: Awake/OnEnable after the values are set, Start in the next frame.
-		static T Put<T>(string name, Vector3 at, Action<T> set = null, string tag = null) where T : Component
-		{
-			T c = null;
-			EngineHost.Layout(() =>
-			{
-				GameObject go = Obj(name, at, tag);
-				((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true;
-				c = (T)go.AddComponent(typeof(T));
-				if (set != null) set(c);
-			});
-			EngineHost.Frame();	// Start runs before the first physics step
-			return c;
-		}
-
-		static GameObject Obj(string name, Vector3 at = default(Vector3), string tag = null, bool active = true, params Type[] components)
-		{
-			var go = new GameObject(name);
-			go.transform.position = at;
-			if (tag != null) go.tag = tag;
-			foreach (Type t in components) go.AddComponent(t);
-			go.SetActive(active);
-			return go;
-		}
-		static GameObject New(string name, params Type[] components) { return Obj(name, default(Vector3), null, true, components); }
-		static GameObject Lay(Func<GameObject> build) { GameObject g = null; EngineHost.Layout(() => g = build()); return g; }
-
-		static GameObject Rock() { return Lay(() => New("rock", typeof(BoxCollider))); }
 		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
 
-		// The items Resources.Load finds under worldinventory/, as the project's prefabs hold them: a pick-up with a body.
-		static void Items()
-		{
-			Func<string, GameObject> scene = EngineHost.PrefabLoader;
-			EngineHost.PrefabLoader = path => !path.StartsWith("worldinventory/") ? scene(path) : Item(path.Substring(15));
-		}
-		static GameObject Item(string name) { return EngineHost.Prefab(name, go => { go.tag = "item"; foreach (Type t in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(pickup) }) go.AddComponent(t); }); }
-		static GameObject Drop(string item, Vector3 at, int qty = 1)
-		{
-			return Lay(() => { var go = (GameObject)Object.Instantiate(Item(item)); go.transform.position = at; C<pickup>(go).qty = qty; return go; });
-		}
 		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
 		// the objects of that name about the player (not the first level's own things, further away)
 		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) n++; return n; }
 		static GameObject Near(string name) { foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) return g; return null; }
-		void Earn(int krajules) { Drop("krajules", Ahead(1.5f), krajules); Do("press Tab", "frames 2"); }
 
 		static GameObject Find(string name) { return GameObject.Find(name); }
 		static void Near(GameObject at) { Vector3 d = Player.transform.position - at.transform.position; Assert.True(Mathf.Abs(d.x) < 1 && Mathf.Abs(d.z) < 1, "player at " + Player.transform.position + ", not at " + at.name); }
@@ -369,49 +324,44 @@ namespace Program.Tests
 		public void ThePlayerSitsOnAChairInReachPullsALeverAndOffersKrajulesInTheBowl()
 		{
 			InLevel();
-			Items();
-			GameObject handle = Find("handle"), portcullis = Find("portcullis");
 			Do("press R");
-			WalkTo(0, -4);	// behind the quest's trigger beside the spawn point
-			WalkTo(-24, 0);
-			Assert.False(C<RotateObject>(handle).enabled);
-			Do("press Tab", "wait 1");	// the lever ahead
-			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
+			Gold();
 			var ctl = C<IxleniaControls>(Player);
-			var far = Put<furnObject>("bench", Ahead(3), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_bench, "furn");
+			GameObject chair = Find("chair");
+			WalkTo(new Vector3(16, 0, -4), 0.3f);
+			WalkTo(new Vector3(16, 0, 0), 0.3f);
 			Do("press Tab", "frames 1");
 			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// out of reach
-			Object.Destroy(far.gameObject);
-			var chair = Put<furnObject>("chair", Ahead(1), t => t.furnAnim = KWASEngine.KE_ANIMATIONINDEX.KE_sit_chair, "furn");
-			chair.transform.rotation = Quaternion.Euler(0, 180, 0);
+			WalkTo(new Vector3(16, 0, 3), 0.3f);
 			Do("press Tab", "frames 1");
 			Assert.NotEqual(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// seated
 			At(chair.transform.position);
 			Assert.Equal(180f, Player.transform.eulerAngles.y, 1);	// facing as the chair does
-			Object.Destroy(chair.gameObject);
-			ctl.clearOverRideAni();
+			Do("press Space", "frames 2");
+			Assert.Equal(KWASEngine.KE_ANIMATIONINDEX.KE_NONE, ctl.overRideAni);	// up again
 
-
-			Earn(5);
-			Put<offeringBowl>("bowl", Ahead(2), t =>
-			{
-				t.prefab = new[] { Item("krajules"), Item("apple") }; t.qty = new[] { 1, 2 };
-				t.krajules = Tex("krajulesTex", 64, 64);
-				t.plusMinus = new[] { Tex("minus", 32, 32), Tex("minusOver", 32, 32), Tex("plus", 32, 32), Tex("plusOver", 32, 32) };
-			}, "offeringBowl");
+			WalkTo(new Vector3(16, 0, 9), 0.3f);
 			Action close = () =>	// the window's close button
 			{
 				foreach (GUIRecordEntry e in EngineHost.GUIRecord) if (e.Texture == "close" && e.Rect.y < 300) { Do("click " + (int)(e.Rect.x + 8) + " " + (int)(e.Rect.y + 8), "wait 0.5"); return; }
 			};
 			Do("press Tab", "frames 2");
-			Assert.True(Drawn("x 5"));
+			Assert.True(Drawn("x 150"));
 			close();	// nothing offered
-			Assert.True(!Drawn("x 5") && !Near("apple(Clone)"));
+			Assert.True(!Drawn("x 150") && !Near("apple(Clone)"));
 			Do("press Tab", "frames 2", "move plus", "click plusOver", "move plus", "click plusOver", "frames 1");
-			Assert.True(Drawn("x 3") && Inv.getKrajules(0) == 3);
+			Assert.True(Drawn("x 148") && Inv.getKrajules(0) == 148);
 			close();
 			Assert.True(Count("krajules(Clone)") == 1 && Count("apple(Clone)") == 2);
 			Assert.Equal(2, C<pickup>(Near("apple(Clone)")).qty);	// each worth the krajules offered
+
+			GameObject handle = Find("handle"), portcullis = Find("portcullis");
+			WalkTo(new Vector3(16, 0, -4), 0.3f);
+			WalkTo(new Vector3(-24, 0, -4), 0.3f);
+			WalkTo(new Vector3(-24, 0, 0), 0.3f);
+			Assert.False(C<RotateObject>(handle).enabled);
+			Do("press Tab", "wait 1");	// the lever ahead
+			Assert.True(C<RotateObject>(handle).enabled && portcullis == null);
 		}
 
 		[Fact]
@@ -445,36 +395,39 @@ namespace Program.Tests
 		public void TheSharedChestKeepsWhatIsDroppedInForTheNextVisit()
 		{
 			InLevel();
-			Items();
-			var share = Put<shareTrigger>("sharedChest", Ahead(3));
-			GameObject potion = Drop("hpotion", new Vector3(0, 0, -10), 2), magic = Drop("mpotion", new Vector3(0, 0, -10));
-			C<pickup>(magic).attrTypes = new[] { 2 };
-			C<pickup>(magic).attrVal = new[] { 3 };
-			Do("wait 1.5");
-			Enter(share, Rock());
-			Enter(share, potion);
-			Enter(share, magic);
-			foreach (Object o in new Object[] { share.gameObject, potion, magic }) Object.Destroy(o);	// the player leaves
-			Do("frames 1");
-			share = Put<shareTrigger>("sharedChest", Ahead(3));
-			Do("wait 1.5");
-			Assert.Equal(2, C<pickup>(Near("hpotion(Clone)")).qty);
-			var kept = C<pickup>(Near("mpotion(Clone)"));
-			Assert.True(kept.attrTypes != null && kept.attrTypes[0] == 2 && kept.attrVal[0] == 3);	// still magic
+			Do("press R");
+			Pile();
+			Visit("sharedChest");
+			Do("wait 1.5");	// it opens its store a second after it starts
+			Do("press I", "frames 2");
+			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped
+			Assert.Equal(1, Has("apple"));
+			Enter(C<shareTrigger>(Find("sharedChest")), Find("apple(Clone)"));	// it falls into the chest
+			Action away = () =>	// through the house's door to the forest and back
+			{
+				WalkTo(new Vector3(Player.transform.position.x, 0, -4), 0.3f);
+				WalkTo(new Vector3(0, 0, -4), 0.3f);
+				WalkTo(new Vector3(0, 0, 4), 0.3f);
+				Do("press Tab", "wait 1"); Arrive();
+				WalkTo(new Vector3(0, 0, 4), 0.3f);
+				Do("press Tab", "wait 1"); Arrive();
+				Assert.Equal("adobe_inside", Application.loadedLevelName);
+				Visit("sharedChest");
+				Do("wait 1.5");
+			};
+			away();
+			Assert.Equal(1, C<pickup>(Near("apple(Clone)")).qty);	// kept
 			Do("press Tab", "frames 2");
-			Assert.True(Has("hpotion") == 2 && Has("mpotion") == 1);
-			Object.Destroy(share.gameObject);
-			Do("frames 1");
-			Put<shareTrigger>("sharedChest", Ahead(3));
-			Do("wait 1.5");
-			Assert.True(Near("hpotion(Clone)") == null && Near("mpotion(Clone)") == null);	// taken out for good
+			Assert.Equal(2, Has("apple"));
+			away();
+			Assert.Null(Near("apple(Clone)"));	// taken out for good
 		}
 
 		[Fact]
 		public void TheCompassNeedleFollowsThePlayersHeadingAndTheMinimapShowsUntilTurnedOff()
 		{
 			InLevel();
-			var needle = Put<compass>("needle", Vector3.zero);
+			GameObject needle = Find("compassNeedle");
 			Do("hold E", "wait 0.5", "release E", "frames 2");
 			Assert.True(Player.transform.eulerAngles.y > 10);
 			Assert.Equal(Player.transform.eulerAngles.y, needle.transform.eulerAngles.y, 1);
