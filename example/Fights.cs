@@ -64,6 +64,8 @@ namespace Example
 
 		/// <summary>Where the story's first fights stand, away from the room's spawn point; "fightSpawn" is the spawn point there.</summary>
 		public static readonly Vector3 FightsAt = new Vector3(100, 0, 0);
+		/// <summary>Where the spells' foe, a skeleton that never strikes, stands out from the start, ahead of the spawn point.</summary>
+		public static readonly Vector3 FoesAt = FightsAt + new Vector3(0, 0, 5);
 		/// <summary>Where the band's spawner stands, out of the fights' reach (its ogre strikes at 17 m, it roams 14 m about; the ring of the path, 11 m about it).</summary>
 		public static readonly Vector3 BandAt = FightsAt + new Vector3(40, 0, 0);
 
@@ -102,6 +104,20 @@ namespace Example
 			for (int i = 0; i < 4; i++) ring[i] = (AIPathNode)FxChild("pathNode" + i, path.transform, band.transform.position + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 11), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
 			for (int i = 0; i < 4; i++) ring[i].nodes = new[] { ring[(i + 1) % 4].gameObject, ring[(i + 3) % 4].gameObject };
 			mb.levelGroups[0].SetActive(false);	// mobs turns it on once it has chosen its spawners and their numbers
+			// a skeleton out from the start 5 m ahead of the spawn point, facing it, that comes up to whoever is near but never strikes
+			var foes = (AISpawner)FxChild("skeletonSpawner", null, FoesAt).AddComponent(typeof(AISpawner));
+			foes.spawnerTypes = new[] { EngineHost.Prefab("Skeleton", g =>
+			{
+				Character(g);
+				((IxleniaAttack)g.GetComponent(typeof(IxleniaAttack))).Con = 200;	// a mob's health is (Con + Str / 2) times its level's (IxleniaAttack.cs:2599)
+				((AIIxleniaShade)g.AddComponent(typeof(AIIxleniaShade))).dontAttack = true;
+				g.AddComponent(typeof(AIPaths));
+				((MouseOverObj)g.AddComponent(typeof(MouseOverObj))).mouseOverText[0] = "Skeleton";
+			}) };
+			foes.spawnerQty = new[] { 1 };
+			foes.preSpawn = foes.hasNoBody = foes.destroyWhenMT = true;
+			FxChild("startPos", foes.transform, Vector3.zero);
+			foes.transform.rotation = Quaternion.Euler(0, 180, 0);	// its mob turned with it
 			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
 			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
 			hive.destroyOnly = hive.destroyWhenMT = true;	// a target only, gone once broken

@@ -60,6 +60,16 @@ namespace Program.Tests
 			return foe;
 		}
 
+		// the skeleton out from the start ahead of the fights' spawn point (example/Fights.cs), its model loaded (behind the key)
+		IxleniaAttack Skeleton()
+		{
+			GameObject foe = null;
+			Assert.True(Until(() => foe = GameObject.Find("Skeleton(Clone)"), 15));	// out some seconds after the level starts
+			EngineHost.Send(foe, "loadMesh", null);
+			WalkTo(foe.transform.position.x, foe.transform.position.z - 3);	// up to it, facing it as at the spawn point
+			return Of<IxleniaAttack>(foe);
+		}
+
 		// casts the spell on the slot key (its mana back first, standing) and waits for its effect
 		GameObject Cast(string key, spells.KE_SPELLS spell)
 		{
@@ -128,8 +138,8 @@ namespace Program.Tests
 		[Fact]
 		public void AreaSpellsHurtTheFoesStandingInThemButNotTheCaster()
 		{
-			InStory();
-			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
+			InStory("fightSpawn");
+			IxleniaAttack foe = Skeleton(), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.RAINLIGHTENING, spells.KE_SPELLS.WALLOFFIRE, spells.KE_SPELLS.YORG, spells.KE_SPELLS.SONICBOOM);
 			Do("wait 6");	// fighters take no hits in their first seconds
 			for (int i = 0; i < 3; i++)
@@ -159,7 +169,7 @@ namespace Program.Tests
 		public void StrikesFromTheSkyHurtTheFoeAndTheVampireDrainHealsTheCaster()
 		{
 			InStory("fightSpawn");
-			IxleniaAttack foe = Foe(3, 1000), me = Of<IxleniaAttack>(Player);
+			IxleniaAttack foe = Skeleton(), me = Of<IxleniaAttack>(Player);
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE, spells.KE_SPELLS.VALKYRIE, spells.KE_SPELLS.VAMPHEAL);
 			Do("wait 6");
 			Rested();
@@ -182,8 +192,7 @@ namespace Program.Tests
 		public void FriendlySpellsHealShieldAndRaiseTheCaster()
 		{
 			InStory("fightSpawn");
-			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Foe(4);
-			foe.transform.rotation = Quaternion.Euler(0, 180, 0);	// facing the player, with a bow
+			IxleniaAttack me = Of<IxleniaAttack>(Player), foe = Skeleton();	// facing the player
 			ToBar(HEAL, spells.KE_SPELLS.SHIELD, spells.KE_SPELLS.REZ);
 			Do("wait 6");
 			Rested();
