@@ -15,7 +15,6 @@ namespace Program.Tests
 		static MouseOver3D Mo { get { return Of<MouseOver3D>(GameObject.Find("Player_Camera")); } }
 		static T Of<T>(Component c) where T : Component { return (T)c.GetComponent(typeof(T)); }
 		static T Of<T>(GameObject g) where T : Component { return (T)g.GetComponent(typeof(T)); }
-		static Vector3 Ahead(float m) { return Player.transform.position + Player.transform.forward * m; }
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
 		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the player's character as a test needs it.
@@ -42,22 +41,6 @@ namespace Program.Tests
 			go.transform.localPosition = local;
 			foreach (Type t in components) go.AddComponent(t);
 			return go;
-		}
-
-		// a monster, as a spawner makes them, ahead of the player
-		static IxleniaAttack Foe(float ahead, int health = 0)
-		{
-			IxleniaAttack foe = null;
-			EngineHost.Layout(() =>
-			{
-				var go = (GameObject)Object.Instantiate(Resources.Load("_netplayers/Teella", typeof(GameObject)), Ahead(ahead), Quaternion.identity);
-				go.tag = "Enemy";
-				foe = Of<IxleniaAttack>(go);
-			});
-			EngineHost.Frame();
-			EngineHost.Send(foe.gameObject, "loadMesh", null);
-			if (health > 0) { foe.setFullHealthPoints(health); foe.healthPoints = health; }
-			return foe;
 		}
 
 		// the skeleton out from the start ahead of the fights' spawn point (example/Fights.cs), its model loaded (behind the key)
@@ -100,26 +83,25 @@ namespace Program.Tests
 		[Fact]
 		public void SpellsOnTheActionBarHoldPoisonAndDazzleTheFoeAheadWhileTheManaLasts()
 		{
-			InStory();
+			InStory("fightSpawn");
 			ToBar(HOLD, POSION, DAZZLE);
 			Assert.True(Drawn("holdF") && Drawn("posionF") && Drawn("dazzleF"));	// on the bar
+			WalkTo(Example.Scenes.FightsAt.x + 4, Example.Scenes.FightsAt.z);	// aside, nobody ahead
 			Rested();
 			float mana = Ks.getCurrentMana(0);
 			Do("press F1", "wait 4");	// no foe ahead: the spell's ball flies off and holds nobody
 			Assert.Null(GameObject.Find("hold(Clone)"));
 			Assert.True(Ks.getCurrentMana(0) >= mana);
-			IxleniaAttack foe = Foe(3, 1000);
-			Do("wait 6", "frames 1");
-			Of<IxleniaControls>(foe).setVertMove(1);	// it walks on, as its AI would have it
-			Func<bool> held = () => { float z = foe.transform.position.z; Do("frames 5"); return z == foe.transform.position.z; };
+			IxleniaAttack foe = Skeleton();
+			Func<string, bool> on = spell => { GameObject s = GameObject.Find(spell + "(Clone)"); return s && s.transform.parent == foe.transform; };
 			Rested();
 			Do("press F1");
-			Assert.True(Until(held, 8));	// the cast, then the spell flies to the foe and holds it
+			Assert.True(Until(() => on("hold"), 8));	// the cast, then the spell flies to the foe and holds it
 			mana = Ks.getCurrentMana(0);
 			int hp = foe.healthPoints;
 			Do("press F2", "wait 0.5");	// not mana enough for the poison yet
 			Assert.True(Ks.getCurrentMana(0) >= mana);
-			Assert.True(Until(() => !held(), 4));	// the hold is over
+			Assert.True(Until(() => !on("hold"), 4));	// the hold is over
 			Assert.Equal(hp, foe.healthPoints);
 			var cries = new HashSet<AudioSource>();
 			Func<bool> hear = () => { foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource))) if (a.isPlaying && a.clip && a.clip.name == "damageSnd") cries.Add(a); return false; };
@@ -132,7 +114,7 @@ namespace Program.Tests
 			Assert.Equal(2, cries.Count);	// five strikes 2 s apart, a cry at the first and the fourth: at most one every 5 s
 			Rested();
 			Do("press F3");
-			Assert.True(Until(held, 8));	// dazzled
+			Assert.True(Until(() => on("dazzle"), 8));	// dazzled
 		}
 
 		[Fact]
