@@ -71,7 +71,7 @@ namespace Example
 
 		/// <summary>The fights of a story level ("adobe_inside"): its mob group with the ogres' spawner, whose battle theatre the level
 		/// loads beside it, and a band east of them whose ogre is out from the start and roams the path about it; a hive 1.5 m ahead
-		/// of "fightSpawn" to strike down, the key of the boss beside it; a fire 4 m behind it; the shrine that raises the dead. The
+		/// of "fightSpawn" to strike down, the key of the boss beside it; a skeleton that never strikes 5 m ahead, the spells' foe; a fire 4 m behind it; the shrine that raises the dead. The
 		/// inn's arena and the developers' showcase fights.</summary>
 		static void Fights(string level, GameObject spawn)
 		{
