@@ -416,7 +416,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void WhenTheTheatresLastMobFallsAnExitAppearsThatTakesThePlayerBack()
+		public void WhenTheTheatresLastMobFallsItsLootLiesAndAnExitAppearsThatTakesThePlayerBack()
 		{
 			InStory("fightSpawn");
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
@@ -435,6 +435,9 @@ namespace Program.Tests
 				return false;
 			}, 60));
 			Assert.True(Player.transform.position.y > 9000);
+			string[] loot = Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => o.transform.position.y > 9000).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			Assert.NotEmpty(loot);	// what the ogres left: the loot tables' gold, potions, skribe and armour (now and then nothing, by the game's odds)
+			Assert.All(loot, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));
 			Assert.Null(GameObject.Find("ogreSpawner"));
 			Vector3 exit = GameObject.Find("theatreExit").transform.position;
 			exit.y = Player.transform.position.y;

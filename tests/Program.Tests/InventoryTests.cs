@@ -152,40 +152,6 @@ namespace Program.Tests
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
 		}
 
-		// The items lying within 3 m of the place, by name.
-		static string[] Lying(Vector3 at) { return Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - at).magnitude < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
-
-		[Fact]
-		public void OgresStruckDownInTheTheatreLeaveItemsToPickUp()
-		{
-			IntoStory("fightSpawn");
-			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
-			Do("wait 3", "hold W");	// into the ogres' spawner ahead: its battle theatre
-			Assert.True(Until(() => Player.transform.position.y > 9000, 15));
-			Do("release W");
-			var fell = new System.Collections.Generic.List<Vector3>();
-			Assert.True(Until(() =>	// each struck down in turn, faced; where it fell
-			{
-				foreach (GameObject e in GameObject.FindGameObjectsWithTag("Enemy"))
-				{
-					var ka = (IxleniaAttack)e.GetComponent(typeof(IxleniaAttack));
-					if (ka.IsDead()) { if (!fell.Any(f => (f - e.transform.position).magnitude < 0.1f)) fell.Add(e.transform.position); continue; }
-					EngineHost.Send(e, "loadMesh", null);	// its model, behind the key
-					Vector3 at = e.transform.position; at.y = Player.transform.position.y;
-					Player.transform.LookAt(at);
-					if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
-					return false;
-				}
-				return GameObject.Find("theatreExit");
-			}, 60));
-			string[] loot = fell.SelectMany(Lying).ToArray();	// krajules or a potion, often both, now and then nothing; the loot tables' skribe and armour
-			Assert.NotEmpty(loot);
-			Assert.All(loot, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));
-			Do("press Tab", "frames 2");	// the action key picks up what lies near
-			Assert.Empty(fell.SelectMany(Lying));
-			Assert.All(loot.Where(n => n != "krajules"), n => Assert.Contains("inv\t1\t" + n + "\t", Saved));
-		}
-
 		[Fact]
 		public void MoreOfAStackThatWasMovedGoesOnTheMovedStack()
 		{

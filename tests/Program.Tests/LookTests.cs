@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -192,7 +193,7 @@ namespace Program.Tests
 			IntoStory("lookSpawn");
 			WalkTo(Example.Scenes.LooksAt + new Vector3(0, 0, -12), 1);
 			GameObject[] rockers = null;
-			Assert.True(Until(() => (rockers = GameObject.FindGameObjectsWithTag("Enemy")).Length == 2, 20));
+			Assert.True(Until(() => (rockers = GameObject.FindGameObjectsWithTag("Enemy").Where(e => (e.transform.position - Example.Scenes.LooksAt).magnitude < 30).ToArray()).Length == 2, 20));
 			foreach (GameObject r in rockers) EngineHost.Send(r, "loadMesh", null);	// their models, as the key would load them
 			Do("frames 2");
 			return rockers;
