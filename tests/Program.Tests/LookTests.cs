@@ -241,10 +241,8 @@ namespace Program.Tests
 		[Fact]
 		public void InTheDemoASceneryActorPlaysItsAnimationAndCarriesItsLanternInItsHand()
 		{
-			Game.Start(true);	// the demo, its menu, Play
-			Do("wait 6", "click play");
-			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
-			Do("frames 2", "click English", "wait 1", "move 150 590", "click 150 590", "frames 2");
+			ToDemoMenu();	// the demo, its menu, Play
+			Do("move 150 590", "click 150 590", "frames 2");
 			Assert.Equal("kreation", Application.loadedLevelName);
 			var bearer = (KWASAni)Find("lanternBearer").GetComponent(typeof(KWASAni));
 			Transform lantern = bearer.transform.Find("lantern");

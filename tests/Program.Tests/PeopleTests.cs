@@ -212,10 +212,8 @@ namespace Program.Tests
 		[Fact]
 		public void F8WritesNumberedScreenshotsAndTheFPSCounterHidesMeanwhileAndTheLeakOverlayCounts()
 		{
-			Game.Start(true);	// the demo build, whose menu has the leak overlay
-			Do("wait 6", "click play");
-			Until(() => Application.loadedLevelName == "StartScreen_demo", 20);
-			Do("frames 2", "click English", "wait 2.1");
+			ToDemoMenu();	// the demo build, whose menu has the leak overlay
+			Do("wait 1.1");
 			Assert.True(Drawn("Mem ") && Drawn("GameObjects "));
 			Do("move 150 590", "click 150 590", "frames 2");	// Play: the demo's level
 			Assert.Equal("kreation", Application.loadedLevelName);
