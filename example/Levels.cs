@@ -116,7 +116,7 @@ namespace Example
 					if (p[1].StartsWith("magicBall")) return EngineHost.Prefab(p[1], go => go.AddComponent(typeof(projectile)));
 					return EngineHost.Prefab(p[p.Length - 1], go => { var moo = (MouseOverObj)go.AddComponent(typeof(MouseOverObj)); for (int i = 0; i < moo.mouseOverText.Length; i++) moo.mouseOverText[i] = go.name; SpellFX(go); });
 				case "FX":
-					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { ((Collider)go.AddComponent(typeof(BoxCollider))).isTrigger = true; go.AddComponent(typeof(fleeTheatre)); });
+					if (p[1] == "theatreExit") return EngineHost.Prefab(p[1], go => { var b = (BoxCollider)go.AddComponent(typeof(BoxCollider)); b.isTrigger = true; b.size = new Vector3(1, 3, 1); go.AddComponent(typeof(fleeTheatre)); });	// a doorway, 3 m high
 					return null;
 				default:
 					return MenuPrefab(path);

@@ -36,7 +36,6 @@ namespace Program.Tests
 			s.Write(Be(data.Length)); s.Write(t); s.Write(Be((int)~c));
 		}
 
-		void ToStartScreen() { Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5"); BehindTheLicence(Game); }
 
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()
@@ -130,7 +129,7 @@ namespace Program.Tests
 		public void ColoursChosenForANewIxleniaColourItsSkinMakeUpAndBodyPartThroughTheirMasks()
 		{
 			DorberaMasks();
-			ToStartScreen();
+			ToTitle();
 			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
 			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
 			GameObject model = Ks.getCurrentIxlenia(0);
@@ -146,7 +145,7 @@ namespace Program.Tests
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
 			DorberaMasks();
-			ToStartScreen();
+			ToTitle();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
 			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");

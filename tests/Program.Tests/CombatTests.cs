@@ -430,7 +430,7 @@ namespace Program.Tests
 				GameObject ogre = Array.Find(TheatreMobs(), e => !Of<IxleniaAttack>(e).IsDead());
 				if (!ogre) return GameObject.Find("theatreExit");
 				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
-				Player.transform.LookAt(at);
+				Face(at);
 				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
 				return false;
 			}, 60));
@@ -441,7 +441,7 @@ namespace Program.Tests
 			Assert.Null(GameObject.Find("ogreSpawner"));
 			Vector3 exit = GameObject.Find("theatreExit").transform.position;
 			exit.y = Player.transform.position.y;
-			Player.transform.LookAt(exit);	// facing the exit
+			Face(exit);
 			Do("hold W");	// into it
 			Assert.True(Until(() => Player.transform.position.y < 9000, 5));
 			Do("release W");
@@ -476,10 +476,8 @@ namespace Program.Tests
 		[Fact]
 		public void TheShowcaseFightsCloseInAndSpaceStartsThemOver()
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			BehindTheLicence(Game);
-			Of<loadingScreen>(GameObject.Find("_stuff")).play = null;	// the developers' title (without its Play art) lists the levels
-			Do("frames 2", "click tnv_past", "wait 2");
+			ToTitle(true);
+			Do("click tnv_past", "wait 2");
 			foreach (Type t in new[] { typeof(Epicbattle), typeof(Epicbattle2) })
 			{
 				Transform stage = GameObject.Find("stage" + t.Name).transform, dorbera = stage.Find("dorbera");

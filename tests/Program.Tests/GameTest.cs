@@ -51,15 +51,23 @@ namespace Program.Tests
 			Assert.True(game.Execute("frames 2"));	// the window's layer goes a frame later; the title is drawn
 		}
 
-		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the
-		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
-		/// loaded as KWASAnimate does once the key has come; at the named spawn point of the level when one is given.</summary>
-		protected GameObject IntoStory(string spawn = null)
+		/// <summary>From the start to the title screen (English chosen on a first run), behind the licence; the developers'
+		/// title (without its Play art), which lists the levels, when asked.</summary>
+		protected void ToTitle(bool developers = false)
 		{
 			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Do("click English");
 			Do("wait 1.5");
 			BehindTheLicence(Game);
+			if (developers) { ((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null; Do("frames 2"); }
+		}
+
+		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the
+		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
+		/// loaded as KWASAnimate does once the key has come; at the named spawn point of the level when one is given.</summary>
+		protected GameObject IntoStory(string spawn = null)
+		{
+			ToTitle();
 			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			ks.spawnTemp(0, s.position, s.rotation);
@@ -76,10 +84,8 @@ namespace Program.Tests
 		/// <summary>Behind the licence, the developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
 		protected void ToAnimDev()
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			BehindTheLicence(Game);
-			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;
-			Do("frames 2", "click _AnimDev", "wait 2");
+			ToTitle(true);
+			Do("click _AnimDev", "wait 2");
 			Assert.Equal("_AnimDev", Application.loadedLevelName);
 		}
 
@@ -135,16 +141,26 @@ namespace Program.Tests
 			Func<Vector3> way = () => { Vector3 d = to - p.position; d.y = 0; return d; };
 			for (int i = 0; i < 3 && way().magnitude >= near; i++)
 			{
-				string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
-				Do("hold " + turn);
-				Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
-				Do("release " + turn, "hold W");
+				Face(to);
+				Do("hold W");
 				Vector3 last = p.position;
 				int still = 0;
 				Until(() => { still = (p.position - last).sqrMagnitude < 1e-8f ? still + 1 : 0; last = p.position; return way().magnitude < near || still > 5 || Vector3.Dot(p.forward, way()) < 0; }, 30);
 				Do("release W", "frames 5");
 				if (still > 5) return;	// held
 			}
+		}
+
+		/// <summary>Turns the player as a player does (Q/E) until he faces the place.</summary>
+		protected void Face(Vector3 to)
+		{
+			Transform p = Player.transform;
+			Func<Vector3> way = () => { Vector3 d = to - p.position; d.y = 0; return d; };
+			if (way().sqrMagnitude < 0.01f) return;
+			string turn = Vector3.Cross(p.forward, way()).y > 0 ? "E" : "Q";
+			Do("hold " + turn);
+			Until(() => Vector3.Dot(p.forward, way().normalized) > 0.998f, 3);
+			Do("release " + turn);
 		}
 
 		/// <summary>In the level a move led to: its player, with the model loaded as KWASAnimate does once the key has come.</summary>

@@ -55,8 +55,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnArmourPieceDroppedOnThePaperDollIsMountedAndAClickOnItTakesItOff()
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			BehindTheLicence(Game);
+			ToTitle();
 			Ks.newGame();	// a character made in New Ixlenia (the button waits for the model behind the key): it has the ear cuffs' colour rows
 			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5", "click save", "wait 1.5");
 			RunAgain();

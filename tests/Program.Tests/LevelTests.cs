@@ -9,23 +9,20 @@ namespace Program.Tests
 
 		// From the start to the title screen; then, behind the key, the chosen character as the select screen would show it,
 		// and the Play button's choices.
-		static void PlayChoices(Host game)
+		void PlayChoices()
 		{
-			foreach (string c in new[] { "wait 6", "click play", "wait 2", "press Space", "frames 2" })
-				Assert.True(game.Execute(c), c);
-			if (Drawn("English")) game.Execute("click English");	// the first run asks for the language
-			game.Execute("wait 1.5");
-			BehindTheLicence(game);
+			ToTitle();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);
-			if (game.Execute("frames 2") && Drawn("Name:")) game.Execute("click Yes");	// a character without a name is asked for one
-			Assert.True(game.Execute("move 666 210") && game.Execute("click 666 210") && game.Execute("frames 2"));
+			Do("frames 2");
+			if (Drawn("Name:")) Do("click Yes");	// a character without a name is asked for one
+			Do("move 666 210", "click 666 210", "frames 2");
 		}
 
 		// Story mode: the level at its spawn point, with the model loaded (what the key lets run).
 		void Story(Host game)
 		{
-			PlayChoices(game);
+			PlayChoices();
 			Assert.True(game.Execute("click Story Mode") && game.Execute("wait 1.1"));
 			for (int i = 0; i < 60 && !Player; i++) game.Execute("frames 1");
 			EngineHost.Send(Player, "loadMesh", null);
@@ -41,7 +38,7 @@ namespace Program.Tests
 		[Fact]
 		public void StoryLoadsTheFirstLevelWhereThePlayerWalksAndJumpsAndTheCameraFollows()
 		{
-			PlayChoices(Game);
+			PlayChoices();
 			string spawn = Ks.spawnPoint;	// the start screen's: where a new game begins
 			Do("click Story Mode");
 			for (int i = 0; i < 100 && !Drawn("logoTex_s"); i++) Do("frames 1");
@@ -106,8 +103,6 @@ namespace Program.Tests
 		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
 		void Live(float seconds) { Until(() => false, seconds); }
 
-		// the player turned towards the foe, as the mouse turns it
-		static void Face(GameObject foe) { if (foe) Player.transform.LookAt(new Vector3(foe.transform.position.x, Player.transform.position.y, foe.transform.position.z)); }
 
 		static GameObject Opponent()
 		{
@@ -118,7 +113,7 @@ namespace Program.Tests
 		[Fact]
 		public void ArcadeLeadsThroughBattleChooseToAZoneWhereTheOpponentIsBeatenForXP()
 		{
-			PlayChoices(Game);
+			PlayChoices();
 			Do("click Arcade Mode", "frames 2");
 			Assert.Equal("battleChoose", Application.loadedLevelName);
 			Assert.True(Drawn("opponents"));
@@ -132,7 +127,7 @@ namespace Program.Tests
 			Do("hold LeftControl");	// the attack cycle
 			for (int i = 0; i < 180 && !Drawn("Victory!!"); i++)
 			{
-				Face(foe);
+				if (foe) Face(foe.transform.position);
 				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
 				Live(0.5f);
 			}
@@ -145,7 +140,7 @@ namespace Program.Tests
 		[Fact]
 		public void APlayerBeatenInAZoneLosesTheRoundTheNextRoundBeginsAndBackToMainMenuLeadsToTheTitle()
 		{
-			PlayChoices(Game);
+			PlayChoices();
 			Do("click Arcade Mode", "frames 2");
 			ToBattleZone();
 			GameObject foe = null;
@@ -194,7 +189,7 @@ namespace Program.Tests
 		[Fact]
 		public void VersusFightsTheChosenOpponent()
 		{
-			PlayChoices(Game);
+			PlayChoices();
 			Do("click Versus Mode", "frames 2", "click 928 672", "frames 2");
 			Assert.False(Drawn("vsImg"));	// no opponent chosen yet
 			Do("click Imp_Archer", "frames 1");	// one of those on the screen
@@ -207,7 +202,7 @@ namespace Program.Tests
 		[Fact]
 		public void TeamBringsTheChosenComradeIntoTheZone()
 		{
-			PlayChoices(Game);
+			PlayChoices();
 			Do("click Team Mode", "frames 2", "click Arcade Mode", "frames 2");
 			Assert.True(Drawn("comrades"));
 			Do("click Krei", "frames 1", "click 928 672", "frames 2");

@@ -10,7 +10,6 @@ namespace Program.Tests
 	{
 
 		/// <summary>From the patcher to the title screen, English chosen.</summary>
-		void ToTitle() { Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2"); BehindTheLicence(Game); }
 
 		/// <summary>The saved character's model, as the select screen shows it once the key is there.</summary>
 		static void SelectModel()

@@ -233,10 +233,8 @@ namespace Program.Tests
 		[Fact]
 		public void TheTitlesUnityLobbyHostsAGameButFindsNoOtherAndThePresenceServiceIsUnavailable()
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.5");
-			BehindTheLicence(Game);
-			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;	// the developers' title, as GameTest.ToAnimDev
-			Do("frames 2", "click Unity MultiPlayer", "frames 2");	// its lobby
+			ToTitle(true);
+			Do("click Unity MultiPlayer", "frames 2");	// its lobby
 			Assert.Equal("127.0.0.1", MasterServer.ipAddress);
 			Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 			Assert.Contains("Error: GSI Back End Unavailable", EngineHost.LogLines(0));

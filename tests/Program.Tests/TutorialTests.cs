@@ -16,7 +16,7 @@ namespace Program.Tests
 		/// the actors and the player's mesh started as the key would let them.</summary>
 		protected GameObject IntoTutorial(string level)
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2");
+			ToTitle();
 			Object.Destroy(Ks.gameObject);	// as a tutorial's exit leaves the title's game manager
 			Application.LoadLevel(level);
 			Do("frames 1");
@@ -48,8 +48,7 @@ namespace Program.Tests
 		[Fact]
 		public void TheTitlesTutorialIsPlayedThroughItsRingsAndTeellasFightToKreisTutorial()
 		{
-			Do("wait 6", "click play", "wait 2", "press Space", "frames 2", "click English", "wait 1.2");
-			BehindTheLicence(Game);
+			ToTitle();
 			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
 			Ks.spawnTemp(0, s.position, s.rotation);	// the select model the key would show
 			Do("click Tutorial");
@@ -97,7 +96,7 @@ namespace Program.Tests
 			// lesson 1: a damage skribe from the action bar, the weapon drawn (on a step towards the skeleton: drawn after a
 			// long stand it is put away at once), a strike that hurts it
 			Vector3 at = skeleton.transform.position; at.y = Player.transform.position.y;
-			Player.transform.LookAt(at);
+			Face(at);
 			Do("press F3", "hold W", "frames 5", "release W", "press F");
 			Assert.True(Until(() => ((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted(), 8));
 			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press Alpha1"); return Drawn("smilie"); }, 10));
