@@ -34,6 +34,9 @@ namespace Program.Tests
 			return Of<spells>(Player);
 		}
 
+		// the pick-ups lying where asked, by name
+		static string[] Lying(Func<pickup, bool> where) { return Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(where).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
+
 		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
 		{
 			var go = new GameObject(name);
@@ -281,7 +284,7 @@ namespace Program.Tests
 			Assert.False(sp);	// broken: gone
 			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
 			Assert.True(Until(() => dead.activeSelf, 30));
-			string[] loot = Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => (o.transform.position - eyes).magnitude < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			string[] loot = Lying(o => (o.transform.position - eyes).magnitude < 3);
 			Assert.Contains("krajules", loot);	// its loot: gold, and two or more of the tables' armour (InventoryCam's AdultStuff)
 			Assert.True(loot.Count(n => n == "earCuffL1") >= 2);
 			Do("press F");	// the weapon put away
@@ -435,7 +438,7 @@ namespace Program.Tests
 				return false;
 			}, 60));
 			Assert.True(Player.transform.position.y > 9000);
-			string[] loot = Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => o.transform.position.y > 9000).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			string[] loot = Lying(o => o.transform.position.y > 9000);
 			Assert.NotEmpty(loot);	// what the ogres left: the loot tables' gold, potions, skribe and armour (now and then nothing, by the game's odds)
 			Assert.All(loot, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));
 			Assert.Null(GameObject.Find("ogreSpawner"));
