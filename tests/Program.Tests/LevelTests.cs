@@ -148,7 +148,7 @@ namespace Program.Tests
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			var me = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack));
-			Beaten(me, foe);
+			Beaten();
 			for (int i = 0; i < 20 && !Drawn("Defeated!"); i++) Live(0.5f);
 			Assert.True(Drawn("Defeated!"));
 			Assert.True(Drawn("Next Round in: 14"));
@@ -163,7 +163,7 @@ namespace Program.Tests
 			// beaten again: Space asks "Back to Main Menu?", Yes leads to the title, whose Play offers the game types
 			for (int i = 0; i < 20 && !(foe = Opponent()); i++) Do("wait 0.5");
 			EngineHost.Send(foe, "loadMesh", null);
-			Beaten((IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack)), foe);
+			Beaten();
 			Do("press Space", "frames 2");
 			Assert.True(Drawn("Back to Main Menu?"));
 			seen = EngineHost.LogCount;
@@ -177,13 +177,15 @@ namespace Program.Tests
 			Assert.True(Drawn("Story Mode"));
 		}
 
-		void Beaten(IxleniaAttack me, GameObject foe)
+		// Beaten by play: a beginner takes a tenth of a strike (IxleniaAttack.adjustDamage), less than his health gives back
+		// while he stands (IxleniaControls.updateLife), but that is a tenth while he walks: he walks a tight ring (W and E)
+		// where the opponent's strikes reach him.
+		void Beaten()
 		{
-			for (int i = 0; i < 50 && !me.IsDead(); i++)
-			{
-				me.ApplyDamage(foe, -1, (IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack)), 100000, 0, 0, foe.transform);	// its killing strike
-				Live(0.1f);
-			}
+			var me = (IxleniaAttack)Player.GetComponent(typeof(IxleniaAttack));
+			Do("hold W", "hold E");
+			Assert.True(Until(() => me.IsDead(), 90));
+			Do("release W", "release E");
 		}
 
 		[Fact]
