@@ -149,17 +149,23 @@ namespace Program.Tests
 			Do("release E", "hold LeftShift", "frames 5", "release LeftShift");
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 5));
 			Hints();
-			Do("hold LeftShift", "hold W", "frames 5", "release W", "release LeftShift", "wait 3");
-			// the last fight: the knight and an ogre from the spawner, slain with strikes (walked to, the weapon drawn again
-			// after a fall); then the end scene and the next tutorial
+			Do("hold LeftShift", "hold S", "frames 5", "release S", "release LeftShift", "wait 3");	// back from the knight, not into it
+			// the last fight: the knight and an ogre from the spawner, slain with strikes (walked to within reach and faced, the
+			// weapon drawn again after a fall: one who walks under a foe has it on his head, out of reach); then the end scene
+			// and the next tutorial
 			GameObject foe = null;
 			EngineHost.Send(knight, "loadMesh", null);	// the fighters' models, as the key would load them
 			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 15));
 			EngineHost.Send(foe, "loadMesh", null);
-			for (int i = 0; i < 150 && Application.loadedLevelName == "cathedral_LOD"; i++)
+			for (int i = 0; i < 60 && Application.loadedLevelName == "cathedral_LOD"; i++)
 			{
 				GameObject target = knight && !((IxleniaAttack)knight.GetComponent(typeof(IxleniaAttack))).IsDead() ? knight : foe;
-				if (target && i % 2 == 0) { WalkTo(target.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); }
+				if (target)
+				{
+					WalkTo(target.transform.position, 1.5f);	// a strike lands 1 m ahead, 1.5 m around
+					Face(target.transform.position);
+					if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1");
+				}
 				Do("press LeftControl", "wait 1");
 			}
 			Assert.Equal("acadamy", Application.loadedLevelName);
