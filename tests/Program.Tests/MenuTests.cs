@@ -125,18 +125,6 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheCathedralsIntroEndsWithTheBreachedText()
-		{
-			ToTitle();
-			Application.LoadLevel("cathedral_LOD");
-			Do("wait 2");
-			Assert.True(Ks.noShowAIGui);	// no AI health bars while the story text shows
-			Do("wait 20");
-			GUIRecordEntry breached = EngineHost.FindControl("breachedText");
-			Assert.True(breached != null && breached.Rect.width > 0);
-		}
-
-		[Fact]
 		public void ATomeClickedShowsItsPageAndIsKeptAsRead()
 		{
 			IntoStory();

@@ -1,6 +1,6 @@
 // The tutorials (example/Tutorials.cs), each in the level the previous tutorial's exit loads. The job: the full-screen page
 // and its button, the intro cut-scene, each lesson's hint pages and steps done as a player does them, the last fight and
-// the exit to the next tutorial's level (Teella's two: TutorialTests.Teella.cs).
+// the exit to the next tutorial's level, the cathedral's intro where Krei's exit leads (Teella's two: TutorialTests.Teella.cs).
 using System;
 using Example;
 using UnityEngine;
@@ -119,6 +119,13 @@ namespace Program.Tests
 			WalkTo(foe.transform.position, 2);
 			Assert.True(Until(() => { if (Time.frameCount % 50 == 0) Do("press LeftControl"); return Application.loadedLevelName == "cathedral_LOD"; }, 40));
 			Assert.NotNull(GameObject.Find("tutorial").GetComponent(typeof(ogreTutorial)));	// the end scene, then the next tutorial
+			// the cathedral's intro (its game manager the level's own): no AI health bars while its story text shows; then the
+			// breached text
+			Do("wait 2");
+			Assert.True(Ks.noShowAIGui);
+			Do("wait 20");
+			GUIRecordEntry breached = EngineHost.FindControl("breachedText");
+			Assert.True(breached != null && breached.Rect.width > 0);
 		}
 
 		[Fact]
