@@ -279,6 +279,7 @@ namespace Example
 			foreach (GameObject e in t.explosions) e.SetActive(false);
 			t.ring = Inactive("ring");	// at the spawn point
 			t.dorberaKombat = Foe("dorberaKombat", "Dorbera", new Vector3(0, 0, 3), Quaternion.Euler(0, 180, 0));
+			((IxleniaAttack)t.dorberaKombat.GetComponent(typeof(IxleniaAttack))).Con = 75;	// a hero's, as the tutorial's Teella has (IxleniaSelect.setDemoPlayer): a mob's health is (Con + Str / 2) times its level's
 			t.dorberaKombat.SetActive(false);
 			t.mobs = Inactive("mobs");
 		}
