@@ -256,19 +256,24 @@ namespace Example
 
 		static KWASAni[] Actors(string[] names, string[] anis) { return names.Select(n => Actor(n, Vector3.zero, anis)).ToArray(); }
 
-		/// <summary>Teella's tutorial, the ending's ring lessons: the heroes meet Teella and her guards; then the ring,
-		/// facing Dorbera.</summary>
+		/// <summary>Teella's tutorial, the ending: the heroes meet Teella and her guards; then the ring, facing Dorbera, whom
+		/// the ring heals each step but whose health must outlast one beat of the level-92 player's vampire drain (about 400);
+		/// then the last fight, the player, a henchie and an ally spawner's mob against the guards' spawner; then the end
+		/// scene (Dorbera raised, Teella's ghost), the fade to white, the credits and Teella Live's level.</summary>
 		static void TeellaTutorial()
 		{
 			GameObject cam = TutorialLevel("acadamy", "Teella");
 			GameObject[] a = Actors(new[] { "krei", "blazie", "cleria", "ogre", "dorbera", "teella", "ivy", "talehma", "drake", "teellaGhost", "guard0", "guard1", "guard2" },
-				new[] { "wait", "walk", "pose", "cast" }).Select(k => k.gameObject).ToArray();
+				new[] { "wait", "walk", "pose", "cast", "fall", "rez", "stand", "draw", "clash" }).Select(k => k.gameObject).ToArray();
 			StopCameras(5);
 			var t = (teellaTutorial)new GameObject("tutorial").AddComponent(typeof(teellaTutorial));
 			Art(t);
 			t.krei = a[0]; t.blazie = a[1]; t.cleria = a[2]; t.ogre = a[3]; t.dorbera = a[4]; t.teella = a[5];
 			t.ivy = a[6]; t.talehma = a[7]; t.drake = a[8]; t.teellaGhost = a[9]; t.teellaGuards = new[] { a[10], a[11], a[12] };
 			Obj("weapon", typeof(MeshFilter), typeof(MeshRenderer)).transform.parent = t.teella.transform;
+			Obj("weapon", typeof(MeshRenderer)).transform.parent = t.dorbera.transform;
+			cam.AddComponent(typeof(GlowEffectIsland));	// the fade to white
+			t.credits = new[] { Tex("credits0", 128, 128) };
 			t.mainCamera = cam;
 			t.Slots = (slots)cam.GetComponent(typeof(slots));
 			t.levelMusic = Inactive("levelMusic", typeof(AudioSource));
@@ -281,7 +286,13 @@ namespace Example
 			t.dorberaKombat = Foe("dorberaKombat", "Dorbera", new Vector3(0, 0, 3), Quaternion.Euler(0, 180, 0));
 			((IxleniaAttack)t.dorberaKombat.GetComponent(typeof(IxleniaAttack))).Con = 75;	// a hero's, as the tutorial's Teella has (IxleniaSelect.setDemoPlayer): a mob's health is (Con + Str / 2) times its level's
 			t.dorberaKombat.SetActive(false);
-			t.mobs = Inactive("mobs");
+			t.snds = Row("snd", 13, false);
+			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for the last fight
+			t.mobs = LastFight("guardSpawner", "Guards", new Vector3(0, 0, 8));
+			t.mymob = LastFight("allySpawner", "Allies", new Vector3(4, 0, 8));	// the player's side (team 0)
+			((AISpawner)t.mymob.GetComponent(typeof(AISpawner))).spawnerTypes = new[] { Prefab("_netplayers/Dorbera") };
+			t.rezFX = Inactive("rezFX");	// where Dorbera is raised
+			t.EndMusic = Inactive("EndMusic", typeof(AudioSource));
 		}
 
 		/// <summary>Teella Live's tutorial: Dorbera meets Teella by the academy, the seeker's lightning strikes five times

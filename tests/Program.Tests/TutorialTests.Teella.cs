@@ -1,6 +1,7 @@
 // The Teella tutorials (teellaTutorial in "acadamy", the ending's ring lessons; teellaliveTutorial in "mainmenu", Teella
 // Live's), each in the level the previous tutorial's exit loads, behind the key. Each: the main page and its button, the
-// intro cut-scene, the hint pages; Teella's through her three ring lessons, Teella Live's to its end (no level follows).
+// intro cut-scene, the hint pages; Teella's through her four ring lessons and last fight to Teella Live's level, Teella
+// Live's to its end (no level follows).
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -38,7 +39,7 @@ namespace Program.Tests
 		static int TeellaSmilies { get { return EngineHost.GUIRecord.Count(e => e.Texture == "smilie"); } }
 
 		[Fact]
-		public void TheTeellaTutorialsRingLessonsAreDoneWithManaTheVampireDrainTheShieldAndThePotions()
+		public void TheTeellaTutorialIsPlayedThroughItsRingLessonsAndLastFightToTeellaLivesTutorial()
 		{
 			GameObject player = TeellaLevel("acadamy");
 			Transform p = player.transform;
@@ -68,6 +69,38 @@ namespace Program.Tests
 			// lesson 3: the health and mana potions, on keys 5 and 6
 			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2", "press Alpha5", "frames 2", "press Alpha6", "frames 2");
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics6"), 10, 5));
+			// lesson 4: the brutal move, the block held and a strike (key 1): Teella grabs Dorbera, lifts her, and drops her
+			int seen = EngineHost.LogCount;
+			Do("move 928 670", "click 928 670", "wait 1.1", "click 928 670", "frames 2", "hold LeftShift", "press Alpha1", "frames 3", "release LeftShift");
+			Assert.Equal(1, TeellaSmilies);
+			Assert.True(Until(() => kombat.transform.parent == p, 3));	// in her arms
+			Assert.True(Until(() => TeellaSmilies == 2, 6));
+			Assert.True(Until(() => !kombat.activeSelf, 10));	// dropped, gone with the ring
+			Assert.False(tut.ring.activeSelf);
+			// the last fight: a henchie joins (his name shown), the guards' spawner sends one out, slain with strikes
+			Assert.True(Until(() => Drawn("names9"), 3));
+			Assert.True((Ks.getHenchman().transform.position - (p.position + p.right * 4)).magnitude < 0.5f);	// at the player's right
+			GameObject foe = null;
+			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 20));
+			Assert.True(Drawn("tutorialPics4"));
+			var started = new System.Collections.Generic.HashSet<GameObject>();
+			var loaded = new System.Collections.Generic.HashSet<GameObject>();
+			Assert.True(Until(() =>
+			{
+				foreach (IxleniaAttack a in Object.FindObjectsOfType(typeof(IxleniaAttack)))	// the fighters' models, as the key would load them once started
+					if (a.name.EndsWith("(Clone)") && !started.Add(a.gameObject) && loaded.Add(a.gameObject)) EngineHost.Send(a.gameObject, "loadMesh", null);
+				if (foe && Time.frameCount % 50 == 0) { WalkTo(foe.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); Do("press LeftControl"); }
+				return !GameObject.Find("guardSpawner");
+			}, 40));
+			// the end scene: Dorbera raised, Teella's ghost (its name), the end music; the fade to white, the credits, Teella Live
+			Assert.True(Until(() => Drawn("names10"), 20));
+			Assert.True(Until(() => tut.rezFX.activeSelf, 10));
+			Assert.True(Until(() => tut.EndMusic.activeSelf, 15));
+			Assert.True(Until(() => Drawn("credits0"), 30));
+			Assert.True(Drawn("loadingPic"));
+			Assert.True(Until(() => Application.loadedLevelName == "mainmenu", 10));
+			Assert.NotNull(GameObject.Find("tutorial").GetComponent(typeof(teellaliveTutorial)));
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 		}
 
 		[Fact]
