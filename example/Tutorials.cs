@@ -258,14 +258,14 @@ namespace Example
 
 		/// <summary>Teella's tutorial, the ending: the heroes meet Teella and her guards; then the ring, facing Dorbera, whom
 		/// the ring heals each step but whose health must outlast one beat of the level-92 player's vampire drain (about 400);
-		/// then the last fight, the player, a henchie and an ally spawner's mob against the guards' spawner; then the end
+		/// then the last fight, the player, a henchie and an ally spawner's mob against the foes' spawner; then the end
 		/// scene (Dorbera raised, Teella's ghost), the fade to white, the credits and Teella Live's level.</summary>
 		static void TeellaTutorial()
 		{
 			GameObject cam = TutorialLevel("acadamy", "Teella");
 			GameObject[] a = Actors(new[] { "krei", "blazie", "cleria", "ogre", "dorbera", "teella", "ivy", "talehma", "drake", "teellaGhost", "guard0", "guard1", "guard2" },
 				new[] { "wait", "walk", "pose", "cast", "fall", "rez", "stand", "draw", "clash" }).Select(k => k.gameObject).ToArray();
-			StopCameras(5);
+			StopCameras(13);	// the intro's five shots, the end scene's eight (Camera5..12)
 			var t = (teellaTutorial)new GameObject("tutorial").AddComponent(typeof(teellaTutorial));
 			Art(t);
 			t.krei = a[0]; t.blazie = a[1]; t.cleria = a[2]; t.ogre = a[3]; t.dorbera = a[4]; t.teella = a[5];
@@ -288,7 +288,7 @@ namespace Example
 			t.dorberaKombat.SetActive(false);
 			t.snds = Row("snd", 13, false);
 			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for the last fight
-			t.mobs = LastFight("guardSpawner", "Guards", new Vector3(0, 0, 8));
+			t.mobs = LastFight("foeSpawner", "Foes", new Vector3(0, 0, 8));
 			t.mymob = LastFight("allySpawner", "Allies", new Vector3(4, 0, 8));	// the player's side (team 0)
 			((AISpawner)t.mymob.GetComponent(typeof(AISpawner))).spawnerTypes = new[] { Prefab("_netplayers/Dorbera") };
 			t.rezFX = Inactive("rezFX");	// where Dorbera is raised

@@ -77,7 +77,7 @@ namespace Program.Tests
 			Assert.True(Until(() => TeellaSmilies == 2, 6));
 			Assert.True(Until(() => !kombat.activeSelf, 10));	// dropped, gone with the ring
 			Assert.False(tut.ring.activeSelf);
-			// the last fight: a henchie joins (his name shown), the guards' spawner sends one out, slain with strikes
+			// the last fight: a henchie joins (his name shown), the foes' spawner sends one out, slain with strikes
 			Assert.True(Until(() => Drawn("names9"), 3));
 			Assert.True((Ks.getHenchman().transform.position - (p.position + p.right * 4)).magnitude < 0.5f);	// at the player's right
 			GameObject foe = null;
@@ -90,7 +90,7 @@ namespace Program.Tests
 				foreach (IxleniaAttack a in Object.FindObjectsOfType(typeof(IxleniaAttack)))	// the fighters' models, as the key would load them once started
 					if (a.name.EndsWith("(Clone)") && !started.Add(a.gameObject) && loaded.Add(a.gameObject)) EngineHost.Send(a.gameObject, "loadMesh", null);
 				if (foe && Time.frameCount % 50 == 0) { WalkTo(foe.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); Do("press LeftControl"); }
-				return !GameObject.Find("guardSpawner");
+				return !GameObject.Find("foeSpawner");
 			}, 40));
 			// the end scene: Dorbera raised, Teella's ghost (its name), the end music; the fade to white, the credits, Teella Live
 			Assert.True(Until(() => Drawn("names10"), 20));
