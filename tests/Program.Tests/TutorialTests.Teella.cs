@@ -80,21 +80,24 @@ namespace Program.Tests
 			// the last fight: a henchie joins (his name shown), the foes' spawner sends one out, slain with strikes
 			Assert.True(Until(() => Drawn("names9"), 3));
 			Assert.True((Ks.getHenchman().transform.position - (p.position + p.right * 4)).magnitude < 0.5f);	// at the player's right
-			GameObject foe = null;
-			Assert.True(Until(() => (foe = GameObject.Find("Teella(Clone)")) != null, 20));
-			Assert.True(Drawn("tutorialPics4"));
 			var started = new System.Collections.Generic.HashSet<GameObject>();
 			var loaded = new System.Collections.Generic.HashSet<GameObject>();
+			GameObject foe = null;
 			Assert.True(Until(() =>
 			{
-				foreach (IxleniaAttack a in Object.FindObjectsOfType(typeof(IxleniaAttack)))	// the fighters' models, as the key would load them once started
+				foreach (IxleniaAttack a in Object.FindObjectsOfType(typeof(IxleniaAttack)))	// the fighters' models (the henchie's, the ally's, the foe's), as the key would load them once started
 					if (a.name.EndsWith("(Clone)") && !started.Add(a.gameObject) && loaded.Add(a.gameObject)) EngineHost.Send(a.gameObject, "loadMesh", null);
+				return loaded.Count == 3 && (foe = GameObject.Find("Teella(Clone)"));
+			}, 20));
+			Assert.True(Drawn("tutorialPics4"));
+			Assert.True(Until(() =>
+			{
 				if (foe && Time.frameCount % 50 == 0) { WalkTo(foe.transform.position, 0.3f); if (!((IxleniaControls)Player.GetComponent(typeof(IxleniaControls))).IsWeaponMounted()) Do("press F", "wait 1"); Do("press LeftControl"); }
 				return !GameObject.Find("foeSpawner");
 			}, 40));
 			// the end scene: Dorbera raised, Teella's ghost (its name), the end music; the fade to white, the credits, Teella Live
 			Assert.True(Until(() => Drawn("names10"), 20));
-			Assert.True(Until(() => tut.rezFX.activeSelf, 10));
+			Assert.True(Until(() => tut.rezFX.activeSelf, 20));	// on Teella's ghost's cast (its frames 30 and 50)
 			Assert.True(Until(() => tut.EndMusic.activeSelf, 15));
 			Assert.True(Until(() => Drawn("credits0"), 30));
 			Assert.True(Drawn("loadingPic"));
