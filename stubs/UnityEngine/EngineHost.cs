@@ -73,7 +73,7 @@ namespace UnityEngine
 		public static int LogCount { get { lock (log) return log.Count; } }
 		internal static void WriteLog(string line) { lock (log) log.Add(line); }
 
-		/// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, then the end of the frame.</summary>
+		/// <summary>Runs one frame: Start, FixedUpdate, the physics step's trigger messages, Update, coroutines, LateUpdate, OnGUI, then the end of the frame.</summary>
 		public static void Frame()
 		{
 			Time.Advance(FixedStep);
@@ -82,6 +82,7 @@ namespace UnityEngine
 			RunStarts();
 			BecameVisible();
 			ForEachBehaviour("FixedUpdate");
+			CharacterController.Step();
 			ResumeCoroutines(true);
 			ForEachBehaviour("Update");
 			ResumeCoroutines(false);

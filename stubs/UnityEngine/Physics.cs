@@ -192,9 +192,9 @@ namespace UnityEngine
 	}
 
 	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
-	/// Nothing stops it sideways. Its moves send the trigger messages, to the trigger and to itself: OnTriggerEnter when its bounds
-	/// start to overlap a trigger collider's, OnTriggerStay while they go on, OnTriggerExit when they stop; so do the moves of a
-	/// body it carries (a child with a Rigidbody, as a kinematic body is in the engine).</summary>
+	/// Nothing stops it sideways. In each physics step (after FixedUpdate, as the engine) it sends the trigger messages, to the
+	/// trigger and to itself: OnTriggerEnter when its bounds start to overlap a trigger collider's, OnTriggerStay while they go
+	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine).</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
@@ -249,10 +249,14 @@ namespace UnityEngine
 				{
 					gameObject = groundObject, point = new Vector3(after.x, groundY, after.z), normal = Vector3.up, moveDirection = motion.normalized
 				});
-			Triggers();
 			return flags;
 		}
 
+		/// <summary>The physics step's trigger messages, for every character controller.</summary>
+		internal static void Step()
+		{
+			foreach (CharacterController c in SceneQuery.Live<CharacterController>()) if (c.enabled && !c.destroyed) c.Triggers();
+		}
 		void Triggers()
 		{
 			Triggers(this);

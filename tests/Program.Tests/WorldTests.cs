@@ -73,7 +73,7 @@ namespace Program.Tests
 			WalkTo(32, 0);
 			float y = Player.transform.position.y;
 			Into(-24, 3.5f);	// onto the propeller
-			Assert.True(Until(() => Player.transform.position.y > y + 0.5f, 1));
+			Assert.True(Until(() => Player.transform.position.y > y + 3, 2));	// thrown up
 		}
 
 		[Fact]
