@@ -20,6 +20,7 @@ namespace Example
 			if (SpellEffects[i] == typeof(projectile)) { ((projectile)go.AddComponent(typeof(projectile))).isLightning = go.name == "lightning"; return; }
 			GameObject fx = FxChild("fx", go.transform, Vector3.zero);
 			Component c = fx.AddComponent(SpellEffects[i]);
+			if (c is rainLightning || c is wallOfFire || c is yorg) { var area = (BoxCollider)fx.AddComponent(typeof(BoxCollider)); area.isTrigger = true; area.size = new Vector3(8, 2, 8); }	// the area it strikes, the caster too
 			if (c is rainLightning) ((rainLightning)c).lightningPreFab = EngineHost.Prefab("bolt", null);
 			if (c is yorg) ((yorg)c).Yorger = FxChild("Yorger", fx.transform, Vector3.zero);
 			if (c is airealstrike) ((airealstrike)c).strikeFX = FxSpline(fx, "strike");

@@ -129,20 +129,16 @@ namespace Program.Tests
 			Do("wait 6");	// fighters take no hits in their first seconds
 			for (int i = 0; i < 3; i++)
 			{
-				GameObject fx = Cast("F" + (i + 1), spells.KE_SPELLS.RAINLIGHTENING + i * 3).transform.GetChild(0).gameObject;	// 11, 14, 17
+				Rested();
 				int hp = foe.healthPoints, mine = me.healthPoints;
-				EngineHost.Send(fx, "OnTriggerStay", Player.collider);
-				EngineHost.Send(fx, "OnTriggerStay", foe.collider);
-				Assert.True(foe.healthPoints < hp, fx.transform.parent.name);
-				Assert.Equal(mine, me.healthPoints);	// not the caster
+				GameObject fx = Cast("F" + (i + 1), spells.KE_SPELLS.RAINLIGHTENING + i * 3);	// 11, 14, 17
+				Assert.True(Until(() => foe.healthPoints < hp, 1), fx.name);
+				Assert.True(me.healthPoints >= mine);	// not the caster
 				hp = foe.healthPoints;
 				Do("wait 1");
-				EngineHost.Send(fx, "OnTriggerStay", foe.collider);
 				Assert.Equal(hp, foe.healthPoints);	// not again at once
-				Do("wait 1.6");
-				EngineHost.Send(fx, "OnTriggerStay", foe.collider);
-				Assert.True(foe.healthPoints < hp);
-				Object.Destroy(fx.transform.parent.gameObject);
+				Assert.True(Until(() => foe.healthPoints < hp, 2));
+				Object.Destroy(fx);
 			}
 			int before = foe.healthPoints, myHp = me.healthPoints;
 			Cast("F4", spells.KE_SPELLS.SONICBOOM);	// around the caster
