@@ -276,7 +276,7 @@ namespace Program.Tests
 			Do("press Alpha1");
 			Assert.True(Until(() => sp.healthPoints < hp, 8));
 			Assert.True(Ks.getCurrentXP(0) > xp);
-			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 3); }
+			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 1.2f); }	// each strike as the last ends, before the skeleton comes near (a strike slides to a foe ahead)
 			Assert.False(sp);	// broken: gone
 			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
 			Assert.True(Until(() => dead.activeSelf, 30));
