@@ -19,15 +19,6 @@ namespace Program.Tests
 			Do("move 666 210", "click 666 210", "frames 2");
 		}
 
-		// Story mode: the level at its spawn point, with the model loaded (what the key lets run).
-		void Story(Host game)
-		{
-			PlayChoices();
-			Assert.True(game.Execute("click Story Mode") && game.Execute("wait 1.1"));
-			for (int i = 0; i < 60 && !Player; i++) game.Execute("frames 1");
-			EngineHost.Send(Player, "loadMesh", null);
-		}
-
 		static void AtSpawnPoint(string level, string spawn)
 		{
 			Assert.Equal(level, Application.loadedLevelName);
@@ -62,8 +53,8 @@ namespace Program.Tests
 		[Fact]
 		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
 		{
-			Story(Game);
-			Do("frames 2", "press R");
+			IntoStory();
+			Do("press R");
 			WalkTo(0, 4);
 			Do("press Tab");	// the door ahead
 			Assert.True(Until(() => Drawn("forestDoorImage"), 1));	// its loading image
@@ -102,7 +93,6 @@ namespace Program.Tests
 
 		// Frames at the pace of real time: the animation engine advances the models' frames on its own thread (KWASEngine.KAFThread).
 		void Live(float seconds) { Until(() => false, seconds); }
-
 
 		static GameObject Opponent()
 		{
