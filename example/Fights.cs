@@ -94,7 +94,7 @@ namespace Example
 			FxChild("startPos", ais.transform, Vector3.zero);
 			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
 			// a band out from the start (no body of its own), whose mob roams the path: four nodes, a ring about its spawner
-			var band = (AISpawner)FxChild("bandSpawner", mb.levelGroups[0].transform, BandAt).AddComponent(typeof(AISpawner));
+			var band = (AISpawner)FxChild("bandSpawner", null, BandAt).AddComponent(typeof(AISpawner));
 			band.spawnerTypes = ais.spawnerTypes;
 			band.spawnerQty = new[] { 1 };
 			band.preSpawn = band.useAIPaths = band.hasNoBody = band.destroyWhenMT = true;

@@ -401,8 +401,11 @@ namespace Program.Tests
 			Assert.True(Until(() => GameObject.Find("ogreSpawner"), 3));	// its group, once the level's mobs have chosen
 			Transform spawner = GameObject.Find("ogreSpawner").transform;
 			Vector3 home = spawner.position;
+			AudioSource music = GameObject.Find("levelMusic").audio;
+			string tune = music.clip.name;
 			Vector3 left = IntoTheatre(8);
 			Assert.True(spawner.position.y > 9000);
+			Assert.StartsWith("battleTheatreMusics", music.clip.name);	// the level's music switched to a fight's
 			int hp = me.healthPoints;
 			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs come and strike
 			Assert.True(Vector3.Distance(TheatreMobs()[0].transform.position, Player.transform.position) < 3);
@@ -412,6 +415,7 @@ namespace Program.Tests
 			Assert.True(Vector3.Distance(left, Player.transform.position) < 0.5f);	// back where it left
 			Assert.Equal(home, spawner.position);
 			Assert.Empty(TheatreMobs());
+			Assert.Equal(tune, music.clip.name);	// and back
 		}
 
 		[Fact]

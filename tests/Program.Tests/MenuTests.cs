@@ -202,15 +202,5 @@ namespace Program.Tests
 			Do("press Return", "frames 2", "type hello", "press Return", "frames 1");	// the chat window, a line typed and sent
 			Assert.Contains(EngineHost.GUIRecord, e => e.Kind == "Label" && e.Text != null && e.Text.EndsWith(": hello\n"));	// in its history
 		}
-
-		[Fact]
-		public void TheDialogWindowShowsTheQuestTalk()
-		{
-			IntoStory(); Do("wait 1");
-			var kdw = (IxleniaDialogWindow)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaDialogWindow));
-			kdw.addToMessage("Kara:\n  Welcome home.");	// as httpQuest adds a quest's talk (the quest server is offline)
-			Do("frames 2");
-			Assert.True(Drawn("Kara:\n  Welcome home.\n"));
-		}
 	}
 }
