@@ -34,9 +34,6 @@ namespace Program.Tests
 			return Of<spells>(Player);
 		}
 
-		// the pick-ups lying where asked, by name
-		static string[] Lying(Func<pickup, bool> where) { return Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(where).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
-
 		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
 		{
 			var go = new GameObject(name);

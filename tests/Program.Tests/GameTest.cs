@@ -90,6 +90,8 @@ namespace Program.Tests
 		}
 
 		protected static bool Drawn(string textOrTexture) { return EngineHost.FindControl(textOrTexture) != null; }
+		/// <summary>The pick-ups lying where asked, by name.</summary>
+		protected static string[] Lying(Func<pickup, bool> where) { return UnityEngine.Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(where).Select(o => o.name.Replace("(Clone)", "")).ToArray(); }
 
 		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		protected static GameObject Player { get { return GameObject.FindWithTag("Player"); } }

@@ -117,12 +117,12 @@ namespace Program.Tests
 			EngineHost.Send(foe, "loadMesh", null);
 			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 			Do("move 512 60", "hold LeftControl");	// the mouse over the sky (not over a name); the attack cycle
-			for (int i = 0; i < 180 && !Drawn("Victory!!"); i++)
+			Action strike = () =>
 			{
 				if (foe) Face(foe.transform.position);
 				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
-				Live(0.5f);
-			}
+			};
+			for (int i = 0; i < 180 && !Drawn("Victory!!"); i++) { strike(); Live(0.5f); }
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Until(() => GameObject.Find("battleZoneMusic").audio.clip.name == "VictorMusic", 5));	// the zone's music for a round won
@@ -131,13 +131,12 @@ namespace Program.Tests
 			// the next rounds, won or lost (the player's health goes on from round to round), until the last one's loot lies
 			// where the player stands: gold and the loot tables' armour
 			GameObject me = Player;
-			Func<string[]> loot = () => UnityEngine.Object.FindObjectsOfType(typeof(pickup)).Cast<pickup>().Where(o => Vector3.Distance(o.transform.position, Player.transform.position) < 3).Select(o => o.name.Replace("(Clone)", "")).ToArray();
+			Func<string[]> loot = () => Lying(o => Vector3.Distance(o.transform.position, Player.transform.position) < 3);
 			Assert.True(Until(() =>
 			{
 				if (Player && Player != me) { me = Player; EngineHost.Send(me, "loadMesh", null); Do("frames 5", "press F"); }	// the zone again
 				if (Opponent() != foe && (foe = Opponent())) EngineHost.Send(foe, "loadMesh", null);
-				if (foe) Face(foe.transform.position);
-				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");
+				strike();
 				return loot().Contains("earCuffL1");
 			}, 400, 25));
 			Do("release LeftControl");
