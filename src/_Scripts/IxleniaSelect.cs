@@ -437,7 +437,7 @@ public void resetBattleTheatre(GameObject mobSpawner)
 
         setXP(id);
         
-        if( getXPPercent(id) >= 1.0f )
+        while( getXPPercent(id) >= 1.0f )
         {
             int curLvl = getLevel(id);
             
@@ -452,6 +452,7 @@ public void resetBattleTheatre(GameObject mobSpawner)
             toReturn = addXP(mainPlayer[id].idx,newAmt);
             addToTotalXP(mainPlayer[id].idx,getMaxXP(id));
             setXPtoLvl(mainPlayer[id].idx,curLvl * XP_PER_LEVEL);
+            setXP(id);
             
             reFreshStats(mainPlayer[id].idx);
 

@@ -46,15 +46,19 @@ namespace Program.Tests
 			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
 			Assert.Equal(1, Ks.getLevel(0));
 			Do("press Tab", "frames 2");
-			Assert.Equal(2, Ks.getLevel(0));	// 100 XP for a page read at level 1
+			Assert.Equal(8, Ks.getLevel(0));	// 100 XP for a page read at level 1: 3, 6 … 21 to the levels, 16 of 24 toward the next
+			Assert.True(Drawn("leaves4") && !Drawn("leaves5"));	// the HUD's level leaves: 5 of 8
+			int seen = EngineHost.LogCount;
 			RunAgain();
 			IntoStory();
-			Assert.Equal(2, Ks.getLevel(0));
+			Assert.Equal(8, Ks.getLevel(0));
+			Assert.True(Drawn("leaves4") && !Drawn("leaves5"));
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			int xp = Ks.getCurrentXP(0);
 			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
 			Do("press Tab", "frames 2");
 			Assert.Equal(xp, Ks.getCurrentXP(0));	// the page was read before: no XP again
-			Assert.Equal(2, Ks.getLevel(0));
+			Assert.Equal(8, Ks.getLevel(0));
 		}
 
 		[Fact]

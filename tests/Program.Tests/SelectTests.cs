@@ -180,12 +180,12 @@ namespace Program.Tests
 		{
 			IntoStory();
 			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
-			Do("press Tab", "frames 2");	// a tome page read: its XP is enough for level 2
+			Do("press Tab", "frames 2");	// a tome page read: its XP is enough for level 8
 			Do("press C", "frames 2");
-			Assert.Equal("2", NextText("Level:"));
-			Assert.Equal(" 3", NextText("Build Points:"));
+			Assert.Equal("8", NextText("Level:"));
+			Assert.Equal(" 21", NextText("Build Points:"));
 			Do("click 436 428", "click save", "frames 1");	// + on strength, Save
-			Assert.Equal(" 2", NextText("Build Points:"));
+			Assert.Equal(" 20", NextText("Build Points:"));
 			Assert.Equal(" 11", NextText("statsImages4"));
 		}
 
