@@ -110,21 +110,13 @@ namespace Program.Tests
 			Do("move " + powers, "click " + powers, "move 512 300", "frames 1");
 		}
 
-		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen; with a
-		/// character: the demo's character creation (newGame, as the full title's button calls it: no demo scene offers it;
-		/// Krei, the first skin colour, Save), which returns to the demo's menu.</summary>
-		protected void ToDemoMenu(bool character = false)
+		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen.</summary>
+		protected void ToDemoMenu()
 		{
 			Game.Start(true);
 			Do("wait 6", "click play");
 			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
 			Do("frames 2", "click English", "wait 1");
-			if (!character) return;
-			Ks.newGame();
-			Do("frames 2");
-			Assert.Equal("newIxlenia_demo", Application.loadedLevelName);
-			Do("move 320 730", "click 320 730", "click start", "wait 1.5", "click 725 180", "click save", "wait 1.5");
-			Assert.Equal("StartScreen_demo", Application.loadedLevelName);
 		}
 
 		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>

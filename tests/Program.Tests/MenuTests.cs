@@ -54,8 +54,9 @@ namespace Program.Tests
 		[Fact]
 		public void TheDemosQuestIsPlayedToItsEndWhoseScreenOffersTheShop()
 		{
-			ToDemoMenu(true);
+			ToDemoMenu();
 			Do("move 150 590", "click 150 590", "wait 1");
+			Assert.True(Player);	// Play on a fresh demo save: its first character
 			Read();	// the talk, then the arrows to four brackets
 			for (int i = 0; i < 4; i++) Take();
 			ToBar();	// the powers window, opened and closed

@@ -561,6 +561,7 @@ public partial class IxleniaSelect : MonoBehaviour {
 			if (ID == 0 )
 			{
 				ID = 1;
+				if (maxID == 0 ) saveIxlenia(ID, "Dorbera");
 				saveCurrentID(ID);
 			}
 		}
