@@ -129,6 +129,8 @@ public class AISpawner : MonoBehaviour
 			setDestroyState(inState);
 			if(!hasSpawn())	spawnCount = 0;
 			StartCoroutine(checkDistance());
+		}else{
+			StartCoroutine(runStart());
 		}
 	}
 	
