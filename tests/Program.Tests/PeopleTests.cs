@@ -151,6 +151,12 @@ namespace Program.Tests
 			Assert.Equal(level + 1, Ks.getLevel(0));
 			Assert.True(Until(() => Ks.gameAct == 2, 3));	// the manager looks once a second
 			Assert.True(quests.audio.isPlaying);	// the chime
+			WalkTo(GameObject.Find("act2").transform.position, 0.5f);	// into act 2's trigger, its step woken as its act came: held
+			Vector3 at = Player.transform.position;
+			Do("hold W", "wait 0.5", "release W");
+			Assert.Equal(at, Player.transform.position);
+			Do("press C", "frames 1", "hold W", "wait 0.5", "release W");	// his stats: free again
+			Assert.True(Vector3.Distance(at, Player.transform.position) > 0.3f);
 			int xp = Ks.getCurrentXP(0);
 			Visit(GameObject.Find("door").transform.position);	// the scene's way out
 			Do("press Tab", "wait 1.5");

@@ -176,6 +176,7 @@ public class QuestManager : MonoBehaviour {
                     if(as1.act == act)
                     {
                         currentActStatus = as1;
+                        foreach(MonoBehaviour step in as1.GetComponentsInChildren(typeof(MonoBehaviour))) step.enabled = true;	// its steps, asleep if the scene woke before their act
                         break;
                     }
                 }
