@@ -1,4 +1,4 @@
-// The start (with the argument "demo": the demo build): does the engine's part. It lays out the first scene (the patcher), lays out each scene the game loads,
+// The start (with the argument "demo": the demo build; "developers": the developers' build, whose title has no Play art): does the engine's part. It lays out the first scene (the patcher), lays out each scene the game loads,
 // runs the frames and reads commands, from standard input or from a test:
 //   wait S | frames N | click X Y | click NAME | move X Y | press KEY | hold KEY | release KEY | type TEXT | screen | quit
 using System;
@@ -19,17 +19,18 @@ namespace Example
 		public static void Main(string[] args)
 		{
 			var host = new Host(Console.Out);
-			host.Start(args.Length > 0 && args[0] == "demo");
+			host.Start(args.Length > 0 && args[0] == "demo", args.Length > 0 && args[0] == "developers");
 			string line;
 			while (!host.Ended && (line = Console.In.ReadLine()) != null) host.Execute(line);
 			if (!host.Ended) host.Execute("quit");
 		}
 
-		/// <summary>Starts the game, or its demo build, at its first scene.</summary>
-		public void Start(bool demo = false)
+		/// <summary>Starts the game, or its demo build or the developers' build, at its first scene.</summary>
+		public void Start(bool demo = false, bool developers = false)
 		{
 			EngineHost.Reset();
 			Scenes.Demo = demo;
+			Scenes.Developers = developers;
 			EngineHost.SceneLoader = Scenes.Load;
 			EngineHost.PrefabLoader = Scenes.Prefab;
 			Application.LoadLevel("patcher");

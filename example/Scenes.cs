@@ -9,6 +9,8 @@ namespace Example
 	{
 		/// <summary>The demo build (the example's "demo" start): its "_logo" is the demo's intro.</summary>
 		public static bool Demo;
+		/// <summary>The developers' build (the example's "developers" start): its title has no Play art.</summary>
+		public static bool Developers;
 
 		/// <summary>The first scene: the patcher, with GameSpy beside it.</summary>
 		public static void Patcher()
@@ -70,6 +72,7 @@ namespace Example
 			((GameSpyAccount)account.GetComponent(typeof(GameSpyAccount))).sakeScript = sake;
 			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(NetworkView)).GetComponent(typeof(loadingScreen));
 			ls.Enabled = true;
+			if (Developers) ls.play = null;	// the title's code answers with the level list and the multiplayer buttons
 			ls.playerSelectCam = ks.gameObject;
 			ls.HTTPPlayObj = http;
 			ls.MultiPlayObj = Lobby();

@@ -52,14 +52,14 @@ namespace Program.Tests
 		}
 
 		/// <summary>From the start to the title screen (English chosen on a first run), behind the licence; the developers'
-		/// title (without its Play art), which lists the levels, when asked.</summary>
+		/// build's title (the example's "developers" start: no Play art), which lists the levels, when asked.</summary>
 		protected void ToTitle(bool developers = false)
 		{
+			if (developers) Game.Start(false, true);
 			Do("wait 6", "click play", "wait 2", "press Space", "frames 2");
 			if (Drawn("English")) Do("click English");
 			Do("wait 1.5");
 			BehindTheLicence(Game);
-			if (developers) { ((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null; Do("frames 2"); }
 		}
 
 		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the

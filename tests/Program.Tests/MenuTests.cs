@@ -188,9 +188,8 @@ namespace Program.Tests
 		[Fact]
 		public void TheHTTPMultiPlayerButtonTakesTheServerLinkIntoTheLevelWhichRunsOnWithoutTheServer()
 		{
-			ToTitle();
+			ToTitle(true);	// the developers' title: its buttons
 			SelectModel();
-			((loadingScreen)GameObject.Find("_stuff").GetComponent(typeof(loadingScreen))).play = null;	// a title without its Play art: the developer's buttons
 			Do("frames 2", "click Yes", "frames 2", "click HTTP MultiPlayer", "frames 1");
 			int seen = EngineHost.LogCount;
 			Do("click adobe_inside", "wait 3");
