@@ -42,6 +42,7 @@ namespace Example
 			GameObject ps = GameObject.Find("_PlayerSelect");
 			string spawnName = ps ? ((IxleniaSelect)ps.GetComponent(typeof(IxleniaSelect))).spawnPoint : "spawnPoint";
 			GameObject spawn = GameObject.Find(spawnName) ?? new GameObject(spawnName);	// the level's own, else one at its origin
+			if (!GameObject.Find("spawnPoint")) new GameObject("spawnPoint");	// the level's default spawn, at its origin: where the Unity lobby's load spawns its players (ConnectMasterServer)
 			Fights(level, spawn);
 			if (level == "adobe_inside") Shops();
 			if (System.Array.IndexOf(BattleZones, level) < 0) return;

@@ -70,8 +70,9 @@ namespace Example
 			var sake = (Sake)account.GetComponent(typeof(Sake));
 			sake.enabled = false;	// the account window turns the cloud save on after a login
 			((GameSpyAccount)account.GetComponent(typeof(GameSpyAccount))).sakeScript = sake;
-			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(NetworkView)).GetComponent(typeof(loadingScreen));
+			var ls = (loadingScreen)Obj("_stuff", typeof(loadingScreen), typeof(PerformanceTweak), typeof(NetworkView), typeof(testPlayerChange)).GetComponent(typeof(loadingScreen));	// a level's _stuff, as the title's lives on into the Unity lobby's level (IxleniaCamera finds it)
 			ls.Enabled = true;
+			ls.isNetworkLoader = true;	// the title loads the Unity lobby's level on the network and lives on through it (its loading screen ends when the level is loaded)
 			if (Developers) ls.play = null;	// the title's code answers with the level list and the multiplayer buttons
 			ls.playerSelectCam = ks.gameObject;
 			ls.HTTPPlayObj = http;

@@ -1422,6 +1422,7 @@ public class loadingScreen:MonoBehaviour
     {
         lastLevelPrefix = levelPrefix;
         DontDestroyOnLoad(this);
+        ks.isInSelectMode = false;
         Application.LoadLevel(level);
         yield return null;
         yield return null;

@@ -231,7 +231,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheTitlesUnityLobbyHostsAGameButFindsNoOtherAndThePresenceServiceIsUnavailable()
+		public void TheTitlesUnityLobbyFindsNoOtherGameAndHostsALevelWhereItsCharacterSpawnsAndThePresenceServiceIsUnavailable()
 		{
 			ToTitle(true);
 			Do("click Unity MultiPlayer", "frames 2");	// its lobby
@@ -246,6 +246,15 @@ namespace Program.Tests
 			Assert.DoesNotContain(EngineHost.GUIRecord, e => e.Text == "Connect");	// the master server lists no game
 			Do("click Start Server", "frames 2");
 			Assert.True(Network.isServer);
+			int seen = EngineHost.LogCount;
+			Do("click adobe_inside", "wait 3");	// the title's level, loaded on the network
+			Assert.Equal("adobe_inside", Application.loadedLevelName);
+			GameObject krei = GameObject.Find("Krei");
+			Assert.True(krei && krei.tag == "Player");	// the lobby's character, spawned as this machine's player
+			Vector3 d = krei.transform.position - GameObject.Find("spawnPoint").transform.position;
+			Assert.True(d.x == 0 && d.z == 0);	// at the level's spawn point
+			Assert.False(Drawn("loadingPleaseWait") || Drawn("Current"));	// the title's loading screen and character select are gone
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			Do("click Disconnect", "frames 2");
 			Assert.True(Drawn("Start Server"));
 		}
