@@ -134,8 +134,10 @@ namespace Example
 			book.name = "KaRa"; book.tag = "questObject"; book.transform.position = new Vector3(56, 1, 9);
 			var lightGate = (keyDropObj)At("lightGate", 56, 22, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
 			lightGate.theKeys = new[] { At("light", 56, 20, null, typeof(KaRaJules)) }; lightGate.destroyObject = true;
-			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard
+			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard; scene 2's third
+			// act, after the bridge's bones (it goes once the player is past it)
 			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
+			circle.scene = 2; circle.act = 3;
 			circle.levelName = "graveyard"; circle.spawnerName = "graveSpawn"; circle.levelMusic = GameObject.Find("levelMusic"); circle.restartMusicIn = 3;
 			circle.LOD_Summoner = EngineHost.Prefab("LOD_Summoner", g =>
 			{

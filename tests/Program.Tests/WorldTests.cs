@@ -123,7 +123,7 @@ namespace Program.Tests
 
 
 		[Fact]
-		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolAndOpeningTheBridgesGateComplete()
+		public void AStoryTriggerSetsTheQuestStepThatDrainingThePoolOpeningTheBridgesGateAndTheSummoningComplete()
 		{
 			InLevel();
 			ToForest();
@@ -142,6 +142,9 @@ namespace Program.Tests
 			WalkTo(40, 0);
 			Do("press Tab", "wait 5");	// the bones ahead picked up: the bridge's gate opens
 			Assert.True(Ks.gameAct == 3 && Ks.getLevel(0) == level + 2);
+			WalkTo(48, 0);
+			WalkTo(48, 6);	// with a bone into the summoning circle
+			Assert.True(Ks.gameAct == 4 && Ks.getLevel(0) == level + 3);
 		}
 
 		[Fact]
@@ -239,15 +242,16 @@ namespace Program.Tests
 			InLevel();
 			ToForest();
 			GameObject music = Find("levelMusic");
-			int act = Ks.gameAct;
-			WalkTo(48, 6);	// into the summoning circle
+			WalkTo(-32, 5);	// an early quest step: scene 2's first act
+			WalkTo(-32, 0);
+			WalkTo(48, 6);	// into the summoning circle, still there
 			Assert.Null(GameObject.Find("LOD_Summoner(Clone)"));	// no bone
 			WalkTo(48, 0);
 			WalkTo(40, 0);
 			Do("press Tab", "wait 1");	// the bones ahead
 			WalkTo(48, 0);
 			WalkTo(48, 6);
-			Assert.True(GameObject.Find("LOD_Summoner(Clone)") && !music.activeSelf && Ks.gameAct == act + 1);
+			Assert.True(GameObject.Find("LOD_Summoner(Clone)") && !music.activeSelf && Ks.gameScene == 2 && Ks.gameAct == 1);	// not its act yet
 			WalkTo(48, 2);
 			Do("wait 4");
 			Assert.True(music.activeSelf && GameObject.Find("LOD_gateway(Clone)"));
