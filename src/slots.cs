@@ -507,7 +507,7 @@ public class slots : MonoBehaviour
 			return false;
 		
 		if(outS[1].IndexOf("potion") > -1 || outS[1].IndexOf("apple") > -1 || outS[1].IndexOf("juice") > -1 || outS[1].IndexOf("krabbios") > -1 || outS[1].IndexOf("wine") > -1)
-			outS[1] += "F";
+			outS[1] = outS[1].Substring(0, 1).ToUpper() + outS[1].Substring(1) + "F";
 		
 		for(int i = 0; i < KE_Item_Strings.Length; i++)
 		{

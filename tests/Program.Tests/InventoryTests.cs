@@ -138,7 +138,7 @@ namespace Program.Tests
 		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
 		{
 			IntoStory();
-			Pile();	// with a skribe, Angry: its buff raises the armour class
+			Pile();	// with a skribe, Angry: its buff raises the armour class; apples
 			Do("press I", "frames 2");
 			Drag("608 224", "106 706");	// onto the bar's key 5
 			Do("move 800 400", "frames 1");
@@ -149,6 +149,12 @@ namespace Program.Tests
 			Assert.Equal(new Rect(256, 70, 32, 32), At("Angry_over"));	// the buff's timer
 			Assert.True(Ks.getModAC(0) > 0);
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
+			Drag("480 224", "170 706");	// the apples onto key 6
+			Do("move 800 400", "frames 1");
+			Assert.Equal(new Rect(138, 674, 64, 64), At("AppleF"));
+			Do("press Alpha6", "frames 1");	// eaten
+			Assert.Equal(new Rect(138, 674, 64, 64), At("x1"));
+			Assert.Contains("inv\t1\tapple\t1\t", Saved);
 		}
 
 		[Fact]
