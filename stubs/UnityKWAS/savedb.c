@@ -371,11 +371,21 @@ int getPrevID(int ID)
 int getCurrentID(void) { need(); return curid; }
 void saveCurrentID(int ID) { need(); curid = ID; changed(); }
 
+/* A new character also gets its colour surfaces, which the game reads back to mount its armour (setArmour,
+ * setupArmour): ColourEngine's groups of three, uncoloured: skin 1, make-up 3-8, body parts 9-17, ear cuffs 18, bracers 19. */
 void saveIxlenia(int ID, const char *mtype)
 {
+	static const int type[] = { 1, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19 };
 	Rec *r = rec(ID);
 	r->roster = 1;
 	set(&r->mtype, mtype);
+	if (!r->nsurf) {
+		r->nsurf = 3 * (int)(sizeof type / sizeof *type);
+		r->surf = grow(r->surf, r->nsurf * sizeof(int));
+		r->sclr = grow(r->sclr, r->nsurf * 4 * sizeof(float));
+		memset(r->sclr, 0, r->nsurf * 4 * sizeof(float));
+		for (int i = 0; i < r->nsurf; i++) r->surf[i] = type[i / 3];
+	}
 	changed();
 }
 

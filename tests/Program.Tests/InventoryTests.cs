@@ -55,18 +55,14 @@ namespace Program.Tests
 		[Fact]
 		public void AnArmourPieceDroppedOnThePaperDollIsMountedAndAClickOnItTakesItOff()
 		{
-			ToTitle();
-			Ks.newGame();	// a character made in New Ixlenia (the button waits for the model behind the key): it has the ear cuffs' colour rows
-			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5", "click save", "wait 1.5");
-			RunAgain();
-			IntoStory();
+			IntoStory();	// the first character, which the game makes when there is none: its new record has the armour's colour rows
 			Pile();	// with an ear cuff, in the third cell
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();	// the paper doll, from over the inventory
 			Do(ClickMiddle, "frames 1");
 			Drag("544 224", "160 300");
-			Assert.Contains("inv\t2\tearCuffL1\t1\t1\t", Saved);	// worn: its texture in the left ear's row
-			Assert.Contains("surf\t2\t18\t1\t0\t0\t0\n", Saved);
+			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn: its texture in the left ear's row
+			Assert.Contains("surf\t1\t18\t1\t0\t0\t0\n", Saved);
 			Assert.Null(Seen("earCuffL1"));
 			GameObject doll = Ks.getPaperDoll(0);
 			Assert.NotNull(Player.transform.Find("earCuffL1"));	// mounted on the player and on the doll
@@ -75,8 +71,8 @@ namespace Program.Tests
 			Vector3 s = Ks.camera.WorldToScreenPoint(cuff.position);	// where the doll's camera shows it
 			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
 			Do("move " + at, "frames 1", "click " + at, "frames 1");
-			Assert.Contains("inv\t2\tearCuffL1\t1\t0\t", Saved);
-			Assert.DoesNotContain("surf\t2\t18\t1\t", Saved);
+			Assert.Contains("inv\t1\tearCuffL1\t1\t0\t", Saved);
+			Assert.DoesNotContain("surf\t1\t18\t1\t", Saved);
 			Assert.False(cuff || Player.transform.Find("earCuffL1"));
 			Assert.NotNull(Seen("earCuffL1"));
 		}
