@@ -26,6 +26,7 @@ namespace Example
 		{
 			// first row (z = -9): the pile of things to pick up, the gold, the sell bin, the stand, the dye pads
 			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("dorbera_a0", 3.5f, -10, 1);
+			Lying("armBracerL", 4, -10.5f, 1); Lying("Fizz", 3.5f, -10.5f, 6);	// a bracer beside the ear cuff; potions named as the bar's potion keys (their icons less the "F")
 			Lying("krajules", 12, -9, 150);
 			var bin = (sellTrigger)Box("sellBin", 20, -9, typeof(sellTrigger)).GetComponent(typeof(sellTrigger));
 			bin.stock = new[] { Prefab("worldinventory/apple"), Prefab("worldinventory/hpotion") };

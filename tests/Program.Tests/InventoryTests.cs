@@ -53,19 +53,21 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AnArmourPieceDroppedOnThePaperDollIsMountedAndAClickOnItTakesItOff()
+		public void ArmourPiecesDroppedOnThePaperDollAreMountedAndAClickOnOneTakesItOff()
 		{
 			IntoStory();	// the first character, which the game makes when there is none: its new record has the armour's colour rows
-			Pile();	// with an ear cuff, in the third cell
+			Pile();	// with an ear cuff and a bracer, in the third and sixth cells
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();	// the paper doll, from over the inventory
 			Do(ClickMiddle, "frames 1");
 			Drag("544 224", "160 300");
-			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn: its texture in the left ear's row
+			Drag("480 288", "160 300");
+			Assert.Contains("inv\t1\tearCuffL1\t1\t1\t", Saved);	// worn: its texture in the left ear's row, the bracer's in the left arm's
 			Assert.Contains("surf\t1\t18\t1\t0\t0\t0\n", Saved);
+			Assert.Contains("surf\t1\t19\t0\t1\t0\t0\n", Saved);
 			Assert.Null(Seen("earCuffL1"));
 			GameObject doll = Ks.getPaperDoll(0);
-			Assert.NotNull(Player.transform.Find("earCuffL1"));	// mounted on the player and on the doll
+			Assert.True(Player.transform.Find("earCuffL1") && Player.transform.Find("armBracerL"));	// mounted on the player and on the doll
 			Transform cuff = doll.transform.Find("earCuffL1/mesh");
 			EngineHost.Send(doll, "init", null);	// the doll's mesh, as KWASAni loads it once the key has come
 			Vector3 s = Ks.camera.WorldToScreenPoint(cuff.position);	// where the doll's camera shows it
@@ -134,7 +136,7 @@ namespace Program.Tests
 		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
 		{
 			IntoStory();
-			Pile();	// with a skribe, Angry: its buff raises the armour class; apples
+			Pile();	// with a skribe, Angry: its buff raises the armour class; apples, and potions the bar takes
 			Do("press I", "frames 2");
 			Drag("608 224", "106 706");	// onto the bar's key 5
 			Do("move 800 400", "frames 1");
@@ -146,11 +148,16 @@ namespace Program.Tests
 			Assert.True(Ks.getModAC(0) > 0);
 			Assert.Contains("inv\t1\tAngry\t2\t", Saved);
 			Drag("480 224", "170 706");	// the apples onto key 6
+			Drag("544 288", "920 706");	// the potions (Fizz, named as the bar's potion keys) onto F6
 			Do("move 800 400", "frames 1");
 			Assert.Equal(new Rect(138, 674, 64, 64), At("AppleF"));
-			Do("press Alpha6", "frames 1");	// eaten
+			Assert.Equal(new Rect(888, 674, 64, 64), At("Fizz"));
+			Assert.Equal(new Rect(888, 674, 64, 64), At("x6"));
+			Do("press Alpha6", "press F6", "frames 1");	// eaten and drunk
 			Assert.Equal(new Rect(138, 674, 64, 64), At("x1"));
+			Assert.Equal(new Rect(888, 674, 64, 64), At("x5"));
 			Assert.Contains("inv\t1\tapple\t1\t", Saved);
+			Assert.Contains("inv\t1\tFizz\t5\t", Saved);
 		}
 
 		[Fact]
@@ -159,12 +166,12 @@ namespace Program.Tests
 			IntoStory();
 			Pile();
 			Do("press I", "frames 2");
-			Drag("416 224", "480 288");	// a row down, to a free cell
+			Drag("416 224", "608 288");	// a row down, to a free cell
 			Do("press I", "frames 2");
 			Visit("chest");
 			Do("press Tab", "wait 1", "press Tab", "wait 1");	// opened, and what it spilled (two potions) picked up
 			Do("press I", "frames 2");
-			Assert.Equal(new Rect(448, 256, 64, 64), At("x 7"));
+			Assert.Equal(new Rect(576, 256, 64, 64), At("x 7"));
 		}
 
 		[Fact]
