@@ -33,6 +33,7 @@ namespace Example
 			foreach (System.Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(ColourEngine), typeof(KWASAni) }) Art(go.AddComponent(t));
 			go.renderer.sharedMaterial = Body();
 			Masks(go);
+			go.transform.position = DollStage;
 		}
 	}
 }

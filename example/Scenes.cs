@@ -78,11 +78,15 @@ namespace Example
 
 		static readonly string[] Realms = { "beastrealm", "contrivance", "darkness", "dreams", "light", "solar", "ixleniaworld", "landofdead" };
 
+		/// <summary>Where the paper doll stands (the _selectIxlenia prefabs' place), apart from the levels, which put the player at
+		/// their origin: the doll's camera sees the doll only.</summary>
+		static readonly Vector3 DollStage = new Vector3(0, -1000, 0);
+
 		/// <summary>"_PlayerSelect": the game's manager, with the components the code finds beside it.</summary>
 		static IxleniaSelect PlayerSelect()
 		{
 			GameObject go = Obj("_PlayerSelect", typeof(Camera), typeof(GameSpy), typeof(TextureTracker), typeof(httpQuest), typeof(webQuest), typeof(IxleniaDialogWindow), typeof(comrade), typeof(IxleniaSelect));
-			go.transform.position = new Vector3(0, 1, -3);	// its camera is the paper doll's, which stands at the origin
+			go.transform.position = DollStage + new Vector3(0, 1, -3);	// its camera is the paper doll's, on the doll's stage
 			var ks = (IxleniaSelect)go.GetComponent(typeof(IxleniaSelect));
 			ks.timeOfDay = 170;	// the story's day begins late in the afternoon: dusk (180) comes ten seconds into an outdoor level
 			var tt = (TextureTracker)go.GetComponent(typeof(TextureTracker));	// the toon shaders (Toonize) and the shaders they replace

@@ -56,6 +56,11 @@ namespace Program.Tests
 		public void ArmourPiecesDroppedOnThePaperDollAreMountedAndAClickOnOneTakesItOff()
 		{
 			IntoStory();	// the first character, which the game makes when there is none: its new record has the armour's colour rows
+			int seen = EngineHost.LogCount;
+			Do("press P", "frames 2", "move 512 380", "frames 2");	// the paper doll, at the spawn: its camera on its own stage
+			Assert.True(Drawn("lrot") && Drawn("rrot") && Drawn("close"));	// the rotate and close buttons
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
+			Do("press P", "frames 2");
 			Pile();	// with an ear cuff and a bracer, in the third and sixth cells
 			Do("press I", "frames 2", "press P", "frames 2");
 			WindowAside();	// the paper doll, from over the inventory
