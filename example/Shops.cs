@@ -12,13 +12,28 @@ namespace Example
 		/// <summary>The shop scene the shopkeeper loads (the code does not name it: this one is the example's).</summary>
 		public const string ShopLevel = "potionShop";
 
-		/// <summary>The shop's own scene, loaded into the level by the shopkeeper: its root, the spawn point and the door out.</summary>
+		/// <summary>The shop's own scene, loaded into the level by the shopkeeper: its root, the spawn point, the door out and two
+		/// stands 8 m to either side of the spawn (out of each other's reach): potions for the bar's potion keys, cheap and dear.</summary>
 		static void Shop()
 		{
 			GameObject root = new GameObject("_" + ShopLevel);
 			root.transform.position = new Vector3(500, 0, 500);
 			Put(ShopLevel + "_spawnPoint", 500, 500).transform.parent = root.transform;
 			Box("shopDoor", 500, 504, typeof(shopTrig)).transform.parent = root.transform;	// walked into, it takes the player back out
+			Stand("carrotStand", 492, 500, "Carrot", 20, 2).transform.parent = root.transform;
+			Stand("fizzStand", 508, 500, "Ixlenia_Fizz", 200, 1).transform.parent = root.transform;
+		}
+
+		/// <summary>A stand (displaySetupShop with its one displayShop) showing its ware a second after it starts: that many of it a
+		/// level and one, for that many krajules a level.</summary>
+		static GameObject Stand(string name, float x, float z, string ware, int price, int qty)
+		{
+			GameObject shop = Put("shop", x, z, null, typeof(displaySetupShop));
+			Put(name, x, z, null, typeof(displayShop)).transform.parent = shop.transform;
+			var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
+			set.stock = new[] { Prefab("worldinventory/" + ware) }; set.krajulesPerLevel = new[] { price }; set.qtyPerLevel = new[] { qty };
+			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
+			return shop;
 		}
 
 		/// <summary>The first level's things (laid out after its standard objects, so that they start after the player is in).</summary>
@@ -32,11 +47,7 @@ namespace Example
 			bin.stock = new[] { Prefab("worldinventory/apple"), Prefab("worldinventory/hpotion") };
 			bin.sellPricePerLevel = new[] { 5, 2 };
 			bin.numberFont = new Font();
-			GameObject shop = Put("shop", 28, -9, null, typeof(displaySetupShop));
-			Put("stand", 28, -9, null, typeof(displayShop)).transform.parent = shop.transform;
-			var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
-			set.stock = new[] { Prefab("worldinventory/mpotion") }; set.krajulesPerLevel = new[] { 30 }; set.qtyPerLevel = new[] { 2 };
-			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
+			Stand("stand", 28, -9, "mpotion", 30, 2);
 			// the dye pads (x = 36): clothes dropped on the receiver take the colours of those on the sender, and both go into the
 			// level's shared stash (World.cs's sharedChest); red and green clothes lie between them
 			var send = (dyeSenderTrigger)Box("dyeSender", 34.5f, -9, typeof(dyeSenderTrigger)).GetComponent(typeof(dyeSenderTrigger));

@@ -20,9 +20,11 @@ namespace Program.Tests
 		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
 		[Fact]
-		public void AShopkeeperTakesThePlayerIntoTheShopAndTheShopsDoorBringsHimBack()
+		public void AShopkeeperTakesThePlayerIntoTheShopWhoseStandsSellWhatHisGoldPaysForAndTheShopsDoorBringsHimBack()
 		{
 			InStory();
+			Visit("krajules(Clone)");	// the level's gold
+			Do("press Tab", "wait 0.5");
 			Vector3 keeper = GameObject.Find("shopkeeper").transform.position;	// behind the spawn, in his lane (example/Shops.cs)
 			WalkTo(new Vector3(keeper.x, 0, -4), 0.3f);
 			WalkTo(keeper, 1f);	// within his reach
@@ -31,6 +33,14 @@ namespace Program.Tests
 			Assert.Equal("adobe_inside", Application.loadedLevelName);
 			Assert.Equal(500, Player.transform.position.x);	// in the shop's scene, loaded into the level
 			Assert.NotNull(GameObject.Find("_" + Scenes.ShopLevel));
+			WalkTo(GameObject.Find("fizzStand").transform.position, 1.5f);	// a stand's ware, dearer than his 150 krajules
+			Do("press Tab", "frames 2");
+			Assert.True(Drawn("200"));
+			Do("click Yes", "frames 2");
+			Assert.True(Inv.getKrajules(0) == 150 && Inv.getSlotQty(0, "Ixlenia_Fizz", true) == 0);	// refused
+			WalkTo(GameObject.Find("carrotStand").transform.position, 1.5f);	// the other stand's
+			Do("press Tab", "frames 2", "click Yes", "frames 2");
+			Assert.True(Inv.getKrajules(0) == 130 && Inv.getSlotQty(0, "Carrot", true) == 3);	// bought: 2 a level and one
 			WalkTo(GameObject.Find("shopDoor").transform.position, 3f);	// out through its door
 			Do("hold W");
 			Assert.True(Until(() => Player.transform.position.x < 400, 3));
