@@ -38,8 +38,8 @@ namespace Example
 			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
 			// the dye pads (x = 36): clothes dropped on the receiver take the colours of those on the sender, and both go into the
 			// level's shared stash (World.cs's sharedChest); red and green clothes lie between them
-			var send = (dyeSenderTrigger)Box("dyeSender", 34.5f, -9, typeof(dyeSenderTrigger)).GetComponent(typeof(dyeSenderTrigger));
-			var take = (dyeRecieverTrigger)Box("dyeReciever", 37.5f, -9, typeof(dyeRecieverTrigger)).GetComponent(typeof(dyeRecieverTrigger));
+			var send = (dyeSenderTrigger)Box("dyeSender", 34.4f, -9, typeof(dyeSenderTrigger)).GetComponent(typeof(dyeSenderTrigger));
+			var take = (dyeRecieverTrigger)Box("dyeReciever", 37.6f, -9, typeof(dyeRecieverTrigger)).GetComponent(typeof(dyeRecieverTrigger));
 			send.dyeReciever = take.gameObject; take.dyeSender = send.gameObject;
 			send.shareTriggerObj = take.shareTriggerObj = GameObject.Find("sharedChest");
 			((CE_SkinRemove)Lying("dorbera_a0", 36, -9.5f, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.red;

@@ -194,7 +194,8 @@ namespace UnityEngine
 	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
 	/// Nothing stops it sideways. In each physics step (after FixedUpdate, as the engine) it sends the trigger messages, to the
 	/// trigger and to itself: OnTriggerEnter when its bounds start to overlap a trigger collider's, OnTriggerStay while they go
-	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine).</summary>
+	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine)
+	/// and any other body (a Rigidbody with a collider: a dropped item).</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
@@ -203,7 +204,7 @@ namespace UnityEngine
 		public float stepOffset = 0.3f;
 		CollisionFlags flags;
 		float fallSpeed;
-		readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (itself, a body it carries) touches
+		static readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (a controller, a body) touches
 
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
 		public CollisionFlags collisionFlags { get { return flags; } }
@@ -252,23 +253,26 @@ namespace UnityEngine
 			return flags;
 		}
 
-		/// <summary>The physics step's trigger messages, for every character controller.</summary>
+		/// <summary>The physics step's trigger messages, for every character controller and every body no controller carries.</summary>
 		internal static void Step()
 		{
+			foreach (Collider gone in new List<Collider>(inside.Keys)) if (!gone) inside.Remove(gone);
 			foreach (CharacterController c in SceneQuery.Live<CharacterController>()) if (c.enabled && !c.destroyed) c.Triggers();
+			foreach (Rigidbody r in SceneQuery.Live<Rigidbody>()) if (r.collider && r.detectCollisions && !Carried(r.transform)) Triggers(r.collider, r.transform.root);
 		}
+		static bool Carried(Transform t) { for (; t; t = t.parent) if (t.GetComponent(typeof(CharacterController))) return true; return false; }
 		void Triggers()
 		{
-			Triggers(this);
-			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider);
+			Triggers(this, transform.root);
+			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider, transform.root);
 		}
-		void Triggers(Collider mover)
+		static void Triggers(Collider mover, Transform own)
 		{
 			Bounds me = mover.bounds;
 			var now = new List<Collider>();
 			foreach (Collider c in SceneQuery.Live<Collider>())
 			{
-				if (c == mover || !c.enabled || !c.isTrigger || c.transform.IsChildOf(transform.root)) continue;
+				if (c == mover || !c.enabled || !c.isTrigger || c.transform.IsChildOf(own)) continue;
 				Bounds b = c.bounds;
 				if (me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.y <= b.max.y && me.max.y >= b.min.y && me.min.z <= b.max.z && me.max.z >= b.min.z) now.Add(c);
 			}

@@ -75,15 +75,13 @@ namespace Program.Tests
 			return UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => c.clrs[0] == clr && (c.transform.position - at).magnitude < 2).gameObject;
 		}
 
-		// the clothes in the inventory's cell dropped where the player stands, onto the pad there (as they fall into it)
-		GameObject DropOn(string cell, GameObject pad)
+		// the clothes in the inventory's cell dropped where the player stands, onto the pad there
+		GameObject DropOn(string cell)
 		{
 			Do("press I", "frames 2", "move " + cell, "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1");
 			if (Drawn("Yes")) Do("move 800 400", "click Yes", "frames 1");
 			Do("press I", "frames 2");
-			GameObject item = UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => (c.transform.position - Player.transform.position).magnitude < 2).gameObject;
-			EngineHost.Send(pad, "OnTriggerEnter", item.collider);
-			return item;
+			return UnityEngine.Object.FindObjectsOfType(typeof(CE_SkinRemove)).Cast<CE_SkinRemove>().Single(c => (c.transform.position - Player.transform.position).magnitude < 2).gameObject;
 		}
 
 		[Fact]
@@ -99,9 +97,9 @@ namespace Program.Tests
 			Visit("dyeSender");
 			Do("press Tab", "frames 2");	// both picked up: the red in the first cell, the green in the second
 			WalkTo(sender.transform.position, 0.3f);
-			DropOn("416 224", sender);
+			DropOn("416 224");
 			WalkTo(receiver.transform.position, 0.3f);
-			GameObject dyed = DropOn("480 224", receiver);
+			GameObject dyed = DropOn("480 224");
 			Do("wait 0.2");
 			Columns(dyed, Red, "XX..");
 

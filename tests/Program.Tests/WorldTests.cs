@@ -21,8 +21,6 @@ namespace Program.Tests
 
 		static void At(Vector3 p) { Vector3 d = Player.transform.position - p; Assert.True(Mathf.Abs(d.x) < 0.01f && Mathf.Abs(d.z) < 0.01f, "player at " + Player.transform.position); }
 
-		static void Enter(Component trigger, GameObject who) { EngineHost.Send(trigger.gameObject, "OnTriggerEnter", who.collider); }
-
 		static int Has(string item) { return Inv.getSlotQty(0, item, true); }
 		// the objects of that name about the player (not the first level's own things, further away)
 		static int Count(string name) { int n = 0; foreach (GameObject g in EngineHost.AllObjects) if (g.name == name && Vector3.Distance(g.transform.position, Player.transform.position) < 5) n++; return n; }
@@ -371,9 +369,7 @@ namespace Program.Tests
 			Pile();
 			Visit("sellBin");
 			Do("press I", "frames 2");
-			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped
-			GameObject apple = GameObject.Find("apple(Clone)");
-			Enter(C<sellTrigger>(GameObject.Find("sellBin")), apple);	// it falls into the bin
+			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped into the bin
 			Do("frames 2");
 			Assert.True(Inv.getKrajules(0) == 5 && Drawn("5"));	// paid, and the price rises over the bin, with no gold before
 
@@ -400,9 +396,8 @@ namespace Program.Tests
 			Visit("sharedChest");
 			Do("wait 1.5");	// it opens its store a second after it starts
 			Do("press I", "frames 2");
-			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped
+			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped into the chest
 			Assert.Equal(1, Has("apple"));
-			Enter(C<shareTrigger>(Find("sharedChest")), Find("apple(Clone)"));	// it falls into the chest
 			Action away = () =>	// through the house's door to the forest and back
 			{
 				WalkTo(new Vector3(Player.transform.position.x, 0, -4), 0.3f);
