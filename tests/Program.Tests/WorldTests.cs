@@ -395,6 +395,7 @@ namespace Program.Tests
 			Pile();
 			Visit("sharedChest");
 			Do("wait 1.5");	// it opens its store a second after it starts
+			Do("press I", "frames 2", "move 416 288", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1", "press Tab", "frames 2");	// the clothes dropped in and taken back at once
 			Do("press I", "frames 2");
 			Do("move 480 224", "hold Mouse0", "frames 1", "move 850 400", "frames 1", "release Mouse0", "frames 1", "click Yes", "frames 1", "press I", "frames 1");	// one apple dropped into the chest
 			Assert.Equal(1, Has("apple"));
@@ -412,6 +413,7 @@ namespace Program.Tests
 			};
 			away();
 			Assert.Equal(1, C<pickup>(Near("apple(Clone)")).qty);	// kept
+			Assert.True(Near("dorbera_a0(Clone)") == null && Has("dorbera_a0") == 1);	// not the clothes taken back
 			Do("press Tab", "frames 2");
 			Assert.Equal(2, Has("apple"));
 			away();

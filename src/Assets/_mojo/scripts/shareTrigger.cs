@@ -390,7 +390,7 @@ public class shareTrigger : MonoBehaviour {
 				break;
 			}
 		}
-		if(!added && idx>0) {
+		if(!added && idx>-1) {
 			addInventory(idx, invObj);
 		}
 	}
