@@ -20,7 +20,9 @@ namespace UnityEngine
 		internal static bool WorkerRuns { get { return Environment.TickCount64 - workerRead < 100; } }
 		public static float deltaTime { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
+		static readonly System.Diagnostics.Stopwatch sinceStartup = System.Diagnostics.Stopwatch.StartNew();
+		/// <summary>Real seconds since the start, as in the engine (not the game's time).</summary>
+		public static float realtimeSinceStartup { get { return (float)sinceStartup.Elapsed.TotalSeconds; } }
 		public static float timeScale = 1f;
 
 		internal static void Advance(float step)
@@ -29,9 +31,8 @@ namespace UnityEngine
 			frameCount++;
 			deltaTime = step * timeScale;
 			time += deltaTime;
-			realtimeSinceStartup += step;
 		}
-		internal static void Reset() { workerRead = long.MinValue / 2; time = 0; deltaTime = 0; frameCount = 0; realtimeSinceStartup = 0; timeScale = 1f; }
+		internal static void Reset() { workerRead = long.MinValue / 2; time = 0; deltaTime = 0; frameCount = 0; sinceStartup.Restart(); timeScale = 1f; }
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, OSXWebPlayer = 3, OSXDashboardPlayer = 4, LinuxPlayer = 13 }

@@ -210,7 +210,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void F8WritesNumberedScreenshotsAndTheFPSCounterHidesMeanwhileAndTheLeakOverlayCounts()
+		public void F8WritesNumberedScreenshotsAndTheFPSCounterShowsTheRealRateAndHidesMeanwhileAndTheLeakOverlayCounts()
 		{
 			ToDemoMenu();	// the demo build, whose menu has the leak overlay
 			Do("wait 1.1");
@@ -220,6 +220,8 @@ namespace Program.Tests
 			File.WriteAllText("screenshot1.png", "");	// taken before: the next free number is used
 			Do("wait 2.1");
 			Assert.True(Drawn(" FPS"));
+			for (var real = System.Diagnostics.Stopwatch.StartNew(); real.ElapsedMilliseconds < 1500; System.Threading.Thread.Sleep(50)) Do("frames 1");	// frames 50 ms apart, as on a slow machine
+			Assert.InRange(float.Parse(EngineHost.FindControl(" FPS").Text.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1, 20.5f);	// the real rate, not the game's 50 a second
 			Assert.True(Drawn("Components "));	// the overlay stays from scene to scene
 			Do("press F8");
 			Assert.True(File.Exists("screenshot2.png"));
