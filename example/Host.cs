@@ -1,6 +1,6 @@
 // The start (with the argument "demo": the demo build): does the engine's part. It lays out the first scene (the patcher), lays out each scene the game loads,
 // runs the frames and reads commands, from standard input or from a test:
-//   wait S | frames N | click X Y | click NAME | move X Y | press KEY | hold KEY | release KEY | type TEXT | screen | quit
+//   wait S | frames N | click X Y | click NAME | move X Y | press KEY | hold KEY | release KEY | type TEXT | scroll N | screen | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -61,6 +61,7 @@ namespace Example
 					if (w[0] != "hold") { EngineHost.SetKey(key, false); EngineHost.Frame(); }
 					break;
 				case "type": EngineHost.TypeText(arg.Replace("\\n", "\n")); EngineHost.Frame(); break;
+				case "scroll": EngineHost.ScrollMouse(Num(arg, 1)); EngineHost.Frame(); break;
 				case "screen": PrintScreen(); break;
 				case "quit": EngineHost.Quit(); Ended = true; output.WriteLine("quit"); return true;
 				default: output.WriteLine("unknown command: " + w[0]); return false;

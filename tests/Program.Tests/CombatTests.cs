@@ -339,14 +339,11 @@ namespace Program.Tests
 			Func<float> dist = () => Vector3.Distance(cam.position, Player.transform.position);
 			Do("move 500 400", "frames 2");
 			float far = dist();
-			EngineHost.ScrollMouse(2);
-			Do("frames 1");
+			Do("scroll 2");
 			Assert.True(dist() < far - 1.5f);	// closer
-			EngineHost.ScrollMouse(20);
-			Do("frames 1");
+			Do("scroll 20");
 			float near = dist();
-			EngineHost.ScrollMouse(1);
-			Do("frames 1");
+			Do("scroll 1");
 			Assert.Equal(near, dist(), 2);	// no closer than the nearest zoom
 			float turn = Player.transform.eulerAngles.y;
 			Do("move 560 400", "move 620 400");
