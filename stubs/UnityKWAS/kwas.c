@@ -6,7 +6,9 @@
  * - a .kmf mesh has the vertices the Unity mesh has, in rest pose, and a node for every name asked for
  *   (getNodeIDX); nodes are identity (rotation 0,0,0,1, position 0, scale 1) until set;
  * - a .kaf animation lasts 2 seconds at 30 frames a second (60 frames, 0..59; the cut-scenes wait for frames up to
- *   59, ogreTutorial.cs:374, Epicbattle2.cs:331) and has one trigger at its middle frame (30, 1 second in); the idles,
+ *   59, ogreTutorial.cs:374, Epicbattle2.cs:331), a jump (*jump*.kaf) 0.5 s (15 frames: it ends within the 0.63 s in the
+ *   air, where IxleniaControls waits for its last frame to go on to KE_jumproot), and has one trigger at its middle
+ *   frame (30, 1 second in; a jump's 7); the idles,
  *   without and with the weapon (root*.kaf, wroot*.kaf: KWASEngine's KE_ANI_IDLE_LOOP is KE_root;
  *   teellaliveTutorial.cs:718 waits for one to come round), loop; every other holds its last frame, as a non-cyclic
  *   KAF does.
@@ -17,14 +19,14 @@
 
 #define FRAMES 60	/* placeholder animation: frames */
 #define FPS 30.0	/* placeholder animation: frames per second */
-#define TRIGGER 30	/* placeholder animation: frame of its one trigger */
+#define JUMPFRAMES 15	/* placeholder jump animation: frames */
 #define NODES 256	/* nodes per mesh */
 
 typedef struct { char *name; int nnodes; char *node[NODES]; } mesh_t;
 typedef struct { float pos[3], rot[4], scale[3]; } node_t;
 typedef struct {
 	int used, ani, forward, timed;	/* timed: last is set; the first update after a change only takes the time */
-	double pos, last;		/* pos: frames played since the start (kept 0..FRAMES-1); last: ms */
+	double pos, last;		/* pos: frames played since the start (kept 0..frames(m)-1); last: ms */
 	float speed, base[3];
 	node_t node[NODES];
 } inst_t;
@@ -41,9 +43,11 @@ static char *dup(const char *s) { size_t n = strlen(s) + 1; char *d = malloc(n);
 static inst_t *get(int i) { return i >= 0 && i < ninst && inst[i].used ? &inst[i] : NULL; }
 static node_t *node(int i, int n) { inst_t *m = get(i); return m && n >= 0 && n < NODES ? &m->node[n] : NULL; }
 /* Frame shown: backward play runs from the last frame down to 0 (setKAFFrame sets the frames played). */
-static int frame(const inst_t *m) { return m->forward ? (int)m->pos : FRAMES - 1 - (int)m->pos; }
-static int cyclic(const inst_t *m) { const char *b = strrchr(anis[m->ani], '/'); b = b ? b + 1 : anis[m->ani]; return strncmp(b, "root", 4) == 0 || strncmp(b, "wroot", 5) == 0; }
-static void clamp(inst_t *m) { if (m->pos < 0) m->pos = 0; if (m->pos > FRAMES - 1) m->pos = FRAMES - 1; }
+static const char *base(const inst_t *m) { const char *b = strrchr(anis[m->ani], '/'); return b ? b + 1 : anis[m->ani]; }
+static int frames(const inst_t *m) { return m->ani >= 0 && strstr(base(m), "jump") ? JUMPFRAMES : FRAMES; }
+static int frame(const inst_t *m) { return m->forward ? (int)m->pos : frames(m) - 1 - (int)m->pos; }
+static int cyclic(const inst_t *m) { const char *b = base(m); return strncmp(b, "root", 4) == 0 || strncmp(b, "wroot", 5) == 0; }
+static void clamp(inst_t *m) { if (m->pos < 0) m->pos = 0; if (m->pos > frames(m) - 1) m->pos = frames(m) - 1; }
 
 /* LoadMesh / LoadAni: a handle per file name, the same one when it is loaded again; -1 only without a name. */
 int LoadMesh(const char *kmfName)
@@ -188,7 +192,7 @@ float getAniDuration(int meshIndex)
 	inst_t *m;
 	float d = 0;
 	pthread_mutex_lock(&mu);
-	if ((m = get(meshIndex)) && m->ani >= 0) d = (float)(FRAMES / FPS / (m->speed > 0 ? m->speed : 1));
+	if ((m = get(meshIndex)) && m->ani >= 0) d = (float)(frames(m) / FPS / (m->speed > 0 ? m->speed : 1));
 	pthread_mutex_unlock(&mu);
 	return d;
 }
@@ -207,7 +211,7 @@ int getTriggerFrame(int meshIndex, int triggerNum)
 {
 	int f;
 	pthread_mutex_lock(&mu);
-	f = get(meshIndex) && inst[meshIndex].ani >= 0 && triggerNum == 0 ? TRIGGER : 0;
+	f = get(meshIndex) && inst[meshIndex].ani >= 0 && triggerNum == 0 ? frames(&inst[meshIndex]) / 2 : 0;
 	pthread_mutex_unlock(&mu);
 	return f;
 }
@@ -218,7 +222,7 @@ float getTriggerFrameTime(int meshIndex, int triggerNum)
 	inst_t *m;
 	float t = 0;
 	pthread_mutex_lock(&mu);
-	if ((m = get(meshIndex)) && m->ani >= 0 && triggerNum == 0) t = (float)(TRIGGER / FPS / (m->speed > 0 ? m->speed : 1));
+	if ((m = get(meshIndex)) && m->ani >= 0 && triggerNum == 0) t = (float)(frames(m) / 2 / FPS / (m->speed > 0 ? m->speed : 1));
 	pthread_mutex_unlock(&mu);
 	return t;
 }
@@ -236,11 +240,11 @@ int updateAni(int meshType, int meshIndex, float inTime, int *frameNum, int *end
 	if ((m = get(meshIndex)) && m->ani >= 0) {
 		int old = frame(m);
 		if (m->timed && inTime > m->last) m->pos += (inTime - m->last) * FPS / 1000 * m->speed;
-		while (cyclic(m) && m->pos >= FRAMES) m->pos -= FRAMES;
+		while (cyclic(m) && m->pos >= frames(m)) m->pos -= frames(m);
 		if (!cyclic(m)) clamp(m);	/* a loop wraps: only a held animation stops at its last frame */
 		changed = !m->timed || frame(m) != old;
 		m->timed = 1; m->last = inTime;
-		f = frame(m); n = FRAMES;
+		f = frame(m); n = frames(m);
 	}
 	pthread_mutex_unlock(&mu);
 	if (frameNum) *frameNum = f;

@@ -2,6 +2,7 @@
 // and its button, the intro cut-scene, each lesson's hint pages and steps done as a player does them, the last fight and
 // the exit to the next tutorial's level, the cathedral's intro where Krei's exit leads (Teella's two: TutorialTests.Teella.cs).
 using System;
+using System.Linq;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -60,8 +61,10 @@ namespace Program.Tests
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));	// the player standing through it
 			Hints();
 			// lesson 1: a jump on the ledge, then forward into its trigger: Dorbera's cut-scene, the wall of fire goes
-			Do("hold Space", "frames 40", "release Space", "hold W");
-			Assert.True(Until(() => Drawn("smilie"), 5));
+			Do("hold Space", "frames 40", "release Space");
+			Assert.True(Drawn("smilie"));	// the jump done
+			Do("hold W");
+			Assert.True(Until(() => EngineHost.GUIRecord.Count(e => e.Texture == "smilie") == 2, 5));
 			Do("release W");
 			Assert.True(Until(() => Drawn("fullScreenTutorialPics2"), 5));
 			EngineHost.Send(GameObject.Find("teella"), "loadMesh", null);	// Teella, come down behind the wall of fire
