@@ -73,8 +73,8 @@ namespace Example
 			t.levelMusic = Inactive("levelMusic", typeof(AudioSource));
 			t.dorbera = dorbera;
 			t.dorberaDests = Objs("dorberaDest", 2);
-			t.dorberaDests[0].transform.position = new Vector3(0, 133.5f, -4);
-			t.dorberaDests[1].transform.position = new Vector3(0, 133.5f, 0);	// on the ledge, where lesson 1 begins
+			t.dorberaDests[0].transform.position = new Vector3(0, 134, -4);
+			t.dorberaDests[1].transform.position = new Vector3(0, 134, 0);	// on the ledge (its top at 133: the player stands 1 m above it), where lesson 1 begins
 			t.teellaActor = teellaActor;
 			t.teella = teella;
 			t.teellaShield = Obj("teellaShield", typeof(MeshRenderer));

@@ -61,6 +61,8 @@ namespace Program.Tests
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));	// the player standing through it
 			Hints();
 			// lesson 1: a jump on the ledge, then forward into its trigger: Dorbera's cut-scene, the wall of fire goes
+			Do("wait 1");
+			Assert.False(Drawn("reTry"));	// standing on the ledge
 			Do("hold Space", "frames 40", "release Space");
 			Assert.True(Drawn("smilie"));	// the jump done
 			Do("hold W");
