@@ -191,7 +191,8 @@ namespace UnityEngine
 		public Vector3 moveDirection { get; internal set; }
 	}
 
-	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
+	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0;
+	/// one that starts inside a collider (its lower half in it) is pushed out on top at its first move.
 	/// Nothing stops it sideways. In each physics step (after FixedUpdate, as the engine) it sends the trigger messages, to the
 	/// trigger and to itself: OnTriggerEnter when its bounds start to overlap a trigger collider's, OnTriggerStay while they go
 	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine)
@@ -204,6 +205,7 @@ namespace UnityEngine
 		public float stepOffset = 0.3f;
 		CollisionFlags flags;
 		float fallSpeed;
+		[NonSerialized] bool moved;	// since it started (a copy starts anew)
 		static readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (a controller, a body) touches
 
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
@@ -223,7 +225,8 @@ namespace UnityEngine
 			Transform t = transform;
 			Vector3 before = t.position, after = before + motion;
 			float toBottom = before.y - bounds.min.y;
-			float reach = Math.Max(before.y, after.y) - toBottom + stepOffset + 1e-4f;
+			float reach = Math.Max(before.y, after.y) - toBottom + (moved ? stepOffset : Math.Max(stepOffset, bounds.extents.y)) + 1e-4f;
+			moved = true;
 			Collider ground = null;
 			float groundY = float.NegativeInfinity;
 			foreach (Collider c in SceneQuery.Live<Collider>())

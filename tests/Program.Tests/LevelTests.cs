@@ -217,6 +217,8 @@ namespace Program.Tests
 			Assert.True(Drawn("opponents"));
 			ToBattleZone();
 			Assert.Equal("Krei(Clone)", Ks.getHenchman().name);
+			Live(1);
+			Assert.Equal(Player.transform.position.y, Ks.getHenchman().transform.position.y, 1);	// on the floor beside the player
 		}
 	}
 }
