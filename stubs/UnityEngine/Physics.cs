@@ -191,10 +191,12 @@ namespace UnityEngine
 		public Vector3 moveDirection { get; internal set; }
 	}
 
-	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0.
+	/// <summary>Moves on plain ground: the top of the highest solid collider below it, else the active terrain's height, else y = 0;
+	/// one that starts inside a collider (its lower half in it) is pushed out on top at its first move.
 	/// Nothing stops it sideways. In each physics step (after FixedUpdate, as the engine) it sends the trigger messages, to the
 	/// trigger and to itself: OnTriggerEnter when its bounds start to overlap a trigger collider's, OnTriggerStay while they go
-	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine).</summary>
+	/// on, OnTriggerExit when they stop; so does a body it carries (a child with a Rigidbody, as a kinematic body is in the engine)
+	/// and any other body (a Rigidbody with a collider: a dropped item).</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
@@ -203,7 +205,8 @@ namespace UnityEngine
 		public float stepOffset = 0.3f;
 		CollisionFlags flags;
 		float fallSpeed;
-		readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (itself, a body it carries) touches
+		[NonSerialized] bool moved;	// since it started (a copy starts anew)
+		static readonly Dictionary<Collider, List<Collider>> inside = new Dictionary<Collider, List<Collider>>();	// what each mover (a controller, a body) touches
 
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
 		public CollisionFlags collisionFlags { get { return flags; } }
@@ -222,7 +225,8 @@ namespace UnityEngine
 			Transform t = transform;
 			Vector3 before = t.position, after = before + motion;
 			float toBottom = before.y - bounds.min.y;
-			float reach = Math.Max(before.y, after.y) - toBottom + stepOffset + 1e-4f;
+			float reach = Math.Max(before.y, after.y) - toBottom + (moved ? stepOffset : Math.Max(stepOffset, bounds.extents.y)) + 1e-4f;
+			moved = true;
 			Collider ground = null;
 			float groundY = float.NegativeInfinity;
 			foreach (Collider c in SceneQuery.Live<Collider>())
@@ -252,23 +256,26 @@ namespace UnityEngine
 			return flags;
 		}
 
-		/// <summary>The physics step's trigger messages, for every character controller.</summary>
+		/// <summary>The physics step's trigger messages, for every character controller and every body no controller carries.</summary>
 		internal static void Step()
 		{
+			foreach (Collider gone in new List<Collider>(inside.Keys)) if (!gone) inside.Remove(gone);
 			foreach (CharacterController c in SceneQuery.Live<CharacterController>()) if (c.enabled && !c.destroyed) c.Triggers();
+			foreach (Rigidbody r in SceneQuery.Live<Rigidbody>()) if (r.collider && r.detectCollisions && !Carried(r.transform)) Triggers(r.collider, r.transform.root);
 		}
+		static bool Carried(Transform t) { for (; t; t = t.parent) if (t.GetComponent(typeof(CharacterController))) return true; return false; }
 		void Triggers()
 		{
-			Triggers(this);
-			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider);
+			Triggers(this, transform.root);
+			foreach (Rigidbody r in GetComponentsInChildren(typeof(Rigidbody))) if (r.collider) Triggers(r.collider, transform.root);
 		}
-		void Triggers(Collider mover)
+		static void Triggers(Collider mover, Transform own)
 		{
 			Bounds me = mover.bounds;
 			var now = new List<Collider>();
 			foreach (Collider c in SceneQuery.Live<Collider>())
 			{
-				if (c == mover || !c.enabled || !c.isTrigger || c.transform.IsChildOf(transform.root)) continue;
+				if (c == mover || !c.enabled || !c.isTrigger || c.transform.IsChildOf(own)) continue;
 				Bounds b = c.bounds;
 				if (me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.y <= b.max.y && me.max.y >= b.min.y && me.min.z <= b.max.z && me.max.z >= b.min.z) now.Add(c);
 			}
