@@ -57,7 +57,7 @@ namespace Example
 			stage.preSpawn = stage.hasNoBody = true;
 			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };
 			stage.spawnerQty = new[] { 2 };
-			FxChild("startPos", stage.transform, Vector3.zero);	// they come out facing the backstage
+			Obj("startPos", stage.transform, Vector3.zero, false);	// they come out facing the backstage
 			backstage.areagroups = new[] { stage.gameObject };
 			stage.gameObject.SetActive(false);
 		}
@@ -70,7 +70,7 @@ namespace Example
 			go.transform.position = new Vector3(6, 0, -6);
 			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
 			ani.kmfPath = "kmf/"; ani.kmfFile = "lanternBearer"; ani.kafPath = "kaf/"; ani.kafFiles = new[] { "wave" };
-			ani.mntObj = new[] { FxChild("lantern", go.transform, new Vector3(0.3f, 1.2f, 0.4f), typeof(MeshFilter), typeof(MeshRenderer)) };
+			ani.mntObj = new[] { Obj("lantern", go.transform, new Vector3(0.3f, 1.2f, 0.4f), false, typeof(MeshFilter), typeof(MeshRenderer)) };
 			ani.mntName = new[] { "r_hand" };
 		}
 
@@ -89,11 +89,11 @@ namespace Example
 			ka.rangeNode = "r_hand_mount";
 			ka.rangeWeapon = EngineHost.Prefab("sonicGuitar", g =>
 			{
-				GameObject wave = FxChild("soundWave", g.transform, Vector3.zero, typeof(AudioSource));
+				GameObject wave = Obj("soundWave", g.transform, Vector3.zero, false, typeof(AudioSource));
 				wave.audio.clip = new AudioClip { name = "boom" };
 				wave.audio.playOnAwake = false;
-				((TimedDeleteParticle)FxChild("ring", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 0.5f;
-				((TimedDeleteParticle)FxChild("dust", wave.transform, Vector3.zero, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 2;	// past its time out: 0.8 of it
+				((TimedDeleteParticle)Obj("ring", wave.transform, Vector3.zero, false, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 0.5f;
+				((TimedDeleteParticle)Obj("dust", wave.transform, Vector3.zero, false, typeof(ParticleEmitter), typeof(TimedDeleteParticle)).GetComponent(typeof(TimedDeleteParticle))).stopEmitterTime = 2;	// past its time out: 0.8 of it
 				wave.SetActive(false);
 				((sonicguitar)g.AddComponent(typeof(sonicguitar))).soundWaveFX = wave;
 			});
@@ -122,7 +122,7 @@ namespace Example
 			var day = (GameTime)GameObject.Find("Directional Sun Light").GetComponent(typeof(GameTime));
 			day.Ambient_Night = new Color(0, 0, 0.5f, 1);
 			day.moons = new[] { new GameObject("moon") };
-			Under(At("lampLight", 48, 12, null, typeof(LensFlare)), At("streetLamp", 48, 12)).transform.localPosition = 3 * Vector3.up;	// its flare atop the post
+			Under(Obj("lampLight", 48, 12, false, typeof(LensFlare)), Obj("streetLamp", 48, 12, false)).transform.localPosition = 3 * Vector3.up;	// its flare atop the post
 		}
 	}
 }

@@ -18,33 +18,24 @@ namespace Example
 			int i = System.Array.IndexOf(SpellNames, go.name);
 			if (i < 0) return;
 			if (SpellEffects[i] == typeof(projectile)) { ((projectile)go.AddComponent(typeof(projectile))).isLightning = go.name == "lightning"; return; }
-			GameObject fx = FxChild("fx", go.transform, Vector3.zero);
+			GameObject fx = Obj("fx", go.transform, Vector3.zero, false);
 			Component c = fx.AddComponent(SpellEffects[i]);
 			if (c is rainLightning || c is wallOfFire || c is yorg) { var area = (BoxCollider)fx.AddComponent(typeof(BoxCollider)); area.isTrigger = true; area.size = new Vector3(8, 2, 8); }	// the area it strikes, the caster too
 			if (c is rainLightning) ((rainLightning)c).lightningPreFab = EngineHost.Prefab("bolt", null);
-			if (c is yorg) ((yorg)c).Yorger = FxChild("Yorger", fx.transform, Vector3.zero);
+			if (c is yorg) ((yorg)c).Yorger = Obj("Yorger", fx.transform, Vector3.zero, false);
 			if (c is airealstrike) ((airealstrike)c).strikeFX = FxSpline(fx, "strike");
-			if (c is valkyrie) { ((valkyrie)c).valkyrie_float = FxSpline(fx, "float"); ((valkyrie)c).valkyrie_strike = FxChild("strike", fx.transform, Vector3.zero); }
-			if (c is vampheal) { ((vampheal)c).vamp1 = FxSpline(fx, "vamp1"); ((vampheal)c).vamp3 = FxChild("vamp3", fx.transform, Vector3.zero); }
+			if (c is valkyrie) { ((valkyrie)c).valkyrie_float = FxSpline(fx, "float"); ((valkyrie)c).valkyrie_strike = Obj("strike", fx.transform, Vector3.zero, false); }
+			if (c is vampheal) { ((vampheal)c).vamp1 = FxSpline(fx, "vamp1"); ((vampheal)c).vamp3 = Obj("vamp3", fx.transform, Vector3.zero, false); }
 			if (c is rezSpell || c is healSpell) ((TimedDelete)go.AddComponent(typeof(TimedDelete))).timeOut = c is rezSpell ? 2 : 5;	// gone when done: the raised one moves again, a new heal can be cast
 		}
 
 		/// <summary>A strike that comes down along a spline (one point: it is at its stop at once).</summary>
 		static GameObject FxSpline(GameObject fx, string name)
 		{
-			var fs = (FollowSpline)FxChild(name, fx.transform, Vector3.zero).AddComponent(typeof(FollowSpline));
+			var fs = (FollowSpline)Obj(name, fx.transform, Vector3.zero, false).AddComponent(typeof(FollowSpline));
 			fs.Points = new[] { Vector3.zero }; fs.Rotations = new[] { Quaternion.identity }; fs.Speeds = new[] { 1f };
 			fs.useLocalSpace = fs.stopAtPoint = true;
 			return fs.gameObject;
-		}
-
-		static GameObject FxChild(string name, Transform parent, Vector3 local, params System.Type[] components)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.localPosition = local;
-			foreach (System.Type t in components) go.AddComponent(t);
-			return go;
 		}
 
 		/// <summary>A character's spells: the prefabs its spells component casts (the powers window lists the ones it has).</summary>
@@ -84,29 +75,29 @@ namespace Example
 			mb.battleTheatreName = "BattleTheatre_adobe";
 			mb.levelGroups = new[] { new GameObject("mobGroup") };	// the spawners mobs chooses from, by the player's level
 			mb.levelRange = new[] { 0 };
-			var ais = (AISpawner)FxChild("ogreSpawner", mb.levelGroups[0].transform, FightsAt + new Vector3(0, 0, 14), typeof(SpawnerAnimation)).AddComponent(typeof(AISpawner));
+			var ais = (AISpawner)Obj("ogreSpawner", mb.levelGroups[0].transform, FightsAt + new Vector3(0, 0, 14), false, typeof(SpawnerAnimation)).AddComponent(typeof(AISpawner));
 			ais.transform.rotation = Quaternion.Euler(0, 180, 0);
 			ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
 			ais.spawnerQty = new[] { 1 };
 			ais.hasNoBody = ais.destroyWhenMT = true;	// no body of its own: gone with its mobs
 			var sa = (SpawnerAnimation)ais.GetComponent(typeof(SpawnerAnimation));
 			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
-			FxChild("startPos", ais.transform, Vector3.zero);
-			((MouseOverObj)FxChild("name", ais.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			Obj("startPos", ais.transform, Vector3.zero, false);
+			((MouseOverObj)Obj("name", ais.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
 			// a band out from the start (no body of its own), whose mob roams the path: four nodes, a ring about its spawner
-			var band = (AISpawner)FxChild("bandSpawner", null, BandAt).AddComponent(typeof(AISpawner));
+			var band = (AISpawner)Obj("bandSpawner", null, BandAt, false).AddComponent(typeof(AISpawner));
 			band.spawnerTypes = ais.spawnerTypes;
 			band.spawnerQty = new[] { 1 };
 			band.preSpawn = band.useAIPaths = band.hasNoBody = band.destroyWhenMT = true;
-			FxChild("startPos", band.transform, Vector3.zero);
-			((MouseOverObj)FxChild("name", band.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Band";
+			Obj("startPos", band.transform, Vector3.zero, false);
+			((MouseOverObj)Obj("name", band.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Band";
 			var path = new GameObject("PathControl", typeof(AIPathControl));
 			var ring = new AIPathNode[4];
-			for (int i = 0; i < 4; i++) ring[i] = (AIPathNode)FxChild("pathNode" + i, path.transform, band.transform.position + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 11), typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
+			for (int i = 0; i < 4; i++) ring[i] = (AIPathNode)Obj("pathNode" + i, path.transform, band.transform.position + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 11), false, typeof(AIPathNode)).GetComponent(typeof(AIPathNode));
 			for (int i = 0; i < 4; i++) ring[i].nodes = new[] { ring[(i + 1) % 4].gameObject, ring[(i + 3) % 4].gameObject };
 			mb.levelGroups[0].SetActive(false);	// mobs turns it on once it has chosen its spawners and their numbers
 			// a skeleton out from the start 5 m ahead of the spawn point, facing it, that comes up to whoever is near but never strikes
-			var foes = (AISpawner)FxChild("skeletonSpawner", null, FoesAt).AddComponent(typeof(AISpawner));
+			var foes = (AISpawner)Obj("skeletonSpawner", null, FoesAt, false).AddComponent(typeof(AISpawner));
 			foes.spawnerTypes = new[] { EngineHost.Prefab("Skeleton", g =>
 			{
 				Character(g);
@@ -117,29 +108,29 @@ namespace Example
 			}) };
 			foes.spawnerQty = new[] { 1 };
 			foes.preSpawn = foes.hasNoBody = foes.destroyWhenMT = true;
-			FxChild("startPos", foes.transform, Vector3.zero);
+			Obj("startPos", foes.transform, Vector3.zero, false);
 			foes.transform.rotation = Quaternion.Euler(0, 180, 0);	// its mob turned with it
 			var hive = (AISpawner)new GameObject("hive").AddComponent(typeof(AISpawner));
 			hive.transform.position = FightsAt + new Vector3(0, 0, 1.5f);
 			hive.destroyOnly = hive.destroyWhenMT = true;	// a target only, gone once broken
 			hive.healthPoints = 10;	// times its level
-			hive.destroyables = new[] { FxChild("whole", hive.transform, Vector3.zero), FxChild("cracked", hive.transform, Vector3.zero), FxChild("broken", hive.transform, Vector3.zero) };
+			hive.destroyables = new[] { Obj("whole", hive.transform, Vector3.zero, false), Obj("cracked", hive.transform, Vector3.zero, false), Obj("broken", hive.transform, Vector3.zero, false) };
 			GameObject boss = Obj("boss", typeof(AudioSource));	// it falls once its key, the hive, is broken
 			boss.transform.position = FightsAt + new Vector3(-8, 0, 6);
 			var kb = (KaBoss)boss.AddComponent(typeof(KaBoss));
 			kb.theKeys = new[] { hive.gameObject };
-			kb.eyes = FxChild("eyes", boss.transform, Vector3.up, typeof(MeshRenderer), typeof(Rigidbody));
+			kb.eyes = Obj("eyes", boss.transform, Vector3.up, false, typeof(MeshRenderer), typeof(Rigidbody));
 			kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
-			(kb.deadVersion = FxChild("deadBoss", boss.transform.parent, boss.transform.position)).SetActive(false);
-			(kb.DeathCam = FxChild("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), typeof(Camera))).SetActive(false);
-			var fire = (BoxCollider)FxChild("fire", null, FightsAt + new Vector3(0, 1, -4), typeof(BoxCollider), typeof(damageTrig)).collider;	// behind the spawn point: it burns whoever steps in
+			(kb.deadVersion = Obj("deadBoss", boss.transform.parent, boss.transform.position, false)).SetActive(false);
+			(kb.DeathCam = Obj("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), false, typeof(Camera))).SetActive(false);
+			var fire = (BoxCollider)Obj("fire", null, FightsAt + new Vector3(0, 1, -4), false, typeof(BoxCollider), typeof(damageTrig)).collider;	// behind the spawn point: it burns whoever steps in
 			fire.isTrigger = true;
 			fire.size = new Vector3(2, 2, 2);
 			((damageTrig)fire.GetComponent(typeof(damageTrig))).damagePercent = 0.4f;
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
 			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);
-			shrine.spawner = FxChild("altar", shrine.transform, new Vector3(0, 0, 2));
+			shrine.spawner = Obj("altar", shrine.transform, new Vector3(0, 0, 2), false);
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
 		}
 
@@ -148,14 +139,14 @@ namespace Example
 		/// the player who walks in and out again ends it.</summary>
 		static void Arena()
 		{
-			GameObject arena = At("arena", 0, 10), scenery = new GameObject("innScenery"), cellar = new GameObject("cellar");
-			var trig = (CapsuleCollider)Under(At("arenaTrig", 0, 10, null, typeof(CapsuleCollider)), arena).collider;
+			GameObject arena = Obj("arena", 0, 10, false), scenery = new GameObject("innScenery"), cellar = new GameObject("cellar");
+			var trig = (CapsuleCollider)Under(Obj("arenaTrig", 0, 10, false, typeof(CapsuleCollider)), arena).collider;
 			trig.radius = 6;
 			trig.isTrigger = true;
 			var bt = (battleTheatreTrig)trig.gameObject.AddComponent(typeof(battleTheatreTrig));
-			Under(At("table", 0, 12, null, typeof(MeshRenderer)), scenery);
-			Under(At("bar", 0, 30, null, typeof(MeshRenderer)), scenery);
-			Under(At("ratSpawner", 0, 40, null, typeof(AISpawner)), cellar);
+			Under(Obj("table", 0, 12, false, typeof(MeshRenderer)), scenery);
+			Under(Obj("bar", 0, 30, false, typeof(MeshRenderer)), scenery);
+			Under(Obj("ratSpawner", 0, 40, false, typeof(AISpawner)), cellar);
 			bt.OnOffGroups = new[] { scenery }; bt.spawnerGroups = new[] { cellar };
 		}
 
@@ -166,25 +157,25 @@ namespace Example
 		{
 			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero), teella = Actor("teella", stage.transform, new Vector3(0, 0, 10));
 			stage.transform.position = at;
-			System.Func<float, GameObject> mark = z => FxChild("dest", stage.transform, new Vector3(0, 0, z));
-			GameObject sparks = FxChild("sparks", stage.transform, Vector3.up);
+			System.Func<float, GameObject> mark = z => Obj("dest", stage.transform, new Vector3(0, 0, z), false);
+			GameObject sparks = Obj("sparks", stage.transform, Vector3.up, false);
 			sparks.SetActive(false);
 			Component f = stage.AddComponent(t);
-			GameObject show = FxChild("showCamera", stage.transform, Vector3.zero, typeof(Camera), typeof(FPSCam));
+			GameObject show = Obj("showCamera", stage.transform, Vector3.zero, false, typeof(Camera), typeof(FPSCam));
 			((Behaviour)show.GetComponent(typeof(FPSCam))).enabled = false;
 			var values = new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { mark(0), mark(2), mark(3), mark(4) } }, { "teellaDest", new[] { mark(10), mark(6), mark(12) } },
-				{ "dorberaShield", FxChild("shield", dorbera.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "teellaShield", FxChild("shield", teella.transform, Vector3.zero, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
+				{ "dorberaShield", Obj("shield", dorbera.transform, Vector3.zero, false, typeof(MeshRenderer)).renderer }, { "teellaShield", Obj("shield", teella.transform, Vector3.zero, false, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
 				{ "mainCamera", show }, { "fpsCam", show.GetComponent(typeof(FPSCam)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
 			foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
 			if (t != typeof(Epicbattle2)) return;
-			FxChild("Camera0", stage.transform, new Vector3(5, 2, 5));
-			FxChild("Camera1", stage.transform, new Vector3(-5, 2, 5));
+			Obj("Camera0", stage.transform, new Vector3(5, 2, 5), false);
+			Obj("Camera1", stage.transform, new Vector3(-5, 2, 5), false);
 		}
 
 		/// <summary>A character of a scene animated by KWASAni (its model and animations, loaded behind the key).</summary>
 		static GameObject Actor(string name, Transform parent, Vector3 local)
 		{
-			GameObject go = FxChild(name, parent, local, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			GameObject go = Obj(name, parent, local, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
 			ani.kmfPath = "kmf/"; ani.kmfFile = name; ani.kafPath = "kaf/";
 			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
@@ -198,13 +189,13 @@ namespace Example
 			if (!level.StartsWith("BattleTheatre")) return false;
 			GameObject t = new GameObject("BattleTheatre");
 			t.transform.position = new Vector3(0, 10000, 0);
-			((BoxCollider)FxChild("floor", t.transform, new Vector3(0, -1.5f, 0), typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
-			FxChild("spawnPoint", t.transform, Vector3.zero);
-			for (int i = 1; i <= 3; i++) FxChild("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8)).transform.rotation = Quaternion.Euler(0, 180, 0);
-			var flee = (BoxCollider)FxChild("fleeTrigs", t.transform, new Vector3(0, 0, -10), typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre)).collider;
+			((BoxCollider)Obj("floor", t.transform, new Vector3(0, -1.5f, 0), false, typeof(BoxCollider)).collider).size = new Vector3(60, 1, 60);
+			Obj("spawnPoint", t.transform, Vector3.zero, false);
+			for (int i = 1; i <= 3; i++) Obj("spawnerPoint" + i, t.transform, new Vector3(0, 0, 8), false).transform.rotation = Quaternion.Euler(0, 180, 0);
+			var flee = (BoxCollider)Obj("fleeTrigs", t.transform, new Vector3(0, 0, -10), false, typeof(BoxCollider), typeof(MeshRenderer), typeof(fleeTheatre)).collider;
 			flee.isTrigger = true;
 			flee.size = new Vector3(60, 4, 1);	// across the theatre behind the player
-			FxChild("clawsThingie", t.transform, Vector3.zero, typeof(MeshRenderer));
+			Obj("clawsThingie", t.transform, Vector3.zero, false, typeof(MeshRenderer));
 			return true;
 		}
 	}

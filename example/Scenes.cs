@@ -145,10 +145,16 @@ namespace Example
 		}
 
 		/// <summary>An object with its components, their art filled in with blank placeholders.</summary>
-		public static GameObject Obj(string name, params System.Type[] components)
+		public static GameObject Obj(string name, params System.Type[] components) { return Obj(name, null, Vector3.zero, true, components); }
+		/// <summary>An object standing on the ground at x, z, with its components (their art filled in if art).</summary>
+		public static GameObject Obj(string name, float x, float z, bool art, params System.Type[] components) { return Obj(name, null, new Vector3(x, 0, z), art, components); }
+		/// <summary>An object at a place under its parent (null: none), with its components (their art filled in if art).</summary>
+		public static GameObject Obj(string name, Transform parent, Vector3 local, bool art, params System.Type[] components)
 		{
 			var go = new GameObject(name);
-			foreach (System.Type t in components) Art(go.AddComponent(t));
+			go.transform.parent = parent;
+			go.transform.localPosition = local;
+			foreach (System.Type t in components) { Component c = go.AddComponent(t); if (art) Art(c); }
 			return go;
 		}
 

@@ -18,7 +18,7 @@ namespace Example
 		{
 			GameObject root = new GameObject("_" + ShopLevel);
 			root.transform.position = new Vector3(500, 0, 500);
-			Put(ShopLevel + "_spawnPoint", 500, 500).transform.parent = root.transform;
+			Obj(ShopLevel + "_spawnPoint", 500, 500, true).transform.parent = root.transform;
 			Box("shopDoor", 500, 504, typeof(shopTrig)).transform.parent = root.transform;	// walked into, it takes the player back out
 			Stand("carrotStand", 492, 500, "Carrot", 20, 2).transform.parent = root.transform;
 			Stand("fizzStand", 508, 500, "Ixlenia_Fizz", 200, 1).transform.parent = root.transform;
@@ -28,8 +28,8 @@ namespace Example
 		/// level and one, for that many krajules a level.</summary>
 		static GameObject Stand(string name, float x, float z, string ware, int price, int qty)
 		{
-			GameObject shop = Put("shop", x, z, null, typeof(displaySetupShop));
-			Put(name, x, z, null, typeof(displayShop)).transform.parent = shop.transform;
+			GameObject shop = Obj("shop", x, z, true, typeof(displaySetupShop));
+			Obj(name, x, z, true, typeof(displayShop)).transform.parent = shop.transform;
 			var set = (displaySetupShop)shop.GetComponent(typeof(displaySetupShop));
 			set.stock = new[] { Prefab("worldinventory/" + ware) }; set.krajulesPerLevel = new[] { price }; set.qtyPerLevel = new[] { qty };
 			set.zrot = new[] { 0f }; set.offSet = new[] { Vector3.up };
@@ -58,13 +58,13 @@ namespace Example
 			((CE_SkinRemove)Lying("dorbera_a0", 36, -10, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.green;
 
 			// second row (z = -18): the dye vendor, a chest, a paid chest, the shopkeeper; the closet on the other side (x = -8)
-			((dyeVenderTrig)Box("dyeVender", 0, -18, typeof(dyeVenderTrig)).GetComponent(typeof(dyeVenderTrig))).paperDollSpawner = Put("paperDollSpawner", 0, -20);
+			((dyeVenderTrig)Box("dyeVender", 0, -18, typeof(dyeVenderTrig)).GetComponent(typeof(dyeVenderTrig))).paperDollSpawner = Obj("paperDollSpawner", 0, -20, true);
 			Chest("chest", 8, -18, new[] { "hpotion", "apple" }, new[] { 2, 1 });
 			((ayasChests)Chest("paidChest", 16, -18, null, null).AddComponent(typeof(ayasChests))).items = new[] { Prefab("worldinventory/mpotion"), Prefab("worldinventory/spotion") };
-			var keeper = (NPC)Put("shopkeeper", 24, -18, "NPC", typeof(BoxCollider), typeof(NPC)).GetComponent(typeof(NPC));
-			keeper.isShopKeeper = true;
+			var keeper = (NPC)Obj("shopkeeper", 24, -18, true, typeof(BoxCollider), typeof(NPC)).GetComponent(typeof(NPC));
+			keeper.tag = "NPC"; keeper.isShopKeeper = true;
 			keeper.shopLevelName = ShopLevel;
-			Put("closet", -8, -18, "coh", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+			Obj("closet", -8, -18, true, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider)).tag = "coh";
 		}
 
 		/// <summary>An item lying in the world (worldinventory/…), that many of it.</summary>
@@ -79,27 +79,19 @@ namespace Example
 		/// <summary>A chest (tag chest) with its lid, and what it spills once opened.</summary>
 		static GameObject Chest(string name, float x, float z, string[] items, int[] qty)
 		{
-			GameObject go = Put(name, x, z, "chest", typeof(BoxCollider), typeof(chestObject));
+			GameObject go = Obj(name, x, z, true, typeof(BoxCollider), typeof(chestObject));
+			go.tag = "chest";
 			var c = (chestObject)go.GetComponent(typeof(chestObject));
-			(c.lid = Put("lid", x, z)).transform.parent = go.transform;
+			(c.lid = Obj("lid", x, z, true)).transform.parent = go.transform;
 			c.prefabName = items;
 			c.qty = qty;
-			return go;
-		}
-
-		/// <summary>An object standing on the ground at x, z, with its components (their art filled in).</summary>
-		static GameObject Put(string name, float x, float z, string tag = null, params System.Type[] components)
-		{
-			GameObject go = Obj(name, components);
-			go.transform.position = new Vector3(x, 0, z);
-			if (tag != null) go.tag = tag;
 			return go;
 		}
 
 		/// <summary>A trigger box, 2 m, standing on the ground, with its behaviour.</summary>
 		static GameObject Box(string name, float x, float z, System.Type behaviour)
 		{
-			GameObject go = Put(name, x, z, null, typeof(BoxCollider), behaviour);
+			GameObject go = Obj(name, x, z, true, typeof(BoxCollider), behaviour);
 			var box = (BoxCollider)go.collider;
 			box.isTrigger = true;
 			box.size = new Vector3(2, 2, 2);

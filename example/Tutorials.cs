@@ -159,8 +159,8 @@ namespace Example
 			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;
 			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
 			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
-			FxChild("startPos", mobs.transform, Vector3.zero);
-			((MouseOverObj)FxChild("name", mobs.transform, Vector3.zero, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
+			Obj("startPos", mobs.transform, Vector3.zero, false);
+			((MouseOverObj)Obj("name", mobs.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
 			mobs.gameObject.SetActive(false);
 			return mobs.gameObject;
 		}

@@ -43,18 +43,19 @@ namespace Example
 		/// <summary>The house Story Mode begins in.</summary>
 		static void Adobe()
 		{
-			At("adobeSpawn", 0, -4);
+			Obj("adobeSpawn", 0, -4, false);
 			Door(0, 8);	// beyond the action key's reach (6.5 m) from the spawn point
 			portal gate = Portal("forestGate", 48, 6, "forest", "forestSpawn");
-			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = At("gateSpawn", 48, 2);
-			var key = (portkey)At("portKey", 8, 3, "portkey", typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
-			key.levelName = "cove"; key.spawnerName = "spawnPointCove2"; key.keyImage = EngineHost.Prefab("keyGlow", null);
-			Trig<saveTrig>("saveShrine", -16, 5).spawnPoint = At("spawnPointShrine", -16, 3);
+			gate.id = 3; gate.LevelName = "adobe_inside"; gate.spawnPoint = Obj("gateSpawn", 48, 2, false);
+			var key = (portkey)Obj("portKey", 8, 3, false, typeof(BoxCollider), typeof(portkey)).GetComponent(typeof(portkey));
+			key.tag = "portkey"; key.levelName = "cove"; key.spawnerName = "spawnPointCove2"; key.keyImage = EngineHost.Prefab("keyGlow", null);
+			Trig<saveTrig>("saveShrine", -16, 5).spawnPoint = Obj("spawnPointShrine", -16, 3, false);
 			var warp = Trig<doorWarpTrig>("stairDoor", 24, 5, "doorSpawn");
-			warp.destDoorSpawner = At("upstairs", 24, 20);
-			GameObject lever = At("lever", -24, 4, "leaver", typeof(BoxCollider), typeof(AudioSource), typeof(leaver));
-			((Behaviour)Under(At("handle", -24, 4, null, typeof(RotateObject)), lever).GetComponent(typeof(RotateObject))).enabled = false;
-			GameObject portcullis = At("portcullis", -24, 10, null, typeof(AudioSource), typeof(TimedDelete));
+			warp.destDoorSpawner = Obj("upstairs", 24, 20, false);
+			GameObject lever = Obj("lever", -24, 4, false, typeof(BoxCollider), typeof(AudioSource), typeof(leaver));
+			lever.tag = "leaver";
+			((Behaviour)Under(Obj("handle", -24, 4, false, typeof(RotateObject)), lever).GetComponent(typeof(RotateObject))).enabled = false;
+			GameObject portcullis = Obj("portcullis", -24, 10, false, typeof(AudioSource), typeof(TimedDelete));
 			var td = (TimedDelete)portcullis.GetComponent(typeof(TimedDelete));
 			td.enabled = false; td.paused = true; td.timeOut = 0.5f;
 			((leaver)lever.GetComponent(typeof(leaver))).Door = portcullis;
@@ -64,15 +65,16 @@ namespace Example
 			goldKey.mountName = "r_hand_mount";
 			((Rigidbody)goldKey.gameObject.AddComponent(typeof(Rigidbody))).isKinematic = true;
 			var chain = Trig<breakTrig>("chainLock", 35, 8);
-			chain.theKey = goldKey.gameObject; chain.offObjs = new[] { At("chains", 35, 9) }; chain.particleFXs = new[] { At("sparks", 35, 9) };
+			chain.theKey = goldKey.gameObject; chain.offObjs = new[] { Obj("chains", 35, 9, false) }; chain.particleFXs = new[] { Obj("sparks", 35, 9, false) };
 			var gate2 = Trig<keyTrigger>("keyGate", 32, 12);
-			gate2.theKey = goldKey.gameObject; gate2.theDoor = Off(At("keyDoor", 32, 14)); gate2.offObject = new[] { At("bars", 32, 13) };
+			gate2.theKey = goldKey.gameObject; gate2.theDoor = Off(Obj("keyDoor", 32, 14, false)); gate2.offObject = new[] { Obj("bars", 32, 13, false) };
 			// indoors it is always dark (shadowTrigger reads "_inside"): the lamp darkened, and whoever stands in the shade
 			Trig<shadowTrigger>("shade", -32, 6, null, 4).darkObjects = new[] { Lit("lampPost", -30, 8) };
 			// the rooms the area shows while the player is inside, the roof it hides, the door it closes when he leaves
 			var area = Trig<areaTrigger>("house", 40, 8, null, 4);
-			area.areagroups = new[] { At("room", 40, 8) }; area.offAreaGroups = new[] { Off(At("roof", 40, 8)) };
-			area.doors = new[] { At("houseDoor", 40, 11, "door", typeof(BoxCollider), typeof(doorObject)) };
+			area.areagroups = new[] { Obj("room", 40, 8, false) }; area.offAreaGroups = new[] { Off(Obj("roof", 40, 8, false)) };
+			area.doors = new[] { Obj("houseDoor", 40, 11, false, typeof(BoxCollider), typeof(doorObject)) };
+			area.doors[0].tag = "door";
 			area.maxTime = 0.2f;
 			Trig<shareTrigger>("sharedChest", -40, 5);
 			// a chair (sat on with the action key from within 1.5 m) facing the spawn point, and beyond it the offering bowl, which
@@ -89,12 +91,12 @@ namespace Example
 		/// triggers, scene 2 of the story, a cut scene, a realm's jewel and the summoning circle.</summary>
 		static void Forest()
 		{
-			At("forestSpawn", 0, 0);
+			Obj("forestSpawn", 0, 0, false);
 			Door(0, 8);	// beyond the action key's reach (6.5 m) from the spawn point
 			Portal("basePortal", -8, 6, "", "").isBasePortal = true;	// leads to the last gate used
 			ToLevel("toInn", 8, 5, "inn_inside", "spawnPointInn2");
 			ToLevel("toGraveyard", -16, 5, "graveyard", "graveSpawn");
-			Trig<respawnTrig>("cliffEdge", 16, 6, null, 4).respawnAt = At("respawnHere", 16, 1);
+			Trig<respawnTrig>("cliffEdge", 16, 6, null, 4).respawnAt = Obj("respawnHere", 16, 1, false);
 			Trig<damageTrig>("fire", 24, 5);	// a tenth of the health, its code's own
 			var spring = Trig<damageTrig>("spring", 32, 5);
 			spring.damagePercent = 0.2f; spring.isHealer = true;
@@ -103,37 +105,37 @@ namespace Example
 			var drain = Trig<drainTrig>("pool", -32, 8, null, 4);
 			drain.blockers = new[] { Boulder("boulder1", -33, 7), Boulder("boulder2", -31, 7) };
 			drain.emitters = new ParticleEmitter[2];
-			for (int i = 0; i < 2; i++) drain.emitters[i] = (ParticleEmitter)At("bubbles" + i, -32, 8, null, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)).GetComponent(typeof(ParticleEmitter));
-			drain.turnOnObjs = new[] { Off(At("spillway", -32, 12)) };
+			for (int i = 0; i < 2; i++) drain.emitters[i] = (ParticleEmitter)Obj("bubbles" + i, -32, 8, false, typeof(ParticleEmitter), typeof(ParticleAnimator), typeof(ParticleRenderer)).GetComponent(typeof(ParticleEmitter));
+			drain.turnOnObjs = new[] { Off(Obj("spillway", -32, 12, false)) };
 			// the bridge comes when the two bones lying before it are picked up
-			var bridge = (keyDropObj)At("boneGate", 40, 10, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
+			var bridge = (keyDropObj)Obj("boneGate", 40, 10, false, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
 			bridge.theKeys = new[] { Item("bone", 40, 3), Item("bone", 40, 4) };
-			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(At("bridge", 40, 12)) }; bridge.particleFXs = new[] { At("glow", 40, 10) };
+			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(Obj("bridge", 40, 12, false)) }; bridge.particleFXs = new[] { Obj("glow", 40, 10, false) };
 			// scene 2 of the story: walking to the pool gives its first act (its mark shows over the pool), which draining the pool
 			// completes; the bridge's gate completes the second
 			var step = Trig<sceneActTrig>("toThePool", -32, 3);
 			step.scene = drain.scene = 2; step.act = drain.act = 1;
-			(step.watchMR = (MeshRenderer)At("questMark", -32, 8, null, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer))).enabled = false;
+			(step.watchMR = (MeshRenderer)Obj("questMark", -32, 8, false, typeof(MeshRenderer)).GetComponent(typeof(MeshRenderer))).enabled = false;
 			var done = (QuestComplete)bridge.gameObject.AddComponent(typeof(QuestComplete));
 			done.scene = 2; done.act = 2;
-			var wall = (breakableWall)At("ruinWall", -40, 6, null, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
+			var wall = (breakableWall)Obj("ruinWall", -40, 6, false, typeof(BoxCollider), typeof(breakableWall)).GetComponent(typeof(breakableWall));
 			Art(wall);
-			Under(At("stone", -40, 6, null, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
+			Under(Obj("stone", -40, 6, false, typeof(BoxCollider), typeof(Rigidbody)), wall.gameObject);
 			// the altar's cut scene: the player hides while an actor in his place bows and prays, seen from the scene's camera
 			var cut = Trig<animSeqTrig>("altar", -48, 5);
-			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = At("cutCam", -44, 1); cut.trigCam.transform.position += 3 * Vector3.up; cut.hiddingPos = At("hideHere", -48, 60); cut.offObj = At("altarStone", -48, 6);
-			cut.sceneActor = At("dorberaActor", -48, 40, null, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
+			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = Obj("cutCam", -44, 1, false); cut.trigCam.transform.position += 3 * Vector3.up; cut.hiddingPos = Obj("hideHere", -48, 60, false); cut.offObj = Obj("altarStone", -48, 6, false);
+			cut.sceneActor = Obj("dorberaActor", -48, 40, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			var actor = (KWASAni)cut.sceneActor.GetComponent(typeof(KWASAni));
 			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
 			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
 			// a jewel of the light realm to pick up, the wizard's book (KaRa) that takes the realm from the pack, and the realm's
 			// marker, which goes once the realm is the player's, and the gate it keeps
-			GameObject jewel = At("light", 56, 3, "karajule", typeof(BoxCollider), typeof(pickup), typeof(KaRaJules));
-			jewel.transform.position += Vector3.up;
+			GameObject jewel = Obj("light", 56, 3, false, typeof(BoxCollider), typeof(pickup), typeof(KaRaJules));
+			jewel.tag = "karajule"; jewel.transform.position += Vector3.up;
 			var book = (GameObject)Object.Instantiate(((IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect))).KaRa);
 			book.name = "KaRa"; book.tag = "questObject"; book.transform.position = new Vector3(56, 1, 9);
-			var lightGate = (keyDropObj)At("lightGate", 56, 22, null, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
-			lightGate.theKeys = new[] { At("light", 56, 20, null, typeof(KaRaJules)) }; lightGate.destroyObject = true;
+			var lightGate = (keyDropObj)Obj("lightGate", 56, 22, false, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
+			lightGate.theKeys = new[] { Obj("light", 56, 20, false, typeof(KaRaJules)) }; lightGate.destroyObject = true;
 			// the summoning circle: with a bone in the pack the dead come and build their gateway to the graveyard; scene 2's third
 			// act, after the bridge's bones (it goes once the player is past it)
 			var circle = Trig<LOD_SummonTrig>("summonCircle", 48, 6);
@@ -142,7 +144,7 @@ namespace Example
 			circle.LOD_Summoner = EngineHost.Prefab("LOD_Summoner", g =>
 			{
 				g.AddComponent(typeof(AudioSource));
-				var lga = (LOD_GatewayActivate)Under(At("builder", 0, 0, null, typeof(AudioSource), typeof(LOD_GatewayActivate)), g).GetComponent(typeof(LOD_GatewayActivate));
+				var lga = (LOD_GatewayActivate)Under(Obj("builder", 0, 0, false, typeof(AudioSource), typeof(LOD_GatewayActivate)), g).GetComponent(typeof(LOD_GatewayActivate));
 				lga.gateway = EngineHost.Prefab("LOD_gateway", gw => Under(ToLevel("gate", 0, 0, "", "").gameObject, gw));
 				lga.flames = EngineHost.Prefab("flames", null); lga.startDelay = 1; lga.timeToBuild = 0.5f;
 			});
@@ -151,11 +153,11 @@ namespace Example
 		/// <summary>The graveyard: night falls inside it; the way back to the forest.</summary>
 		static void Graveyard()
 		{
-			At("graveSpawn", 0, 0);
+			Obj("graveSpawn", 0, 0, false);
 			Obj("Terrain Sun Light", typeof(Light));
 			RenderSettings.skybox = new Material(Shader.Find("Skybox/Blended"));	// the graveyard's sky, which night blends
 			var night = Trig<graveyardTrigger>("graves", 0, 8, null, 4);
-			night.moons = new[] { Off(At("moon0", 0, 8)), Off(At("moon1", 0, 8)), Off(At("moon2", 0, 8)) };
+			night.moons = new[] { Off(Obj("moon0", 0, 8, false)), Off(Obj("moon1", 0, 8, false)), Off(Obj("moon2", 0, 8, false)) };
 			night.fadeSpeed = 0.2f;
 			ToLevel("toForest", -8, 5, "forest", "forestSpawn");
 		}
@@ -163,7 +165,8 @@ namespace Example
 		/// <summary>A door of the house and the forest: the action key takes the player to the other level's spawn point.</summary>
 		static void Door(float x, float z)
 		{
-			var d = (doorObject)At("door", x, z, "door", typeof(BoxCollider), typeof(doorObject)).GetComponent(typeof(doorObject));
+			var d = (doorObject)Obj("door", x, z, false, typeof(BoxCollider), typeof(doorObject)).GetComponent(typeof(doorObject));
+			d.tag = "door";
 			d.levelNames = new[] { "adobe_inside", "forest" };
 			d.spawnNames = new[] { "adobeSpawn", "forestSpawn" };
 			d.loadingScreenImage = new[] { Tex("adobeDoorImage", 512, 256), Tex("forestDoorImage", 512, 256) };
@@ -173,10 +176,10 @@ namespace Example
 		/// <summary>A portal with its on and off looks and the level trigger inside it.</summary>
 		static portal Portal(string name, float x, float z, string level, string spawn)
 		{
-			GameObject go = At(name, x, z, null, typeof(portal));
+			GameObject go = Obj(name, x, z, false, typeof(portal));
 			var p = (portal)go.GetComponent(typeof(portal));
-			p.portal_On = Under(At(name + "On", x, z, null, typeof(MeshFilter)), go);
-			p.portal_Off = Under(At(name + "Off", x, z), go);
+			p.portal_On = Under(Obj(name + "On", x, z, false, typeof(MeshFilter)), go);
+			p.portal_Off = Under(Obj(name + "Off", x, z, false), go);
 			Under(ToLevel(name + "Trig", x, z, level, spawn).gameObject, go);
 			return p;
 		}
@@ -192,7 +195,8 @@ namespace Example
 		/// <summary>A trigger box (2 m, or that wide) standing on the ground.</summary>
 		static T Trig<T>(string name, float x, float z, string tag = null, float width = 2) where T : Component
 		{
-			GameObject go = At(name, x, z, tag, typeof(BoxCollider), typeof(T));
+			GameObject go = Obj(name, x, z, false, typeof(BoxCollider), typeof(T));
+			if (tag != null) go.tag = tag;
 			var box = (BoxCollider)go.GetComponent(typeof(BoxCollider));
 			box.isTrigger = true;
 			box.size = new Vector3(width, 2, width);
@@ -200,26 +204,18 @@ namespace Example
 			return (T)go.GetComponent(typeof(T));
 		}
 
-		static GameObject At(string name, float x, float z, string tag = null, params System.Type[] components)
-		{
-			var go = new GameObject(name);
-			go.transform.position = new Vector3(x, 0, z);
-			if (tag != null) go.tag = tag;
-			foreach (System.Type t in components) go.AddComponent(t);
-			return go;
-		}
 		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
 		static GameObject Off(GameObject go) { go.SetActive(false); return go; }
 		static GameObject Lit(string name, float x, float z)
 		{
-			GameObject go = At(name, x, z, null, typeof(MeshRenderer));
+			GameObject go = Obj(name, x, z, false, typeof(MeshRenderer));
 			go.renderer.material = new Material(Shader.Find("Diffuse"));
 			return go;
 		}
 		static GameObject Boulder(string name, float x, float z)
 		{
-			GameObject go = At(name, x, z, null, typeof(BoxCollider), typeof(BreakableFX));
-			((BreakableFX)go.GetComponent(typeof(BreakableFX))).solid = Under(At(name + "Solid", x, z, null, typeof(MeshFilter)), go);
+			GameObject go = Obj(name, x, z, false, typeof(BoxCollider), typeof(BreakableFX));
+			((BreakableFX)go.GetComponent(typeof(BreakableFX))).solid = Under(Obj(name + "Solid", x, z, false, typeof(MeshFilter)), go);
 			return go;
 		}
 		static GameObject Item(string name, float x, float z)

@@ -34,15 +34,6 @@ namespace Program.Tests
 			return Of<spells>(Player);
 		}
 
-		static GameObject Child(string name, Transform parent, Vector3 local, params Type[] components)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.localPosition = local;
-			foreach (Type t in components) go.AddComponent(t);
-			return go;
-		}
-
 		// the skeleton out from the start ahead of the fights' spawn point (example/Fights.cs), its model loaded (behind the key)
 		IxleniaAttack Skeleton()
 		{
@@ -292,7 +283,7 @@ namespace Program.Tests
 			{
 				var kw = Of<KWASAnimate>(p);
 				kw.isRightHanded = false;
-				GameObject summon = EngineHost.Prefab("summon", g => Of<WeaponSummon>(g.AddComponent(typeof(WeaponSummon))).summonerWeapon = Child("blade", g.transform, Vector3.zero, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator)));
+				GameObject summon = EngineHost.Prefab("summon", g => Of<WeaponSummon>(g.AddComponent(typeof(WeaponSummon))).summonerWeapon = Example.Scenes.Obj("blade", g.transform, Vector3.zero, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(ScaleObject), typeof(UVAnimator)));
 				summon.transform.parent = p.transform;
 				kw.mntObj = new[] { summon }; kw.mntNames = new[] { "l_hand_mount" };
 			});
