@@ -49,10 +49,7 @@ namespace Example
 			barrel.sharedMaterials = System.Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
 			((IxleniaColour)barrel.GetComponent(typeof(IxleniaColour))).baseMainColor = new Color(0.8f, 0.1f, 0.1f, 0.5f);
 			// behind the corner, the backstage: walked into, it shows its stage, which sends out its two rockers
-			var backstage = (areaTrigger)Obj("backstage", typeof(BoxCollider), typeof(areaTrigger)).GetComponent(typeof(areaTrigger));
-			backstage.transform.position = LooksAt + new Vector3(0, 1, -12);
-			((BoxCollider)backstage.collider).isTrigger = true;
-			((BoxCollider)backstage.collider).size = new Vector3(8, 2, 12);	// room enough that the rockers' blows do not knock the player out
+			var backstage = Trig<areaTrigger>("backstage", LooksAt + new Vector3(0, 1, -12), new Vector3(8, 2, 12), true);	// room enough that the rockers' blows do not knock the player out
 			var stage = (AISpawner)Look("stage", new Vector3(0, 0, -16), typeof(AISpawner));
 			stage.preSpawn = stage.hasNoBody = true;
 			stage.spawnerTypes = new[] { EngineHost.Prefab("Rocker", Rocker) };

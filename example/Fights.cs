@@ -123,10 +123,7 @@ namespace Example
 			kb.eyes.renderer.material = new Material(Shader.Find("Diffuse"));
 			(kb.deadVersion = Obj("deadBoss", boss.transform.parent, boss.transform.position, false)).SetActive(false);
 			(kb.DeathCam = Obj("DeathCam", null, boss.transform.position + new Vector3(0, 3, -6), false, typeof(Camera))).SetActive(false);
-			var fire = (BoxCollider)Obj("fire", null, FightsAt + new Vector3(0, 1, -4), false, typeof(BoxCollider), typeof(damageTrig)).collider;	// behind the spawn point: it burns whoever steps in
-			fire.isTrigger = true;
-			fire.size = new Vector3(2, 2, 2);
-			((damageTrig)fire.GetComponent(typeof(damageTrig))).damagePercent = 0.4f;
+			Trig<damageTrig>("fire", FightsAt + new Vector3(0, 1, -4), new Vector3(2, 2, 2)).damagePercent = 0.4f;	// behind the spawn point: it burns whoever steps in
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
 			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);

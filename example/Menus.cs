@@ -92,10 +92,7 @@ namespace Example
 		/// along a camera path, then the end screen.</summary>
 		static void DemoEnding(GameObject indicator)
 		{
-			var trig = (videoTrigger)Obj("demoEndTrigger", typeof(BoxCollider), typeof(ActStatus), typeof(videoTrigger)).GetComponent(typeof(videoTrigger));
-			trig.collider.isTrigger = true;	// the quest's last act (scene 3 act 6): the player comes here and the end plays
-			trig.transform.position = DemoEndAt;
-			((BoxCollider)trig.collider).size = new Vector3(4, 4, 4);
+			var trig = (videoTrigger)Trig<ActStatus>("demoEndTrigger", DemoEndAt, new Vector3(4, 4, 4), true).gameObject.AddComponent(typeof(videoTrigger));	// the quest's last act (scene 3 act 6): the player comes here and the end plays
 			trig.actNum = 6;
 			trig.videoGUITextureObjects = new GameObject[0];
 			GameObject go = Inactive("demoEnd", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni), typeof(DemoEnd));

@@ -33,7 +33,7 @@ namespace Example
 		/// titles and tasks of those acts (English, French; the other languages English).</summary>
 		static void People()
 		{
-			var sat = (sceneActTrig)Trigger("sceneAct1", new Vector3(-6, 1, 0), new Vector3(1, 4, 4)).AddComponent(typeof(sceneActTrig));
+			var sat = Trig<sceneActTrig>("sceneAct1", new Vector3(-6, 1, 0), new Vector3(1, 4, 4));
 			sat.scene = sat.act = 1;
 			var fivinus = (NPC_Quest)Npc("Fivinus", new Vector3(-12, 0, 0), typeof(NPC_Quest)).GetComponent(typeof(NPC_Quest));
 			fivinus.scene = 1;
@@ -71,17 +71,17 @@ namespace Example
 			act1.act = 1;
 			act1.transform.parent = scene1.transform;
 			((act9)Step("openTheQuestWindow", act1, typeof(act9))).XP = 3;
-			GameObject act2 = Trigger("act2", new Vector3(-12, 1, -8), new Vector3(2, 4, 2));
+			var act2 = Trig<ActStatus>("act2", new Vector3(-12, 1, -8), new Vector3(2, 4, 2));
 			act2.transform.parent = scene1.transform;
-			((ActStatus)act2.AddComponent(typeof(ActStatus))).act = 2;
-			var vt = (videoTrigger)act2.AddComponent(typeof(videoTrigger));
+			act2.act = 2;
+			var vt = (videoTrigger)act2.gameObject.AddComponent(typeof(videoTrigger));
 			vt.actNum = 2;
 			vt.stopPlayer = true;
 			GameObject mural = Obj("mural", typeof(playVideoTexture));
 			mural.transform.position = new Vector3(-12, 2, -10);
 			((playVideoTexture)mural.GetComponent(typeof(playVideoTexture))).movTex = new MovieTexture { name = "muralMovie" };
 			vt.videoGUITextureObjects = new[] { mural };
-			((act8)Step("openTheStats", (ActStatus)act2.GetComponent(typeof(ActStatus)), typeof(act8))).XP = 2;
+			((act8)Step("openTheStats", act2, typeof(act8))).XP = 2;
 			scene1.SetActive(false);	// asleep until the manager wakes the scene
 			scene2.SetActive(false);
 			var log = (QuestLog)GameObject.Find("_QuestLog").GetComponent(typeof(QuestLog));	// the world map's title and task of acts 1 and 2
@@ -133,15 +133,6 @@ namespace Example
 			cms.playerPrefab = System.Array.ConvertAll(new[] { "Teella", "Krei" }, n => EngineHost.Prefab(n, c => { Character(c); c.AddComponent(typeof(PlayerNetworkInit)); }).transform);
 			go.SetActive(false);
 			return go;
-		}
-
-		static GameObject Trigger(string name, Vector3 at, Vector3 size)
-		{
-			var c = (BoxCollider)new GameObject(name).AddComponent(typeof(BoxCollider));
-			c.isTrigger = true;
-			c.size = size;
-			c.transform.position = at;
-			return c.gameObject;
 		}
 
 		/// <summary>A person the action key talks to (tag NPC, a collider), with the "talk" mark over the head, off.</summary>

@@ -19,7 +19,7 @@ namespace Example
 			GameObject root = new GameObject("_" + ShopLevel);
 			root.transform.position = new Vector3(500, 0, 500);
 			Obj(ShopLevel + "_spawnPoint", 500, 500, true).transform.parent = root.transform;
-			Box("shopDoor", 500, 504, typeof(shopTrig)).transform.parent = root.transform;	// walked into, it takes the player back out
+			Trig<shopTrig>("shopDoor", 500, 504, art: true).transform.parent = root.transform;	// walked into, it takes the player back out
 			Stand("carrotStand", 492, 500, "Carrot", 20, 2).transform.parent = root.transform;
 			Stand("fizzStand", 508, 500, "Ixlenia_Fizz", 200, 1).transform.parent = root.transform;
 		}
@@ -43,22 +43,22 @@ namespace Example
 			Lying("hpotion", 4, -9, 3); Lying("hpotion", 4.5f, -9.5f, 2); Lying("apple", 3.5f, -9.5f, 2); Lying("earCuffL1", 4, -10, 1); Lying("Angry", 4.5f, -10, 3); Lying("dorbera_a0", 3.5f, -10, 1);
 			Lying("armBracerL", 4, -10.5f, 1); Lying("Fizz", 3.5f, -10.5f, 6);	// a bracer beside the ear cuff; potions named as the bar's potion keys (their icons less the "F")
 			Lying("krajules", 12, -9, 150);
-			var bin = (sellTrigger)Box("sellBin", 20, -9, typeof(sellTrigger)).GetComponent(typeof(sellTrigger));
+			var bin = Trig<sellTrigger>("sellBin", 20, -9, art: true);
 			bin.stock = new[] { Prefab("worldinventory/apple"), Prefab("worldinventory/hpotion") };
 			bin.sellPricePerLevel = new[] { 5, 2 };
 			bin.numberFont = new Font();
 			Stand("stand", 28, -9, "mpotion", 30, 2);
 			// the dye pads (x = 36): clothes dropped on the receiver take the colours of those on the sender, and both go into the
 			// level's shared stash (World.cs's sharedChest); red and green clothes lie between them
-			var send = (dyeSenderTrigger)Box("dyeSender", 34.4f, -9, typeof(dyeSenderTrigger)).GetComponent(typeof(dyeSenderTrigger));
-			var take = (dyeRecieverTrigger)Box("dyeReciever", 37.6f, -9, typeof(dyeRecieverTrigger)).GetComponent(typeof(dyeRecieverTrigger));
+			var send = Trig<dyeSenderTrigger>("dyeSender", 34.4f, -9, art: true);
+			var take = Trig<dyeRecieverTrigger>("dyeReciever", 37.6f, -9, art: true);
 			send.dyeReciever = take.gameObject; take.dyeSender = send.gameObject;
 			send.shareTriggerObj = take.shareTriggerObj = GameObject.Find("sharedChest");
 			((CE_SkinRemove)Lying("dorbera_a0", 36, -9.5f, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.red;
 			((CE_SkinRemove)Lying("dorbera_a0", 36, -10, 1).GetComponent(typeof(CE_SkinRemove))).clrs[0] = Color.green;
 
 			// second row (z = -18): the dye vendor, a chest, a paid chest, the shopkeeper; the closet on the other side (x = -8)
-			((dyeVenderTrig)Box("dyeVender", 0, -18, typeof(dyeVenderTrig)).GetComponent(typeof(dyeVenderTrig))).paperDollSpawner = Obj("paperDollSpawner", 0, -20, true);
+			Trig<dyeVenderTrig>("dyeVender", 0, -18, art: true).paperDollSpawner = Obj("paperDollSpawner", 0, -20, true);
 			Chest("chest", 8, -18, new[] { "hpotion", "apple" }, new[] { 2, 1 });
 			((ayasChests)Chest("paidChest", 16, -18, null, null).AddComponent(typeof(ayasChests))).items = new[] { Prefab("worldinventory/mpotion"), Prefab("worldinventory/spotion") };
 			var keeper = (NPC)Obj("shopkeeper", 24, -18, true, typeof(BoxCollider), typeof(NPC)).GetComponent(typeof(NPC));
@@ -85,17 +85,6 @@ namespace Example
 			(c.lid = Obj("lid", x, z, true)).transform.parent = go.transform;
 			c.prefabName = items;
 			c.qty = qty;
-			return go;
-		}
-
-		/// <summary>A trigger box, 2 m, standing on the ground, with its behaviour.</summary>
-		static GameObject Box(string name, float x, float z, System.Type behaviour)
-		{
-			GameObject go = Obj(name, x, z, true, typeof(BoxCollider), behaviour);
-			var box = (BoxCollider)go.collider;
-			box.isTrigger = true;
-			box.size = new Vector3(2, 2, 2);
-			go.transform.position += Vector3.up;
 			return go;
 		}
 

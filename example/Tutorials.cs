@@ -50,10 +50,7 @@ namespace Example
 			var ground = (BoxCollider)new GameObject("ledge").AddComponent(typeof(BoxCollider));	// where lesson 1 is done
 			ground.transform.position = new Vector3(0, 132.5f, 4);
 			ground.size = new Vector3(20, 1, 20);
-			var aSeqTrig = (animSeqTrig)Obj("animSeqTrig", typeof(animSeqTrig), typeof(BoxCollider)).GetComponent(typeof(animSeqTrig));
-			aSeqTrig.collider.isTrigger = true;	// ahead on the ledge: Dorbera's cut-scene, then the wall of fire goes
-			aSeqTrig.transform.position = new Vector3(0, 134, 6);
-			((BoxCollider)aSeqTrig.collider).size = new Vector3(6, 2, 2);
+			var aSeqTrig = Trig<animSeqTrig>("animSeqTrig", new Vector3(0, 134, 6), new Vector3(6, 2, 2), true);	// ahead on the ledge: Dorbera's cut-scene, then the wall of fire goes
 			aSeqTrig.mainCamera = cam;
 			aSeqTrig.trigCam = new GameObject("trigCam");
 			aSeqTrig.hiddingPos = new GameObject("hiddingPos");	// the player waits out of sight while Dorbera plays
@@ -347,10 +344,7 @@ namespace Example
 			t.firstRepeller.transform.position = foot;
 			ground.center = -Vector3.up * 0.5f;
 			ground.size = new Vector3(30, 1, 30);
-			var repeller = (propellerTrig)Obj("repeller", typeof(BoxCollider), typeof(propellerTrig)).GetComponent(typeof(propellerTrig));
-			repeller.collider.isTrigger = true;
-			repeller.transform.position = foot + new Vector3(0, 2.6f, 4);	// above the ground: one jumps into it
-			((BoxCollider)repeller.collider).size = new Vector3(2, 1, 2);
+			var repeller = Trig<propellerTrig>("repeller", foot + new Vector3(0, 2.6f, 4), new Vector3(2, 1, 2), true);	// above the ground: one jumps into it
 			repeller.power = 60;
 			t.seeker = new GameObject("seeker");
 			t.seeker.transform.position = foot + new Vector3(0, 1, 40);

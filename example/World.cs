@@ -192,15 +192,21 @@ namespace Example
 			return t;
 		}
 
-		/// <summary>A trigger box (2 m, or that wide) standing on the ground.</summary>
-		static T Trig<T>(string name, float x, float z, string tag = null, float width = 2) where T : Component
+		/// <summary>A trigger box (2 m, or that wide) standing on the ground at x, z.</summary>
+		static T Trig<T>(string name, float x, float z, string tag = null, float width = 2, bool art = false) where T : Component
 		{
-			GameObject go = Obj(name, x, z, false, typeof(BoxCollider), typeof(T));
-			if (tag != null) go.tag = tag;
-			var box = (BoxCollider)go.GetComponent(typeof(BoxCollider));
+			T t = Trig<T>(name, new Vector3(x, 1, z), new Vector3(width, 2, width), art);
+			if (tag != null) t.tag = tag;
+			return t;
+		}
+
+		/// <summary>A trigger box of that size at a place, with its behaviour (their art filled in if art).</summary>
+		static T Trig<T>(string name, Vector3 at, Vector3 size, bool art = false) where T : Component
+		{
+			GameObject go = Obj(name, null, at, art, typeof(BoxCollider), typeof(T));
+			var box = (BoxCollider)go.collider;
 			box.isTrigger = true;
-			box.size = new Vector3(width, 2, width);
-			go.transform.position += Vector3.up;
+			box.size = size;
 			return (T)go.GetComponent(typeof(T));
 		}
 
