@@ -35,15 +35,15 @@ namespace Example
 			// a vase a metre ahead: struck, it breaks and its shards and rubble, hidden while it stands, lie there
 			var vase = (BreakableFX)Look("vase", new Vector3(0, 0, 1), typeof(activateOnDisable), typeof(BreakableFX));
 			vase.dropItem = false;
-			vase.solid = Under(Look("vaseSolid", new Vector3(0, 0, 1)), vase.gameObject);
+			vase.solid = Under(Look("vaseSolid", new Vector3(0, 0, 1)).gameObject, vase.gameObject);
 			((activateOnDisable)vase.GetComponent(typeof(activateOnDisable))).objs = new[] { Look("shards", new Vector3(0, 0, 1)).gameObject, Look("rubble", new Vector3(0, 0, 1)).gameObject };
 			// far ahead: a tower of the level (layer 11) and grass (a detail, layer 18) that the camera's drawDistance hides, and an
 			// inn whose outside shows within 100 m of the player and its inside within 50
 			Look("farTower", new Vector3(0, 0, 80)).gameObject.layer = 11;
 			Look("grass", new Vector3(-2, 0, 40)).gameObject.layer = 18;
 			GameObject inn = Look("inn", new Vector3(2, 0, 54), typeof(buildingPerformance)).gameObject;
-			Under(Look("inside", new Vector3(2, 0, 54)), inn);
-			Under(Look("outside", new Vector3(2, 0, 54)), inn);
+			Under(Look("inside", new Vector3(2, 0, 54)).gameObject, inn);
+			Under(Look("outside", new Vector3(2, 0, 54)).gameObject, inn);
 			// a barrel the toon shaders take, in its own colour
 			var barrel = (Renderer)Look("barrel", new Vector3(-5, 0, 2), typeof(IxleniaColour), typeof(Toonize)).renderer;
 			barrel.sharedMaterials = System.Array.ConvertAll(new[] { "Diffuse", "Clothing/Cutout/Diffuse", "Clothing/SeeThough/Diffuse", "Bumped Specular" }, n => new Material(Shader.Find(n)));
@@ -111,7 +111,6 @@ namespace Example
 			foreach (System.Type t in components) go.AddComponent(t);
 			return components.Length > 0 ? go.GetComponent(components[components.Length - 1]) : go.transform;
 		}
-		static GameObject Under(Component child, GameObject parent) { child.transform.parent = parent.transform; return child.gameObject; }
 
 		/// <summary>The forest's night: its moon and a street lamp, which the sun's GameTime turns on at dusk, and the night's light.</summary>
 		static void Night()

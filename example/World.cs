@@ -210,6 +210,7 @@ namespace Example
 			return (T)go.GetComponent(typeof(T));
 		}
 
+		/// <summary>The child, put under the parent where it stands.</summary>
 		static GameObject Under(GameObject child, GameObject parent) { child.transform.parent = parent.transform; return child; }
 		static GameObject Off(GameObject go) { go.SetActive(false); return go; }
 		static GameObject Lit(string name, float x, float z)
