@@ -109,7 +109,7 @@ namespace Example
 			drain.turnOnObjs = new[] { Off(Obj("spillway", -32, 12, false)) };
 			// the bridge comes when the two bones lying before it are picked up
 			var bridge = (keyDropObj)Obj("boneGate", 40, 10, false, typeof(keyDropObj)).GetComponent(typeof(keyDropObj));
-			bridge.theKeys = new[] { Item("bone", 40, 3), Item("bone", 40, 4) };
+			bridge.theKeys = new[] { Lying("bone", 40, 3, 1), Lying("bone", 40, 4, 1) };
 			bridge.destroyObject = true; bridge.activateObjs = new[] { Off(Obj("bridge", 40, 12, false)) }; bridge.particleFXs = new[] { Obj("glow", 40, 10, false) };
 			// scene 2 of the story: walking to the pool gives its first act (its mark shows over the pool), which draining the pool
 			// completes; the bridge's gate completes the second
@@ -223,12 +223,6 @@ namespace Example
 		{
 			GameObject go = Obj(name, x, z, false, typeof(BoxCollider), typeof(BreakableFX));
 			((BreakableFX)go.GetComponent(typeof(BreakableFX))).solid = Under(Obj(name + "Solid", x, z, false, typeof(MeshFilter)), go);
-			return go;
-		}
-		static GameObject Item(string name, float x, float z)
-		{
-			var go = (GameObject)Object.Instantiate(Prefab("worldinventory/" + name));
-			go.transform.position = new Vector3(x, 1, z);
 			return go;
 		}
 	}
