@@ -75,15 +75,7 @@ namespace Example
 			mb.battleTheatreName = "BattleTheatre_adobe";
 			mb.levelGroups = new[] { new GameObject("mobGroup") };	// the spawners mobs chooses from, by the player's level
 			mb.levelRange = new[] { 0 };
-			var ais = (AISpawner)Obj("ogreSpawner", mb.levelGroups[0].transform, FightsAt + new Vector3(0, 0, 14), false, typeof(SpawnerAnimation)).AddComponent(typeof(AISpawner));
-			ais.transform.rotation = Quaternion.Euler(0, 180, 0);
-			ais.spawnerTypes = new[] { (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)) };
-			ais.spawnerQty = new[] { 1 };
-			ais.hasNoBody = ais.destroyWhenMT = true;	// no body of its own: gone with its mobs
-			var sa = (SpawnerAnimation)ais.GetComponent(typeof(SpawnerAnimation));
-			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
-			Obj("startPos", ais.transform, Vector3.zero, false);
-			((MouseOverObj)Obj("name", ais.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = "Ogres";
+			AISpawner ais = Spawner("ogreSpawner", mb.levelGroups[0].transform, FightsAt + new Vector3(0, 0, 14), (GameObject)Resources.Load("_netplayers/Ogre", typeof(GameObject)), "Ogres", false);
 			// a band out from the start (no body of its own), whose mob roams the path: four nodes, a ring about its spawner
 			var band = (AISpawner)Obj("bandSpawner", null, BandAt, false).AddComponent(typeof(AISpawner));
 			band.spawnerTypes = ais.spawnerTypes;
@@ -129,6 +121,22 @@ namespace Example
 			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);
 			shrine.spawner = Obj("altar", shrine.transform, new Vector3(0, 0, 2), false);
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
+		}
+
+		/// <summary>A mob spawner under its parent at a place there, facing -z, that sends out one mob of that kind with its
+		/// spawn animation, has no body of its own (gone with its mob), its start place and the name it shows (its art filled in if art).</summary>
+		static AISpawner Spawner(string name, Transform parent, Vector3 local, GameObject mob, string text, bool art)
+		{
+			var ais = (AISpawner)Obj(name, parent, local, art, typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
+			ais.transform.rotation = Quaternion.Euler(0, 180, 0);
+			ais.spawnerTypes = new[] { mob };
+			ais.spawnerQty = new[] { 1 };
+			ais.hasNoBody = ais.destroyWhenMT = true;	// no body of its own: gone with its mobs
+			var sa = (SpawnerAnimation)ais.GetComponent(typeof(SpawnerAnimation));
+			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
+			Obj("startPos", ais.transform, Vector3.zero, false);
+			((MouseOverObj)Obj("name", ais.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
+			return ais;
 		}
 
 		/// <summary>The inn's brawl: the scene's battle theatre trigger (AISpawner.cs:438 leaves a theatre to one in the scene), 10 m

@@ -148,16 +148,8 @@ namespace Example
 		/// (no battle theatre) and is gone with it.</summary>
 		static GameObject LastFight(string name, string text, Vector3 at)
 		{
-			var mobs = (AISpawner)Obj(name, typeof(SpawnerAnimation), typeof(AISpawner)).GetComponent(typeof(AISpawner));
-			mobs.transform.position = at;
-			mobs.transform.rotation = Quaternion.Euler(0, 180, 0);
-			mobs.spawnerTypes = new[] { Prefab("_netplayers/Teella") };
-			mobs.spawnerQty = new[] { 1 };
-			mobs.hasNoBody = mobs.destroyWhenMT = mobs.preSpawn = true;
-			var sa = (SpawnerAnimation)mobs.GetComponent(typeof(SpawnerAnimation));
-			sa.aniIndex = new[] { KWASEngine.KE_ANIMATIONINDEX.KE_attack01 }; sa.aniDurationTime = new[] { 1f };
-			Obj("startPos", mobs.transform, Vector3.zero, false);
-			((MouseOverObj)Obj("name", mobs.transform, Vector3.zero, false, typeof(MouseOverObj)).GetComponent(typeof(MouseOverObj))).mouseOverText[0] = text;
+			AISpawner mobs = Spawner(name, null, at, Prefab("_netplayers/Teella"), text, true);
+			mobs.preSpawn = true;
 			mobs.gameObject.SetActive(false);
 			return mobs.gameObject;
 		}
