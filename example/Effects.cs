@@ -63,11 +63,8 @@ namespace Example
 		/// carried in its hand.</summary>
 		static void LanternBearer()
 		{
-			GameObject go = Obj("lanternBearer", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			go.transform.position = new Vector3(6, 0, -6);
-			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
-			ani.kmfPath = "kmf/"; ani.kmfFile = "lanternBearer"; ani.kafPath = "kaf/"; ani.kafFiles = new[] { "wave" };
-			ani.mntObj = new[] { Obj("lantern", go.transform, new Vector3(0.3f, 1.2f, 0.4f), false, typeof(MeshFilter), typeof(MeshRenderer)) };
+			KWASAni ani = Actor("lanternBearer", null, new Vector3(6, 0, -6), "lanternBearer", new[] { "wave" });
+			ani.mntObj = new[] { Obj("lantern", ani.transform, new Vector3(0.3f, 1.2f, 0.4f), false, typeof(MeshFilter), typeof(MeshRenderer)) };
 			ani.mntName = new[] { "r_hand" };
 		}
 

@@ -118,7 +118,7 @@ namespace Example
 			Trig<damageTrig>("fire", FightsAt + new Vector3(0, 1, -4), new Vector3(2, 2, 2)).damagePercent = 0.4f;	// behind the spawn point: it burns whoever steps in
 			var shrine = (rezShrine)new GameObject("rezShrine").AddComponent(typeof(rezShrine));
 			shrine.transform.position = FightsAt + new Vector3(-8, 0, -6);
-			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero);
+			shrine.castor = Actor("priestess", shrine.transform, Vector3.zero, "priestess", Animations).gameObject;
 			shrine.spawner = Obj("altar", shrine.transform, new Vector3(0, 0, 2), false);
 			shrine.rezSpell = (GameObject)Resources.Load("magic/rez", typeof(GameObject));
 		}
@@ -160,7 +160,7 @@ namespace Example
 		/// Return goes through.</summary>
 		static void Stage(System.Type t, Vector3 at)
 		{
-			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero), teella = Actor("teella", stage.transform, new Vector3(0, 0, 10));
+			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero, "dorbera", Animations).gameObject, teella = Actor("teella", stage.transform, new Vector3(0, 0, 10), "teella", Animations).gameObject;
 			stage.transform.position = at;
 			System.Func<float, GameObject> mark = z => Obj("dest", stage.transform, new Vector3(0, 0, z), false);
 			GameObject sparks = Obj("sparks", stage.transform, Vector3.up, false);
@@ -177,15 +177,8 @@ namespace Example
 			Obj("Camera1", stage.transform, new Vector3(-5, 2, 5), false);
 		}
 
-		/// <summary>A character of a scene animated by KWASAni (its model and animations, loaded behind the key).</summary>
-		static GameObject Actor(string name, Transform parent, Vector3 local)
-		{
-			GameObject go = Obj(name, parent, local, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
-			ani.kmfPath = "kmf/"; ani.kmfFile = name; ani.kafPath = "kaf/";
-			ani.kafFiles = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
-			return go;
-		}
+		/// <summary>Every animation of the engine by name (KE_ANIMATIONINDEX's, less the "KE_"): the showcase's and the shrine's actors have them all.</summary>
+		static readonly string[] Animations = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
 
 		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are
 		/// set, the way out, and its claws.</summary>

@@ -95,11 +95,9 @@ namespace Example
 			var trig = (videoTrigger)Trig<ActStatus>("demoEndTrigger", DemoEndAt, new Vector3(4, 4, 4), true).gameObject.AddComponent(typeof(videoTrigger));	// the quest's last act (scene 3 act 6): the player comes here and the end plays
 			trig.actNum = 6;
 			trig.videoGUITextureObjects = new GameObject[0];
-			GameObject go = Inactive("demoEnd", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni), typeof(DemoEnd));
-			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
-			ani.kmfPath = ani.kafPath = "demoEnd/";
-			ani.kmfFile = "demoEnd";
-			ani.kafFiles = new[] { "wait", "rise", "strike" };
+			GameObject go = Actor("demoEnd", null, Vector3.zero, "demoEnd", new[] { "wait", "rise", "strike" }, "demoEnd/", "demoEnd/").gameObject;
+			Art(go.AddComponent(typeof(DemoEnd)));
+			go.SetActive(false);
 			var end = (DemoEnd)go.GetComponent(typeof(DemoEnd));
 			end.cam = Inactive("endCam", typeof(Camera));
 			end.eyeCam = Inactive("eyeCam", typeof(Camera));

@@ -87,21 +87,23 @@ namespace Example
 			t.aSeqTrig = aSeqTrig;
 		}
 
-		/// <summary>An actor of a cut-scene with those animations.</summary>
-		static KWASAni Actor(string name, Vector3 at, string[] anis)
+		/// <summary>An actor of a scene, animated by KWASAni (loaded behind the key), under its parent at a place there: its model
+		/// (kmfPath + model) and those animations (kafPath + each of anis).</summary>
+		static KWASAni Actor(string name, Transform parent, Vector3 local, string model, string[] anis, string kmfPath = "kmf/", string kafPath = "kaf/")
 		{
-			GameObject go = Obj(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			go.transform.position = at;
+			GameObject go = Obj(name, parent, local, true, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
 			var ani = (KWASAni)go.GetComponent(typeof(KWASAni));
-			ani.kmfPath = ani.kafPath = name + "/";
-			ani.kmfFile = name;
+			ani.kmfPath = kmfPath;
+			ani.kmfFile = model;
+			ani.kafPath = kafPath;
 			ani.kafFiles = anis;
 			return ani;
 		}
 
+		/// <summary>An actor of a cut-scene with that many animations, in its own folder.</summary>
 		static KWASAni Actor(string name, Vector3 at, int animations)
 		{
-			return Actor(name, at, Enumerable.Range(0, animations).Select(i => "ani" + i).ToArray());
+			return Actor(name, null, at, name, Enumerable.Range(0, animations).Select(i => "ani" + i).ToArray(), name + "/", name + "/");
 		}
 
 		/// <summary>A fighter of the scene (a character with its AI), not attacking until the tutorial lets it.</summary>
@@ -243,7 +245,7 @@ namespace Example
 			t.henchie = Prefab("_henchies/Dorbera");	// who joins the player for it
 		}
 
-		static KWASAni[] Actors(string[] names, string[] anis) { return names.Select(n => Actor(n, Vector3.zero, anis)).ToArray(); }
+		static KWASAni[] Actors(string[] names, string[] anis) { return names.Select(n => Actor(n, null, Vector3.zero, n, anis, n + "/", n + "/")).ToArray(); }
 
 		/// <summary>Teella's tutorial, the ending: the heroes meet Teella and her guards; then the ring, facing Dorbera, whom
 		/// the ring heals each step but whose health must outlast one beat of the level-92 player's vampire drain (about 400);

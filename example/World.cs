@@ -124,9 +124,7 @@ namespace Example
 			// the altar's cut scene: the player hides while an actor in his place bows and prays, seen from the scene's camera
 			var cut = Trig<animSeqTrig>("altar", -48, 5);
 			cut.mainCamera = GameObject.Find("Player_Camera"); cut.trigCam = Obj("cutCam", -44, 1, false); cut.trigCam.transform.position += 3 * Vector3.up; cut.hiddingPos = Obj("hideHere", -48, 60, false); cut.offObj = Obj("altarStone", -48, 6, false);
-			cut.sceneActor = Obj("dorberaActor", -48, 40, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASAni));
-			var actor = (KWASAni)cut.sceneActor.GetComponent(typeof(KWASAni));
-			actor.kmfPath = "kmf/"; actor.kmfFile = "dorbera"; actor.kafPath = "kaf/"; actor.kafFiles = new[] { "idle", "bow", "pray" };
+			cut.sceneActor = Actor("dorberaActor", null, new Vector3(-48, 0, 40), "dorbera", new[] { "idle", "bow", "pray" }).gameObject;
 			cut.animNum = new[] { 1, 2 }; cut.animMix = new bool[2]; cut.yieldDuration = new[] { 1f, 1f };
 			// a jewel of the light realm to pick up, the wizard's book (KaRa) that takes the realm from the pack, and the realm's
 			// marker, which goes once the realm is the player's, and the gate it keeps
