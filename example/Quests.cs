@@ -197,7 +197,9 @@ namespace Example
 			Obj("teella", typeof(MeshFilter), typeof(MeshRenderer), typeof(IxleniaAnimate)).transform.position = new Vector3(-2, 0, 4);
 			Obj("teellaCSharp", typeof(MeshFilter), typeof(MeshRenderer), typeof(KWASCSharp)).transform.position = new Vector3(2, 0, 4);
 		}
-		static void Write(string path, System.Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
-		static void Name(BinaryWriter w, string s) { w.Write(s.Length); w.Write(s.ToCharArray()); }
+		/// <summary>Writes a model's or an animation's file (.kmf, .kaf), its folder made if missing.</summary>
+		public static void Write(string path, System.Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
+		/// <summary>A name as the .kmf and .kaf files hold it: its length, then its characters.</summary>
+		public static void Name(BinaryWriter w, string s) { w.Write(s.Length); w.Write(s.ToCharArray()); }
 	}
 }

@@ -3,7 +3,6 @@
 // reached as a player reaches them. The renderer is not rebuilt: a test sees the state it keeps.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -256,29 +255,26 @@ namespace Program.Tests
 			Assert.NotEqual(new Vector3(0.3f, 1.2f, 0.4f), lantern.localPosition);
 		}
 
-		static void Write(string path, Action<BinaryWriter> w) { Directory.CreateDirectory(Path.GetDirectoryName(path)); using (var b = new BinaryWriter(File.Create(path))) w(b); }
-		static void Name(BinaryWriter w, string s) { w.Write(s.Length); w.Write(s.ToCharArray()); }
-
 		[Fact]
 		public void TheManagedReaderSkinsTeellasMeshWithItsRootAnimation()
 		{
 			// the model's files (the art is missing): one bone, one vertex on it a metre out, and a quarter turn of the bone
-			Write("Assets/kmf/ixlenias/teella/teella.kmf", w =>
+			Example.Scenes.Write("Assets/kmf/ixlenias/teella/teella.kmf", w =>
 			{
 				foreach (int i in new[] { 1, 1, 0, 1, 1, 1, 0, -1 }) w.Write(i);	// skin mesh, no material, a name, a node, a mesh; node 0
 				foreach (float f in new[] { 0f, 0, 0, 1, 0, 0, 0 }) w.Write(f);
-				Name(w, "bone");
+				Example.Scenes.Name(w, "bone");
 				foreach (int i in new[] { 0, 1, 0, 1, 1, 1 }) w.Write(i);	// no primitives, 1 vertex, no indices, 1 node, 1 weight, 1 transform
 				foreach (float f in new[] { 1f, 0, 0, 1, 0, 0, 0, 0 }) w.Write(f);	// vertex, normal, uv
 				for (int i = 0; i < 16; i++) w.Write(i % 5 == 0 ? 1f : 0);
 				w.Write(0); w.Write(0); w.Write(0); w.Write(1f);	// node 0; bone 0, vertex 0, weight 1
 			});
-			Write("Assets/kmf/ixlenias/animations/female/root.kaf", w =>
+			Example.Scenes.Write("Assets/kmf/ixlenias/animations/female/root.kaf", w =>
 			{
 				foreach (int i in new[] { 1, 1, 1, 2, 0, 0, 0, 0 }) w.Write(i);
-				Name(w, "bone");
+				Example.Scenes.Name(w, "bone");
 				foreach (short q in new short[] { 0, 0, 0, 32767, 0, 23170, 0, 23170 }) w.Write(q);	// still, then a quarter turn
-				Name(w, "a"); w.Write(0u); w.Write(2); w.Write(0.1f); w.Write(0); w.Write(0); w.Write(0);
+				Example.Scenes.Name(w, "a"); w.Write(0u); w.Write(2); w.Write(0.1f); w.Write(0); w.Write(0); w.Write(0);
 				w.Write(true); w.Write(false); w.Write(false);
 			});
 			int log = EngineHost.LogCount;
