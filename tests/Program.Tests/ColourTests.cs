@@ -3,9 +3,7 @@
 // the code reads it (textures/<mtype>/masks/…) in its own working folder.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -16,26 +14,13 @@ namespace Program.Tests
 		// a grey PNG, w x h, top row first
 		static void Png(string path, int w, int h, Func<int, int, byte> grey)
 		{
-			var z = new MemoryStream();
-			using (var d = new ZLibStream(z, CompressionLevel.Fastest, true))
-				for (int y = 0; y < h; y++) { d.WriteByte(0); for (int x = 0; x < w; x++) d.WriteByte(grey(x, y)); }
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			Chunk(png, "IHDR", Be(w).Concat(Be(h)).Concat(new byte[] { 8, 0, 0, 0, 0 }).ToArray());
-			Chunk(png, "IDAT", z.ToArray());
-			Chunk(png, "IEND", new byte[0]);
+			var tex = new Texture2D(w, h);
+			var px = new Color[w * h];
+			for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) { float g = grey(x, y) / 255f; px[(h - 1 - y) * w + x] = new Color(g, g, g, 1); }	// the texture's rows from the bottom
+			tex.SetPixels(px);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path, png.ToArray());
+			File.WriteAllBytes(path, tex.EncodeToPNG());
 		}
-		static byte[] Be(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
-		static void Chunk(Stream s, string type, byte[] data)
-		{
-			byte[] t = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			uint c = ~0u;
-			foreach (byte b in t) { c ^= b; for (int k = 0; k < 8; k++) c = (c >> 1) ^ (0xEDB88320u & (uint)-(int)(c & 1)); }
-			s.Write(Be(data.Length)); s.Write(t); s.Write(Be((int)~c));
-		}
-
 
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()
