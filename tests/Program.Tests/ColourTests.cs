@@ -27,10 +27,7 @@ namespace Program.Tests
 		{
 			foreach (string lm in new[] { "180", "night" }) Png("textures/forest/lm" + lm + ".png", 2, 2, (x, y) => (byte)(lm == "night" ? 64 : 128));
 			IntoStory();
-			Do("press R");	// out through the house's door to the forest, whose terrain the hour lights
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();	// out of the house to the forest, whose terrain the hour lights
 			Terrain terrain = (Terrain)GameObject.Find("Terrain").GetComponent(typeof(Terrain));
 			Assert.True(Until(() => Ks.timeOfDay >= 181, 20));	// dusk; a degree a second
 			Do("wait 0.5");
@@ -113,8 +110,8 @@ namespace Program.Tests
 		{
 			DorberaMasks();
 			ToTitle();
-			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
-			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
+			NewIxlenia();
+			Do("move 192 730", "click 192 730", "click start", "wait 1.5");
 			GameObject model = Ks.getCurrentIxlenia(0);
 			Do("click 725 180", "wait 0.2");	// the skin (selected first): the palette's first colour
 			Columns(model, Skin, "X...");
@@ -128,12 +125,7 @@ namespace Program.Tests
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
 			DorberaMasks();
-			ToTitle();
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
-			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
-			GameObject player = GameObject.FindWithTag("Player");
-			EngineHost.Send(player, "loadMesh", null);	// its mesh, as KWASAnimate loads it once the key has come (GameTest.IntoStory)
+			GameObject player = IntoStory();
 			Vector3 vendor = GameObject.Find("dyeVender").transform.position;	// behind the spawn (example/Shops.cs)
 			WalkTo(vendor, 0.5f);	// into the vendor's booth
 			Do("wait 1.5", "click 725 180", "wait 0.2");	// the skin: the palette's first colour

@@ -232,10 +232,7 @@ namespace Program.Tests
 		void ToForest()
 		{
 			InStory();
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();
 		}
 
 		[Fact]

@@ -63,22 +63,35 @@ namespace Program.Tests
 		}
 
 		/// <summary>From the start into story mode, behind the licence: the title screen (English), the select model the
-		/// key would show (spawnTemp), Play, Story Mode; the first level with the player, its name answered and its mesh
-		/// loaded as KWASAnimate does once the key has come; at the named spawn point of the level when one is given.</summary>
-		protected GameObject IntoStory(string spawn = null)
+		/// key would show (SelectModel), Play, Story Mode; the first level with the player, its name answered (unless left to
+		/// the test: named false) and its mesh loaded as KWASAnimate does once the key has come; at the named spawn point of
+		/// the level when one is given.</summary>
+		protected GameObject IntoStory(string spawn = null, bool named = true)
 		{
 			ToTitle();
-			var ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			ks.spawnTemp(0, s.position, s.rotation);
-			if (spawn != null) ks.spawnPoint = spawn;
+			SelectModel();
+			if (spawn != null) Ks.spawnPoint = spawn;
 			Do("move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
 			GameObject player = null;
 			for (int i = 0; i < 60 && !(player = GameObject.FindWithTag("Player")); i++) Do("frames 1");
-			if (Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
+			if (named && Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
 			EngineHost.Send(player, "loadMesh", null);
 			Do("frames 2");
 			return player;
+		}
+
+		/// <summary>The chosen character's model, as the select screen shows it once the key is there (spawnTemp).</summary>
+		protected static GameObject SelectModel()
+		{
+			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
+			return Ks.spawnTemp(0, s.position, s.rotation);
+		}
+
+		/// <summary>The title's New Ixlenia, whose button waits for the select model the key would show: the character creation.</summary>
+		protected void NewIxlenia()
+		{
+			SelectModel();
+			Do("move newIxlenia", "frames 1", "click newIxlenia_over", "frames 2");
 		}
 
 		/// <summary>Behind the licence, the developers' title (without its Play art) lists the levels: "_AnimDev", where the C# readers load Teella.</summary>
@@ -95,6 +108,8 @@ namespace Program.Tests
 
 		protected static IxleniaSelect Ks { get { return (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect)); } }
 		protected static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+		/// <summary>What is saved: the save database (characters, stats, inventory, story progress).</summary>
+		protected static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
 
 		/// <summary>The spells dragged from the powers window (opened from the HUD's icon) onto the action bar's F1, F2 …, as a player does.</summary>
 		protected void ToBar(params spells.KE_SPELLS[] spells)
@@ -164,6 +179,18 @@ namespace Program.Tests
 			EngineHost.Send(Player, "loadMesh", null);
 			Do("frames 2");
 			return Player;
+		}
+
+		/// <summary>Through the door ahead of the spawn point (the house's and the forest's, example/World.cs), running: the other
+		/// level, its loading image drawn on the way when one is named.</summary>
+		protected void ThroughTheDoor(string loading = null)
+		{
+			Do("press R");
+			WalkTo(0, 4);
+			Do("press Tab");
+			if (loading != null) Assert.True(Until(() => Drawn(loading), 1));
+			Do("wait 1");
+			Arrive();
 		}
 
 		/// <summary>Walks the player (facing +z, as at a spawn point) with the movement keys as a player does: sideways (D, A) to x,

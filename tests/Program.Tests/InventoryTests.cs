@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -11,8 +10,6 @@ namespace Program.Tests
 	// open in the middle of the screen; the inventory's grid of 64-pixel cells starts at 384, 192.
 	public class InventoryTests : GameTest
 	{
-		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
-
 		void Drag(string from, string to) { Do("move " + from, "hold Mouse0", "frames 1", "move " + to, "frames 1", "release Mouse0", "frames 1"); }
 
 		// The top window in the middle, dragged by its title bar to the left side; a click in a window gives it the focus.

@@ -14,8 +14,7 @@ namespace Program.Tests
 		void PlayChoices()
 		{
 			ToTitle();
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
+			SelectModel();
 			Do("frames 2");
 			if (Drawn("Name:")) Do("click Yes");	// a character without a name is asked for one
 			Do("move 666 210", "click 666 210", "frames 2");
@@ -56,12 +55,7 @@ namespace Program.Tests
 		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
 		{
 			IntoStory();
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab");	// the door ahead
-			Assert.True(Until(() => Drawn("forestDoorImage"), 1));	// its loading image
-			Do("wait 1");
-			Arrive();
+			ThroughTheDoor("forestDoorImage");	// the door ahead, its loading image on the way
 			AtSpawnPoint("forest", "forestSpawn");
 			Do("press R");
 			WalkTo(8, 5);	// into the level trigger
@@ -73,10 +67,7 @@ namespace Program.Tests
 			Do("wait 1");
 			Arrive();
 			AtSpawnPoint("forest", "forestSpawn");
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();
 			AtSpawnPoint("adobe_inside", "adobeSpawn");
 		}
 	
@@ -177,8 +168,7 @@ namespace Program.Tests
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			BehindTheLicence(Game);
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
+			SelectModel();
 			Do("move 666 210", "click 666 210", "frames 2");
 			Assert.True(Drawn("Story Mode"));
 		}

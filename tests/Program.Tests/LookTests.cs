@@ -136,10 +136,7 @@ namespace Program.Tests
 			Assert.True(inside.light.enabled);	// it is eleven
 			Assert.Same(inside.daySkyBox, RenderSettings.skybox);
 
-			Do("press R");	// out through the house's door, running
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();	// out of the house, running
 			Do("press R");
 			Assert.Equal("forest", Application.loadedLevelName);
 			var day = (GameTime)Find("Directional Sun Light").GetComponent(typeof(GameTime));

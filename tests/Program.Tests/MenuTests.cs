@@ -11,13 +11,6 @@ namespace Program.Tests
 
 		/// <summary>From the patcher to the title screen, English chosen.</summary>
 
-		/// <summary>The saved character's model, as the select screen shows it once the key is there.</summary>
-		static void SelectModel()
-		{
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-		}
-
 		[Fact]
 		public void PlayOffersTheGameTypesAndCancelClosesThem()
 		{

@@ -17,8 +17,6 @@ namespace Program.Tests
 		/// <summary>Story mode from the start, behind the key (GameTest.IntoStory), in the first level.</summary>
 		void InStory() { IntoStory(); Do("wait 1"); }
 
-		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
-
 		[Fact]
 		public void AShopkeeperTakesThePlayerIntoTheShopWhoseStandsSellWhatHisGoldPaysForAndTheShopsDoorBringsHimBack()
 		{

@@ -27,14 +27,6 @@ namespace Program.Tests
 			return again;
 		}
 
-		// New Ixlenia, whose button waits for the select model the key would show.
-		void NewIxlenia()
-		{
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Do("move newIxlenia", "frames 1", "click newIxlenia_over", "frames 2");
-		}
-
 		// New Ixlenia: Krei, the first skin colour, Save.
 		void CreateKrei()
 		{
@@ -66,8 +58,7 @@ namespace Program.Tests
 
 			Host again = Restart();
 			Assert.True(Drawn("2 / 2"));
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			GameObject krei = Ks.spawnTemp(0, s.position, s.rotation);	// the model, as the key would show it
+			GameObject krei = SelectModel();	// the model, as the key would show it
 			Run(again, "wait 1");
 			Assert.Equal("Krei(Clone)", krei.name);
 			Assert.True(Shows(krei, second));	// the colour chosen, kept
@@ -91,8 +82,7 @@ namespace Program.Tests
 			Do("click next");
 			Assert.True(Drawn("2 / 2"));
 			Do("click prev");
-			Transform sp = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, sp.position, sp.rotation);	// the model, as the key would show it
+			SelectModel();	// the model, as the key would show it
 			Do("frames 1", "click delete", "frames 2");
 			Assert.True(Drawn("Do you wish to delete this ixlenia?"));
 			Do("click Yes", "frames 1");	// the first deleted: the next one is chosen
@@ -148,30 +138,20 @@ namespace Program.Tests
 			Assert.True(Drawn("Möchten Sie beendigen?"));
 		}
 
-		// Story mode from the start screen, with the model the select screen shows once the key has come.
-		static void Story(Host h)
-		{
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
-			Run(h, "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.1");
-			for (int i = 0; i < 60 && !GameObject.FindWithTag("Player"); i++) Run(h, "frames 1");
-		}
-
 		[Fact]
 		public void TheWorldAsksANewCharactersNameOnceAndKeepsIt()
 		{
-			ToStartScreen();
-			Story(Game);
+			IntoStory(named: false);
 			Do("wait 1.5");
 			Assert.True(Drawn("Name:"));
 			Do("type Mira", "click Yes", "frames 2");
 			Assert.False(Drawn("Name:"));
 
-			Host again = Restart();
-			Story(again);
-			Run(again, "wait 1.5");
+			RunAgain();
+			IntoStory(named: false);
+			Do("wait 1.5");
 			Assert.False(Drawn("Name:"));
-			Run(again, "press C", "frames 2");
+			Do("press C", "frames 2");
 			Assert.True(Drawn("Name: DorberaMira"));
 		}
 

@@ -10,10 +10,7 @@ namespace Program.Tests
 		public void AStrikeBreaksTheBouldersBeforeTheForestsPoolOnlyWithinItsReach()
 		{
 			IntoStory();
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");	// through the door to the forest
-			Arrive();
+			ThroughTheDoor();	// to the forest
 			WalkTo(-32, 6);	// the two boulders a step beyond the strike's reach (1.5 m)
 			GameObject b1 = GameObject.Find("boulder1"), b2 = GameObject.Find("boulder2");
 			Do("wait 1", "press F");

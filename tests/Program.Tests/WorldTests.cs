@@ -56,7 +56,7 @@ namespace Program.Tests
 			Do("release W", "frames 1");
 			return now - before;
 		}
-		void ToForest() { Do("press R"); WalkTo(0, 4); Do("press Tab", "wait 1"); Arrive(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// through the house's door, then running
+		void ToForest() { ThroughTheDoor(); Do("press R"); Assert.Equal("forest", Application.loadedLevelName); }	// through the house's door, then running
 
 		[Fact]
 		public void InTheForestTheCliffEdgeFireSpringAndPropellerActOnThePlayerWhoWalksIn()
