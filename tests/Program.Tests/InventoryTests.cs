@@ -135,7 +135,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
+		public void AnItemPutOnTheActionBarIsUsedWithItsKeyAndIsOnItNextRun()
 		{
 			IntoStory();
 			Pile();	// with a skribe, Angry: its buff raises the armour class; apples, and potions the bar takes
@@ -160,6 +160,11 @@ namespace Program.Tests
 			Assert.Equal(new Rect(888, 674, 64, 64), At("x5"));
 			Assert.Contains("inv\t1\tapple\t1\t", Saved);
 			Assert.Contains("inv\t1\tFizz\t5\t", Saved);
+			Do("press I", "frames 2");	// the inventory closed: the bar is saved
+			RunAgain();
+			IntoStory();
+			Assert.Equal(new Rect(74, 674, 64, 64), At("Angry"));	// still on key 5, with what is left
+			Assert.Equal(new Rect(74, 674, 64, 64), At("x2"));
 		}
 
 		[Fact]

@@ -62,19 +62,6 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AnItemPutOnTheActionBarIsOnItNextRun()
-		{
-			IntoStory();
-			Pile();	// with a skribe, Angry, three of it
-			Do("press I", "frames 2", "move 608 224", "hold Mouse0", "frames 1", "move 106 706", "frames 1", "release Mouse0", "frames 1", "press I", "move 800 400", "frames 2");	// onto the bar's key 5; the inventory closed
-			Assert.True(OnKey5("Angry") && OnKey5("x3"));
-			RunAgain();
-			IntoStory();
-			Assert.True(OnKey5("Angry") && OnKey5("x3"));
-		}
-		static bool OnKey5(string textOrTexture) { return EngineHost.GUIRecord.Any(e => (e.Text == textOrTexture || e.Texture == textOrTexture) && e.Rect.Equals(new Rect(74, 674, 64, 64))); }
-
-		[Fact]
 		public void TheGameBoardOffersTheGamesToPlayAloneSinceNoServerAnswers()
 		{
 			IntoStory();
