@@ -24,22 +24,6 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AGateOnceWalkedThroughIsKeptAndNextRunTheBasePortalLeadsToIt()
-		{
-			IntoStory();
-			Do("press R", "wait 1");
-			Assert.False(((portal)GameObject.Find("forestGate").GetComponent(typeof(portal))).portal_On.activeSelf);
-			WalkTo(48, 6);
-			Do("wait 1");
-			Assert.Equal("forest", Application.loadedLevelName);
-			RunAgain();
-			IntoStory();	// on in the forest
-			Do("wait 1.1");
-			Assert.Equal("forest", Application.loadedLevelName);
-			Assert.True(((portal)GameObject.Find("basePortal").GetComponent(typeof(portal))).portal_On.activeSelf);	// the gate is kept: the base portal leads to it
-		}
-
-		[Fact]
 		public void ReadingATomePageGivesXPOnceAndLevelsUpAndIsRememberedNextRun()
 		{
 			IntoStory();

@@ -261,7 +261,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheGateOpensWhenWalkedThroughTheBasePortalLeadsBackToItAndThePortKeyTakesThePlayerToTheCove()
+		public void TheGateOpensWhenWalkedThroughIsKeptAndNextRunTheBasePortalLeadsBackToItAndThePortKeyTakesThePlayerToTheCove()
 		{
 			InLevel();
 			Do("press R");
@@ -273,8 +273,11 @@ namespace Program.Tests
 			Arrive();
 			Assert.Equal("forest", Application.loadedLevelName);
 			Near(Find("forestSpawn"));
+			RunAgain();
+			InLevel();	// on in the forest
+			Assert.Equal("forest", Application.loadedLevelName);
 			Do("press R", "wait 1");
-			Assert.True(((portal)Find("basePortal").GetComponent(typeof(portal))).portal_On.activeSelf);	// a gate to go back to
+			Assert.True(((portal)Find("basePortal").GetComponent(typeof(portal))).portal_On.activeSelf);	// the gate is kept: a gate to go back to
 			WalkTo(-8, 6);
 			Do("wait 1");
 			Arrive();
