@@ -71,15 +71,16 @@ namespace Program.Tests
 			AtSpawnPoint("adobe_inside", "adobeSpawn");
 		}
 	
-		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), weapon drawn before the
-		// opponent comes.
-		void ToBattleZone()
+		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), what the round's start
+		// shows checked when asked, weapon drawn before the opponent comes.
+		void ToBattleZone(Action roundStart = null)
 		{
 			Do("click 928 672");
 			for (int i = 0; i < 200 && Application.loadedLevelName != "battleZone"; i++) Do("frames 1");
 			Do("frames 2");
 			EngineHost.Send(Player, "loadMesh", null);
 			Live(0.1f);
+			if (roundStart != null) roundStart();
 			Do("press F");	// the weapon drawn
 			Live(1.5f);
 		}
@@ -94,14 +95,27 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ArcadeLeadsThroughBattleChooseToAZoneWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
+		public void ArcadeLeadsThroughBattleChooseToAZoneWhoseMusicAnnouncesTheRoundAndStartsAgainWhenItEndsWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
 		{
 			PlayChoices();
 			Do("click Arcade Mode", "frames 2");
 			Assert.Equal("battleChoose", Application.loadedLevelName);
 			Assert.True(Drawn("opponents"));
-			ToBattleZone();
+			AudioSource music = null;
+			ToBattleZone(() =>
+			{
+				Live(0.4f);
+				music = GameObject.Find("battleZoneMusic").audio;
+				Assert.True(Drawn("rounds0"));
+				Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
+				Assert.StartsWith("battleMusics", music.clip.name);
+				Assert.True(music.isPlaying);
+			});
 			Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
+			Live(1.5f);
+			Assert.False(Drawn("rounds0"));
+			Assert.False(music.isPlaying);	// the clip has ended
+			Assert.True(Until(() => music.isPlaying, 16));	// and starts again
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
 			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
 			GameObject foe = Opponent();

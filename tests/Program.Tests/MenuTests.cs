@@ -1,5 +1,5 @@
 // The menus and screens around the game: the title screen's Play and Tutorial, the tutorial, the demo's menu and end
-// screen, the intro cut-scenes, the dialog window, tomes, the battle-zone music and the online account screens.
+// screen, the intro cut-scenes, the dialog window, tomes and the online account screens.
 // Outside demo mode the models wait for the KMF key (never granted): tests of what lies behind it begin behind it.
 using UnityEngine;
 using Xunit;
@@ -133,31 +133,6 @@ namespace Program.Tests
 			Rect page = EngineHost.FindControl("page").Rect;
 			Do("click " + (int)(page.xMax - 3) + " " + (int)(page.y + 4), "frames 1");	// its close button, at the page's top right
 			Assert.False(Drawn("page"));
-		}
-
-		[Fact]
-		public void TheBattleZoneMusicAnnouncesTheRoundAndStartsAgainWhenItEnds()
-		{
-			ToTitle();
-			SelectModel();
-			Do("frames 2");
-			if (Drawn("Name:")) Do("click Yes");	// a new character is asked its name once
-			Do("move 666 210", "click 666 210", "frames 2", "click Arcade Mode", "frames 2", "click 928 672");	// battleChoose's Play
-			Until(() => Application.loadedLevelName == "battleZone", 10);
-			AudioSource music = GameObject.Find("battleZoneMusic").audio;
-			Until(() => Player, 5);
-			Do("frames 2");
-			EngineHost.Send(Player, "loadMesh", null);	// what the key lets run
-			Do("wait 0.5");
-			Assert.True(Drawn("rounds0"));
-			Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
-			Assert.StartsWith("battleMusics", music.clip.name);
-			Assert.True(music.isPlaying);
-			Do("wait 3");
-			Assert.False(Drawn("rounds0"));
-			Assert.False(music.isPlaying);	// the clip has ended
-			Until(() => music.isPlaying, 16);
-			Assert.True(music.isPlaying);	// and starts again
 		}
 
 		[Fact]
