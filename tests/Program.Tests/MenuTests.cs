@@ -1,5 +1,5 @@
 // The menus and screens around the game: the title screen's Play and Tutorial, the tutorial, the demo's menu and end
-// screen, the intro cut-scenes, the dialog window, tomes and the online account screens.
+// screen, the intro cut-scenes, the dialog window and the online account screens.
 // Outside demo mode the models wait for the KMF key (never granted): tests of what lies behind it begin behind it.
 using UnityEngine;
 using Xunit;
@@ -116,23 +116,6 @@ namespace Program.Tests
 			Until(() => Drawn("burdenText"), 20);
 			Assert.True(EngineHost.FindControl("burdenText").Rect.width > 0);	// the fourth page's text
 			Assert.True(Until(() => Application.loadedLevelName == "StartScreen", 10));
-		}
-
-		[Fact]
-		public void ATomeClickedShowsItsPageAndIsKeptAsRead()
-		{
-			IntoStory();
-			GameObject tome = GameObject.Find("tome_page1");	// a pedestal: its name gives the page
-			WalkTo(tome.transform.position, 3);
-			Do("wait 1");	// the camera swings round behind him
-			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(tome.transform.position);
-			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
-			Do("move " + at, "wait 0.3", "click " + at, "frames 1");
-			Assert.True(Drawn("page"));
-			Assert.True(Ks.tomeHasBeenRead(0, 1));
-			Rect page = EngineHost.FindControl("page").Rect;
-			Do("click " + (int)(page.xMax - 3) + " " + (int)(page.y + 4), "frames 1");	// its close button, at the page's top right
-			Assert.False(Drawn("page"));
 		}
 
 		[Fact]

@@ -24,14 +24,29 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ReadingATomePageGivesXPOnceAndLevelsUpAndIsRememberedNextRun()
+		public void ATomePageClickedIsShownGivesXPOnceForLevelsWhoseBuildPointsTheStatsWindowSpendsAndIsRememberedNextRun()
 		{
 			IntoStory();
-			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
+			GameObject tome = GameObject.Find("tome_page1");	// a pedestal: its name gives the page
+			WalkTo(tome.transform.position, 3);
 			Assert.Equal(1, Ks.getLevel(0));
-			Do("press Tab", "frames 2");
+			Do("wait 1");	// the camera swings round behind him
+			Vector3 s = GameObject.Find("Player_Camera").camera.WorldToScreenPoint(tome.transform.position);
+			string at = (int)s.x + " " + (int)(UnityEngine.Screen.height - s.y);
+			Do("move " + at, "wait 0.3", "click " + at, "frames 1");
+			Assert.True(Drawn("page"));
+			Assert.True(Ks.tomeHasBeenRead(0, 1));
 			Assert.Equal(8, Ks.getLevel(0));	// 100 XP for a page read at level 1: 3, 6 … 21 to the levels, 16 of 24 toward the next
 			Assert.True(Drawn("leaves4") && !Drawn("leaves5"));	// the HUD's level leaves: 5 of 8
+			Rect page = EngineHost.FindControl("page").Rect;
+			Do("click " + (int)(page.xMax - 3) + " " + (int)(page.y + 4), "frames 1");	// its close button, at the page's top right
+			Assert.False(Drawn("page"));
+			Do("press C", "frames 2");	// the stats window
+			Assert.Equal("8", NextText("Level:"));
+			Assert.Equal(" 21", NextText("Build Points:"));
+			Do("click 436 428", "click save", "frames 1");	// + on strength, Save
+			Assert.Equal(" 20", NextText("Build Points:"));
+			Assert.Equal(" 11", NextText("statsImages4"));
 			int seen = EngineHost.LogCount;
 			RunAgain();
 			IntoStory();
@@ -40,9 +55,17 @@ namespace Program.Tests
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			int xp = Ks.getCurrentXP(0);
 			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
-			Do("press Tab", "frames 2");
+			Do("press Tab", "frames 2");	// read again, with the action key
 			Assert.Equal(xp, Ks.getCurrentXP(0));	// the page was read before: no XP again
 			Assert.Equal(8, Ks.getLevel(0));
+		}
+
+		// the text drawn right after the control with that text (a label's value)
+		static string NextText(string label)
+		{
+			var r = EngineHost.GUIRecord;
+			for (int i = 0; i + 1 < r.Count; i++) if (r[i].Text == label || r[i].Texture == label) return r[i + 1].Text;
+			return null;
 		}
 
 		[Fact]

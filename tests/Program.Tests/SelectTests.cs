@@ -154,27 +154,5 @@ namespace Program.Tests
 			Do("press C", "frames 2");
 			Assert.True(Drawn("Name: DorberaMira"));
 		}
-
-		[Fact]
-		public void LevelsGiveBuildPointsThatTheStatsWindowSpends()
-		{
-			IntoStory();
-			WalkTo(GameObject.Find("tome_page1").transform.position, 3);
-			Do("press Tab", "frames 2");	// a tome page read: its XP is enough for level 8
-			Do("press C", "frames 2");
-			Assert.Equal("8", NextText("Level:"));
-			Assert.Equal(" 21", NextText("Build Points:"));
-			Do("click 436 428", "click save", "frames 1");	// + on strength, Save
-			Assert.Equal(" 20", NextText("Build Points:"));
-			Assert.Equal(" 11", NextText("statsImages4"));
-		}
-
-		// the text drawn right after the control with that text (a label's value)
-		static string NextText(string label)
-		{
-			var r = EngineHost.GUIRecord;
-			for (int i = 0; i + 1 < r.Count; i++) if (r[i].Text == label || r[i].Texture == label) return r[i + 1].Text;
-			return null;
-		}
 	}
 }
