@@ -3,9 +3,7 @@
 // the code reads it (textures/<mtype>/masks/…) in its own working folder.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -16,36 +14,20 @@ namespace Program.Tests
 		// a grey PNG, w x h, top row first
 		static void Png(string path, int w, int h, Func<int, int, byte> grey)
 		{
-			var z = new MemoryStream();
-			using (var d = new ZLibStream(z, CompressionLevel.Fastest, true))
-				for (int y = 0; y < h; y++) { d.WriteByte(0); for (int x = 0; x < w; x++) d.WriteByte(grey(x, y)); }
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			Chunk(png, "IHDR", Be(w).Concat(Be(h)).Concat(new byte[] { 8, 0, 0, 0, 0 }).ToArray());
-			Chunk(png, "IDAT", z.ToArray());
-			Chunk(png, "IEND", new byte[0]);
+			var tex = new Texture2D(w, h);
+			var px = new Color[w * h];
+			for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) { float g = grey(x, y) / 255f; px[(h - 1 - y) * w + x] = new Color(g, g, g, 1); }	// the texture's rows from the bottom
+			tex.SetPixels(px);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path, png.ToArray());
+			File.WriteAllBytes(path, tex.EncodeToPNG());
 		}
-		static byte[] Be(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
-		static void Chunk(Stream s, string type, byte[] data)
-		{
-			byte[] t = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			uint c = ~0u;
-			foreach (byte b in t) { c ^= b; for (int k = 0; k < 8; k++) c = (c >> 1) ^ (0xEDB88320u & (uint)-(int)(c & 1)); }
-			s.Write(Be(data.Length)); s.Write(t); s.Write(Be((int)~c));
-		}
-
 
 		[Fact]
 		public void TheTerrainsLightMapFollowsTheHour()
 		{
 			foreach (string lm in new[] { "180", "night" }) Png("textures/forest/lm" + lm + ".png", 2, 2, (x, y) => (byte)(lm == "night" ? 64 : 128));
 			IntoStory();
-			Do("press R");	// out through the house's door to the forest, whose terrain the hour lights
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();	// out of the house to the forest, whose terrain the hour lights
 			Terrain terrain = (Terrain)GameObject.Find("Terrain").GetComponent(typeof(Terrain));
 			Assert.True(Until(() => Ks.timeOfDay >= 181, 20));	// dusk; a degree a second
 			Do("wait 0.5");
@@ -128,8 +110,8 @@ namespace Program.Tests
 		{
 			DorberaMasks();
 			ToTitle();
-			Ks.newGame();	// the New Ixlenia button, which waits for the model behind the key
-			Do("frames 2", "move 192 730", "click 192 730", "click start", "wait 1.5");
+			NewIxlenia();
+			Do("move 192 730", "click 192 730", "click start", "wait 1.5");
 			GameObject model = Ks.getCurrentIxlenia(0);
 			Do("click 725 180", "wait 0.2");	// the skin (selected first): the palette's first colour
 			Columns(model, Skin, "X...");
@@ -143,12 +125,7 @@ namespace Program.Tests
 		public void TheDyeVendorRecoloursThePlayerAndAWornPartAndSavesIt()
 		{
 			DorberaMasks();
-			ToTitle();
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);	// the character, as the select screen shows it once the key has come
-			Do("frames 2", "click Yes", "move 666 210", "click 666 210", "frames 2", "click Story Mode", "wait 1.5");
-			GameObject player = GameObject.FindWithTag("Player");
-			EngineHost.Send(player, "loadMesh", null);	// its mesh, as KWASAnimate loads it once the key has come (GameTest.IntoStory)
+			GameObject player = IntoStory();
 			Vector3 vendor = GameObject.Find("dyeVender").transform.position;	// behind the spawn (example/Shops.cs)
 			WalkTo(vendor, 0.5f);	// into the vendor's booth
 			Do("wait 1.5", "click 725 180", "wait 0.2");	// the skin: the palette's first colour

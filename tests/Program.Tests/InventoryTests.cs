@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -11,8 +10,6 @@ namespace Program.Tests
 	// open in the middle of the screen; the inventory's grid of 64-pixel cells starts at 384, 192.
 	public class InventoryTests : GameTest
 	{
-		static string Saved { get { return File.ReadAllText("ixlenias.kdf"); } }
-
 		void Drag(string from, string to) { Do("move " + from, "hold Mouse0", "frames 1", "move " + to, "frames 1", "release Mouse0", "frames 1"); }
 
 		// The top window in the middle, dragged by its title bar to the left side; a click in a window gives it the focus.
@@ -138,7 +135,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AnItemPutOnTheActionBarIsUsedWithItsKey()
+		public void AnItemPutOnTheActionBarIsUsedWithItsKeyAndIsOnItNextRun()
 		{
 			IntoStory();
 			Pile();	// with a skribe, Angry: its buff raises the armour class; apples, and potions the bar takes
@@ -163,6 +160,11 @@ namespace Program.Tests
 			Assert.Equal(new Rect(888, 674, 64, 64), At("x5"));
 			Assert.Contains("inv\t1\tapple\t1\t", Saved);
 			Assert.Contains("inv\t1\tFizz\t5\t", Saved);
+			Do("press I", "frames 2");	// the inventory closed: the bar is saved
+			RunAgain();
+			IntoStory();
+			Assert.Equal(new Rect(74, 674, 64, 64), At("Angry"));	// still on key 5, with what is left
+			Assert.Equal(new Rect(74, 674, 64, 64), At("x2"));
 		}
 
 		[Fact]

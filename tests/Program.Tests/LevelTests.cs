@@ -14,8 +14,7 @@ namespace Program.Tests
 		void PlayChoices()
 		{
 			ToTitle();
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
+			SelectModel();
 			Do("frames 2");
 			if (Drawn("Name:")) Do("click Yes");	// a character without a name is asked for one
 			Do("move 666 210", "click 666 210", "frames 2");
@@ -56,12 +55,7 @@ namespace Program.Tests
 		public void ADoorAndALevelTriggerLeadToTheOtherLevelsSpawnPoint()
 		{
 			IntoStory();
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab");	// the door ahead
-			Assert.True(Until(() => Drawn("forestDoorImage"), 1));	// its loading image
-			Do("wait 1");
-			Arrive();
+			ThroughTheDoor("forestDoorImage");	// the door ahead, its loading image on the way
 			AtSpawnPoint("forest", "forestSpawn");
 			Do("press R");
 			WalkTo(8, 5);	// into the level trigger
@@ -73,22 +67,20 @@ namespace Program.Tests
 			Do("wait 1");
 			Arrive();
 			AtSpawnPoint("forest", "forestSpawn");
-			Do("press R");
-			WalkTo(0, 4);
-			Do("press Tab", "wait 1");
-			Arrive();
+			ThroughTheDoor();
 			AtSpawnPoint("adobe_inside", "adobeSpawn");
 		}
 	
-		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), weapon drawn before the
-		// opponent comes.
-		void ToBattleZone()
+		// battleChoose's Play, then the zone, the player's model loaded (what the key lets run), what the round's start
+		// shows checked when asked, weapon drawn before the opponent comes.
+		void ToBattleZone(Action roundStart = null)
 		{
 			Do("click 928 672");
 			for (int i = 0; i < 200 && Application.loadedLevelName != "battleZone"; i++) Do("frames 1");
 			Do("frames 2");
 			EngineHost.Send(Player, "loadMesh", null);
 			Live(0.1f);
+			if (roundStart != null) roundStart();
 			Do("press F");	// the weapon drawn
 			Live(1.5f);
 		}
@@ -103,14 +95,27 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ArcadeLeadsThroughBattleChooseToAZoneWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
+		public void ArcadeLeadsThroughBattleChooseToAZoneWhoseMusicAnnouncesTheRoundAndStartsAgainWhenItEndsWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
 		{
 			PlayChoices();
 			Do("click Arcade Mode", "frames 2");
 			Assert.Equal("battleChoose", Application.loadedLevelName);
 			Assert.True(Drawn("opponents"));
-			ToBattleZone();
+			AudioSource music = null;
+			ToBattleZone(() =>
+			{
+				Live(0.4f);
+				music = GameObject.Find("battleZoneMusic").audio;
+				Assert.True(Drawn("rounds0"));
+				Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
+				Assert.StartsWith("battleMusics", music.clip.name);
+				Assert.True(music.isPlaying);
+			});
 			Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
+			Live(1.5f);
+			Assert.False(Drawn("rounds0"));
+			Assert.False(music.isPlaying);	// the clip has ended
+			Assert.True(Until(() => music.isPlaying, 16));	// and starts again
 			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
 			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
 			GameObject foe = Opponent();
@@ -177,8 +182,7 @@ namespace Program.Tests
 			Assert.Equal("StartScreen", Application.loadedLevelName);
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			BehindTheLicence(Game);
-			Transform s = GameObject.Find("_PlayerSelectSpawner").transform;
-			Ks.spawnTemp(0, s.position, s.rotation);
+			SelectModel();
 			Do("move 666 210", "click 666 210", "frames 2");
 			Assert.True(Drawn("Story Mode"));
 		}
