@@ -261,14 +261,14 @@ namespace Program.Tests
 			Do("press Alpha1");
 			Assert.True(Until(() => sp.healthPoints < hp, 8));
 			Assert.True(Ks.getCurrentXP(0) > xp);
-			for (int i = 0; i < 10 && sp; i++) { Do("press Alpha1"); Until(() => !sp, 1.2f); }	// each strike as the last ends, before the skeleton comes near (a strike slides to a foe ahead)
+			for (int i = 0; i < 10 && sp; i++) { Until(() => !Of<IxleniaControls>(Player).IsAttacking(), 2); Do("press Alpha1"); Until(() => !sp, 1.2f); }	// each strike as the last ends, before the skeleton comes near (a strike slides to a foe ahead)
 			Assert.False(sp);	// broken: gone
 			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
 			Assert.True(Until(() => dead.activeSelf, 30));
 			string[] loot = Lying(o => (o.transform.position - eyes).magnitude < 3);
 			Assert.Contains("krajules", loot);	// its loot: gold, and two or more of the tables' armour (InventoryCam's AdultStuff)
 			Assert.True(loot.Count(n => n == "earCuffL1") >= 2);
-			Do("press F");	// the weapon put away
+			Do("wait 0.5", "press F");	// the weapon put away, mid-way through the 2 s idle: at its last frame, the frame the worker read last would end the sheth at once (updateWeaponMount)
 			Assert.True(Until(() => !Of<IxleniaControls>(Player).IsWeaponMounted(), 8));
 		}
 
