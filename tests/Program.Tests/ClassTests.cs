@@ -55,7 +55,8 @@ namespace Program.Tests
 			WalkTo(GameObject.Find("Fivinus").transform.position, 1.2f);	// scene 1: his act
 			Do("wait 1.1", "press Tab", "frames 2");
 			Assert.Equal(2, Ks.gameAct);
-			Ks.eat("AppleF");	// as the action bar's apple does: the quest manager wakes the scene's acts
+			Pile();
+			Eat();	// the quest manager wakes the scene's acts
 			Do("wait 1.5");
 			GameObject act = GameObject.Find("act2");
 			var movie = ((playVideoTexture)GameObject.Find("mural").GetComponent(typeof(playVideoTexture))).movTex;

@@ -12,15 +12,23 @@ namespace Program.Tests
 {
 	public class CombatTests : GameTest
 	{
-		static MouseOver3D Mo { get { return Of<MouseOver3D>(GameObject.Find("Player_Camera")); } }
 		static T Of<T>(Component c) where T : Component { return (T)c.GetComponent(typeof(T)); }
 		static T Of<T>(GameObject g) where T : Component { return (T)g.GetComponent(typeof(T)); }
 		const spells.KE_SPELLS HOLD = spells.KE_SPELLS.HOLD, POSION = spells.KE_SPELLS.POSION, DAZZLE = spells.KE_SPELLS.DAZZLE, HEAL = spells.KE_SPELLS.HEAL;
 
-		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the player's character as a test needs it.
+		// Story mode (GameTest.IntoStory), at the level's spawn point given, with the player's character as a test needs it: the
+		// option "Easy monsters" on (they don't block at random), fed with an apple of the pile (a hungry player loses health), back
+		// at the spawn point facing ahead. The fights' spawn point is far from the pile: a first run there runs to the pile, and the
+		// test plays the continue there (the game keeps the apples and the spawn point), its quest window closed.
 		spells InStory(string spawn = null, Action<GameObject> player = null)
 		{
-			PlayerPrefs.SetInt("easyMobs", 1);	// the option "Easy monsters": they don't block at random
+			if (spawn != null)
+			{
+				IntoStory(spawn);	// a new game, saved at that spawn point
+				Do("press R");	// running
+				Pile();
+				RunAgain();
+			}
 			Func<string, GameObject> prefab = EngineHost.PrefabLoader;
 			EngineHost.PrefabLoader = p =>
 			{
@@ -29,8 +37,13 @@ namespace Program.Tests
 				return g;
 			};
 			IntoStory(spawn);
-			Mo.setHungerLevel(0, 1);	// fed: a hungry player loses health
-			Do("frames 2");
+			Vector3 at = Player.transform.position;
+			if (spawn == null) Pile();
+			Eat();
+			if (spawn != null) Do("click 654 179", "frames 2");	// the quest window's close (a continue is at scene 1, act 1)
+			Do("press Escape", "frames 1", "click option", "frames 1", "click graphics", "frames 1", "click on", "frames 1", "click 694 179", "frames 1", "press Escape", "frames 1");	// the options window's close, then the menu's
+			WalkTo(at, 0.3f);
+			Face(at + 100 * Vector3.forward);
 			return Of<spells>(Player);
 		}
 
@@ -183,7 +196,7 @@ namespace Program.Tests
 			var shield = (shieldSpell)Cast("F2", spells.KE_SPELLS.SHIELD).GetComponentInChildren(typeof(shieldSpell));
 			float strength = shield.hitPoints;
 			hp = me.healthPoints;
-			Of<spells>(foe).shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);
+			Of<spells>(foe).shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// the shot a foe's spells fire only for a network player (httpMaster, offline): the AI shoots through IxleniaAttack.Fire
 			Vector3 shot = GameObject.Find("arrow(Clone)").transform.position - foe.transform.position;
 			Assert.True(shot.z < -0.5f && shot.y > 0.5f);	// loosed in front of the archer, not from its feet
 			Do("wait 1");
@@ -216,7 +229,7 @@ namespace Program.Tests
 			EngineHost.Send(GameObject.Find("priestess"), "init", null);	// the shrine's priestess, her model loaded (behind the key)
 			Vector3 altar = GameObject.Find("altar").transform.position;
 			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Burn(3);
+			Burn(4);	// the apple heals for its first seconds
 			Assert.True(me.IsDead());
 			Do("wait 1", "press Space", "frames 2");
 			Assert.True(Drawn("Rez at Shrine?"));

@@ -192,6 +192,9 @@ namespace Program.Tests
 		}
 		/// <summary>The pile of things to pick up there, picked up with the action key.</summary>
 		protected void Pile() { Visit(new Vector3(4, 0, -9)); Do("press Tab", "frames 2"); }
+		/// <summary>An apple eaten as a player eats: the pile's apples (Pile), in the bag's second cell, dragged onto the action
+		/// bar's key 6, and the key pressed.</summary>
+		protected void Eat() { Do("press I", "frames 2", "move 480 224", "hold Mouse0", "frames 1", "move 170 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha6", "frames 2"); }
 
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
 		protected bool Until(Func<bool> done, float seconds, int frames = 1)

@@ -154,7 +154,8 @@ namespace Program.Tests
 			Do("wait 1");
 			Assert.False(scene1.activeSelf || scene2.activeSelf);	// asleep until the player eats
 			int level = Ks.getLevel(0);
-			Ks.eat("AppleF");	// as the action bar's apple does (the bar takes no "apple": slots.cs ~509-514 looks for "appleF" among "AppleF" …)
+			Pile();
+			Eat();
 			Do("wait 1.5");
 			Assert.True(scene1.activeSelf && !scene2.activeSelf);
 			Assert.True(((ActStatus)scene1.transform.Find("act1").GetComponent(typeof(ActStatus))).complete);	// its step: the quest window is open

@@ -12,11 +12,12 @@ namespace Program.Tests
 	public partial class TutorialTests : GameTest
 	{
 
-		/// <summary>Into the tutorial's level, the player fed (a hungry player loses health through the long cut-scenes).</summary>
+		/// <summary>Into the tutorial's level, the player fed with the apple the tutorial puts on the action bar's F6 (a hungry player
+		/// loses health through the long cut-scenes).</summary>
 		GameObject TeellaLevel(string level)
 		{
 			GameObject player = IntoTutorial(level);
-			((MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D))).setHungerLevel(0, 1);
+			Do("press F6", "frames 2");
 			return player;
 		}
 
