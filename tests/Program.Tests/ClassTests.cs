@@ -10,9 +10,6 @@ namespace Program.Tests
 	{
 		static Component Cam(System.Type t) { return GameObject.Find("Player_Camera").GetComponent(t); }
 
-		/// <summary>The player's spells, as the character holds them.</summary>
-		static spells Armed() { return (spells)Player.GetComponent(typeof(spells)); }
-
 		[Fact]
 		public void MOpensTheWorldMapWhereAnAreaBeenInTravelsToItsSpawnPoint()
 		{
@@ -82,13 +79,12 @@ namespace Program.Tests
 			IntoStory("fightSpawn");
 			WalkTo(Example.Scenes.FightsAt.x, -6);	// back from the level's hive, still facing it
 			var hive = (AISpawner)GameObject.Find("hive").GetComponent(typeof(AISpawner));
-			spells sp = Armed();
+			ToBar(spells.KE_SPELLS.ARROW);
 			Do("wait 1");
 			int health = hive.healthPoints;
-			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// at the firing animation's trigger frame
-			Do("frames 1");
-			GameObject arrow = GameObject.Find("arrow(Clone)");
-			Assert.NotNull(arrow);
+			Do("press F1");	// shot at the firing animation's trigger frame
+			GameObject arrow = null;
+			Assert.True(Until(() => arrow = GameObject.Find("arrow(Clone)"), 3));
 			float z = arrow.transform.position.z;
 			Do("frames 5");
 			Assert.True(arrow.transform.position.z > z);	// it flies
@@ -101,14 +97,18 @@ namespace Program.Tests
 		public void ShotsThatFindNoFoeAreGoneAfterTheirTime()
 		{
 			IntoStory();
-			spells sp = Armed();
-			sp.shootIt(spells.KE_SPELLS.ARROW, false, spells.KE_SPELLSTYPE.PROJECTILE);	// into the empty room
-			sp.shootIt(spells.KE_SPELLS.LIGHTNING, false, spells.KE_SPELLSTYPE.PROJECTILE);	// strikes only a target: not fired
-			Do("wait 4");
-			GameObject arrow = GameObject.Find("arrow(Clone)"), lightning = GameObject.Find("lightning(Clone)");
-			Assert.True(arrow && lightning);
-			Do("wait 1.5");
-			Assert.True(arrow == null && lightning == null);
+			ToBar(spells.KE_SPELLS.ARROW, spells.KE_SPELLS.LIGHTNING);
+			string[] shots = { "arrow", "lightning" };	// into the empty room; the lightning strikes only a target: not fired
+			for (int i = 0; i < shots.Length; i++)
+			{
+				Do("press F" + (i + 1));
+				GameObject shot = null;
+				Assert.True(Until(() => shot = GameObject.Find(shots[i] + "(Clone)"), 3), shots[i]);
+				Do("wait 4.5");
+				Assert.True(shot, shots[i]);
+				Do("wait 1");
+				Assert.True(shot == null, shots[i]);
+			}
 		}
 
 		[Fact]
