@@ -32,9 +32,10 @@ namespace Program.Tests
 		public void TheDemoMenuShowsItsOptions()
 		{
 			ToDemoMenu();
-			Do("move 850 590", "click 850 590", "frames 2");	// options: the graphics settings
+			Assert.False(Drawn("Easy monsters"));
 			int seen = EngineHost.LogCount;
-			Do("frames 5");
+			Do("move 850 590", "click 850 590", "frames 5");	// options: the window at its graphics page
+			Assert.True(Drawn("option_tooltip0") && Drawn("Your character") && Drawn("Easy monsters"));
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 		}
 
