@@ -110,13 +110,15 @@ namespace Program.Tests
 			Do("move " + powers, "click " + powers, "move 512 300", "frames 1");
 		}
 
-		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen.</summary>
+		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen (on a first run).</summary>
 		protected void ToDemoMenu()
 		{
 			Game.Start(true);
 			Do("wait 6", "click play");
 			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
-			Do("frames 2", "click English", "wait 1");
+			Do("frames 2");
+			if (Drawn("English")) Do("click English");
+			Do("wait 1");
 		}
 
 		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>

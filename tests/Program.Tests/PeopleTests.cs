@@ -229,12 +229,14 @@ namespace Program.Tests
 		[Fact]
 		public void F8WritesNumberedScreenshotsAndTheFPSCounterShowsTheRealRateAndHidesMeanwhileAndTheLeakOverlayCounts()
 		{
+			ToDemoMenu();
+			Do("move 150 590", "click 150 590", "wait 1", "press F8");	// a screenshot taken in an earlier run: the next one takes the next free number
+			RunAgain();
 			ToDemoMenu();	// the demo build, whose menu has the leak overlay
 			Do("wait 1.1");
 			Assert.True(Drawn("Mem ") && Drawn("GameObjects "));
 			Do("move 150 590", "click 150 590", "frames 2");	// Play: the demo's level
 			Assert.Equal("kreation", Application.loadedLevelName);
-			File.WriteAllText("screenshot1.png", "");	// taken before: the next free number is used
 			Do("wait 2.1");
 			Assert.True(Drawn(" FPS"));
 			for (var real = System.Diagnostics.Stopwatch.StartNew(); real.ElapsedMilliseconds < 1500; System.Threading.Thread.Sleep(50)) Do("frames 1");	// frames 50 ms apart, as on a slow machine
