@@ -125,13 +125,15 @@ namespace Program.Tests
 			Do("move " + powers, "click " + powers, "move 512 300", "frames 1");
 		}
 
-		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen.</summary>
+		/// <summary>The demo build from its first scene (the example's "demo" start) to its menu, English chosen (on a first run).</summary>
 		protected void ToDemoMenu()
 		{
 			Game.Start(true);
 			Do("wait 6", "click play");
 			Assert.True(Until(() => Application.loadedLevelName == "StartScreen_demo", 20));
-			Do("frames 2", "click English", "wait 1");
+			Do("frames 2");
+			if (Drawn("English")) Do("click English");
+			Do("wait 1");
 		}
 
 		/// <summary>Quits the game and starts it again in the same working folder (a player's next run).</summary>
@@ -219,6 +221,9 @@ namespace Program.Tests
 		}
 		/// <summary>The pile of things to pick up there, picked up with the action key.</summary>
 		protected void Pile() { Visit(new Vector3(4, 0, -9)); Do("press Tab", "frames 2"); }
+		/// <summary>An apple eaten as a player eats: the pile's apples (Pile), in the bag's second cell, dragged onto the action
+		/// bar's key 6, and the key pressed.</summary>
+		protected void Eat() { Do("press I", "frames 2", "move 480 224", "hold Mouse0", "frames 1", "move 170 706", "frames 1", "release Mouse0", "frames 1", "move 800 400", "press I", "press Alpha6", "frames 2"); }
 
 		/// <summary>Runs the game, that many frames a step, until done, at most that many seconds of game time.</summary>
 		protected bool Until(Func<bool> done, float seconds, int frames = 1)
