@@ -90,13 +90,17 @@ namespace Program.Tests
 		[Fact]
 		public void TheAnimationWorkerThreadEndsWhenTheGameQuits()
 		{
+			string pool = File.ReadAllText("/proc/thread-self/comm").Trim();
+			File.WriteAllText("/proc/thread-self/comm", "game test");	// a name of its own while the game runs: the thread pool's new threads take the pool's
 			string[] before = GameThreads();
 			IntoStory();
 			string[] worker = GameThreads().Except(before).ToArray();
 			Assert.NotEmpty(worker);
 			Do("quit");
 			for (int i = 0; i < 40 && GameThreads().Intersect(worker).Any(); i++) Thread.Sleep(50);	// it ends within its next turns
-			Assert.Empty(GameThreads().Intersect(worker));
+			string[] left = GameThreads().Intersect(worker).ToArray();
+			File.WriteAllText("/proc/thread-self/comm", pool);
+			Assert.Empty(left);
 		}
 	}
 }
