@@ -271,11 +271,10 @@ namespace Program.Tests
 			int xp = Ks.getCurrentXP(0), hp = sp.healthPoints;
 			Do("press F");
 			Assert.True(Until(() => Of<IxleniaControls>(Player).overRideAni == KWASEngine.KE_ANIMATIONINDEX.KE_NONE, 8));	// drawn
-			Do("press Alpha1");
+			Do("press Alpha4");	// the hardest strike (67 to a first strike's 37): the hive takes a level at random up to 4 above the player's (10 each), and a second strike would slide to the skeleton ahead once it is out
 			Assert.True(Until(() => sp.healthPoints < hp, 8));
 			Assert.True(Ks.getCurrentXP(0) > xp);
-			for (int i = 0; i < 10 && sp; i++) { Until(() => !Of<IxleniaControls>(Player).IsAttacking(), 2); Do("press Alpha1"); Until(() => !sp, 1.2f); }	// each strike as the last ends, before the skeleton comes near (a strike slides to a foe ahead)
-			Assert.False(sp);	// broken: gone
+			Assert.True(Until(() => !sp, 3));	// broken: gone
 			Assert.True(Until(() => deathCam.activeSelf, 3));	// the boss it kept falls
 			Assert.True(Until(() => dead.activeSelf, 30));
 			string[] loot = Lying(o => (o.transform.position - eyes).magnitude < 3);
