@@ -1,6 +1,7 @@
 // The fights of the game: the spells' prefabs the characters hold, the fight chooser's opponents, and the story's
 // enemies in its first level (a mob spawner with its battle theatre, a band that roams a path, a breakable hive that is the
 // boss's key, the boss, a fire, the resurrection shrine); the inn's arena; the developers' showcase fights.
+using System.Linq;
 using UnityEngine;
 
 namespace Example
@@ -156,11 +157,13 @@ namespace Example
 		}
 
 		/// <summary>A showcase fight of "tnv_past", the developers' level (the title's list, loadingScreen.cs:105): Dorbera and Teella on
-		/// their stage, her 10 m ahead, with their marks, shields and sparks; the show's camera and its free camera, and the cameras
-		/// Return goes through.</summary>
+		/// their stage, her 10 m ahead, with their marks, shields and sparks, her bomb (from its hand mount, bursting); the show's camera
+		/// and its free camera; in the second show the cameras Return goes through, his sword (it drops to where the bouncer lies),
+		/// her weapon, his bad spell and his arrows (from their hand mount, bursting), and their head's five turns.</summary>
 		static void Stage(System.Type t, Vector3 at)
 		{
-			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero, "dorbera", Animations).gameObject, teella = Actor("teella", stage.transform, new Vector3(0, 0, 10), "teella", Animations).gameObject;
+			string[] anis = t == typeof(Epicbattle2) ? Enumerable.Range(0, 16).Select(i => (i == 0 || i == 6 ? "rootShow" : "show") + i).ToArray() : Animations;	// the second show's own sixteen, its idles loop (Dorbera's step 6 waits for it to come round)
+			GameObject stage = new GameObject("stage" + t.Name), dorbera = Actor("dorbera", stage.transform, Vector3.zero, "dorbera", anis).gameObject, teella = Actor("teella", stage.transform, new Vector3(0, 0, 10), "teella", anis).gameObject;
 			stage.transform.position = at;
 			System.Func<float, GameObject> mark = z => Obj("dest", stage.transform, new Vector3(0, 0, z), false);
 			GameObject sparks = Obj("sparks", stage.transform, Vector3.up, false);
@@ -168,16 +171,25 @@ namespace Example
 			Component f = stage.AddComponent(t);
 			GameObject show = Obj("showCamera", stage.transform, Vector3.zero, false, typeof(Camera), typeof(FPSCam));
 			((Behaviour)show.GetComponent(typeof(FPSCam))).enabled = false;
-			var values = new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { mark(0), mark(2), mark(3), mark(4) } }, { "teellaDest", new[] { mark(10), mark(6), mark(12) } },
+			var values = new System.Collections.Generic.Dictionary<string, object> { { "dorbera", dorbera }, { "teella", teella }, { "dorberaDest", new[] { mark(0), mark(2), mark(3), mark(4), mark(2), mark(1) } }, { "teellaDest", new[] { mark(10), mark(6), mark(12), mark(8) } },
 				{ "dorberaShield", Obj("shield", dorbera.transform, Vector3.zero, false, typeof(MeshRenderer)).renderer }, { "teellaShield", Obj("shield", teella.transform, Vector3.zero, false, typeof(MeshRenderer)).renderer }, { "sparks", sparks },
-				{ "mainCamera", show }, { "fpsCam", show.GetComponent(typeof(FPSCam)) }, { "teellaHeadStart", new Vector3[3] }, { "teellaHeadDest", new Vector3[3] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f } } };
+				{ "mainCamera", show }, { "fpsCam", show.GetComponent(typeof(FPSCam)) }, { "teellaHeadStart", new Vector3[5] }, { "teellaHeadDest", new Vector3[5] }, { "teellaHeadLerpSpeed", new[] { 0.5f, 0.5f, 0.5f, 0.5f, 0.5f } },
+				{ "PBombMnt", EngineHost.Prefab("PBombMnt", null) }, { "PBomb", EngineHost.Prefab("pbomb", go => ((projectile)go.AddComponent(typeof(projectile))).explodeFX = EngineHost.Prefab("PBombExplosion", null)) } };
 			foreach (var v in values) if (t.GetField(v.Key) != null) t.GetField(v.Key).SetValue(f, v.Value);
 			if (t != typeof(Epicbattle2)) return;
 			Obj("Camera0", stage.transform, new Vector3(5, 2, 5), false);
 			Obj("Camera1", stage.transform, new Vector3(-5, 2, 5), false);
+			var e = (Epicbattle2)f;
+			e.dorberaSword = Obj("sword", dorbera.transform, Vector3.up, false, typeof(MeshRenderer));
+			e.teellaWeapon = Obj("weapon", teella.transform, Vector3.up, false, typeof(MeshRenderer));
+			e.swordDropBouncer = Off(Obj("swordDropBouncer", stage.transform, new Vector3(0.5f, 0, 4), false));	// where the dropped sword comes to lie
+			e.SpellBad = EngineHost.Prefab("SpellBad", null);
+			e.ArrowMnt = EngineHost.Prefab("ArrowMnt", null);
+			e.Arrow = EngineHost.Prefab("arrow", go => go.AddComponent(typeof(projectile)));
+			e.ArrowExplosion = EngineHost.Prefab("ArrowExplosion", null);
 		}
 
-		/// <summary>Every animation of the engine by name (KE_ANIMATIONINDEX's, less the "KE_"): the showcase's and the shrine's actors have them all.</summary>
+		/// <summary>Every animation of the engine by name (KE_ANIMATIONINDEX's, less the "KE_"): the first showcase's and the shrine's actors have them all.</summary>
 		static readonly string[] Animations = System.Array.ConvertAll(System.Enum.GetNames(typeof(KWASEngine.KE_ANIMATIONINDEX)), n => n.Substring(3));
 
 		/// <summary>A battle theatre, loaded beside its level: high above the world, its floor, where the player and the spawner are

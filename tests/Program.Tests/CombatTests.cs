@@ -471,7 +471,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheShowcaseFightsCloseInAndSpaceStartsThemOver()
+		public void TheShowcaseFightsRunToTheirLastStepAndSpaceStartsThemOver()
 		{
 			ToTitle(true);
 			Do("click tnv_past", "wait 2");
@@ -481,10 +481,13 @@ namespace Program.Tests
 				EngineHost.Send(dorbera.gameObject, "init", null);	// their models loaded (behind the key)
 				EngineHost.Send(stage.Find("teella").gameObject, "init", null);
 			}
-			Do("wait 3");
+			int seen = EngineHost.LogCount;
 			Transform[] dorberas = Array.ConvertAll(new[] { "stageEpicbattle", "stageEpicbattle2" }, n => GameObject.Find(n).transform.Find("dorbera"));
-			Assert.True(dorberas[0].localPosition.z > 0.5f && dorberas[1].localPosition.z > 0.5f);	// closing in
+			Func<Transform, string, int> step = (d, who) => ((KWASAni)d.parent.Find(who).GetComponent(typeof(KWASAni))).getAniIdx();
+			Assert.True(Until(() => step(dorberas[0], "dorbera") == 11 && step(dorberas[0], "teella") == 12 && step(dorberas[1], "dorbera") == 13 && step(dorberas[1], "teella") == 15
+				&& Array.FindAll(Object.FindObjectsOfType(typeof(GameObject)), o => o.name == "PBombExplosion(Clone)").Length == 2, 40, 10));	// each fight at its last step, Teella's bomb burst on each stage
 			Do("press Space", "frames 1");
+			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			Assert.True(dorberas[0].localPosition == Vector3.zero && dorberas[1].localPosition == Vector3.zero);	// from the start again
 			Transform show = GameObject.Find("stageEpicbattle2").transform.Find("showCamera");
 			Do("press Return");
