@@ -124,13 +124,13 @@ namespace Example
 		}
 
 		/// <summary>The title's Unity lobby ("Unity MultiPlayer"), off until its button: the master server on this machine and
-		/// the characters to play as, spawned on the network (PlayerNetworkInit).</summary>
+		/// the characters to play as, spawned on the network (PlayerNetworkInit), with their health.</summary>
 		static GameObject Lobby()
 		{
 			GameObject go = Obj("MultiPlayObj", typeof(ConnectMasterServer));
 			var cms = (ConnectMasterServer)go.GetComponent(typeof(ConnectMasterServer));
 			cms.masterServerIP = "127.0.0.1";
-			cms.playerPrefab = System.Array.ConvertAll(new[] { "Teella", "Krei" }, n => EngineHost.Prefab(n, c => { Character(c); c.AddComponent(typeof(PlayerNetworkInit)); }).transform);
+			cms.playerPrefab = System.Array.ConvertAll(new[] { "Teella", "Krei" }, n => EngineHost.Prefab(n, c => { Character(c); c.AddComponent(typeof(PlayerNetworkInit)); ((IxleniaAttack)c.GetComponent(typeof(IxleniaAttack))).healthPoints = 75; }).transform);	// its inspector's health, a new character's (no save gives it: IxleniaSelect_ID -1)
 			go.SetActive(false);
 			return go;
 		}

@@ -250,7 +250,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TheTitlesUnityLobbyFindsNoOtherGameAndHostsALevelWhereItsCharacterSpawnsAndThePresenceServiceIsUnavailable()
+		public void TheTitlesUnityLobbyFindsNoOtherGameAndHostsALevelWhereItsCharacterSpawnsAndWalksAndThePresenceServiceIsUnavailable()
 		{
 			ToTitle(true);
 			Do("click Unity MultiPlayer", "frames 2");	// its lobby
@@ -273,6 +273,9 @@ namespace Program.Tests
 			Vector3 d = krei.transform.position - GameObject.Find("spawnPoint").transform.position;
 			Assert.True(d.x == 0 && d.z == 0);	// at the level's spawn point
 			Assert.False(Drawn("loadingPleaseWait") || Drawn("Current"));	// the title's loading screen and character select are gone
+			foreach (GameObject p in GameObject.FindGameObjectsWithTag("Player")) EngineHost.Send(p, "loadMesh", null);	// its model and the selected one's loaded (behind the key)
+			Do("click Yes", "frames 2", "hold W", "wait 1", "release W");	// the selected one's name answered; then ahead
+			Assert.True((krei.transform.position - GameObject.Find("spawnPoint").transform.position).z > 1);	// it walks
 			Assert.DoesNotContain(EngineHost.LogLines(seen), l => l.StartsWith("Exception"));
 			Do("click Disconnect", "frames 2");
 			Assert.True(Drawn("Start Server"));
