@@ -415,25 +415,33 @@ namespace Program.Tests
 		[Fact]
 		public void WhenTheTheatresLastMobFallsItsLootLiesAndAnExitAppearsThatTakesThePlayerBack()
 		{
-			InStory("fightSpawn");
-			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
-			IxleniaAttack me = Of<IxleniaAttack>(Player);
-			Vector3 left = IntoTheatre(12);
-			int hp = me.healthPoints;
-			Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
-			Assert.Null(GameObject.Find("theatreExit"));
-			Assert.True(Fight(() =>	// struck down, each in turn, faced
+			Vector3 left = Vector3.zero;
+			string[] loot = { };
+			// A mob's drop is empty 1 time in 17 by the game's odds (no gold, potion, skribe or armour: Inventory.DropRandomItem) and
+			// mobs sends one ogre half the time, so the ogres leave nothing 1 fight in 32: then the next run's fight, at most four.
+			for (int run = 0; run < 4 && loot.Length == 0; run++)
 			{
-				GameObject ogre = Array.Find(TheatreMobs(), e => !Of<IxleniaAttack>(e).IsDead());
-				if (!ogre) return GameObject.Find("theatreExit");
-				Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
-				Face(at);
-				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
-				return false;
-			}, 60));
-			Assert.True(Player.transform.position.y > 9000);
-			string[] loot = Lying(o => o.transform.position.y > 9000);
-			Assert.NotEmpty(loot);	// what the ogres left: the loot tables' gold, potions, skribe and armour (now and then nothing, by the game's odds)
+				if (run > 0) RunAgain();
+				InStory("fightSpawn");
+				ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
+				IxleniaAttack me = Of<IxleniaAttack>(Player);
+				left = IntoTheatre(12);
+				int hp = me.healthPoints;
+				Assert.True(Fight(() => TheatreMobs().Length > 0 && me.healthPoints < hp, 25));	// its mobs have come
+				Assert.Null(GameObject.Find("theatreExit"));
+				Assert.True(Fight(() =>	// struck down, each in turn, faced
+				{
+					GameObject ogre = Array.Find(TheatreMobs(), e => !Of<IxleniaAttack>(e).IsDead());
+					if (!ogre) return GameObject.Find("theatreExit");
+					Vector3 at = ogre.transform.position; at.y = Player.transform.position.y;
+					Face(at);
+					if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("press F1");
+					return false;
+				}, 60));
+				Assert.True(Player.transform.position.y > 9000);
+				loot = Lying(o => o.transform.position.y > 9000);
+			}
+			Assert.NotEmpty(loot);	// what the ogres left: the loot tables' gold, potions, skribe and armour
 			Assert.All(loot, n => Assert.Contains(n, new[] { "krajules", "hpotion", "spotion", "mpotion", "Angry", "earCuffL1" }));
 			Assert.Null(GameObject.Find("ogreSpawner"));
 			Vector3 exit = GameObject.Find("theatreExit").transform.position;
