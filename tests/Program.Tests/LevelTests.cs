@@ -97,37 +97,45 @@ namespace Program.Tests
 		[Fact]
 		public void ArcadeLeadsThroughBattleChooseToAZoneWhoseMusicAnnouncesTheRoundAndStartsAgainWhenItEndsWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
 		{
-			PlayChoices();
-			Do("click Arcade Mode", "frames 2");
-			Assert.Equal("battleChoose", Application.loadedLevelName);
-			Assert.True(Drawn("opponents"));
-			AudioSource music = null;
-			ToBattleZone(() =>
+			GameObject foe = null;
+			Action strike = null;
+			// The first round is lost now and then by the fight's course (the player falls to the opponent's strikes: once in 70 runs,
+			// on a busy machine): then the game again from the start, with a new character, at most four times.
+			for (int run = 0; run < 4 && !Drawn("Victory!!"); run++)
 			{
-				Live(0.4f);
-				music = GameObject.Find("battleZoneMusic").audio;
-				Assert.True(Drawn("rounds0"));
-				Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
-				Assert.StartsWith("battleMusics", music.clip.name);
-				Assert.True(music.isPlaying);
-			});
-			Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
-			Live(1.5f);
-			Assert.False(Drawn("rounds0"));
-			Assert.False(music.isPlaying);	// the clip has ended
-			Assert.True(Until(() => music.isPlaying, 16));	// and starts again
-			ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
-			for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
-			GameObject foe = Opponent();
-			EngineHost.Send(foe, "loadMesh", null);
-			for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
-			Do("move 512 60", "hold LeftControl");	// the mouse over the sky (not over a name); the attack cycle
-			Action strike = () =>
-			{
-				if (foe) Face(foe.transform.position);
-				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
-			};
-			for (int i = 0; i < 180 && !Drawn("Victory!!"); i++) { strike(); Live(0.5f); }
+				if (run > 0) { Do("release LeftControl"); System.IO.File.Delete("ixlenias.kdf"); RunAgain(); }	// a new character (from the last one's save it came back with no health)
+				PlayChoices();
+				Do("click Arcade Mode", "frames 2");
+				Assert.Equal("battleChoose", Application.loadedLevelName);
+				Assert.True(Drawn("opponents"));
+				AudioSource music = null;
+				ToBattleZone(() =>
+				{
+					Live(0.4f);
+					music = GameObject.Find("battleZoneMusic").audio;
+					Assert.True(Drawn("rounds0"));
+					Assert.Equal("round", EngineHost.FindControl("round").Texture);	// the banner (not only the number)
+					Assert.StartsWith("battleMusics", music.clip.name);
+					Assert.True(music.isPlaying);
+				});
+				Assert.True(Drawn("Fight: 1 of 34 Round: 1 of 3"));
+				Live(1.5f);
+				Assert.False(Drawn("rounds0"));
+				Assert.False(music.isPlaying);	// the clip has ended
+				Assert.True(Until(() => music.isPlaying, 16));	// and starts again
+				ToBar(spells.KE_SPELLS.HEAVENLYSTRIKE);	// the strike from the sky on F1
+				for (int i = 0; i < 20 && !Opponent(); i++) Do("wait 0.5");
+				foe = Opponent();
+				EngineHost.Send(foe, "loadMesh", null);
+				for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
+				Do("move 512 60", "hold LeftControl");	// the mouse over the sky (not over a name); the attack cycle
+				strike = () =>
+				{
+					if (foe) Face(foe.transform.position);
+					if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
+				};
+				for (int i = 0; i < 180 && !Drawn("Victory!!") && !Drawn("Defeated!"); i++) { strike(); Live(0.5f); }
+			}
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
 			Assert.True(Drawn("Victory!!"));
 			Assert.True(Until(() => GameObject.Find("battleZoneMusic").audio.clip.name == "VictorMusic", 5));	// the zone's music for a round won
