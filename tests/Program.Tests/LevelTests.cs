@@ -98,7 +98,11 @@ namespace Program.Tests
 		public void ArcadeLeadsThroughBattleChooseToAZoneWhoseMusicAnnouncesTheRoundAndStartsAgainWhenItEndsWhereTheOpponentIsBeatenForXPAndTheLastRoundsLoot()
 		{
 			GameObject foe = null;
-			Action strike = null;
+			Action strike = () =>
+			{
+				if (foe) Face(foe.transform.position);
+				if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
+			};
 			// The first round is lost now and then by the fight's course (the player falls to the opponent's strikes: once in 70 runs,
 			// on a busy machine): then the game again from the start, with a new character, at most four times.
 			for (int run = 0; run < 4 && !Drawn("Victory!!"); run++)
@@ -129,11 +133,6 @@ namespace Program.Tests
 				EngineHost.Send(foe, "loadMesh", null);
 				for (int i = 0; i < 20 && Vector3.Distance(foe.transform.position, Player.transform.position) > 3; i++) Live(0.5f);
 				Do("move 512 60", "hold LeftControl");	// the mouse over the sky (not over a name); the attack cycle
-				strike = () =>
-				{
-					if (foe) Face(foe.transform.position);
-					if (Ks.getCurrentMana(0) >= Ks.getFullMana(0)) Do("release LeftControl", "press F1", "hold LeftControl");	// with the mana back, the strike from the sky
-				};
 				for (int i = 0; i < 180 && !Drawn("Victory!!") && !Drawn("Defeated!"); i++) { strike(); Live(0.5f); }
 			}
 			Assert.False(foe && !((IxleniaAttack)foe.GetComponent(typeof(IxleniaAttack))).IsDead());	// beaten, and taken away
