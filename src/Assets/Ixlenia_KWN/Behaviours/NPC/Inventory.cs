@@ -3008,8 +3008,8 @@ public partial class Inventory : MonoBehaviour {
 									sR.clrs[j].a = colourData[j].w;
 								}
 								//20110324 added surface recolouring for ixlenia.
-								int sColourType = tempCE.getSurfaceColour(prefab);
-								for(int j=0;j<surfaceColourType.Length;j++)
+								int sColourType = tempCE ? tempCE.getSurfaceColour(prefab) : 0;
+								for(int j=0;surfaceColourType != null && j<surfaceColourType.Length;j++)
 								{
 									if(surfaceColourType[j] == sColourType)
 									{
@@ -3054,8 +3054,8 @@ public partial class Inventory : MonoBehaviour {
 										cW.clrs[j].a = colourData[pos].w;
 									}
 									//surface swap support.
-									int sColourType = tempCE.getSurfaceColour(prefab);
-									for(int j=0;j<surfaceColourType.Length;j++)
+									int sColourType = tempCE ? tempCE.getSurfaceColour(prefab) : 0;
+									for(int j=0;surfaceColourType != null && j<surfaceColourType.Length;j++)
 									{
 										if(surfaceColourType[j] == sColourType)
 										{
