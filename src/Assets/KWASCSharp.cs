@@ -169,7 +169,7 @@ public class KWASCSharp : MonoBehaviour{
 	        km.meshDatas[idx].prims[i].numElements = r.ReadInt16();
 	        km.meshDatas[idx].prims[i].matIndex = r.ReadInt32();
 	
-	        subIndices[km.meshDatas[idx].prims[i].matIndex]++;
+	        subIndices[km.meshDatas[idx].prims[i].matIndex] += km.meshDatas[idx].prims[i].numElements;
 		}
 		
 		km.meshDatas[idx].verts = new Vector3[km.meshDatas[idx].numVerts];
@@ -213,7 +213,7 @@ public class KWASCSharp : MonoBehaviour{
 		int []current = new int[km.numMaterial];
 		for (int i = 0; i < km.numMaterial; i++)
 		{
-			km.mats[i].subMeshIndices = new int[subIndices[i] * 3];
+			km.mats[i].subMeshIndices = new int[subIndices[i]];
 			current[i] = 0;
 		}
 		
