@@ -15,6 +15,7 @@ public class RandomAmbientSound : MonoBehaviour {
 	
 	private void Awake () {
 	
+		if (soundToPlay != null) audio.clip = soundToPlay;
 		audio.loop = loop;
 		audio.playOnAwake = playOnAwake;
 		audio.minVolume = minVolume;
