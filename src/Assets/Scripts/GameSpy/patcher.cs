@@ -125,6 +125,9 @@ public class patcher : MonoBehaviour
 							Debug.Log ("save success");
 						}else{
 							Debug.Log ("save FAILED");
+							filesToDownload=null;
+							patcherChecked=true;
+							yield break;
 						}//end if
 						
 						//need to decompress?
@@ -137,6 +140,10 @@ public class patcher : MonoBehaviour
 							if(khttpUnBZipPatcherFile(savePath)==0)
 							{
 								Debug.Log ("Decompress failed");
+								decompressing=false;
+								filesToDownload=null;
+								patcherChecked=true;
+								yield break;
 							}						
 							decompressing=false;
 						}//end if
