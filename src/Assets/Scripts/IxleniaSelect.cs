@@ -647,7 +647,6 @@ public partial class IxleniaSelect : MonoBehaviour {
 		globalLevelToLoad = inLevelName;
 		saveGameTimer = 0f;
 		saveCurrentGame (inSpawner, inLevelName);
-		Application.LoadLevel (levelToLoad);
 		loadIt = true;
 
 	}
