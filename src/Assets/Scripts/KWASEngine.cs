@@ -432,6 +432,7 @@ public class KWASEngine : MonoBehaviour
 			return(false);
 		}
 		bool updateMesh = false;
+		mut.WaitOne();
 		for (var x = 0; x < aniQue.Count; x++ ) {
 			anique_s item;
 			item = (anique_s)aniQue[x];
@@ -448,12 +449,14 @@ public class KWASEngine : MonoBehaviour
 				break;
 			}
 		}
+		mut.ReleaseMutex();
 		return(updateMesh);
 	}
 
 	// KAF optimizations was causing bad Null pointer lookups when the GPU was
 	// lagging.  This allows the engine the know when animated != unity animated
 	public void setLastAnimationTime(int meshIndex, float inTime) {
+		mut.WaitOne();
 		for (var x = 0; x < aniQue.Count; x++ ) {
 			anique_s item;
 			item = (anique_s)aniQue[x];
@@ -466,6 +469,7 @@ public class KWASEngine : MonoBehaviour
 				break;
 			}
 		}
+		mut.ReleaseMutex();
 	}	
 	
 	void addToKWASQue(anique_s newAni)
@@ -764,7 +768,7 @@ public class KWASEngine : MonoBehaviour
 			return(-1);
 		}
 		string animationPath = kafpath+aniName+".kaf";
-		AnimInfo[AnimInfoIdx].aniIndex[aniIdx] = KWASEngine.LoadAni(animationPath);
+		AnimInfo[AnimInfoIdx].aniIndex[aniIdx] = loadAni(animationPath);
 		if (AnimInfo[AnimInfoIdx].aniIndex[aniIdx] == -1) { 
 			AnimInfo[AnimInfoIdx].aniIndex[aniIdx] = -2;
 		}
