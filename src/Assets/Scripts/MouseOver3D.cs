@@ -2400,20 +2400,20 @@ public partial class MouseOver3D : MonoBehaviour {
 
     public void setDrawOptions()
     {
-         drawWins[winFocus[(int)KE_WINDS.OPTIONS]] = true;
+         drawWins[(int)KE_WINDS.OPTIONS] = true;
     }
 
     public bool MenuDrawOptions()
     {
-        winRects[winFocus[(int)KE_WINDS.OPTIONS]] = drawWindow(winFocus[(int)KE_WINDS.OPTIONS], option_tooltip[curLang], true); 
-        return drawWins[winFocus[(int)KE_WINDS.OPTIONS]];
+        winRects[(int)KE_WINDS.OPTIONS] = drawWindow((int)KE_WINDS.OPTIONS, option_tooltip[curLang], true); 
+        return drawWins[(int)KE_WINDS.OPTIONS];
     }
     void OnGUI()
     {
         if ((!hasLanguageID) && (this.ks))
         {
-            winRects[winFocus[(int)KE_WINDS.OPTIONS]]
-                        = drawWindow(winFocus[(int)KE_WINDS.OPTIONS], option_tooltip[curLang], true); 
+            winRects[(int)KE_WINDS.OPTIONS]
+                        = drawWindow((int)KE_WINDS.OPTIONS, option_tooltip[curLang], true); 
             drawWindowLayers();
             handleMouse();
             return;
