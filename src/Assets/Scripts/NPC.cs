@@ -35,6 +35,13 @@ public class NPC : MonoBehaviour {
 			}
 			else { 
 				yield return new WaitForSeconds (0.5f);
+
+				shop = aThing;
+				spawnPoint = shop.transform.Find(shopLevelName + "_spawnPoint").gameObject;
+				GameObject playerSelect = GameObject.Find ("_PlayerSelect");
+				shopT = (shopTrig) shop.GetComponentInChildren(typeof(shopTrig));
+				if (playerSelect) 
+					ks = (IxleniaSelect) playerSelect.GetComponent(typeof(IxleniaSelect));
 			}
 			
 			playerPos = ks.getCurrentIxlenia(0).transform.position;
