@@ -47,13 +47,18 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AHenchieForHireShowsHisPriceNoKeepsTheKrajulesAndYesHiresHimToFollow()
+		public void AHenchieForHireIsNotHiredWithoutHisPriceNoKeepsTheKrajulesAndYesHiresHimToFollow()
 		{
 			InStory();
+			Vector3 ogre = GameObject.Find("Ogre").transform.position;	// the level's henchie for hire
+			WalkTo(ogre, 1f);
+			Do("press Tab", "frames 2", "click Yes", "frames 2");
+			Assert.True(Ks.henchMan == null && Inv.getKrajules(0) == 0);	// no krajules: not hired
+			Do("click No", "frames 2");
 			Visit("krajules(Clone)");	// the level's gold
 			Do("press Tab", "wait 0.5");
 			Assert.Equal(150, Inv.getKrajules(0));
-			WalkTo(GameObject.Find("Ogre").transform.position, 1f);	// the level's henchie for hire
+			WalkTo(ogre, 1f);
 			Do("press Tab", "frames 2");
 			Assert.True(Drawn("100x"));	// level 1: 100 krajules
 			Do("click No", "frames 2");

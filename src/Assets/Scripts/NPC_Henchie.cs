@@ -84,7 +84,7 @@ public class NPC_Henchie : MonoBehaviour
 		GUILayout.BeginHorizontal ();
 			GUILayout.Space ( 15);
 			
-			if (GUILayout.Button (ks.getYes(), guiStyle)) {
+			if (GUILayout.Button (ks.getYes(), guiStyle) && inv.getKrajules(0) >= krajules) {
 
 				ks.clearHenchMan ();
 				ks.henchMan  = hencie;
