@@ -10,6 +10,7 @@ public class act8 : MonoBehaviour {
     private IxleniaSelect ks;
     private ActStatus pActStatus;
     private MouseOver3D mo;
+    private bool startedFromEnable;
 
     void Init() {
 
@@ -35,11 +36,23 @@ public class act8 : MonoBehaviour {
     }
 
     void OnEnable() {
+        startedFromEnable = false;
         Start();
+        startedFromEnable = true;
     }
 
     void Start() {
+        //ALREADY SET UP FROM ONENABLE FOR THIS ENABLE
+        if (startedFromEnable) {
+            startedFromEnable = false;
+            return;
+        }
+
         Init();
+
+        if (!ks) {
+            return;
+        }
 
         //ALL SETUP
         if (ks.gameAct == pActStatus.act) {
