@@ -120,7 +120,7 @@ public class furnObject : MonoBehaviour
 				
 				if(posOffset != Vector3.zero) {
 					Vector3 pos = gameObject.transform.position;
-					pos = ixlenia.transform.TransformPoint(posOffset);
+					pos = gameObject.transform.TransformPoint(posOffset);
 					ixlenia.transform.position = pos;
 				} else if(furnAnim2 != KWASEngine.KE_ANIMATIONINDEX.KE_NONE && !kc.hasAnimation (furnAnim) && kc.hasAnimation (furnAnim2) && posOffset2 != Vector3.zero) {
 					Vector3 pos = gameObject.transform.position;
