@@ -74,6 +74,7 @@ public class AISpawner : MonoBehaviour
 	PlayerTracker pt = null;
 	
 	private bool inited = false;
+	private bool startRun = false;
 	
 	void getPT()
 	{
@@ -96,6 +97,7 @@ public class AISpawner : MonoBehaviour
 	void OnDisable()
 	{
 		if(mb)mb.restoreClip(this.gameObject);
+		if(!inited) startRun = false;
 		if(lastMoveObj != null)
 		{
 			Destroy(lastMoveObj);
@@ -144,6 +146,8 @@ public class AISpawner : MonoBehaviour
 	{
 		if(inited == false)
 		{
+			if(startRun) return;
+			startRun = true;
 			getPT();
 			fullHealthPoints = healthPoints;
 			baseHealthPoints = fullHealthPoints;
@@ -668,6 +672,22 @@ public class AISpawner : MonoBehaviour
 											}
 										}
 									}
+									int k = 0;
+									for(int i = 0; i < maxSpawns; i++)
+									{
+										if(spawns[i])
+										{
+											spawns[k] = spawns[i];
+											spawnAIs[k] = spawnAIs[i];
+											spawnIdx[k] = spawnIdx[i];
+											if(k != i)
+											{
+												spawns[i] = null;
+												spawnAIs[i] = null;
+											}
+											k++;
+										}
+									}
 									spawnCount -= unSpawnCount;
 									if(spawnCount <= 0) 
 									{
@@ -1076,7 +1096,7 @@ public class AISpawner : MonoBehaviour
 		if(currentDestroyState != inState)
 		{
 			currentDestroyState = inState;
-			if(destroyables != null && currentDestroyState <= destroyables.Length && destroyables.Length > 0)
+			if(destroyables != null && (currentDestroyState == 3 || currentDestroyState < destroyables.Length) && destroyables.Length > 0)
 			{
 				switch(currentDestroyState)
 				{
