@@ -1547,7 +1547,7 @@ public class IxleniaAttack : MonoBehaviour {
 				hitTimer[KS_ID] = Time.time + 1.0f;
 
 			if(inKC.IsAirAttack())
-				hitTimer[KS_ID] *= 0.4f;
+				hitTimer[KS_ID] = Time.time + ((hitTimer[KS_ID] - Time.time) * 0.4f);
 			
 			//option ... if has timer then go through collision attack animations else skip it
 			bool doKnockBack = false;
