@@ -257,6 +257,7 @@ public class FollowSpline : MonoBehaviour
 			Speeds = new float[currentNum];
 			Points[0] = curPos;
 			Rotations[0] = curRot;
+			Speeds[0] = Speed;
 		}
 		else
 		{
