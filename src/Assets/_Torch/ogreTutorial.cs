@@ -347,7 +347,7 @@ public partial class ogreTutorial : MonoBehaviour
 		{
 			return;
 		}
-		if (!rezInProgress && ka.IsDead())
+		if (!rezInProgress && ka != null && ka.IsDead())
 		{
 			StartCoroutine(rez());
 		}
