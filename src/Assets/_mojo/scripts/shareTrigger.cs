@@ -178,6 +178,8 @@ public class shareTrigger : MonoBehaviour {
 							idx = 0;
 						else if(ss.clrs.Length>3 && ci==3)
 							idx = 2;
+						if(idx>=clrs.Length)
+							continue;
 						ss.clrs[ci].r = clrs[idx].x;
 						ss.clrs[ci].g = clrs[idx].y;
 						ss.clrs[ci].b = clrs[idx].z;
