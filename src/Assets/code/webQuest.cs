@@ -787,10 +787,10 @@ public partial class webQuest : MonoBehaviour {
 
 		public void close()
 		{
-				if (this.questData != null && this.ks.gameScene < questData.Count)
+				if (this.questData != null && this.gameScene >= 0 && this.gameScene < questData.Count)
 				{
-						httpQuest.questData_s[] qp = (httpQuest.questData_s[])questData[this.ks.gameScene];
-						if (qp != null && this.ks.gameAct < qp.Length)
+						httpQuest.questData_s[] qp = (httpQuest.questData_s[])questData[this.gameScene];
+						if (qp != null && this.gameAct >= 0 && this.gameAct < qp.Length)
 						{
 								if (this.kdw)
 								{
@@ -803,18 +803,18 @@ public partial class webQuest : MonoBehaviour {
 												for (int i = 0; i < lastAdded.Count; i++)
 												{
 														lastAdded_s las = (lastAdded_s)lastAdded[i];
-														if (las.gameScene == this.ks.gameScene && las.gameAct == this.ks.gameAct)
+														if (las.gameScene == this.gameScene && las.gameAct == this.gameAct)
 														{
 																return;
 														}
 												}
 										}
-										this.kdw.addToMessage( qp[this.ks.gameAct].NPC.ixlenia + ":\n  " + qp[this.ks.gameAct].NPC.text);
-										this.kdw.addToMessage("you: " + qp[this.ks.gameAct].Player.text);
+										this.kdw.addToMessage( qp[this.gameAct].NPC.ixlenia + ":\n  " + qp[this.gameAct].NPC.text);
+										this.kdw.addToMessage("you: " + qp[this.gameAct].Player.text);
 										this.kdw.addToMessage("--------------------------------------\n");
 										lastAdded_s las1 = new lastAdded_s();
-										las1.gameScene = this.ks.gameScene;
-										las1.gameAct = this.ks.gameAct;
+										las1.gameScene = this.gameScene;
+										las1.gameAct = this.gameAct;
 										this.lastAdded.Add(las1);
 								}
 						}
