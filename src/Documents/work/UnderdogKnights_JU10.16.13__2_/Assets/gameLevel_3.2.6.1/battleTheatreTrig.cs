@@ -42,7 +42,7 @@ public class battleTheatreTrig : MonoBehaviour
         }
 
         // mesh enable/disable
-        Vector3 trigCenter = gameObject.transform.parent.position;
+        Vector3 trigCenter = gameObject.transform.parent ? gameObject.transform.parent.position : gameObject.transform.position;
         CapsuleCollider c = (CapsuleCollider)gameObject.GetComponent(typeof(CapsuleCollider));
         float rad = c.radius * ((gameObject.transform.lossyScale.x + gameObject.transform.lossyScale.z) / 2);
         for (int i = 0; i < OnOffGroups.Length; ++i)
