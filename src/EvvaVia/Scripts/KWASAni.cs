@@ -727,6 +727,9 @@ public class KWASAni : MonoBehaviour {
 	public void forceAni() {
 		if(kw == null) {
 			StartCoroutine(Start());
+			if(kw == null) {
+				return;
+			}
 		}
 		initVerts();
 
