@@ -434,6 +434,7 @@ public class IxleniaAnimate : MonoBehaviour
             if(mes.nodes[i].parentIndex >= 0)
             {
                 MATRIXF tmpmat = inBones.mNodeTransforms[i]; 
+                tmpmat.m = (float[])inBones.mNodeTransforms[i].m.Clone();
 
                 MatrixF_mul(inBones.mNodeTransforms[mes.nodes[i].parentIndex],tmpmat, ref inBones.mNodeTransforms[i]);            
             }
@@ -868,8 +869,8 @@ public class IxleniaAnimate : MonoBehaviour
             }
             else if (km.meshType == (int)KE_MESHTYPES.SkinMeshType)
             {//Save the vertex and its normal into readmesh
-                km.mesh[idx].initialVerts[i] = km.mesh[idx].verts[i];
-                km.mesh[idx].initialNorms[i] = km.mesh[idx].norms[i];
+                km.mesh[idx].initialVerts[i] = new POINT3F { x = km.mesh[idx].verts[i].x, y = km.mesh[idx].verts[i].z, z = km.mesh[idx].verts[i].y };
+                km.mesh[idx].initialNorms[i] = new POINT3F { x = km.mesh[idx].norms[i].x, y = km.mesh[idx].norms[i].z, z = km.mesh[idx].norms[i].y };
             }
         }
         km.mesh[idx].indices = new ushort[km.mesh[idx].szInd];       
@@ -944,8 +945,11 @@ public class IxleniaAnimate : MonoBehaviour
         inBones.FramesPerSecond = 0;
         inBones.lastframeNum = 0; 
         inBones.playAnimForward = true;
-        inBones.lenInTime = anis[0].seq.lenInTime;
-        inBones.FramesPerSecond = anis[0].seq.FramesPerSecond;       
+        if (anis != null)
+        {
+            inBones.lenInTime = anis[0].seq.lenInTime;
+            inBones.FramesPerSecond = anis[0].seq.FramesPerSecond;       
+        }
     }
     void Start() 
     {
