@@ -487,7 +487,7 @@ public partial class IxleniaSelect : MonoBehaviour {
 				hc22.Free();
 				hc12.Free();
 
-				colour2.storeSurfaceSizes(type,m,types2,c2);
+				colour2.storeSurfaceSizes(type,m2,types2,c2);
 				yRot = 180;
 			}
 			
@@ -591,7 +591,7 @@ public partial class IxleniaSelect : MonoBehaviour {
 				GCHandle hc1 = GCHandle.Alloc(types,GCHandleType.Pinned);	
 				GCHandle hc2 = GCHandle.Alloc(c,GCHandleType.Pinned);	
 					
-				getSurfaces(ID,hc1.AddrOfPinnedObject(),hc2.AddrOfPinnedObject());
+				getSurfaces(mainPlayer[id].ID,hc1.AddrOfPinnedObject(),hc2.AddrOfPinnedObject());
 				hc2.Free();
 				hc1.Free();	
 				
