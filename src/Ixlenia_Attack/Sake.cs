@@ -361,7 +361,10 @@ public class Sake : MonoBehaviour {
 			if(result != 0)
 			{	
 				if(result == -1)
+				{
+					allDone = true;
 					Debug.LogError ("GSI Back End Unavailable");
+				}
 				else if(result == 1)
 				{	
 					ksakeLogin(myNick, myEmail, myPasswd );
