@@ -160,7 +160,12 @@ public class QuestScene : MonoBehaviour {
     public float getScorePercent()
     {
         float   total = 0;
-        total += ((float)getScore())/((float)getTotal());
+        int     sceneTotal = getTotal();
+        if(sceneTotal == 0)
+        {
+            return total;
+        }
+        total += ((float)getScore())/((float)sceneTotal);
 
         return total;
     }
