@@ -3890,9 +3890,13 @@ private static extern bool getSerial(System.Text.StringBuilder inSerial);
 			}
 			
 			string[] barray = sarray[1].Split('.');
-			string tusername = barray[1] + barray[2] + barray[3];
+			int tuidcode;
+			if ((barray.Length < 4) || !int.TryParse(barray[1] + barray[2] + barray[3], out tuidcode))
+			{
+				chatText = "";
+				return;
+			}
 			// get username by UID
-			int tuidcode = int.Parse(tusername);
 			string username2 = "(" + sarray[1] + ")";
 			if (networkPlayers != null)
 			for (int i = 0; i < networkPlayers.Length; i++)
