@@ -130,7 +130,7 @@ public class KaBoss : MonoBehaviour {
 		}
 		if(GameObject.Find("InventoryCam")){
 			Inventory inv = GameObject.Find("InventoryCam").GetComponent(typeof(Inventory)) as Inventory;
-			inv.DropBossRandomItem(eyes.transform.position);
+			inv.DropBossRandomItem(eyes ? eyes.transform.position : transform.position);
 		}
 		Destroy(gameObject);
 		if(mo != null){
