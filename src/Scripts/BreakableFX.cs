@@ -118,6 +118,7 @@ public class BreakableFX : MonoBehaviour
                 hitPoints -= damage;
 				if (hitPoints <= 0)
 				{
+                	Enabled = false;
                 	StartCoroutine(Boom(actor));
 				}
             }
