@@ -35,9 +35,9 @@ public class TimedDelete : MonoBehaviour
             }
         }
         MeshFilter meshFilter = (MeshFilter)gameObject.GetComponent(typeof(MeshFilter));
-        if (meshFilter && meshFilter.mesh.name.IndexOf("_RemoveMe") > -1)
+        if (meshFilter && meshFilter.sharedMesh && meshFilter.sharedMesh.name.IndexOf("_RemoveMe") > -1)
         {
-            UnityEngine.Object.Destroy(meshFilter.mesh);
+            UnityEngine.Object.Destroy(meshFilter.sharedMesh);
         }
         if (destroyMesh != null)
         {
@@ -85,10 +85,10 @@ public class TimedDelete : MonoBehaviour
             MeshFilter meshFilter = (MeshFilter)gameObject.GetComponent(typeof(MeshFilter));
             if (meshFilter)
             {
-                if (meshFilter.mesh.name.IndexOf("_RemoveMe") > -1)
+                if (meshFilter.sharedMesh && meshFilter.sharedMesh.name.IndexOf("_RemoveMe") > -1)
                 {
 
-                    UnityEngine.Object.Destroy(meshFilter.mesh);
+                    UnityEngine.Object.Destroy(meshFilter.sharedMesh);
                 }
             }
             if (destroyMesh != null)
