@@ -24,8 +24,12 @@ public class dyeRecieverTrigger : MonoBehaviour {
 			pickup p = (pickup)(c.gameObject.GetComponentInChildren(typeof(pickup)));
 			if( p){
 				currentItem = c.gameObject;
-				st.getItem(currentItem);
-				askColour(dst.getCurrentItem(), currentItem);
+				if( st){
+					st.getItem(currentItem);
+				}
+				if( dst){
+					askColour(dst.getCurrentItem(), currentItem);
+				}
 			}
 		}
 	}
