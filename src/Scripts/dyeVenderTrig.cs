@@ -124,7 +124,7 @@ public class dyeVenderTrig : MonoBehaviour {
 		if( k == null || !paperDoll){
 			return;
 		}
-		if( objParts != null && !objParts[0].active){
+		if( objParts != null && objParts[0] != null && !objParts[0].active){
 			for( int i=0;i<objParts.Length;i++){
 				if( objParts[i])
 					objParts[i].SetActiveRecursively(true);
