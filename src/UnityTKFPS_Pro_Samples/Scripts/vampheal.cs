@@ -103,6 +103,7 @@ public class vampheal : MonoBehaviour
 		for (float	drain = damage / 3f ; damage > 0 ; )
 		{
 			if ((int)drain < 1) drain = 1.0f;
+			if ((int)drain > damage) drain = damage;
 
 			damage -= (int)drain;
 
