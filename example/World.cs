@@ -60,7 +60,7 @@ namespace Example
 			td.enabled = false; td.paused = true; td.timeOut = 0.5f;
 			((leaver)lever.GetComponent(typeof(leaver))).Door = portcullis;
 			// the key and its locks: the gold key (a kinematic body) is carried off when walked into; the chains break when it
-			// touches their lock; the key gate opens its door and takes the bars and the key away when the player walks in
+			// touches their lock; the key gate opens its door and takes the bars and the key away when the player walks in with it
 			var goldKey = Trig<isKeyTrigger>("goldKey", 32, 4);
 			goldKey.mountName = "r_hand_mount";
 			((Rigidbody)goldKey.gameObject.AddComponent(typeof(Rigidbody))).isKinematic = true;

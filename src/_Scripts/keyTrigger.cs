@@ -43,8 +43,6 @@ public class keyTrigger : MonoBehaviour
         if (c.CompareTag("Player"))
         {
            
-            keyInTrigger = true;
-
             if (keyInTrigger)
                 doTrigger();
         }

@@ -103,7 +103,7 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void ThePlayerCarriesTheGoldKeyItBreaksTheChainsAndTheKeyGateOpensItsDoor()
+		public void ThePlayerCarriesTheGoldKeyItBreaksTheChainsAndOnlyWithItTheKeyGateOpensItsDoor()
 		{
 			InLevel();
 			Do("press R");
@@ -111,6 +111,9 @@ namespace Program.Tests
 			var chain = (breakTrig)Object.FindObjectOfType(typeof(breakTrig));
 			GameObject key = Find("goldKey"), chains = chain.offObjs[0], sparks = chain.particleFXs[0];
 			Assert.True(chains.activeSelf && !sparks.activeSelf && !gate.theDoor.activeSelf);	// chained, no sparks, shut
+			WalkTo(29, 12);
+			WalkTo(32, 12);	// into the key gate without the key
+			Assert.False(gate.theDoor.activeSelf);
 			WalkTo(32, 4);
 			Assert.Same(Player.transform, key.transform.parent);	// carried
 			WalkTo(35, 6.5f);	// the key in his hand touches the chains' lock
