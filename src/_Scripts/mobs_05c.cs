@@ -289,7 +289,7 @@ public class mobs :MonoBehaviour {
 	
 	public void pickMusic() {
 		
-		if (battleTheatreMusics == null || levelMusicObj == null) return;
+		if (battleTheatreMusics == null || battleTheatreMusics.Length == 0 || levelMusicObj == null) return;
 		int totalClips = battleTheatreMusics.Length;
 		int choose = (int)(totalClips * Random.value);
 		if (choose >= totalClips) choose = totalClips-1;		// dont want to get upperlimit go too high
@@ -321,7 +321,7 @@ public class mobs :MonoBehaviour {
 /// triggers switchmusic
 /// </param>
 	public void aiSpawnerPickMusic(GameObject go) {
-		if (currentClip != null || levelMusicObj == null || aiPickedObj != null) return;
+		if (currentClip != null || levelMusicObj == null || aiPickedObj != null || battleTheatreMusics.Length == 0) return;
 		int totalClips = battleTheatreMusics.Length;
 		int choose = (int)(totalClips * Random.value);
 		if (choose >= totalClips) choose = totalClips-1;		// dont want to get upperlimit go too high
