@@ -1418,6 +1418,7 @@ public class loadingScreen:MonoBehaviour
 
     // receiver of networkView.RPC("LoadLevel", ...) in LoadTheLevel: Unity's network level loading; the loader lives on
     // through the load to end its loading screen in OnNetworkLoadedLevel
+    [RPC]
     System.Collections.IEnumerator LoadLevel(string level, int levelPrefix)
     {
         lastLevelPrefix = levelPrefix;

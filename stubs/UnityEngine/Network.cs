@@ -8,6 +8,9 @@ namespace UnityEngine
 {
 	public enum NetworkPeerType { Disconnected = 0, Server = 1, Client = 2, Connecting = 3 }
 	public enum RPCMode { Server = 0, Others = 1, OthersBuffered = 5, All = 2, AllBuffered = 6 }
+	/// <summary>Marks a method that NetworkView.RPC may call, as in Unity: a method without it is not found.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class RPC : Attribute { }
 	public enum NetworkConnectionError
 	{
 		NoError = 0, RSAPublicKeyMismatch = 21, InvalidPassword = 23, ConnectionFailed = 15, TooManyConnectedPlayers = 18,
@@ -184,7 +187,7 @@ namespace UnityEngine
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (m.Name != name) continue;
+					if (m.Name != name || !m.IsDefined(typeof(RPC), false)) continue;
 					ParameterInfo[] ps = m.GetParameters();
 					if (ps.Length == count || (ps.Length == count + 1 && ps[count].ParameterType == typeof(NetworkMessageInfo))) return m;
 				}
