@@ -44,7 +44,7 @@ public class ayasChests : MonoBehaviour
 			return;
 		}
 		ch.openIt();
-		int randNum = (int)(items.Length * Random.value);
+		int randNum = Mathf.Max (1, (int)(items.Length * Random.value));
 		GameObject lid = ch.lid;
 		Vector3 startzPos = lid.transform.parent.position;
 		Vector3 sideway = lid.transform.parent.TransformDirection (Vector3.forward);
