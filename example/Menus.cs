@@ -128,6 +128,9 @@ namespace Example
 			intro.storyText = Fader("storyText");
 			intro.gradientFill = Fader("gradientFill");
 			intro.bookBase = Fader("bookBase");
+			intro.bookBase.transform.position = new Vector3(0.5f, 0.5f, 0f);	// the open book, 512 by 384 in the screen's middle
+			intro.bookBase.transform.localScale = Vector3.zero;
+			intro.bookBase.pixelInset = new Rect(-256, -192, 512, 384);
 			intro.bookPages = new GUITexture[5];
 			intro.bookCams = new Camera[5];
 			intro.bookNPCs = new KWASAni[5];

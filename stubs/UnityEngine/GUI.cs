@@ -67,6 +67,15 @@ namespace UnityEngine
 		public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 		public Rect pixelInset;
 		public Texture texture;
+
+		/// <summary>Where it is shown, in screen pixels (origin bottom-left): its scale a share of the screen around its
+		/// viewport position, widened by pixelInset.</summary>
+		public Rect GetScreenRect()
+		{
+			Vector3 p = transform.position, s = transform.localScale;
+			return new Rect((p.x - s.x * 0.5f) * Screen.width + pixelInset.x, (p.y - s.y * 0.5f) * Screen.height + pixelInset.y,
+				s.x * Screen.width + pixelInset.width, s.y * Screen.height + pixelInset.height);
+		}
 	}
 
 	public static class GUI

@@ -114,6 +114,7 @@ namespace Program.Tests
 			Assert.Equal("_logo", Application.loadedLevelName);
 			var intro = (forest_Intro)GameObject.Find("forestIntro").GetComponent(typeof(forest_Intro));
 			Assert.True(Until(() => intro.bookPages[0].enabled, 20));	// the first page
+			Assert.True(intro.bookCams[0].enabled && intro.bookCams[0].pixelRect.width > 0);	// its character's camera shows on the book
 			Until(() => Drawn("burdenText"), 20);
 			Assert.True(EngineHost.FindControl("burdenText").Rect.width > 0);	// the fourth page's text
 			Assert.True(Until(() => Application.loadedLevelName == "StartScreen", 10));

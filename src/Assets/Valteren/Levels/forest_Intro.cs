@@ -40,6 +40,7 @@ public class forest_Intro : MonoBehaviour
 		mo = (MouseOver3D)GameObject.Find("Player_Camera").GetComponent(typeof(MouseOver3D));
 		ks = (IxleniaSelect)GameObject.Find("_PlayerSelect").GetComponent(typeof(IxleniaSelect));
 		burdenText_rect = new Rect(Screen.width*0.5f-burdenText.width*0.5f, Screen.height*0.5f-burdenText.height*0.5f, burdenText.width, burdenText.height);
+		avatarRect = bookBase.GetScreenRect();
 		StartCoroutine(playIntro());
 	}
 	

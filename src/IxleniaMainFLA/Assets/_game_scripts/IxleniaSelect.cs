@@ -45,18 +45,18 @@ public partial class IxleniaSelect : MonoBehaviour {
 				if(ceGUI) ceGUI.closeGui();
 				if(subMenuNewIxlenia) {
 					
-					string[] type = mainPlayer[0].ixlenia.name.Split('(');
+					string[] type = mainPlayer[newIxleniaMenuCurrentID].ixlenia.name.Split('(');
 				
 					maxID = getMaxID();
 					maxID++;
 					ID = maxID;
 					
-					mainPlayer[0].ID = ID;	
+					mainPlayer[newIxleniaMenuCurrentID].ID = ID;	
 					
 					saveIxlenia(ID,type[0]);
 					saveCurrentID(ID);
 					
-					saveIxleniaColours(0,mainPlayer[0].ixlenia);
+					saveIxleniaColours(newIxleniaMenuCurrentID,mainPlayer[newIxleniaMenuCurrentID].ixlenia);
 					
 					//remove ixlenia
 					mainPlayer[newIxleniaMenuCurrentID].ixlenia.active = false;
