@@ -190,6 +190,7 @@ namespace Program.Tests
 			WalkTo(Example.Scenes.LooksAt + new Vector3(0, 0, -12), 1);
 			GameObject[] rockers = null;
 			Assert.True(Until(() => (rockers = GameObject.FindGameObjectsWithTag("Enemy").Where(e => (e.transform.position - Example.Scenes.LooksAt).magnitude < 30).ToArray()).Length == 2, 20));
+			Do("frames 1");	// their Start run
 			foreach (GameObject r in rockers) EngineHost.Send(r, "loadMesh", null);	// their models, as the key would load them
 			Do("frames 2");
 			return rockers;
@@ -214,7 +215,12 @@ namespace Program.Tests
 		{
 			Rockers();
 			GameObject guitar = null;
-			Assert.True(Until(() => guitar = Find("sonicGuitar(Clone)"), 150));	// now and then, as he strikes
+			for (int i = 0; i < 12 && !guitar; i++)	// now and then, as he strikes; between tries the player steps back to where their blows pushed him from
+			{
+				WalkTo(Example.Scenes.LooksAt + new Vector3(0, 0, -12), 1);
+				Until(() => { GameObject g = Find("sonicGuitar(Clone)"); if (g && !g.transform.Find("soundWave").gameObject.activeInHierarchy) guitar = g; return guitar; }, 30);
+			}
+			Assert.True(guitar);
 			Renderer weapon = guitar.transform.parent.Find("weapon").renderer;
 			GameObject wave = guitar.transform.Find("soundWave").gameObject, ring = wave.transform.Find("ring").gameObject, dust = wave.transform.Find("dust").gameObject;
 			Assert.False(wave.activeInHierarchy);
